@@ -1,0 +1,17 @@
+namespace Obtanix.Servlink.Serial
+{
+    /// <summary>
+    /// Call progress states sent to clients of telephone sessions.
+    /// </summary>
+    public enum TelephoneCallStatus
+    {
+        Idle,
+        Dialtone,
+        Dialing,
+        Proceeding,
+        Ringback,
+        Busy,
+        Connected,
+        Disconnected
+    }
+}

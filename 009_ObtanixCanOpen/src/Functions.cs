@@ -1,0 +1,21 @@
+using System;
+
+namespace Obtanix.CanOpen
+{
+    /// <summary>
+    /// Calls Dispose on any object that implements IDisposable; other objects, including null, are
+    /// ignored.
+    /// </summary>
+    internal static class Functions
+    {
+        public static void Dispose(object obj)
+        {
+            var d = obj as IDisposable;
+            if (d != null)
+            {
+                d.Dispose();
+                return;
+            }
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace ObdaFen.Core.CCP
+{
+    using System.Reflection.Emit;
+    using System.Xml.Serialization;
+}

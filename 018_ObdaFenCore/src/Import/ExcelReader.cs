@@ -1,0 +1,528 @@
+using Microsoft.Office.Interop.Excel;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+
+
+namespace ObdaFen.Core.Import
+{
+	/// <summary>
+	/// Wraps one spreadsheet application instance with at most one open workbook and one current
+	/// worksheet, addressed by A1-style cell strings. Dispose quits the application and releases
+	/// its COM objects.
+	/// </summary>
+	public class ExcelReader : IDisposable
+	{
+		private enum AutoSearchState
+		{
+			SearchStart,
+			SearchEnd
+		}
+
+		private Application mApp;
+		private Workbook mWorkbook;
+		private Worksheet mWorksheet;
+		private int mWorksheetNumber = 0;
+
+		public bool IsWorkbookOpen
+		{
+			get
+			{
+				return (mWorkbook != null);
+			}
+		}
+
+		public int WorksheetCount
+		{
+			get
+			{
+				if (IsWorkbookOpen)
+				{
+					return mWorkbook.Worksheets.Count;
+				}
+
+				return 0;
+			}
+		}
+
+		public ExcelReader()
+		{
+			// Creates the application by its COM class id, so whichever installed version is
+			// registered gets started.
+			Type t = Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
+			mApp = (Application)Activator.CreateInstance(t);
+			mWorkbook = null;
+			mWorksheet = null;
+
+			if (mApp == null)
+			{
+				throw new Exception("Error getting handle to Excel application!");
+			}
+		}
+
+		/// <summary>
+		/// Splits "ab12" into column "AB" and row 12. It fails on null or blank input, on a missing
+		/// row, on non-letters before the first digit, or on a row that doesn't parse as an int.
+		/// </summary>
+		private bool Split(string cell, out String column, out int row)
+		{
+			if (!string.IsNullOrWhiteSpace(cell))
+			{
+				string r;
+
+				foreach (char ch in cell)
+				{
+					if (Char.IsDigit(ch))
+					{
+						r = cell.Remove(0, cell.IndexOf(ch));
+						column = cell.Remove(cell.IndexOf(ch), cell.Length - cell.IndexOf(ch)).ToUpper();
+
+						if (column.All(a => Char.IsLetter(a)) && int.TryParse(r, out row))
+						{
+							return true;
+						}
+						break;
+					}
+				}
+			}
+
+			row = 0;
+			column = null;
+			return false;
+		}
+
+		public bool GetNextColumn(string cell, out string next)
+		{
+			if(Split(cell, out string c, out int r))
+			{
+				// Only the last letter is stepped. When it passes 'Z', every letter becomes 'A'
+				// and one more is added, so "Z5" gives "AA5" and "AZ5" gives "AAA5".
+				char cn = (char)((int)c.Last() + 1);
+
+				if(cn > 'Z')
+				{
+					next = "A";
+
+					for(int A = 0; A < c.Length; A++)
+					{
+						next += "A";
+					}
+
+					next += r.ToString();
+					return true;
+				}
+				else
+				{
+					next = string.Format("{0}{1}{2}", c.Substring(0, c.Length - 1), cn, r);
+					return true;
+				}
+			}
+
+			next = cell;
+			return false;
+		}
+
+		public bool GetPreviousColumn(string cell, out string previous)
+		{
+			if(Split(cell, out string c, out int r))
+			{
+				// Column A has no predecessor, so the same cell comes back and the result is still
+				// true.
+				if(c == "A")
+				{
+					previous = string.Format("A{0}", r);
+					return true;
+				}
+				else
+				{
+					// Only the last letter steps back. When it drops below 'A', the result is one
+					// letter shorter, all 'A's followed by 'Z', so "AA3" gives "Z3".
+					char cp = (char)((int)c.Last() - 1);
+
+					if(cp < 'A')
+					{
+						previous = "";
+						for (int A = 0; A < c.Length - 1; A++)
+						{
+							previous += "A";
+						}
+
+						previous += 'Z' + r.ToString();
+						return true;
+					}
+					else
+					{
+						previous = string.Format("{0}{1}{2}", c.Substring(0, c.Length - 1), cp, r);
+						return true;
+					}
+				}
+			}
+
+			previous = cell;
+			return false;
+		}
+
+		public bool GetNextRow(string cell, out string next)
+		{
+			if(Split(cell, out string c, out int r))
+			{
+				r++;
+				next = string.Format("{0}{1}", c, r);
+				return true;
+			}
+
+			next = cell;
+			return false;
+		}
+
+		public bool GetPreviousRow(string cell, out string previous)
+		{
+			if(Split(cell, out string c, out int r))
+			{
+				// Clamps at row 1, so for "B1" the result is "B1" again with true.
+				r = Math.Max(--r, 1);
+				previous = string.Format("{0}{1}", c, r);
+				return true;
+			}
+
+			previous = cell;
+			return false;
+		}
+
+		public bool IsValidCell(string cell)
+		{
+			return Split(cell, out string c, out int r);
+		}
+
+		public int GetRowCount(string from, string to)
+		{
+			if (Split(from, out string fc, out int fr) &&
+					 Split(to, out string tc, out int tr))
+			{
+				// Inclusive count, so A3 to A7 gives 5. The result is zero or negative when "to"
+				// lies above "from".
+				return tr - fr + 1;
+			}
+
+			return 0;
+		}
+		
+		public int GetColumnCount(string from, string to)
+		{
+			if (Split(from, out string fc, out int fr) &&
+					 Split(to, out string tc, out int tr))
+			{
+				// The +1 makes the count inclusive, so A1 to C1 gives 3.
+				return ColumnToNumber(to) - ColumnToNumber(from) + 1;
+			}
+
+			return 0;
+		}
+
+		public int CompareColumns(string from, string to)
+		{
+			if (Split(from, out string fc, out int fr) &&
+					 Split(to, out string tc, out int tr))
+			{
+				// Only the last letter of each column is compared, so the column length does not
+				// affect the result.
+				return fc.Last().CompareTo(tc.Last());
+			}
+
+			return 0;
+		}
+
+		public int CompareRows(string from, string to)
+		{
+			if (Split(from, out string fc, out int fr) &&
+					 Split(to, out string tc, out int tr))
+			{
+				return fr.CompareTo(tr);
+			}
+
+			return 0;
+		}
+
+		public int ColumnToNumber(string cell)
+		{
+			int number = 0;
+
+			if(Split(cell, out string c, out int r))
+			{
+				for(int i = 0; i < c.Length; i++)
+				{
+					// Base-26 value with A=1, so "AB" gives 1*26+2 = 28. The decrement below makes
+					// it zero-based, so A is 0 and AB is 27.
+					number = number * 26 + (c[i] - 'A' + 1);
+				}
+
+				number--;
+			}
+
+			// A cell that doesn't parse also yields 0, the same value as column A.
+			return number;
+		}
+
+		/// <summary>
+		/// Walks down the column from cell. "from" is the first filled cell met and "to" is the
+		/// last filled cell before the next empty one. The first pass checks at most maxSearch
+		/// cells, starting cell included. After that it only goes on if a filled block has already
+		/// started.
+		/// </summary>
+		public bool FindColumnRange(string cell, out string from, out string to, int maxSearch = 100, BackgroundWorker worker = null)
+		{
+			from = null;
+			to = null;
+
+			if (IsWorkbookOpen && Split(cell, out string cl, out int rw))
+			{
+				AutoSearchState ss = AutoSearchState.SearchStart;
+
+				// A filled starting cell begins the block at the start cell itself.
+				if (mWorksheet.Range[cell].Value2 != null)
+				{
+					ss = AutoSearchState.SearchEnd;
+					from = cell;
+				}
+
+				for (int A = 1; A < maxSearch; A++)
+				{
+					if (worker != null)
+					{
+						if (worker.CancellationPending)
+						{
+							return false;
+						}
+					}
+
+					if (GetNextRow(cell, out cell))
+					{
+						switch (ss)
+						{
+							case AutoSearchState.SearchStart:
+								if (mWorksheet.Range[cell].Value2 != null)
+								{
+									ss = AutoSearchState.SearchEnd;
+									from = cell;
+								}
+								break;
+							case AutoSearchState.SearchEnd:
+								if (mWorksheet.Range[cell].Value2 == null)
+								{
+									// The first empty cell ends the block, so the range ends one
+									// row above it.
+									return GetPreviousRow(cell, out to);
+								}
+								break;
+						}
+					}
+				}
+
+				// Once a block has started, the search keeps going past maxSearch until an empty
+				// cell or a cancellation stops it.
+				if (ss == AutoSearchState.SearchEnd)
+				{
+					do
+					{
+						if (worker != null)
+						{
+							if (worker.CancellationPending)
+							{
+								return false;
+							}
+						}
+
+						if (GetNextRow(cell, out cell))
+						{
+							if (mWorksheet.Range[cell].Value2 == null)
+							{
+								return GetPreviousRow(cell, out to);
+							}
+						}
+					}
+					while (mWorksheet.Range[cell].Value2 != null);
+				}
+			}
+
+			return false;
+		}
+
+		/// <summary>
+		/// Same search as FindColumnRange, but it walks right along the row instead of down the
+		/// column.
+		/// </summary>
+		public bool FindRowRange(string cell, out string from, out string to, int maxSearch = 100, BackgroundWorker worker = null)
+		{
+			from = null;
+			to = null;
+
+			if (IsWorkbookOpen && Split(cell, out string cl, out int rw))
+			{
+				AutoSearchState ss = AutoSearchState.SearchStart;
+
+				if (mWorksheet.Range[cell].Value2 != null)
+				{
+					ss = AutoSearchState.SearchEnd;
+					from = cell;
+				}
+
+				for (int A = 1; A < maxSearch; A++)
+				{
+					if (worker != null)
+					{
+						if (worker.CancellationPending)
+						{
+							return false;
+						}
+					}
+
+					if (GetNextColumn(cell, out cell))
+					{
+						switch (ss)
+						{
+							case AutoSearchState.SearchStart:
+								if (mWorksheet.Range[cell].Value2 != null)
+								{
+									ss = AutoSearchState.SearchEnd;
+									from = cell;
+								}
+								break;
+							case AutoSearchState.SearchEnd:
+								if (mWorksheet.Range[cell].Value2 == null)
+								{
+									return GetPreviousColumn(cell, out to);
+								}
+								break;
+						}
+					}
+				}
+
+				if (ss == AutoSearchState.SearchEnd)
+				{
+					do
+					{
+						if (worker != null)
+						{
+							if (worker.CancellationPending)
+							{
+								return false;
+							}
+						}
+
+						if (GetNextColumn(cell, out cell))
+						{
+							if (mWorksheet.Range[cell].Value2 == null)
+							{
+								return GetPreviousColumn(cell, out to);
+							}
+						}
+					}
+					while (mWorksheet.Range[cell].Value2 != null);
+				}
+			}
+
+			return false;
+		}
+
+		public bool OpenWorkbook(string path)
+		{
+			if(string.IsNullOrWhiteSpace(path) || !File.Exists(path))
+			{
+				return false;
+			}
+
+			// Releases the previous worksheet and workbook before the fields are overwritten.
+			if (IsWorkbookOpen)
+			{
+				CloseWorksheet();
+				CloseWorkbook();
+			}
+
+			mWorkbook = mApp.Workbooks.Open(path, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
+				Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
+				Type.Missing, Type.Missing);
+
+			if (IsWorkbookOpen && WorksheetCount > 0)
+			{
+				// Worksheet indexes in the COM collection start at 1.
+				mWorksheet = mWorkbook.Worksheets[1];
+				mWorksheetNumber = 1;
+				return true;
+			}
+
+			// A workbook without worksheets is closed, so IsWorkbookOpen holds only when a current
+			// worksheet is set.
+			CloseWorkbook();
+			return false;
+		}
+
+		public void NextWorksheet()
+		{
+			if (IsWorkbookOpen && WorksheetCount > 1)
+			{
+				CloseWorksheet();
+				// Wraps from the last sheet to sheet 1, so with 3 sheets the order is 3 → 1.
+				mWorksheetNumber = mWorksheetNumber % WorksheetCount + 1;
+				mWorksheet = mWorkbook.Worksheets[mWorksheetNumber];
+			}
+		}
+
+		public void PreviousWorksheet()
+		{
+			if (IsWorkbookOpen && WorksheetCount > 1)
+			{
+				CloseWorksheet();
+				// Wraps from sheet 1 to the last sheet.
+				mWorksheetNumber = (mWorksheetNumber - 1) <= 0 ? WorksheetCount : mWorksheetNumber - 1;
+				mWorksheet = mWorkbook.Worksheets[mWorksheetNumber];
+			}
+		}
+
+		private void CloseWorkbook()
+		{
+			if (mWorkbook != null)
+			{
+				// The Worksheets collection and the workbook are released separately. A COM
+				// wrapper that is still held can keep the application process alive.
+				Marshal.FinalReleaseComObject(mWorkbook.Worksheets);
+				mWorkbook.Close(false, Type.Missing, Type.Missing);
+				Marshal.FinalReleaseComObject(mWorkbook);
+				mWorkbook = null;
+			}
+		}
+
+		private void CloseWorksheet()
+		{
+			if (mWorksheet != null)
+			{
+				Marshal.FinalReleaseComObject(mWorksheet.Cells);
+				Marshal.FinalReleaseComObject(mWorksheet);
+			}
+		}
+
+		public void Close()
+		{
+			if (mApp != null)
+			{
+				CloseWorksheet();
+				CloseWorkbook();
+				mApp.Quit();
+				Marshal.FinalReleaseComObject(mApp);
+				mApp = null;
+
+				// Collecting and waiting for finalizers clears any remaining runtime wrappers, so
+				// the application process can exit after Quit.
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
+			}
+		}
+
+		public void Dispose()
+		{
+			Close();
+		}
+	}
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Runtime.Serialization;
+
+
+namespace ObdaFen.Core.XCP {
+
+/// <summary>
+/// Y axis variant of DistanceOperationX. It is a separate type, so X and Y descriptors cannot be
+/// swapped by mistake.
+/// </summary>
+[Serializable]
+public struct DistanceOperationY: ISerializable {
+
+#region variables
+	int mPosition;
+	DATATYPE mDatatype;
+#endregion
+
+
+#region properties
+
+
+	public int Position { get { return mPosition; } }
+
+	public DATATYPE Datatype { get { return mDatatype; } }
+
+#endregion
+
+
+#region constructor
+
+	public DistanceOperationY(int position, DATATYPE datatype) {
+		mPosition = position;
+		mDatatype = datatype;
+	}
+
+	/// <summary>
+	/// Deserialization fails if either key is missing or renamed.
+	/// </summary>
+	public DistanceOperationY(SerializationInfo info, StreamingContext context) {
+		mPosition = (int)info.GetInt32("Position");
+		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
+	}
+
+#endregion
+
+
+#region methods
+
+	public void GetObjectData(SerializationInfo info, StreamingContext context) {
+		info.AddValue("Position", Position);
+		info.AddValue("Datatype", (object)Datatype);
+	}
+
+#endregion
+
+}
+
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Runtime.Serialization;
+
+
+namespace ObdaFen.Core.XCP {
+
+/// <summary>
+/// Z axis variant of NumberAxisPointsX. A default instance holds position zero and the zero
+/// DATATYPE value.
+/// </summary>
+[Serializable]
+public struct NumberAxisPointsZ: ISerializable {
+
+#region variables
+	int mPosition;
+	DATATYPE mDatatype;
+#endregion
+
+
+#region properties
+
+
+	public int Position { get { return mPosition; } }
+
+	public DATATYPE Datatype { get { return mDatatype; } }
+
+#endregion
+
+
+#region constructor
+
+	public NumberAxisPointsZ(int position, DATATYPE datatype) {
+		mPosition = position;
+		mDatatype = datatype;
+	}
+
+	public NumberAxisPointsZ(SerializationInfo info, StreamingContext context) {
+		mPosition = (int)info.GetInt32("Position");
+		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
+	}
+
+#endregion
+
+
+#region methods
+
+	/// <summary>
+	/// The enum is boxed so it keeps its type for the matching GetValue call.
+	/// </summary>
+	public void GetObjectData(SerializationInfo info, StreamingContext context) {
+		info.AddValue("Position", Position);
+		info.AddValue("Datatype", (object)Datatype);
+	}
+
+#endregion
+
+}
+
+}

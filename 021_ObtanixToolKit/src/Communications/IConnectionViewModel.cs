@@ -1,0 +1,9 @@
+namespace Obtanix.ToolKit.Communications
+{
+	public interface IConnectionViewModel
+	{
+		bool ConfiguringConnection { get; set;}
+		bool CanConfigureConnection { get; }
+       NetworkCollection Networks { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Obtanix.ToolKit.Communications
+{
+	interface IProtocolPanel
+	{
+		void RefreshProperties();
+	}
+}

@@ -1,0 +1,10 @@
+using Obtanix.DataAccess;
+
+namespace Obtanix.ToolKit.Communications
+{
+	public interface IProtocolPropertiesViewModel
+	{
+		void SetProtocolProperties(IProtocolProperties protocolProperties);
+		bool ArePropertiesValid { get; }
+	}
+}

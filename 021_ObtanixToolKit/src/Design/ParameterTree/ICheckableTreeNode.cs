@@ -1,0 +1,7 @@
+namespace Obtanix.ToolKit.Design.ParameterTree
+{
+   interface ICheckableTreeNode
+   {
+      bool IsChecked { get; set; }
+   }
+}

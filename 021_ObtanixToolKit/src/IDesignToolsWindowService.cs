@@ -1,0 +1,9 @@
+using Obtanix.ToolKit.Design;
+
+namespace Obtanix.ToolKit
+{
+	public interface IDesignToolsWindowService
+	{
+		DesignToolsViewModel CreateDesignToolsViewModel();
+	}
+}

@@ -1,0 +1,7 @@
+namespace Obtanix.ToolKit
+{
+    public interface IHostSurfaceManagerProvider
+    {
+        HostSurfaceManager HostSurfaceManager { get; }
+    }
+}

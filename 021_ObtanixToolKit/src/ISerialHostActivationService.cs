@@ -1,0 +1,7 @@
+namespace Obtanix.ToolKit
+{
+   public interface ISerialHostActivationService
+   {
+      bool HostActivated { get; }
+   }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Obtanix.ToolKit
+{
+	public interface IThemeSwitcher
+	{
+		string CurrentTheme { get; set; }
+
+		ICollection<string> Themes { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Obtanix.ToolKit
+{
+	public interface IWriteConstraintChangeService
+	{
+		void WriteConstraintChanged(string displayableWriteConstraint);
+	}
+}

@@ -1,0 +1,8 @@
+namespace Obtanix.ToolKit.Settings
+{
+	public enum ExportFormat
+	{
+		Hierarchical,
+		Tabular
+	}
+}

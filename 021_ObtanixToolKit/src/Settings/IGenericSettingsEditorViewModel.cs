@@ -1,0 +1,9 @@
+using Obtanix.Settings;
+
+namespace Obtanix.ToolKit.Settings
+{
+   public interface IGenericSettingsEditorViewModel
+   {
+      SettingsFile SettingsFile { get; }
+   }
+}

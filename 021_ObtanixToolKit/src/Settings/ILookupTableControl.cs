@@ -1,0 +1,9 @@
+namespace Obtanix.ToolKit.Settings
+{
+	public interface ILookupTableControl : Tool.IFormatable
+	{
+		int GetMinimumTableWidth();
+		bool ReadOnly { get; set; }
+		bool CommitValue();
+	}
+}

@@ -1,0 +1,20 @@
+namespace Obtanix.ToolKit.SidSelection {
+    using Obtanix.ToolKit.WpfUtility;
+
+
+    /// <summary>
+    /// Interaction logic for SidNotFoundView.xaml
+    /// </summary>
+    public partial class SidNotFoundView : CustomWindow {
+        public SidNotFoundView() {
+            this.InitializeComponent();
+        }
+        /// <summary>
+        /// This lets a view model close the dialog with a result without touching the window
+        /// directly.
+        /// </summary>
+        public void SetDialogResult(bool result) {
+            this.DialogResult = result;
+        }
+    }
+}

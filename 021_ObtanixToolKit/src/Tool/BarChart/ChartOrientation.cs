@@ -1,0 +1,8 @@
+namespace Obtanix.ToolKit.Tool.BarChart
+{
+	public enum ChartOrientation
+	{
+		Vertical,
+		Horizontal,
+	}
+}

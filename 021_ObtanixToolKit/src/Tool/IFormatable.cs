@@ -1,0 +1,7 @@
+namespace Obtanix.ToolKit.Tool
+{
+	public interface IFormatable
+	{
+		NumberFormat NumberFormat { get; set; }
+	}
+}

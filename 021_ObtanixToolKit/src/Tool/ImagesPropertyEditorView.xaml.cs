@@ -1,0 +1,16 @@
+namespace Obtanix.ToolKit.Tool
+{
+	using WpfUtility;
+
+	/// <summary>
+	/// Interaction logic for ImagesPropertyEditorView.xaml
+	/// </summary>
+	public partial class ImagesPropertyEditorView
+	{
+		public ImagesPropertyEditorView()
+		{
+			// Builds the window defined in the matching XAML.
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Obtanix.ToolKit.Tool.ParameterGroup
+{
+	public interface IParameterGroupRowView
+	{
+		void ClearSizeLocationBindings();
+	}
+}

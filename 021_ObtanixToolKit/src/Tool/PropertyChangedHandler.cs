@@ -1,0 +1,4 @@
+namespace Obtanix.ToolKit.Tool
+{
+	public delegate void PropertyChangedHandler<T>(T sender);
+}

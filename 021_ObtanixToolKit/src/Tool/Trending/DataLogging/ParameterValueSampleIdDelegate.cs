@@ -1,0 +1,4 @@
+namespace Obtanix.ToolKit.Tool.Trending.DataLogging
+{
+	public delegate void ParameterValueSampleIdDelegate(int paramId, ParameterValueSample parameterValueSample);
+}

@@ -1,0 +1,8 @@
+namespace Obtanix.ToolKit.Tool.Trending
+{
+	public enum PlottingStyle
+	{
+		Oscilloscope,
+		StripChart
+	}
+}

@@ -1,0 +1,10 @@
+namespace Obtanix.ToolKit.Tool.Trending
+{
+	public enum TimeUnits
+	{
+		seconds,
+		minutes,
+		hours,
+		days
+	}
+}

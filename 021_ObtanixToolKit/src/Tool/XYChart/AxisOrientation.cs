@@ -1,0 +1,8 @@
+namespace Obtanix.ToolKit.Tool.XYChart
+{
+	public enum AxisOrientation
+	{
+		Horizontal,
+		Vertical,
+	}
+}

@@ -1,0 +1,8 @@
+namespace Obtanix.ToolKit.Tool.XYChart
+{
+	public enum GridLineOrientation
+	{
+		Horizontal,
+		Vertical,
+	}
+}

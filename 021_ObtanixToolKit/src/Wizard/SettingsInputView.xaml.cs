@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace Obtanix.ToolKit.Wizard
+{
+    public partial class SettingsInputView : UserControl
+    {
+        /// <summary>
+        /// The status label binds WriteConstraint from the DataContext, which
+        /// SettingsInputViewModel supplies.
+        /// </summary>
+        public SettingsInputView()
+        {
+            InitializeComponent();
+        }
+    }
+}

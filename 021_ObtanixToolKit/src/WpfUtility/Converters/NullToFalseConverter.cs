@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Obtanix.ToolKit.WpfUtility.Converters
+{
+    internal class NullToFalseConverter
+    {
+    }
+}
