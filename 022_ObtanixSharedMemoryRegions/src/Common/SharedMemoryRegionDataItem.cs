@@ -146,6 +146,8 @@ namespace Obtanix.SharedMemoryRegions.Common
         {
             get
             {
+                if (mLastUpdatedTicks == long.MinValue)
+                    return uint.MaxValue;
                 // Stopwatch ticks are turned into milliseconds. For example, a 5,000,000-tick
                 // difference at a frequency of 10,000,000 gives 1000 * 5,000,000 / 10,000,000 =
                 // 500 ms.
@@ -198,8 +200,7 @@ namespace Obtanix.SharedMemoryRegions.Common
             mDescription = description;
             mDefaultValue = defaultValue;
             mAccessorProperties = accessorProperties;
-            // long.MinValue marks the item as never updated, so the subtraction in Age makes the
-            // computed age fall outside the uint range and Age reports uint.MaxValue.
+            // long.MinValue marks the item as never updated, so Age reports uint.MaxValue.
             mLastUpdatedTicks = long.MinValue;
             // The current value starts as the default, so Value is never unset before the first
             // update.

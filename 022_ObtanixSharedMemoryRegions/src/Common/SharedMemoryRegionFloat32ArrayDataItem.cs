@@ -1,3 +1,7 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+
 namespace Obtanix.SharedMemoryRegions.Common
 {
     /// <summary>
@@ -54,7 +58,26 @@ namespace Obtanix.SharedMemoryRegions.Common
         /// </summary>
         /// <param name="page">Shared memory region page.</param>
         public override void Update(SharedMemoryRegionPage page)
-        { }
+        {
+            if (page.PageNumber < AccessorProperties.MinPage || (page.PageNumber > AccessorProperties.MaxPage))
+                return;
+
+            var offset = (page.PageNumber - AccessorProperties.MinPage) * (page.Count() / 4);
+            var maximumIndex = offset +
+                               Math.Min((page.Count() - AccessorProperties.PageOffset) / 4, NumberOfElements - offset) - 1;
+
+            for (var pageIndex = AccessorProperties.PageOffset; offset <= maximumIndex; ++offset, pageIndex += 4)
+            {
+                // Big-endian, as the other 32-bit items.
+                var bits = ((uint) page[pageIndex] << 24) + ((uint) page[pageIndex + 1] << 16) +
+                           ((uint) page[pageIndex + 2] << 8) + page[pageIndex + 3];
+                Value[offset] = BitConverter.ToSingle(BitConverter.GetBytes(bits), 0);
+            }
+
+            mLastUpdatedTicks = Stopwatch.GetTimestamp();
+            UpdateProperty("Value");
+            UpdateProperty("Age");
+        }
 
         /// <summary>
         ///     Creates a new object that is a copy of the current instance. 
