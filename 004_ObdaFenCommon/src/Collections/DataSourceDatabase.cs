@@ -128,6 +128,11 @@ namespace ObdaFen.Common.Collections
         /// The lookup runs on a worker thread, with the name passed as task state. The result is
         /// null when there is no root or no match.
         /// </summary>
+        public virtual Task Load(IProgress<IDataSourceDatabaseLoadProgress> progress)
+        {
+            return Task.FromResult(0);
+        }
+
         public async Task<IDataSource> FindSource(string name)
         {
             if (mRoot != null)

@@ -14,6 +14,9 @@ namespace ObdaFen.Common.Enumerations
         /// <summary>
         /// Time stamps relative to when the logging function was started.
         /// </summary>
-        RelativeSample
+        RelativeSample,
+
+        SYSTEM = RelativeConnect,
+        RELATIVE = RelativeSample
     }
 }

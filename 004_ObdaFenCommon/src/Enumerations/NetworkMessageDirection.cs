@@ -29,6 +29,13 @@ namespace ObdaFen.Common.Enumerations
         /// <summary>
         /// Used for CAN because there is no concept of master and slave.
         /// </summary>
-        SlaveToNetwork
+        SlaveToNetwork,
+
+        Undefined = None,
+        Command = MasterToSlave,
+        Received = MasterToSlave,
+        RX = MasterToSlave,
+        Response = SlaveToMaster,
+        Transmitted = SlaveToMaster
     }
 }

@@ -34,5 +34,11 @@ namespace ObdaFen.Common.Events
         /// Turn view only mode off.
         /// </summary>
         NotViewOnly,
+
+        Trigger,
+        LogPostBufferEnable,
+        LogPostBufferDisable,
+        ViewDataEnable,
+        ViewOnlyDisable,
     }
 }

@@ -10,7 +10,7 @@ namespace ObdaFen.Common.IO
     /// <summary>
     /// This object is used to import mat-files only by demand and not all at once
     /// </summary>
-    public sealed class MatLazyLoadedArray
+    public sealed partial class MatLazyLoadedArray
     {
         // basic backing fields
         private String mName;
