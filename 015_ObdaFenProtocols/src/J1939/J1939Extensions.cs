@@ -18,7 +18,7 @@ namespace ObdaFen.Protocols.J1939
             // ranges meet without overlapping.
             switch (format)
             {
-                case J1939PduFormat.PduTwo:
+                case J1939PduFormat.PDU1:
                     return 0xEF;
                 default:
                     return 0xFF;
@@ -34,7 +34,7 @@ namespace ObdaFen.Protocols.J1939
         {
             switch (format)
             {
-                case J1939PduFormat.PduTwo:
+                case J1939PduFormat.PDU1:
                     return 0x00;
                 default:
                     return 0xF0;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Runtime.Serialization;
+using ObdaFen.Core.XCP;
 
 namespace ObdaFen.Protocols.Xcp
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Threading;
+using ObdaFen.Core.XCP;
 
 namespace ObdaFen.Protocols.Xcp
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
+using ObdaFen.Core.XCP;
 
 namespace ObdaFen.Protocols.Xcp
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using ObdaFen.Core.XCP;
 
 namespace ObdaFen.Protocols.Xcp
 {

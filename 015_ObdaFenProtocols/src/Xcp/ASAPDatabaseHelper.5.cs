@@ -2,6 +2,7 @@ using System.Linq;
 using System;
 using System.Text;
 using System.Threading;
+using ObdaFen.Core.XCP;
 
 namespace ObdaFen.Protocols.Xcp
 {

@@ -7,13 +7,14 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Diagnostics.CodeAnalysis;
+using ObdaFen.Core.XCP;
 
 namespace ObdaFen.Protocols.Xcp
 {
     /// <summary>
     /// Abstract with only static members, so it serves purely as a holder of helpers.
     /// </summary>
-    internal abstract class ASAPDatabaseHelper
+    internal abstract partial class ASAPDatabaseHelper
     {
         private const String COMMENT_BLOCK_START_TAG = "/*";
 

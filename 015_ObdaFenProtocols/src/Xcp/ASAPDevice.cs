@@ -7,6 +7,7 @@ using System.Security.Permissions;
 using System.Text;
 using ObdaFen.Protocols.Xcp;
 using ObdaFen.Protocols.Xcp.Interfaces;
+using ObdaFen.Core.XCP;
 
 namespace ObdaFen.Protocols.Xcp
 {
@@ -1389,16 +1390,16 @@ namespace ObdaFen.Protocols.Xcp
 			//Attempt to locate converted value from non-interpolated table 
 			if(table.ConversionType == CONVERSION_TYPE.TAB_NOINTP)
 			{
-				for (int i = 1; i < table.NumberOfValuePairs - 1; i++)
+				for (int i = 1; i < table.NumberOfValuePairs; i++)
 				{
 					//Check to see if the search value is within the bounds of a single defined axis-point
-					if (value >= table.InValues[i - 1] && value < table.InValues[i + 1])
+					if (value >= table.InValues[i - 1] && value < table.InValues[i])
 					{
 						result = table.OutValues[i - 1];
 						return true;
 					}
 					//Check the same bounds for a descending axis
-					if (value <= table.InValues[i - 1] && value > table.InValues[i + 1])
+					if (value <= table.InValues[i - 1] && value > table.InValues[i])
 					{
 						result = table.OutValues[i - 1];
 						return true;
@@ -1420,19 +1421,19 @@ namespace ObdaFen.Protocols.Xcp
 			//Attempt to convert a value based off a linearly interpolated table
 			else
 			{
-				for (int i = 1; i < table.NumberOfValuePairs - 1; i++)
+				for (int i = 1; i < table.NumberOfValuePairs; i++)
 				{
-					if (value >= table.InValues[i - 1] && value < table.InValues[i + 1])
+					if (value >= table.InValues[i - 1] && value < table.InValues[i])
 					{
-						result = LinearInterpolate(value, table.InValues[i - 1], table.InValues[i + 1],
-							table.OutValues[i - 1], table.OutValues[i + 1]);
+						result = LinearInterpolate(value, table.InValues[i - 1], table.InValues[i],
+							table.OutValues[i - 1], table.OutValues[i]);
 						return true;
 					}
 					//Check the same bounds for a descending axis
-					if (value <= table.InValues[i - 1] && value > table.InValues[i + 1])
+					if (value <= table.InValues[i - 1] && value > table.InValues[i])
 					{
-						result = LinearInterpolate(value, table.InValues[i - 1], table.InValues[i + 1],
-							table.OutValues[i - 1], table.OutValues[i + 1]);
+						result = LinearInterpolate(value, table.InValues[i - 1], table.InValues[i],
+							table.OutValues[i - 1], table.OutValues[i]);
 						return true;
 					}
 				}

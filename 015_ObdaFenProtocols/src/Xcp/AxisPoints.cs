@@ -8,6 +8,7 @@ namespace ObdaFen.Protocols.Xcp
 {
     using System.Runtime.Serialization;
 using ObdaFen.Protocols.Xcp.Converter;
+using ObdaFen.Core.XCP;
 
     /// <summary>
     /// Axis point variable read from the description file. Its value converter starts sized for

@@ -2,6 +2,7 @@
 using System;
 using System.Text;
 using ObdaFen.Protocols.Xcp.Interfaces;
+using ObdaFen.Core.XCP;
 #endregion
 namespace ObdaFen.Protocols.Xcp
 {

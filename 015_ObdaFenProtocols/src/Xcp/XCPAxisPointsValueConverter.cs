@@ -3,6 +3,7 @@ namespace ObdaFen.Protocols.Xcp
     using System;
     using System.Runtime.Serialization;
     using ObdaFen.Protocols.Xcp.Interfaces;
+using ObdaFen.Core.XCP;
 
     /// <summary>
     /// Converts one calibration object between raw memory bytes and values. The conversion type and

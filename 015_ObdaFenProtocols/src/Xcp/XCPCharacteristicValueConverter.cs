@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using ObdaFen.Core.XCP;
 
 namespace ObdaFen.Protocols.Xcp
 {

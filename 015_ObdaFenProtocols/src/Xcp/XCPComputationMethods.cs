@@ -1,6 +1,7 @@
 namespace ObdaFen.Protocols.Xcp
 {
     using ObdaFen.Protocols.Xcp.Interfaces;
+using ObdaFen.Core.XCP;
     using System;
     using System.Runtime.Serialization;
 
@@ -32,7 +33,7 @@ namespace ObdaFen.Protocols.Xcp
         {
             if (axisPoints != null && axisPoints.AddressType != ADDRESS_TYPE.DIRECT)
                 throw new NotSupportedException(string.Format("Address type of {0} is currently not supported.", axisPoints.AddressType));
-            if (axisPoints != null && axisPoints.IndexOrder != AXIS_PTS_X.INDEX_INCR)
+            if (axisPoints != null && axisPoints.IndexOrder != INDEX_ORDER.INDEX_INCR)
                 throw new NotSupportedException(string.Format("Index order of {0} is currently not supported.", axisPoints.IndexOrder));
         }
 

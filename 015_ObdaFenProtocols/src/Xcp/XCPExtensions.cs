@@ -948,9 +948,9 @@ namespace ObdaFen.Protocols.Xcp
         /// <param name="isLittleEndian">True if the buffer is stored in little endian order.</param>
         internal static void GainOffsetOnlyConvertToUInt8ScalarToMemory(IConvertible value, XCPComputationMethods computationMethods, byte[] buffer, int startIndex = 0, bool isLittleEndian = false)
         {
-            // The write path also computes (value - C) / B, the same expression as the read path.
-            // With value 20, C = 20 and B = 4 it stores 0, truncated to byte.
-            byte y = (byte)((value.ToSingle(null) - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+            // The write path computes value * B + C, the inverse of the read path. With value 5,
+            // C = 20 and B = 4 it stores 40, truncated to byte.
+            byte y = (byte)(value.ToSingle(null) * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
             buffer[startIndex] = y;
         }
 
@@ -965,7 +965,7 @@ namespace ObdaFen.Protocols.Xcp
         internal static void GainOffsetOnlyConvertToInt8ScalarToMemory(IConvertible value, XCPComputationMethods computationMethods, byte[] buffer, int startIndex = 0, bool isLittleEndian = false)
         {
             // The signed result is cast to byte for storage, so -1 is stored as 0xFF.
-            sbyte y = (sbyte)((value.ToSingle(null) - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+            sbyte y = (sbyte)(value.ToSingle(null) * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
             buffer[startIndex] = (byte)y;
         }
 
@@ -979,7 +979,7 @@ namespace ObdaFen.Protocols.Xcp
         /// <param name="isLittleEndian">True if the buffer is stored in little endian order.</param>
         internal static void GainOffsetOnlyConvertToUInt16ScalarToMemory(IConvertible value, XCPComputationMethods computationMethods, byte[] buffer, int startIndex = 0, bool isLittleEndian = false)
         {
-            ushort y = (ushort)((value.ToSingle(null) - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+            ushort y = (ushort)(value.ToSingle(null) * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
             y.WriteUInt16ToBuffer(buffer, startIndex, isLittleEndian);
         }
 
@@ -993,7 +993,7 @@ namespace ObdaFen.Protocols.Xcp
         /// <param name="isLittleEndian">True if the buffer is stored in little endian order.</param>
         internal static void GainOffsetOnlyConvertToInt16ScalarToMemory(IConvertible value, XCPComputationMethods computationMethods, byte[] buffer, int startIndex = 0, bool isLittleEndian = false)
         {
-            short y = (short)((value.ToSingle(null) - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+            short y = (short)(value.ToSingle(null) * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
             y.WriteInt16ToBuffer(buffer, startIndex, isLittleEndian);
         }
 
@@ -1009,7 +1009,7 @@ namespace ObdaFen.Protocols.Xcp
         {
             // As in the other ToSingle writers, the value is truncated and limited to float
             // precision. Negative results have no defined UInt32 value from this cast.
-            uint y = (uint)((value.ToSingle(null) - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+            uint y = (uint)(value.ToSingle(null) * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
             y.WriteUInt32ToBuffer(buffer, startIndex, isLittleEndian);
         }
 
@@ -1023,7 +1023,7 @@ namespace ObdaFen.Protocols.Xcp
         /// <param name="isLittleEndian">True if the buffer is stored in little endian order.</param>
         internal static void GainOffsetOnlyConvertToInt32ScalarToMemory(IConvertible value, XCPComputationMethods computationMethods, byte[] buffer, int startIndex = 0, bool isLittleEndian = false)
         {
-            int y = (int)((value.ToSingle(null) - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+            int y = (int)(value.ToSingle(null) * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
             y.WriteInt32ToBuffer(buffer, startIndex, isLittleEndian);
         }
 
@@ -1038,7 +1038,7 @@ namespace ObdaFen.Protocols.Xcp
         internal static void GainOffsetOnlyConvertToFloat32ScalarToMemory(IConvertible value, XCPComputationMethods computationMethods, byte[] buffer, int startIndex = 0, bool isLittleEndian = false)
         {
             // No truncation happens here. The result is rounded to float.
-            float y = (value.ToSingle(null) - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B;
+            float y = value.ToSingle(null) * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C;
             y.WriteFloat32ToBuffer(buffer, startIndex, isLittleEndian);
         }
 
@@ -1053,7 +1053,7 @@ namespace ObdaFen.Protocols.Xcp
         internal static void GainOffsetOnlyConvertToFloat64ScalarToMemory(IConvertible value, XCPComputationMethods computationMethods, byte[] buffer, int startIndex = 0, bool isLittleEndian = false)
         {
             // Double precision is used throughout.
-            double y = (value.ToDouble(null) - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B;
+            double y = value.ToDouble(null) * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C;
             y.WriteFloat64ToBuffer(buffer, startIndex, isLittleEndian);
         }
         #endregion
@@ -1391,10 +1391,10 @@ namespace ObdaFen.Protocols.Xcp
             XCPNumericVectorValue workingValue = (XCPNumericVectorValue)value.ToType(typeof(XCPNumericVectorValue), null);
             for (var i = 0; i < workingValue.Length; i++)
             {
-                // Each element is computed as (element - C) / B and truncated toward zero. With C
-                // = 10 and B = 2, element 31 gives 10.5 and is stored as 10. Single-byte elements
+                // Each element is computed as element * B + C and truncated toward zero. With C
+                // = 10 and B = 2, element 10.5 gives 31. Single-byte elements
                 // need no byte order, so isLittleEndian is not used.
-                buffer[startIndex + i] = (byte)((workingValue[i] - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+                buffer[startIndex + i] = (byte)(workingValue[i] * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
             }
         }
 
@@ -1412,7 +1412,7 @@ namespace ObdaFen.Protocols.Xcp
             for (var i = 0; i < workingValue.Length; i++)
             {
                 // The result is cast to sbyte first, so -3 is stored as 0xFD.
-                buffer[startIndex + i] = (byte)(sbyte)((workingValue[i] - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+                buffer[startIndex + i] = (byte)(sbyte)(workingValue[i] * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
             }
         }
 
@@ -1432,7 +1432,7 @@ namespace ObdaFen.Protocols.Xcp
                 // Elements are 2 bytes wide, so element i starts at startIndex + 2*i. Element 3
                 // with startIndex 10 is written at bytes 10 through 13 + 1 = 16 and 17. The buffer
                 // must hold startIndex + 2 * Length bytes.
-                var converted = (ushort)((workingValue[i] - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+                var converted = (ushort)(workingValue[i] * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
                 converted.WriteUInt16ToBuffer(buffer, startIndex + (i * 2), isLittleEndian);
             }
         }
@@ -1450,7 +1450,7 @@ namespace ObdaFen.Protocols.Xcp
             XCPNumericVectorValue workingValue = (XCPNumericVectorValue)value.ToType(typeof(XCPNumericVectorValue), null);
             for (var i = 0; i < workingValue.Length; i++)
             {
-                var converted = (short)((workingValue[i] - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+                var converted = (short)(workingValue[i] * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
                 converted.WriteInt16ToBuffer(buffer, startIndex + (i * 2), isLittleEndian);
             }
         }
@@ -1468,7 +1468,7 @@ namespace ObdaFen.Protocols.Xcp
             XCPNumericVectorValue workingValue = (XCPNumericVectorValue)value.ToType(typeof(XCPNumericVectorValue), null);
             for (var i = 0; i < workingValue.Length; i++)
             {
-                var converted = (uint)((workingValue[i] - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+                var converted = (uint)(workingValue[i] * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
                 // Elements are 4 bytes wide, so element i starts at startIndex + 4*i. The buffer
                 // must hold startIndex + 4 * Length bytes.
                 converted.WriteUInt32ToBuffer(buffer, startIndex + (i * 4), isLittleEndian);
@@ -1488,7 +1488,7 @@ namespace ObdaFen.Protocols.Xcp
             XCPNumericVectorValue workingValue = (XCPNumericVectorValue)value.ToType(typeof(XCPNumericVectorValue), null);
             for (var i = 0; i < workingValue.Length; i++)
             {
-                var converted = (int)((workingValue[i] - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+                var converted = (int)(workingValue[i] * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
                 // Elements are 4 bytes wide. The stride of 4 must match the size of Int32.
                 converted.WriteInt32ToBuffer(buffer, startIndex + (i * 4), isLittleEndian);
             }
@@ -1507,7 +1507,7 @@ namespace ObdaFen.Protocols.Xcp
             XCPNumericVectorValue workingValue = (XCPNumericVectorValue)value.ToType(typeof(XCPNumericVectorValue), null);
             for (var i = 0; i < workingValue.Length; i++)
             {
-                var converted = (float)((workingValue[i] - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+                var converted = (float)(workingValue[i] * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
                 // The result is narrowed to float before being written, so the stored value is
                 // rounded to single precision.
                 converted.WriteFloat32ToBuffer(buffer, startIndex + (i * 4), isLittleEndian);
@@ -1527,7 +1527,7 @@ namespace ObdaFen.Protocols.Xcp
             XCPNumericVectorValue workingValue = (XCPNumericVectorValue)value.ToType(typeof(XCPNumericVectorValue), null);
             for (var i = 0; i < workingValue.Length; i++)
             {
-                var converted = (double)((workingValue[i] - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+                var converted = (double)(workingValue[i] * computationMethods.RationalFunction.B + computationMethods.RationalFunction.C);
                 // Elements are 8 bytes wide, so element i starts at startIndex + 8*i.
                 converted.WriteFloat64ToBuffer(buffer, startIndex + (i * 8), isLittleEndian);
             }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using ObdaFen.Protocols.Xcp.Interfaces;
 using System.Runtime.Serialization;
+using ObdaFen.Core.XCP;
 
 namespace ObdaFen.Protocols.Xcp {
    [Serializable]

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Windows;
-using ObdaFen.Core.Exception;
 using ObdaFen.Core.Helpers.Extentions;
 using ObdaFen.Core.CAN;
 using ObdaFen.Core.Collections;

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using ObdaFen.Core.Exception;
 using ObdaFen.Core.CAN;
 
 namespace ObdaFen.Core.Messages

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using ObdaFen.Core.Collections;
-using ObdaFen.Core.Exception;
 using ObdaFen.Core.Interfaces;
 
 namespace ObdaFen.Core.Messages

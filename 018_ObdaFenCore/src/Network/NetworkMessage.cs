@@ -6,7 +6,6 @@ using System.Linq;
 
 using ObdaFen.Common.Enumerations;
 using ObdaFen.Common.Interfaces;
-using ObdaFen.Core.Exception;
 namespace ObdaFen.Core.Network
 {
     /// <summary>

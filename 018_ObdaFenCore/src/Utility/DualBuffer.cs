@@ -38,9 +38,9 @@ namespace ObdaFen.Core.Utility
 
         public void AddValue(T value)
         {
-            // In CLEAR mode, writes stop once the active array is full; values added after that
+            // In SATURATE mode, writes stop once the active array is full; values added after that
             // are dropped until RequestValues swaps buffers.
-            if (mOverflowAction == DualBufferOverflowAction.CLEAR && mEndPointer < mBufferCapacity)
+            if (mOverflowAction == DualBufferOverflowAction.SATURATE && mEndPointer < mBufferCapacity)
             {
                 if (mIsBuffer1Active)
                 {
@@ -108,9 +108,9 @@ namespace ObdaFen.Core.Utility
         /// </summary>
         public bool RequestValues(out T[] values, out int startPointer, out int endPointer)
         {
-            // In CLEAR mode an empty buffer is not swapped and falls through to the final branch,
+            // In SATURATE mode an empty buffer is not swapped and falls through to the final branch,
             // returning null values and false.
-            if (mOverflowAction == DualBufferOverflowAction.CLEAR && mEndPointer > 0)
+            if (mOverflowAction == DualBufferOverflowAction.SATURATE && mEndPointer > 0)
             {
                 if (mIsBuffer1Active)
                 {

@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 
 namespace ObdaFen.Core.XCP
 {
+#if false // duplicates of PROGRAM_TYPE and CHECKSUM in Enums.cs, which the parsers read
     /// <summary>
     /// Identifies the type of program described in this instance of an MemoryLayout.
     /// </summary>
@@ -52,6 +53,7 @@ namespace ObdaFen.Core.XCP
         XCP_USER_DEFINED // xcp check, sum done by external application
     };
 
+#endif
     /// <summary>
     /// This CalibrationHandle is the memory address of the OEM calibration area of non-volatile memory, along with size and constituents.
     /// </summary>

@@ -1,3 +1,4 @@
+using ObdaFen.Protocols.Xcp;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -89,12 +90,12 @@ namespace ObdaFen.Core.XCP
         private XCPGetSeedResponseData mGetSeedResponseData;
         private XCPKeyResponseData mKeyResponseData;
 
-        private ObdaFenUserMessage<long> mTimestampMarker;
+        private MotoSimUserMessage<long> mTimestampMarker;
         private XcpSecurityStatus mXcpSecurityStatus;
 
         private ProtocolLayer mProtocolLayer;
 
-        private ObdaFenTimeStampMode mTimeStampMode;
+        private MotoSimTimeStampMode mTimeStampMode;
 
         /// <summary>
         /// Serialises blocking request and reply calls, so only one caller at a time waits on the
@@ -165,7 +166,7 @@ namespace ObdaFen.Core.XCP
         public Key TimestampMarker { get { return mTimestampMarker.Marker; } }
         public int TimestampMarkerCount { get { return mTimestampMarker.Count; } }
         public XcpSecurityStatus SecurityStatus { get { return mXcpSecurityStatus; } }
-        public ObdaFenTimeStampMode TimeStampMode { get { return mTimeStampMode; } set { mTimeStampMode = value; UpdateProperty("TimeStampMode"); } }
+        public MotoSimTimeStampMode TimeStampMode { get { return mTimeStampMode; } set { mTimeStampMode = value; UpdateProperty("TimeStampMode"); } }
 
         /// <summary>
         /// The DAQ list collection, the log message maps and the timer must exist before
@@ -207,14 +208,14 @@ namespace ObdaFen.Core.XCP
             mOnDemandLogRate = DEFAULT_ONDEMAND_LOGRATE_MS;
             mOnDemandLogTimer = new MultimediaTimer(OnDemandLogTimerTick, mOnDemandLogRate);
 
-            mTimestampMarker = new ObdaFenUserMessage<long>("XCPOnCANTimestampMarkers", DEFAULT_ONDEMAND_LOGRATE_MS);
+            mTimestampMarker = new MotoSimUserMessage<long>("XCPOnCANTimestampMarkers", DEFAULT_ONDEMAND_LOGRATE_MS);
 
             Initialize();
 
             mCache = new XCPCache(this, 50);
             mXcpSecurityStatus = new XcpSecurityStatus();
 
-            mTimeStampMode = ObdaFenTimeStampMode.PACKET_TIME_STAMP;
+            mTimeStampMode = MotoSimTimeStampMode.RelativeConnect;
         }
 
 
@@ -286,13 +287,13 @@ namespace ObdaFen.Core.XCP
                             {
                                 switch (mTimeStampMode)
                                 {
-                                    case ObdaFenTimeStampMode.SCHEDULED_INTERVAL_TIME_STAMP:
+                                    case MotoSimTimeStampMode.RelativeSample:
                                         // The scheduled timestamp comes from the message's
                                         // interval and count, not the bus clock. For example,
                                         // Interval 10 and Count 25 give 250.
                                         msg.EnqueueDAQPacket(msg.Interval * msg.Count, daq.Payload, mReverseBytes);
                                         break;
-                                    case ObdaFenTimeStampMode.PACKET_TIME_STAMP:
+                                    case MotoSimTimeStampMode.RelativeConnect:
                                     default:
                                         msg.EnqueueDAQPacket(daq.Timestamp, daq.Payload, mReverseBytes);
                                         break;
@@ -331,10 +332,10 @@ namespace ObdaFen.Core.XCP
                         {
                             switch (mTimeStampMode)
                             {
-                                case ObdaFenTimeStampMode.SCHEDULED_INTERVAL_TIME_STAMP:
+                                case MotoSimTimeStampMode.RelativeSample:
                                     msg.EnqueueDAQPacket(msg.Interval * msg.Count, daqData.Payload, mReverseBytes);
                                     break;
-                                case ObdaFenTimeStampMode.PACKET_TIME_STAMP:
+                                case MotoSimTimeStampMode.RelativeConnect:
                                 default:
                                     msg.EnqueueDAQPacket(daqData.Timestamp, daqData.Payload, mReverseBytes);
                                     break;
@@ -951,7 +952,7 @@ namespace ObdaFen.Core.XCP
             // Bytes are reversed when the host byte order differs from the ECU's. For example, on
             // a little-endian PC an ECU set to MSB_FIRST gives true, and INTEL gives false.
             mReverseBytes = (BitConverter.IsLittleEndian && byteOrder == PROTOCOL_LAYER_BYTE_ORDER.BYTE_ORDER_MSB_FIRST)
-                || (byteOrder == PROTOCOL_LAYER_BYTE_ORDER.BYTE_ORDER_INTEL && !BitConverter.IsLittleEndian);
+                || (byteOrder == PROTOCOL_LAYER_BYTE_ORDER.BYTE_ORDER_MSB_LAST && !BitConverter.IsLittleEndian);
 
             // DAQ lists come from the CAN-specific DAQ block when it overrides the common one.
             // That block's own events are used when present; otherwise the common events are used.

@@ -22,7 +22,7 @@ namespace ObdaFen.Core.XCP
             XCPHelper.ClearComments(ref value);
             string name = null;
             string longIdentifier = null;
-            CONVERSION_TYPE conversionType = CONVERSION_TYPE.IDENTICAL;
+            CONVERSION_TYPE conversionType = CONVERSION_TYPE.NONE;
             string format = null;
             string unit = null;
             StringBuilder stringBuilder = new StringBuilder(value);
@@ -164,7 +164,7 @@ namespace ObdaFen.Core.XCP
             }
             string name = null;
             string longIdentifier = null;
-            CONVERSION_TYPE conversionType = CONVERSION_TYPE.IDENTICAL;
+            CONVERSION_TYPE conversionType = CONVERSION_TYPE.NONE;
             int pairCount = 0;
             List<float> inValues = new List<float>();
             List<float> outValues = new List<float>();
@@ -290,7 +290,7 @@ namespace ObdaFen.Core.XCP
             }
             string name = null;
             string longIdentifier = null;
-            CONVERSION_TYPE conversionType = CONVERSION_TYPE.IDENTICAL;
+            CONVERSION_TYPE conversionType = CONVERSION_TYPE.NONE;
             int pairCount = 0;
             List<KeyValuePair<float, string>> valuePairs = new List<KeyValuePair<float, string>>();
             XCPHelper.ClearComments(ref value);

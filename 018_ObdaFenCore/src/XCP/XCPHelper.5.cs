@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Threading;
-using Canlib;              
 
 namespace ObdaFen.Core.XCP
 {

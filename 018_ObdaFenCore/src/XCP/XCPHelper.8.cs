@@ -1,3 +1,4 @@
+using ObdaFen.Protocols.Xcp;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

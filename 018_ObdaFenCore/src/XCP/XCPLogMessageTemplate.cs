@@ -1,3 +1,4 @@
+using ObdaFen.Protocols.Xcp;
 using ObdaFen.Core.XCP.CAN;
 using System;
 using System.Collections.Generic;

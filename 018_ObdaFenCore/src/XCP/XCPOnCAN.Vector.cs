@@ -307,7 +307,7 @@ namespace ObdaFen.Core.XCP
 
         public override ControlBindingDirection Direction
         {
-            get { return mMeasurement.IsReadWrite ? ControlBindingDirection.Both : ControlBindingDirection.Input; }
+            get { return mMeasurement.IsReadWrite ? ControlBindingDirection.TwoWay : ControlBindingDirection.OneWay; }
         }
 
         public override string FullName
@@ -763,7 +763,7 @@ namespace ObdaFen.Core.XCP
             IEnumerable<double> xValues = null, yValues = null;
             while (true)
             {
-                if (mVisualizationQueue.EmptyHoldQueue(ref xValues, ref yValues))
+                if (mVisualizationQueue.EmptyHoldQueue(out xValues, out yValues))
                 {
                     if (this.PushEnumerableUpdate != null)
                     {

@@ -50,7 +50,7 @@ namespace ObdaFen.Core.XCP
                 // request of 100 ms give 10 ms.
                 if (mMeasurement.MaxRefresh.HasValue)
                 {
-                    if (mMeasurement.MaxRefresh.Value.IsInTimeDomain && mMeasurement.MaxRefresh.Value.GetMaxMillisecondRefreshRate(out mInterval))
+                    if (mMeasurement.MaxRefresh.Value.IsInTimeDomain && mMeasurement.MaxRefresh.Value.GetMaxMillisecondRefreshRate(ref mInterval))
                     {
                         mInterval = Math.Min(mInterval, value);
                     }
@@ -292,7 +292,7 @@ namespace ObdaFen.Core.XCP
             {
                 // Only read-write measurements bind in both directions. The others only flow out
                 // to the view.
-                return(mMeasurement.IsReadWrite ? ControlBindingDirection.Bidirectional : ControlBindingDirection.OutDataContext);
+                return(mMeasurement.IsReadWrite ? ControlBindingDirection.TwoWay : ControlBindingDirection.OneWay);
             }
         }
 

@@ -588,7 +588,7 @@ namespace ObdaFen.Core.XCP
 
         public override ObdaFen.Core.Interfaces.ControlBindingDirection Direction
         {
-            get { return (IsReadOnly ? ObdaFen.Core.Interfaces.ControlBindingDirection.Read : ObdaFen.Core.Interfaces.ControlBindingDirection.Write); }
+            get { return (IsReadOnly ? ObdaFen.Core.Interfaces.ControlBindingDirection.OneWay : ObdaFen.Core.Interfaces.ControlBindingDirection.TwoWay); }
         }
 
         public override string FullName

@@ -506,7 +506,7 @@ namespace ObdaFen.Core.XCP
         {
             get
             {
-                return IsReadOnly ? ControlBindingDirection.OneWayToTarget : ControlBindingDirection.TwoWay;
+                return IsReadOnly ? ControlBindingDirection.OneWay : ControlBindingDirection.TwoWay;
             }
         }
 

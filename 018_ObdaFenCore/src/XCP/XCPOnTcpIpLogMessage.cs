@@ -12,6 +12,7 @@ namespace ObdaFen.Core.XCP
     {
         protected Measurement mMeasurement;
         private long mNumberOfElementsEnqueuedSinceLastCleared;
+        private int bc;
 
         public override event System.Action<double, double> PushUpdate;
         public override event System.Action<IEnumerable<double>, IEnumerable<double>> PushEnumerableUpdate;
@@ -292,7 +293,7 @@ namespace ObdaFen.Core.XCP
         /// </summary>
         public override Core.Interfaces.ControlBindingDirection Direction
         {
-            get { return mMeasurement.IsReadWrite ? Core.Interfaces.ControlBindingDirection.InOut : Core.Interfaces.ControlBindingDirection.Out; }
+            get { return mMeasurement.IsReadWrite ? Core.Interfaces.ControlBindingDirection.TwoWay : Core.Interfaces.ControlBindingDirection.OneWay; }
         }
 
         /// <summary>
@@ -503,7 +504,7 @@ namespace ObdaFen.Core.XCP
             do
             {
                 mVisualizationQueue.SwitchQueueAndHold();
-                if (mVisualizationQueue.EmptyHoldQueue(ref xValues, ref yValues))
+                if (mVisualizationQueue.EmptyHoldQueue(out xValues, out yValues))
                 {
                     if (PushEnumerableUpdate != null)
                     {

@@ -1,3 +1,4 @@
+using ObdaFen.Protocols.Xcp;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -254,7 +255,7 @@ namespace ObdaFen.Core.XCP {
             //                                                             <byteOrder> {BYTE_ORDER_INTEL | BYTE_ORDER_MOTOROLA}
             //                 The parser acts accordingly to maintain backwards compatibility with both these formats.
             mReverseBytes = (byteOrder == PROTOCOL_LAYER_BYTE_ORDER.BYTE_ORDER_MSB_FIRST && BitConverter.IsLittleEndian) ||
-                            (byteOrder == PROTOCOL_LAYER_BYTE_ORDER.BYTE_ORDER_LSB_FIRST && !BitConverter.IsLittleEndian);
+                            (byteOrder == PROTOCOL_LAYER_BYTE_ORDER.BYTE_ORDER_MSB_LAST && !BitConverter.IsLittleEndian);
 
             //Parse the DAQ list available on the device (if applicable)
             if (mDevice.XCPOnTcpIp.OverridesDAQ) {
@@ -354,7 +355,7 @@ namespace ObdaFen.Core.XCP {
                                     if (result != XCPResult.SUCCESS) {
                                         // A synch command is answered with the CMD_SYNCH error packet, which
                                         // indicates that the synch was successful.
-                                        if (responseError != XCP_ERROR_CODES.CMD_SYNCH) {
+                                        if (responseError != XCP_ERROR_CODES.ERR_CMD_SYNCH) {
                                             mCommandStatus = WaitStatus.Failed;
                                         }
                                         else {
@@ -516,6 +517,14 @@ namespace ObdaFen.Core.XCP {
                                         mCommandStatus = WaitStatus.Success;
                                     }
 
+                                    break;
+                                case XCP_COMMANDS.SET_MTA:
+                                    result = XCPOnCANHelper.ValidateSetMTAResponse(rxMessage.Data, out responseError);
+                                    mCommandStatus = result == XCPResult.SUCCESS ? WaitStatus.Success : WaitStatus.Failed;
+                                    break;
+                                case XCP_COMMANDS.DOWNLOAD:
+                                    result = XCPOnCANHelper.ValidateDownloadResponse(rxMessage.Data, out responseError);
+                                    mCommandStatus = result == XCPResult.SUCCESS ? WaitStatus.Success : WaitStatus.Failed;
                                     break;
                                 case XCP_COMMANDS.START_STOP_SYNCH:
                                     result = XCPOnCANHelper.ValidateStartStopDAQListSynchResponse(rxMessage.Data, out responseError);
@@ -1329,6 +1338,36 @@ namespace ObdaFen.Core.XCP {
                     // The value is stamped in milliseconds since mConnectionTime. Example: a reply
                     // 1.25 s after connecting gives 1250.
                     source.EnqueueUploadPacket(new XCPDataPacket((Int64)mResponseData.LastResponseTimeStamp.Subtract(mConnectionTime).TotalMilliseconds, mResponseData.UploadResponse));
+                    return true;
+                }
+
+                mPendingCommand = null;
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// SET_MTA to the message's address, then DOWNLOAD of the data; each waits for its
+        /// positive response.
+        /// </summary>
+        public Boolean SetMemoryTransferAddressAndDownload(XCPMessage source, Byte[] data, Int32 timeout = 1000) {
+            return SendAndWait(XCP_COMMANDS.SET_MTA, XCPOnCANHelper.GetSetMTAMessage(source.Address, source.AddressExtension, mProtocolLayer.IsLittleEndian), timeout) &&
+                   SendAndWait(XCP_COMMANDS.DOWNLOAD, XCPOnCANHelper.GetDownloadByteAddressingMessage(data.Length, data), timeout);
+        }
+
+        Boolean IXCPDriver.SetMemoryTransferAddressAndDownload(XCPMessage source, Byte[] data) {
+            return SetMemoryTransferAddressAndDownload(source, data);
+        }
+
+        private Boolean SendAndWait(XCP_COMMANDS command, Byte[] packet, Int32 timeout) {
+            lock (mSyncRoot) {
+                mPendingCommand = command;
+                mCommandStatus = WaitStatus.Timeout;
+                mCommandWaitHandle.Reset();
+                if (mNetConnection.Send(new XCPTcpIpMessage(mMasterToSlaveCounter++, packet), timeout) &&
+                    mCommandWaitHandle.Wait(timeout) &&
+                    mCommandStatus == WaitStatus.Success) {
                     return true;
                 }
 

@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using ObdaFen.Common;
+using ObdaFen.Core.XCP;
 
 #endregion
 

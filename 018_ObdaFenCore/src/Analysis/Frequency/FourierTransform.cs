@@ -1,4 +1,5 @@
 using System;
+using ObdaFen.Common.Analysis;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows;

@@ -1,3 +1,4 @@
+using ObdaFen.Protocols.Xcp;
 namespace ObdaFen.Core.XCP.CAN
 {
     using Interfaces;
@@ -584,7 +585,7 @@ namespace ObdaFen.Core.XCP.CAN
                                                         (response[1] & 0x04) > 0,
                                                         (response[1] & 0x08) > 0,
                                                         (response[1] & 0x10) > 0,
-                                                        (response[2] & 0x01) > 0 ? BYTE_ORDER.MOTOROLA_INTEL : BYTE_ORDER.INTEL_MOTOROLA,
+                                                        (response[2] & 0x01) > 0 ? BYTE_ORDER.MSB_FIRST : BYTE_ORDER.MSB_LAST,
                                                         (response[2] & 0x40) > 0,
                                                         (ADDRESS_GRANULARITY)((response[2] & 0x06) >> 1),
                                                         (response[2] & 0x80) > 0,
@@ -786,7 +787,7 @@ namespace ObdaFen.Core.XCP.CAN
                     // Bit 1 of byte 1 selects stimulation plus acquisition. When it is clear, the
                     // direction is acquisition only.
                     data = new XCPGetDAQListModeResponseData((response[1] & 0x01) > 0,
-                                                            (response[1] & 0x02) > 0 ? XCPDirection.AcquisitionStimulation : XCPDirection.Acquisition,
+                                                            (response[1] & 0x02) > 0 ? XCPDirection.STIM : XCPDirection.DAQ,
                                                             (response[1] & 0x10) > 0,
                                                             (response[1] & 0x20) > 0,
                                                             (response[1] & 0x40) > 0,
@@ -1783,7 +1784,7 @@ namespace ObdaFen.Core.XCP.CAN
         /// <param name="sourceStartIndex">The source start index</param>
         /// <param name="destination">The destination array</param>
         /// <param name="destinationStartIndex">The destionation start index</param>
-        public static void CopyBytesTo(byte[] source, byte[] destination, int sourceStartIndex, int destinationStartIndex)
+        public static void CopyBytesTo(byte[] source, byte[] destination, int sourceStartIndex, int destinationStartIndex = 0)
         {
             // Every byte from sourceStartIndex to the end of source is copied. destination must
             // have room from destinationStartIndex onward, or the copy throws partway with some

@@ -1,3 +1,4 @@
+using ObdaFen.Protocols.Xcp;
 namespace ObdaFen.Core.XCP.Interfaces
 {
     using System.Collections.Generic;

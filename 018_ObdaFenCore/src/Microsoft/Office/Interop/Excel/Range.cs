@@ -10,7 +10,6 @@ namespace Microsoft.Office.Interop.Excel
     [System.Runtime.InteropServices.ComImport]
     [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
     [System.Runtime.InteropServices.Guid("00020846-0000-0000-C000-000000000046")]
-    [System.Runtime.InteropServices.TypeIdentifier]
     public interface Range : System.Collections.IEnumerable
     { 
         /// <summary>

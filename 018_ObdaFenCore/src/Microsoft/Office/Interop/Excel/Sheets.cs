@@ -9,7 +9,6 @@ namespace Microsoft.Office.Interop.Excel
     /// </summary>
     [System.Runtime.InteropServices.ComImport]
     [System.Runtime.InteropServices.Guid("000208D7-0000-0000-C000-000000000046")]
-    [System.Runtime.InteropServices.TypeIdentifier]
     public interface Sheets : System.Collections.IEnumerable
     { 
         /// <summary>

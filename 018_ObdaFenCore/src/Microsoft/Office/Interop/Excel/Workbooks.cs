@@ -10,7 +10,6 @@ namespace Microsoft.Office.Interop.Excel
     [System.Runtime.InteropServices.ComImport]
     [System.Runtime.InteropServices.Guid("000208DB-0000-0000-C000-000000000046")]
     [System.Reflection.DefaultMember("_Default")]
-    [System.Runtime.InteropServices.TypeIdentifier]
     public interface Workbooks : System.Collections.IEnumerable
     {
         /// <summary>

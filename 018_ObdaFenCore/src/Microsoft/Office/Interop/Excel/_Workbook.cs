@@ -9,7 +9,7 @@ namespace Microsoft.Office.Interop.Excel
     /// Local declaration of the Excel _Workbook interface, holding only the members this program
     /// calls.
     /// </summary>
-    [ComImport, Guid("000208DA-0000-0000-C000-000000000046"), TypeIdentifier]
+    [ComImport, Guid("000208DA-0000-0000-C000-000000000046")]
     public interface _Workbook
     {
         /// <summary>

@@ -7,7 +7,7 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// Local declaration of the Excel _Worksheet interface with only name, cells and range access.
     /// </summary>
-    [ComImport, Guid("000208D8-0000-0000-C000-000000000046"), TypeIdentifier]
+    [ComImport, Guid("000208D8-0000-0000-C000-000000000046")]
     public interface _Worksheet
     {
         /// <summary>

@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ObdaFen.Protocols.Xcp;
+using ObdaFen.Protocols.Xcp.Interfaces;
+using Xunit;
+
+namespace ObdaFenProtocols.Tests
+{
+    public class A2LTests : IDisposable
+    {
+        private const string A2L = @"ASAP2_VERSION 1 60
+/begin PROJECT
+  TestProject
+  ""Test project""
+  /begin MODULE ECU
+    ""Test module""
+    /begin COMPU_METHOD
+      CM_RPM
+      ""engine speed""
+      RAT_FUNC
+      ""%6.2""
+      ""rpm""
+      COEFFS 0 8 100 0 0 1
+    /end COMPU_METHOD
+    /begin COMPU_METHOD
+      CM_STATE
+      ""state""
+      TAB_VERB
+      ""%0.0""
+      """"
+      COMPU_TAB_REF VT_STATE
+    /end COMPU_METHOD
+    /begin COMPU_VTAB
+      VT_STATE
+      ""state table""
+      TAB_VERB
+      2
+      0 ""OFF""
+      1 ""ON""
+      DEFAULT_VALUE ""UNKNOWN""
+    /end COMPU_VTAB
+    /begin MEASUREMENT EngineSpeed ""Engine speed"" UWORD CM_RPM 1 100 0 8000
+      ECU_ADDRESS 0x1000
+    /end MEASUREMENT
+    /begin MEASUREMENT PumpState ""Pump state"" UBYTE CM_STATE 1 100 0 1
+      ECU_ADDRESS 0x1002
+    /end MEASUREMENT
+  /end MODULE
+/end PROJECT
+";
+
+        private readonly string mFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+
+        public A2LTests()
+        {
+            Directory.CreateDirectory(mFolder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(mFolder, true);
+        }
+
+        private sealed class Recorder : IProgress<A2LParserStatusReport>
+        {
+            public readonly List<string> Statuses = new List<string>();
+            public void Report(A2LParserStatusReport value) { lock (Statuses) Statuses.Add(value.Status); }
+        }
+
+        private ASAPDevice Load(string text, Recorder recorder = null)
+        {
+            string path = Path.Combine(mFolder, "test.a2l");
+            File.WriteAllText(path, text);
+            ASAPDatabase database = new A2LParser(path, false).Load(recorder, CancellationToken.None).Result;
+            return database.ASAPDevices.Values.Single();
+        }
+
+        [Fact]
+        public void ParsesModuleIntoDatabase()
+        {
+            ASAPDevice device = Load(A2L);
+
+            Assert.Equal("ECU", device.Name);
+            Assert.Equal(new[] { "EngineSpeed", "PumpState" }, device.Measurements.Keys.OrderBy(k => k));
+            Assert.Equal(0x1000, device.Measurements["EngineSpeed"].ECUAddress);
+            Assert.Equal(CONVERSION_TYPE.RAT_FUNC, device.ComputeMethods["CM_RPM"].ConversionType);
+            Assert.Equal("UNKNOWN", device.ComputeVerbalTables["VT_STATE"].DefaultValue);
+        }
+
+        [Fact]
+        public void MalformedFileIsReportedThroughStatusReport()
+        {
+            var recorder = new Recorder();
+            string broken = A2L.Replace("UWORD CM_RPM 1 100 0 8000", "UWORD CM_RPM 1 100 0");
+
+            var error = Assert.Throws<AggregateException>(() => Load(broken, recorder));
+
+            Assert.IsType<XCPException>(error.GetBaseException());
+            Assert.Contains(recorder.Statuses, status => status.StartsWith("Fatal Error:") && status.Contains("Invalid default measurement!"));
+        }
+
+        [Fact]
+        public void ConvertsRawValuesWithTheComputationMethods()
+        {
+            ASAPDevice device = Load(A2L);
+
+            IXCPValueConverter speedConverter = device.Measurements["EngineSpeed"].Converter;
+            IConvertible speed = speedConverter.ConvertFromMemory(new byte[] { 0x84, 0x03 }, 0, true);
+            var written = new byte[2];
+            speedConverter.ConvertToMemory(50.0, written, 0, true);
+            IConvertible on = device.Measurements["PumpState"].Converter.ConvertFromMemory(new byte[] { 1 });
+            IConvertible unknown = device.Measurements["PumpState"].Converter.ConvertFromMemory(new byte[] { 7 });
+
+            Assert.Equal(100.0, speed.ToDouble(null));
+            Assert.Equal(new byte[] { 0xF4, 0x01 }, written);
+            Assert.Equal("ON", ((XCPEnumeratedValue)on).StringValue);
+            Assert.Equal("UNKNOWN", ((XCPEnumeratedValue)unknown).StringValue);
+        }
+
+        [Fact]
+        public void CoefficientsConvertRawToPhysical()
+        {
+            var coefficients = new Coefficients(0, 2, 1, 0, 0, 1);
+
+            Assert.True(ASAPDevice.ConvertFromCoefficients(coefficients, 7, out double physical));
+            Assert.Equal(3.0, physical);
+        }
+
+        [Fact]
+        public void TablesLookUpAndInterpolate()
+        {
+            var inValues = new List<float> { 0, 10, 20 };
+            var outValues = new List<float> { 0, 100, 110 };
+            var interpolated = new CompuTab("T", "", CONVERSION_TYPE.TAB_INTP, 3, inValues, outValues);
+            var stepped = new CompuTab("T", "", CONVERSION_TYPE.TAB_NOINTP, 3, inValues, outValues);
+
+            Assert.True(ASAPDevice.ConvertFromTable(interpolated, 5, out double a));
+            Assert.True(ASAPDevice.ConvertFromTable(interpolated, 15, out double b));
+            Assert.True(ASAPDevice.ConvertFromTable(stepped, 15, out double c));
+            Assert.True(ASAPDevice.ConvertFromTable(stepped, 20, out double d));
+            Assert.False(ASAPDevice.ConvertFromTable(stepped, 25, out double _));
+
+            Assert.Equal(new[] { 50.0, 105.0, 100.0, 110.0 }, new[] { a, b, c, d });
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Linq;
+using ObdaFen.Protocols.Dbc;
+using Xunit;
+
+namespace ObdaFenProtocols.Tests
+{
+    public class DbcTests
+    {
+        private const string DBC = @"VERSION """"
+
+BU_: ENGINE TOOL
+
+BO_ 2364540158 EEC1: 8 ENGINE
+ SG_ EngineSpeed : 24|16@1+ (0.125,0) [0|8031.875] ""rpm"" TOOL
+ SG_ TorqueMode : 0|4@1+ (1,0) [0|15] """" TOOL
+
+CM_ BO_ 2364540158 ""Electronic engine controller 1"";
+CM_ SG_ 2364540158 EngineSpeed ""Actual engine speed"";
+BA_DEF_ SG_ ""SPN"" INT 0 524287;
+BA_DEF_DEF_ ""SPN"" 0;
+BA_ ""SPN"" SG_ 2364540158 EngineSpeed 190;
+";
+
+        [Fact]
+        public void LoadsMessagesSignalsCommentsAndAttributes()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, "engine.dbc");
+            File.WriteAllText(path, DBC);
+            var database = new DbcDatabase();
+            try
+            {
+                database.LoadFile(path);
+
+                DbcMessage message = database["EEC1"];
+                DbcSignal speed = message["EngineSpeed"];
+                Assert.Equal(0x0CF004FE, message.Identifier);
+                Assert.Equal("Electronic engine controller 1", message.Comment);
+                Assert.Equal(new[] { "EngineSpeed", "TorqueMode" }, message.Signals.Select(s => s.Name));
+                Assert.Equal(new[] { 24.0, 16.0, 0.125, 8031.875 }, new[] { speed.StartBit, speed.BitLength, speed.Gain, speed.Maximum });
+                Assert.Equal("Actual engine speed", speed.Comment);
+                Assert.Equal(190, speed.GetAttribute("SPN").ValueAsInt);
+                Assert.Equal(new[] { "ENGINE", "TOOL" }, database.Nodes.Select(n => n.Name));
+                Assert.True(database.Query(0x0CF004FE, out DbcMessage found) && found == message);
+            }
+            finally
+            {
+                database.Clear();
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
