@@ -112,7 +112,7 @@ namespace ObdaFen.Core.XCP
             {
                 FunctionValues = layout.FunctionValues.Value;
                 mDataType = layout.FunctionValues.Value.Datatype;
-                mCanConvertBack = !IsReadOnly;
+                mCanConvertBack = true;
             }
         }
 

@@ -36,6 +36,11 @@ namespace ObdaFen.Protocols.Xcp.Commands
             }
         }
 
+        public XCPNumericVectorValue(double[] values)
+        {
+            mValues = (double[])values.Clone();
+        }
+
         public override string ToString()
         {
             return ToString(CultureInfo.CurrentCulture);
