@@ -112,7 +112,7 @@ namespace Obtanix.Sid
             // SW-61450: Write-only bit fields are supported and should not have any value assigned, even in the NVM case.
             TextValue initialValue = _access == AccessType.WriteOnly ? null : new TextValue(dataTypeDescriptor.ExtractFieldValue(_baseInitialValue), _baseInitialValue.CultureInfo);
             
-            ParameterDescriptor newParameterDescriptor = new ParameterDescriptor(name, new CommunicationProperties(0, null, null), null, _access, hidden: false,
+            ParameterDescriptor newParameterDescriptor = new ParameterDescriptor(name, new CommunicationProperties(0, null, null), null, _access, isHidden: false,
                                                                        dataTypeDescriptor: dataTypeDescriptor,
                                                                        readSecurityLevel: _readSecurityLevel, writeSecurityLevel: _writeSecurityLevel,
                                                                        initialValue: initialValue, minimum: null, maximum: null,

@@ -526,7 +526,7 @@ namespace Obtanix.Sid
                 // Union removes duplicates by equality, so a descriptor that appears in more than
                 // one collection is listed once.
                 return
-                    StructureParameterDescriptors.Values.Cast<IParameterDescriptor>()
+                    StructureParameterDescriptors.Values.Cast<StructureParameterDescriptor>()
                         .Where(strucDesc => strucDesc.IsSetting)
                         .Union(
                         ParameterDescriptors.Values.Cast<ParameterDescriptor>()

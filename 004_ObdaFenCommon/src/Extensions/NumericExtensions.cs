@@ -250,7 +250,7 @@ namespace ObdaFen.Common.Extensions
         /// Each element is converted with a null format provider. ElementAt inside the loop
         /// re-enumerates non-indexed sequences, so a lazy source is walked once per element.
         /// </summary>
-        public static IEnumerable<T> Convert<T, Y>(IEnumerable<Y> value)
+        public static IEnumerable<T> Convert<T, Y>(this IEnumerable<Y> value)
             where T : IConvertible
             where Y : IConvertible
         {

@@ -12,7 +12,7 @@ namespace Obtanix.Sid.Descriptors
         private IDataTypeDescriptor _deviceDataType;
 
         public ArrayDescriptor(IDataTypeDescriptor dataTypeDesc, int size, ExpressionDescriptor expression = null)
-            : base(expression, useRowAxis: false)
+            : base(expression, isMontonicrestricted: false)
         {
             _deviceDataType = dataTypeDesc;
             _size = size;

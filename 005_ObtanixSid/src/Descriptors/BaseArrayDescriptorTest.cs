@@ -304,7 +304,7 @@ namespace Obtanix.Sid.Descriptors
 		[Test]
 		public void TestConvertToPrimitive_Expression()
 		{
-			var expression = new ExpressionDescriptor(null, slope: 2, offset: 1);
+			var expression = new ExpressionDescriptor(null, multiplier: 2, offset: 1);
 			VerifyConvertToPrimitive(_expectedIntDesc, expression);
 		}
 

@@ -97,7 +97,7 @@ namespace Obtanix.Sid.Descriptors {
         /// <summary>
         /// Nothing checks that any value is set, so all three may be null.
         /// </summary>
-        public CommunicationProperties(uint? servlinkHandle, uint? canOpenMultiplexor, uint? xcpAddress) {
+        public CommunicationProperties(uint? servlinkHandle, uint? canOpenMultiplexor = null, uint? xcpAddress = null) {
             _servlinkHandle = servlinkHandle;
             _canOpenMultiplexor = canOpenMultiplexor;
             _xcpAddress = xcpAddress;

@@ -10,7 +10,7 @@ namespace Obtanix.Sid.Descriptors
     /// Encapsulates the metadata needed to describe and support a Servlink fixed point real value data subtype.
     /// </summary>
     [Serializable]
-    public class FixedRealDescriptor : ISerializable, INumericDescriptor
+    public class FixedRealDescriptor : ISerializable, INumericDescriptor, IBasicDataTypeDescriptor
     {
         #region Constants
 

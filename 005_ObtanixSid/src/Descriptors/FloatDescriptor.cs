@@ -11,7 +11,7 @@ namespace Obtanix.Sid.Descriptors
     /// varying precision.
     /// </summary>  
     [Serializable]
-    public class FloatDescriptor : ISerializable, INumericDescriptor
+    public class FloatDescriptor : ISerializable, INumericDescriptor, IBasicDataTypeDescriptor
     {
         #region Constants
         

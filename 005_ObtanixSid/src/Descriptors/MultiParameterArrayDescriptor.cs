@@ -73,6 +73,22 @@ namespace Obtanix.Sid.Descriptors
 
         #region Methods
 
+        // Elements are separate device parameters, so a value is read and written one element at a time through the element type.
+        public override void WriteValueToStream(TextValue value, DataStream dataStream)
+        {
+            DeviceDataType.WriteValueToStream(value, dataStream);
+        }
+
+        public override TextValue ReadValueFromStream(DataStream dataStream)
+        {
+            return DeviceDataType.ReadValueFromStream(dataStream);
+        }
+
+        public override void WriteServlinkTypeIdToStream(DataStream dataStream)
+        {
+            throw new NotImplementedException();
+        }
+
         public override bool Equals(object obj)
         {
             var other = obj as MultiParameterArrayDescriptor;

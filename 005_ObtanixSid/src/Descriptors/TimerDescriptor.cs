@@ -140,6 +140,11 @@ namespace Obtanix.Sid.Descriptors
             return Regex.IsMatch(inputValue.AsString(), pattern);
         }
 
+        public bool IsPartialInputValid(TextValue inputValue)
+        {
+            return Regex.IsMatch(inputValue.AsString(), string.Format(@"^{0}?\d*$", Regex.Escape(inputValue.CultureInfo.NumberFormat.PositiveSign)));
+        }
+
         /// <summary>
         /// Checks if the given minimum and maximum range limits indicate that anything was actually constrained.
         /// </summary>

@@ -15,7 +15,7 @@ namespace Obtanix.Sid.Descriptors
     /// Servlink type = 64.
     /// </remarks>
     [Serializable]
-    public class WgTimeDescriptor : IFormatDescriptor
+    public class WgTimeDescriptor : IFormatDescriptor, IBasicDataTypeDescriptor
     {
         #region Constructors
         /// <summary>
@@ -108,6 +108,12 @@ namespace Obtanix.Sid.Descriptors
         public bool CanParse(TextValue inputValue)
         {
             return ToIComparable(inputValue) != null;
+        }
+
+        // Dates and durations take separators, letters and digits while being typed, so any text may be partial input.
+        public bool IsPartialInputValid(TextValue inputValue)
+        {
+            return true;
         }
 
         private IComparable ToIComparable(TextValue inputValue)

@@ -95,17 +95,17 @@ namespace LECMAuxKnockRTCDC.Models
             mSettings.Write<string>("Name", this.Name);
             mSettings.Write<string>("CreatedBy", this.CreatedBy);
             mSettings.Write<MonitorWindowLayout>("WindowLayout", viewModel.WindowLayout);
-            mSettings.Write<bool>("IsReadOnly", this.IsReadOnly);
-            mSettings.Write<int>("NumberOfCyclesToAverage", viewModel.RTCDCNumberOfCyclesToAverage);
+            mSettings.Write("IsReadOnly", this.IsReadOnly);
+            mSettings.Write("NumberOfCyclesToAverage", viewModel.RTCDCNumberOfCyclesToAverage);
             if (viewModel.ChartOptions != null)
-                mSettings.Write<UserSettings>("ChartOptions", viewModel.ChartOptions.GetSettings("ChartOptions"));
+                mSettings.Write("ChartOptions", viewModel.ChartOptions.GetSettings("ChartOptions"));
             for (int i = 0; i < chartDataContexts.Length; i++)
             {
                 ISupportsUserSettings isettings = chartDataContexts[i] as ISupportsUserSettings;
                 if (isettings != null)
                 {
                     mSettings.Write<string>(string.Format("Chart{0}DataContext", i + 1), chartDataContexts[i].GetType().Name);
-                    mSettings.Write<UserSettings>(string.Format("Chart{0}Settings", i + 1), isettings.GetSettings(string.Format("Chart{0}Settings", i + 1)));
+                    mSettings.Write(string.Format("Chart{0}Settings", i + 1), isettings.GetSettings(string.Format("Chart{0}Settings", i + 1)));
                 }
                 else if (chartDataContexts[i] != null)
                 {

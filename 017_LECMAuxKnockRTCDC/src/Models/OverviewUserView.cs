@@ -108,25 +108,25 @@ namespace LECMAuxKnockRTCDC.Models
             chartDataContexts[3] = viewModel.Chart4DataContext;
             mSettings.Write<string>("Name", this.Name);
             mSettings.Write<string>("CreatedBy", this.CreatedBy);
-            mSettings.Write<bool>("IsReadOnly", this.IsReadOnly);
+            mSettings.Write("IsReadOnly", this.IsReadOnly);
             mSettings.Write<OverviewWindowLayout>("WindowLayout", viewModel.WindowLayout);
-            mSettings.Write<bool>("LoopCylinders", viewModel.SequencerRibbonViewModel.IsEnabled);
+            mSettings.Write("LoopCylinders", viewModel.SequencerRibbonViewModel.IsEnabled);
             mSettings.Write<string>("LoopCylinderSequence", viewModel.SequencerRibbonViewModel.SequenceString);
             // 0 means no cylinder, and Restore maps any value of 0 or less back to null.
-            mSettings.Write<int>("Cylinder", viewModel.Cylinder == null ? 0 : viewModel.Cylinder.Number);
+            mSettings.Write("Cylinder", viewModel.Cylinder == null ? 0 : viewModel.Cylinder.Number);
             // With nothing selected, Window1 is stored.
             mSettings.Write<KnockWindowSelect>("KnockWindow", viewModel.KnockWindow == null ? KnockWindowSelect.Window1 : viewModel.KnockWindow.KnockWindow);
             mSettings.Write<KnockWindowSelect>("KnockReferenceWindow", viewModel.KnockReferenceWindow == null ? KnockWindowSelect.Window1 : viewModel.KnockReferenceWindow.KnockWindow);
-            mSettings.Write<bool>("AutoSetKnockReferenceWindow", viewModel.AutoSetKnockReferenceWindow);
+            mSettings.Write("AutoSetKnockReferenceWindow", viewModel.AutoSetKnockReferenceWindow);
             if (viewModel.ChartOptions != null)
-                mSettings.Write<UserSettings>("ChartOptions", viewModel.ChartOptions.GetSettings("ChartOptions"));
+                mSettings.Write("ChartOptions", viewModel.ChartOptions.GetSettings("ChartOptions"));
             for (int i = 0; i < chartDataContexts.Length; i++)
             {
                 ISupportsUserSettings isettings = chartDataContexts[i] as ISupportsUserSettings;
                 if (isettings != null)
                 {
                     mSettings.Write<string>(string.Format("Chart{0}DataContext", i + 1), chartDataContexts[i].GetType().Name);
-                    mSettings.Write<UserSettings>(string.Format("Chart{0}Settings", i + 1), isettings.GetSettings(string.Format("Chart{0}Settings", i + 1)));
+                    mSettings.Write(string.Format("Chart{0}Settings", i + 1), isettings.GetSettings(string.Format("Chart{0}Settings", i + 1)));
                 }
                 else if (chartDataContexts[i] != null)
                 {

@@ -17,6 +17,7 @@ using ObdaFen.Core.DBC;
 using ObdaFen.Core.XCP;
 using ObdaFen.Core.XCP.CAN;
 using ObdaFen.Protocols.Xcp;
+using A2LParser = ObdaFen.Protocols.Xcp.A2LParser;
 
 namespace LECMAuxKnockRTCDC.ViewModels
 {
@@ -303,7 +304,7 @@ namespace LECMAuxKnockRTCDC.ViewModels
 		{
 			if (e.PropertyName == "ConnectionState")
 			{
-				if (mAux.Connection.ConnectionState == XCPMasterConnectionState.CONNECTED)
+				if (mAux.Connection.ConnectionState == XCPMasterConnectionState.Connected)
 				{
 					// A successful connection, including an automatic reconnect, removes any
 					// earlier loss notification and the reconnect overlay.

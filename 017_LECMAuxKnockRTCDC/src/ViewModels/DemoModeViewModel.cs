@@ -1,6 +1,7 @@
 using ObdaFen.Common.Commands;
 using ObdaFen.Common.Extensions;
 using ObdaFen.Protocols.Xcp;
+using ObdaFen.Protocols.Xcp.Commands;
 using LECMAuxPlatform.Core.Enumerations;
 using LECMAuxPlatform.Core.Interfaces;
 using LECMAuxPlatform.Core.Models;
@@ -535,7 +536,7 @@ namespace LECMAuxKnockRTCDC.ViewModels
         {
             DownloadState = DemoModeDownloadState.Downloading;
             bool result = await DownloadWaveformToControl();
-            DownloadState = result ? DemoModeDownloadState.Completed : DemoModeDownloadState.Failed;
+            DownloadState = result ? DemoModeDownloadState.DownloadComplete : DemoModeDownloadState.Failed;
 
             if (DownloadState == DemoModeDownloadState.Failed)
             {

@@ -1,0 +1,344 @@
+// Security of a session: the access level granted by the last login, and the login operations.
+using System;
+using System.ComponentModel;
+
+namespace Obtanix.DataAccess.Security
+{
+    /// <summary>
+    /// Credentials of a password-level login: the level asked for and its numeric password
+    /// (authorization code); a password that is not a number gives code 0.
+    /// </summary>
+    [Serializable]
+    public class SecurityCredentials
+    {
+        public SecurityCredentials(int securityLevel, string password)
+        {
+            Level = securityLevel;
+            Password = password;
+        }
+
+        public int Level { get; private set; }
+        public string Password { get; private set; }
+
+        public int AuthorizationCode
+        {
+            get
+            {
+                int code;
+                return int.TryParse(Password, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out code) ? code : 0;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Credentials of an account login.
+    /// </summary>
+    [Serializable]
+    public class AccountBasedSecurityCredentials
+    {
+        public AccountBasedSecurityCredentials()
+            : this(string.Empty, string.Empty)
+        {
+        }
+
+        public AccountBasedSecurityCredentials(string name, string password)
+        {
+            Name = name;
+            Password = password;
+        }
+
+        public string Name { get; set; }
+        public string Password { get; set; }
+    }
+
+    /// <summary>
+    /// A session that can carry the login exchanges of the security schemes; each reports the level
+    /// the device granted or why it refused.
+    /// </summary>
+    public interface ISecurityLoginTarget
+    {
+        void LogIn(AccountBasedSecurityCredentials credentials, Action<int> loggedIn, Action<string> failed);
+        void LogIn(SecurityCredentials credentials, Action<int> loggedIn, Action<string> failed);
+    }
+
+    /// <summary>
+    /// Logs an account in through the session.
+    /// </summary>
+    public class AccountBasedSecurityLoginOperation : ISecurityLoginOperation
+    {
+        private readonly ISession _session;
+        private readonly AccountBasedSecurityCredentials _credentials;
+
+        public AccountBasedSecurityLoginOperation(AccountBasedSecurityCredentials credentials)
+            : this(null, credentials)
+        {
+        }
+
+        public AccountBasedSecurityLoginOperation(ISession session, object credentials)
+        {
+            _session = session;
+            _credentials = credentials as AccountBasedSecurityCredentials ?? new AccountBasedSecurityCredentials();
+        }
+
+        public object Credentials { get { return _credentials; } }
+
+        public string Name
+        {
+            get { return _credentials.Name; }
+            set { _credentials.Name = value; }
+        }
+
+        public string Password
+        {
+            get { return _credentials.Password; }
+            set { _credentials.Password = value; }
+        }
+
+        public void Start(Action<int> loggedIn, Action<string> failed)
+        {
+            var target = _session as ISecurityLoginTarget;
+            if (target == null)
+                failed("Account login is not supported by " + _session);
+            else
+                target.LogIn(_credentials, loggedIn, failed);
+        }
+    }
+
+    public interface IPasswordLevelSecurityLoginOperation : ISecurityLoginOperation
+    {
+        int Level { get; set; }
+        string Password { get; set; }
+    }
+
+    public interface IPasswordLevelSecurityLoginOperationFactory
+    {
+        IPasswordLevelSecurityLoginOperation CreateLoginOperation();
+    }
+
+    /// <summary>
+    /// Logs in at a level with its password through the session.
+    /// </summary>
+    internal sealed class PasswordLevelSecurityLoginOperation : IPasswordLevelSecurityLoginOperation
+    {
+        private readonly ISession _session;
+
+        public PasswordLevelSecurityLoginOperation(ISession session)
+        {
+            _session = session;
+            Password = string.Empty;
+        }
+
+        public int Level { get; set; }
+        public string Password { get; set; }
+        public object Credentials { get { return new SecurityCredentials(Level, Password); } }
+
+        public void Start(Action<int> loggedIn, Action<string> failed)
+        {
+            var target = _session as ISecurityLoginTarget;
+            if (target == null)
+                failed("Password login is not supported by " + _session);
+            else
+                target.LogIn((SecurityCredentials)Credentials, loggedIn, failed);
+        }
+    }
+
+    /// <summary>
+    /// One login exchange with a device. It reports the level granted, or why it failed.
+    /// </summary>
+    public interface ISecurityLoginOperation
+    {
+        object Credentials { get; }
+        void Start(Action<int> loggedIn, Action<string> failed);
+    }
+
+    public interface ISecurity
+    {
+        event Action<ISecurity> SecurityLevelChanged;
+        event Action<ISecurity> AutoAuthenticated;
+        event Action<ISecurity> CredentialsRequested;
+        Obtanix.Sid.SecurityDescriptor.AuthenticationTypes AuthenticationType { get; }
+        void Authenticate();
+        void AcceptDefaultAuthorization();
+        int SecurityLevel { get; }
+        bool IsLoggedInWithCredentials { get; }
+        bool CanLogin { get; }
+        object LastLoginCredentials { get; }
+        bool AuthorizedAt(int level);
+        void LogIn(ISecurityLoginOperation loginOperation, Action loggedIn, Action<string> failed);
+        void LogOut();
+    }
+
+    /// <summary>
+    /// Level bookkeeping shared by the security schemes: a level is granted at or below the level of
+    /// the last successful login. One login runs at a time.
+    /// </summary>
+    public abstract class SecurityBase : ISecurity
+    {
+        private readonly int _defaultLevel;
+        private ISecurityLoginOperation _runningLogin;
+
+        protected SecurityBase(ISession session, int defaultLevel)
+        {
+            Session = session;
+            _defaultLevel = defaultLevel;
+            SecurityLevel = defaultLevel;
+        }
+
+        public event Action<ISecurity> SecurityLevelChanged;
+        public event Action<ISecurity> AutoAuthenticated;
+        public event Action<ISecurity> CredentialsRequested;
+
+        public abstract Obtanix.Sid.SecurityDescriptor.AuthenticationTypes AuthenticationType { get; }
+
+        /// <summary>
+        /// Whether the device grants nothing useful until someone logs in.
+        /// </summary>
+        protected abstract bool RequiresCredentials { get; }
+
+        public ISession Session { get; private set; }
+        public int SecurityLevel { get; private set; }
+        public object LastLoginCredentials { get; private set; }
+        public bool IsLoggedInWithCredentials { get { return LastLoginCredentials != null; } }
+        public bool CanLogin { get { return _runningLogin == null && Session != null && Session.IsConnected; } }
+
+        public bool AuthorizedAt(int level)
+        {
+            return level <= SecurityLevel;
+        }
+
+        public void LogIn(ISecurityLoginOperation loginOperation, Action loggedIn, Action<string> failed)
+        {
+            if (_runningLogin != null)
+            {
+                if (failed != null) failed("A login is already in progress.");
+                return;
+            }
+            _runningLogin = loginOperation;
+            loginOperation.Start(level =>
+            {
+                _runningLogin = null;
+                LastLoginCredentials = loginOperation.Credentials;
+                SetLevel(level);
+                if (loggedIn != null) loggedIn();
+            }, reason =>
+            {
+                _runningLogin = null;
+                if (failed != null) failed(reason);
+            });
+        }
+
+        /// <summary>
+        /// Called when a device's document opens: reports either that the default access will do or
+        /// that credentials are needed.
+        /// </summary>
+        public void Authenticate()
+        {
+            if (RequiresCredentials && !IsLoggedInWithCredentials)
+            {
+                if (CredentialsRequested != null) CredentialsRequested(this);
+            }
+            else if (AutoAuthenticated != null)
+            {
+                AutoAuthenticated(this);
+            }
+        }
+
+        /// <summary>
+        /// Goes on with the access granted without login.
+        /// </summary>
+        public void AcceptDefaultAuthorization()
+        {
+            SetLevel(SecurityLevel);
+            if (AutoAuthenticated != null) AutoAuthenticated(this);
+        }
+
+        public void LogOut()
+        {
+            LastLoginCredentials = null;
+            SetLevel(_defaultLevel);
+        }
+
+        /// <summary>
+        /// Reports whether programming the device needs a login first; a scheme without programming protection says no.
+        /// </summary>
+        public virtual void GetIsProgrammingProtected(Action<bool> finished, Action<string> failed)
+        {
+            finished(false);
+        }
+
+        private void SetLevel(int level)
+        {
+            bool changed = level != SecurityLevel;
+            SecurityLevel = level;
+            if (changed && SecurityLevelChanged != null) SecurityLevelChanged(this);
+        }
+    }
+
+    /// <summary>
+    /// Account security: nothing is granted until an account logs in.
+    /// </summary>
+    public class AccountBasedSecurity : SecurityBase
+    {
+        public AccountBasedSecurity(ISession session) : base(session, 0)
+        {
+        }
+
+        public override Obtanix.Sid.SecurityDescriptor.AuthenticationTypes AuthenticationType
+        {
+            get { return Obtanix.Sid.SecurityDescriptor.AuthenticationTypes.Accounts; }
+        }
+
+        protected override bool RequiresCredentials { get { return true; } }
+
+        /// <summary>
+        /// Keeps the new password of the logged-in account once the device has taken it.
+        /// </summary>
+        public void ChangePassword(string newPassword)
+        {
+            var credentials = LastLoginCredentials as AccountBasedSecurityCredentials;
+            if (credentials != null) credentials.Password = newPassword;
+        }
+    }
+
+    /// <summary>
+    /// Password-level security held in the device's data items (SID security descriptor); level 0
+    /// is open without login, higher levels need a password login.
+    /// </summary>
+    public class DASecurity : SecurityBase, IPasswordLevelSecurityLoginOperationFactory
+    {
+        public DASecurity(ISession session, ISynchronizeInvoke synchronizingObject) : base(session, 0)
+        {
+            SynchronizingObject = synchronizingObject;
+        }
+
+        public ISynchronizeInvoke SynchronizingObject { get; private set; }
+
+        public override Obtanix.Sid.SecurityDescriptor.AuthenticationTypes AuthenticationType
+        {
+            get { return Obtanix.Sid.SecurityDescriptor.AuthenticationTypes.DataAccess; }
+        }
+
+        protected override bool RequiresCredentials { get { return false; } }
+
+        public IPasswordLevelSecurityLoginOperation CreateLoginOperation()
+        {
+            return new PasswordLevelSecurityLoginOperation(Session);
+        }
+    }
+
+    /// <summary>
+    /// Makes the security login operations of a device being programmed.
+    /// </summary>
+    public interface IProgrammingSecurityLoginOperationFactory
+    {
+        IProgrammingSecurityLoginOperation SecurityLoginOperation { get; }
+    }
+
+    /// <summary>
+    /// The login that unlocks programming; it finishes by calling one of the two callbacks.
+    /// </summary>
+    public interface IProgrammingSecurityLoginOperation
+    {
+        void Login(Action loggedIn, Action<string> failed);
+    }
+}

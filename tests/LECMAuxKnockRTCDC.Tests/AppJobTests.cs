@@ -1,0 +1,174 @@
+using System;
+using System.IO;
+using System.Linq;
+using LECMAuxKnockRTCDC.Models;
+using LECMAuxKnockRTCDC.ViewModels;
+using LECMAuxPlatform.Core.Enumerations;
+using LECMAuxPlatform.Core.Models;
+using LECMAuxPlatform.Core.ViewModels;
+using Xunit;
+
+namespace LECMAuxKnockRTCDC.Tests
+{
+    /// <summary>Each test gets its own cache root: the cache lives under the user's local application data.</summary>
+    public abstract class CacheTestBase : IDisposable
+    {
+        protected readonly string Root = Path.Combine(Path.GetTempPath(), "lecmaux-tests-" + Guid.NewGuid().ToString("N"));
+
+        protected CacheTestBase()
+        {
+            Directory.CreateDirectory(Root);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
+            Environment.SetEnvironmentVariable("LOCALAPPDATA", Root);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Root, true); } catch { }
+        }
+
+        protected static void Feed(RTCDCCylinderCyclicRegionDataInterface region, int cycle, double peakPressure)
+        {
+            region.Model.CycleNumber.UpdateValue(cycle);
+            region.Model.PeakPressure.UpdateValue(peakPressure);
+            region.Model.PressureSensorStatus.UpdateValue(new ObdaFen.Protocols.Xcp.XCPEnumeratedValue(0, "OK"));
+            region.RaiseNewDataAvailable();
+        }
+    }
+
+    public class AppJobTests : CacheTestBase
+    {
+        [Fact]
+        public void AppCache_KeepsOneDatabaseAndShipsTheBuiltInViews()
+        {
+            var cache = new AppCacheManagerViewModel(true);
+            string first = Path.Combine(Root, "first.a2ls"), second = Path.Combine(Root, "second.a2ls");
+            File.WriteAllText(first, "1");
+            File.WriteAllText(second, "2");
+
+            cache.CacheDatabaseCommand.Execute(first);
+            cache.CacheDatabaseCommand.Execute(second);
+
+            Assert.StartsWith(Root, cache.AppCacheDirectory);
+            Assert.Equal("second.a2ls", Path.GetFileName(cache.CachedDatabaseFile));
+            Assert.Single(Directory.GetFiles(Path.GetDirectoryName(cache.CachedDatabaseFile)));
+            Assert.False(new AppCacheManagerViewModel(false).CacheDatabaseCommand.CanExecute(first));
+            Assert.Contains(cache.OverviewUserViews, x => x.Name == "High Engine Load" && x.IsReadOnly);
+            Assert.Equal(4, cache.MonitorUserViews.Count());
+        }
+
+        [Fact]
+        public void Overview_BuiltInViewSetsLayoutAndCharts()
+        {
+            var cache = new AppCacheManagerViewModel(true);
+            var overview = new OverviewViewModel(new LECMAuxCANConnectionViewModel(), cache);
+
+            overview.SetViewCommand.Execute(cache.OverviewUserViews.First(x => x.Name == "High Engine Load"));
+
+            Assert.Equal(OverviewWindowLayout.TwoByTwo, overview.WindowLayout);
+            Assert.Same(overview.PressureTraceViewModel, overview.Chart1DataContext);
+            Assert.Same(overview.KnockFFTVsFrequencyChartViewModel, overview.Chart4DataContext);
+            Assert.True(overview.IsAnyRTCDCChartVisible && overview.IsAnyKnockChartVisible);
+            Assert.Equal("High Engine Load", overview.GetLastSelectedUserViewName());
+        }
+
+        [Fact]
+        public void Monitor_CylinderCyclesFillChartsTablesAndRecorder()
+        {
+            var aux = new LECMAuxCANConnectionViewModel();
+            var monitor = new MonitorViewModel(aux, new AppCacheManagerViewModel(true));
+            var bars = monitor.CylinderCombustionMetricBarChartViewModels[0];
+            monitor.SelectChart1Command.Execute(bars);
+            monitor.SelectChart2Command.Execute(monitor.CylinderHealthStatusTableViewModel);
+            monitor.Recorder.State = DataRecorderState.Recording;
+            var cylinder2 = aux.RTCDCCylinderCyclicDataInterfaces.ElementAt(1);
+
+            Feed(cylinder2, 1, 50.0);
+            Feed(cylinder2, 2, 60.0);
+
+            Assert.Equal(55.0, bars.Values[2], 6);
+            Assert.Equal("OK", monitor.CylinderHealthStatusTableViewModel.SensorStatus[2]);
+            Assert.Equal(2, monitor.Recorder.Count);
+            Assert.Equal(2, monitor.RTCDCMaxUpdateCount);
+        }
+
+        [Fact]
+        public void MonitorView_SavedByNameRestoresItsLayoutAndCharts()
+        {
+            var cache = new AppCacheManagerViewModel(true);
+            var monitor = new MonitorViewModel(new LECMAuxCANConnectionViewModel(), cache);
+            monitor.SetWindowLayoutCommand.Execute(MonitorWindowLayout.OneByTwo);
+            monitor.SelectChart2Command.Execute(monitor.CylinderKnockMetricLineChartViewModels[0]);
+            monitor.RTCDCNumberOfCyclesToAverage = 25;
+
+            Assert.False(monitor.SaveCurrentViewCommand.CanExecute("Health Status"));
+            monitor.SaveCurrentViewCommand.Execute("Mine");
+
+            var restarted = new AppCacheManagerViewModel(true);
+            var other = new MonitorViewModel(new LECMAuxCANConnectionViewModel(), restarted);
+            other.SetViewCommand.Execute(restarted.MonitorUserViews.Single(x => x.Name == "Mine"));
+
+            Assert.Equal(MonitorWindowLayout.OneByTwo, other.WindowLayout);
+            Assert.Null(other.Chart1DataContext);
+            Assert.Same(other.CylinderKnockMetricLineChartViewModels[1], other.Chart2DataContext);
+            Assert.Equal(25, other.RTCDCNumberOfCyclesToAverage);
+        }
+
+        [Fact]
+        public void Records_ExportedToMatReloadAsDemoWaveformsAndUserWaveformsPersist()
+        {
+            var aux = new LECMAuxCANConnectionViewModel();
+            var recorder = new RTCDCDataRecorderViewModel { State = DataRecorderState.Run };
+            var rtcdc = aux.Model.RTCDCDataInterface.Model;
+            rtcdc.CycleNumber.UpdateValue(7u);
+            rtcdc.FullCycleCylinderPressureVector.UpdateValue(new ObdaFen.Protocols.Xcp.Commands.XCPNumericVectorValue(new[] { 1.0, 2.5, 40.0 }));
+            var record = new RTCDCDataRecord(1);
+            Assert.True(record.CopyDataFromInterface(aux.Model));
+            recorder.Append(record);
+            string mat = Path.Combine(Root, "records.mat");
+            recorder.ExportToMatFile(mat, aux.Model);
+
+            var cache = new AppCacheManagerViewModel(true);
+            var demo = new DemoModeViewModel(aux, new UserNotificationListViewModel(), cache);
+            demo.DataRecordLog = RTCDCDataRecordLog.ReadFromFile(mat);
+            Assert.False(demo.InsertPressureWaveformFromDataRecordLogCommand.CanExecute("1"));
+            demo.InsertPressureWaveformFromDataRecordLogCommand.Execute("0");
+            demo.SaveUserWaveformsCommand.Execute(null);
+
+            var again = new DemoModeViewModel(aux, new UserNotificationListViewModel(), new AppCacheManagerViewModel(true));
+            again.LoadUserWaveformsCommand.Execute(null);
+            var waveform = again.PressureWaveforms.Single();
+            Assert.Equal("Record0", waveform.Name);
+            Assert.Equal(new[] { 1.0, 2.5, 40.0 }, waveform.Bar);
+            Assert.Equal(new[] { 20.0, 51.0, 819.0 }, waveform.ADC);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task Connection_UnreadableDatabaseIsReportedAndLeavesNoDatabase()
+        {
+            var notifications = new UserNotificationListViewModel();
+            var overlay = new AppOverlayManagerViewModel();
+            var connections = new ConnectionsViewModel(notifications, new AppCacheManagerViewModel(true), overlay);
+            string file = Path.Combine(Root, "broken.a2l");
+            File.WriteAllText(file, "/begin PROJECT");
+
+            await connections.LoadDatabase(file);
+
+            Assert.Null(connections.Database);
+            Assert.False(overlay.HasOverlay);
+            Assert.Equal("Database Load Error", notifications.Notifications.Single().Model.Header);
+            Assert.False(connections.Aux.ConnectCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void Help_IsAvailableOnlyWithTheHelpFileBesideTheProgram()
+        {
+            string help = Help.HelpProvider.HelpFile;
+            Assert.Equal("LECM Aux Platform.chm", Path.GetFileName(help));
+            Assert.False(Help.HelpProvider.HelpIsAvailable);
+            File.WriteAllText(help, "");
+            try { Assert.True(Help.HelpProvider.HelpIsAvailable); }
+            finally { File.Delete(help); }
+        }
+    }
+}
