@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using Obtanix.DataAccess.Status;
+using static Obtanix.DataAccess.Status;
 
 namespace Obtanix.Servlink
 {

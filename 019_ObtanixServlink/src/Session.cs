@@ -243,7 +243,7 @@ namespace Obtanix.Servlink
                 // at once.
                 if (_connectionBuilder.Credentials != null
                     && Security == null
-                    && _sidDocument.SecurityDescriptor.ServlinkAuthenticationType == SecurityDescriptor.AuthenticationTypes.Account)
+                    && _sidDocument.SecurityDescriptor.ServlinkAuthenticationType == SecurityDescriptor.AuthenticationTypes.Accounts)
                 {
                     _security = new AccountBasedSecurity(this);
                     Security.LogIn(new AccountBasedSecurityLoginOperation(this, _connectionBuilder.Credentials), IndicateConnected, AcctLoginFailed);
@@ -293,13 +293,13 @@ namespace Obtanix.Servlink
             {
                 switch (_sidDocument.SecurityDescriptor.ServlinkAuthenticationType)
                 {
-                    case SecurityDescriptor.AuthenticationTypes.MessageBased:
+                    case SecurityDescriptor.AuthenticationTypes.Password:
                         _security = new MessageBasedSecurity(this);
                         break;
                     case SecurityDescriptor.AuthenticationTypes.DataAccess:
                         _security = new DASecurity(this, SynchronizingObject);
                         break;
-                    case SecurityDescriptor.AuthenticationTypes.Account:
+                    case SecurityDescriptor.AuthenticationTypes.Accounts:
                         _security = new AccountBasedSecurity(this);
                         break;
                     default:

@@ -69,6 +69,7 @@ namespace Obtanix.DataAccess
         IParameter AddSetting(StructureParameterDescriptor descriptor, TextValue value);
         ILogicManagerParameter AddSetting(LogicManagerDescriptor descriptor);
         IParameter AddDerivedSettingWithExistingBaseParameter(ParameterDescriptor derivedDescriptor);
+        IParameter AddSetting(LookupTableDescriptor descriptor, TextValue outputValue, IList<TextValue> indexValues);
     }
 
     public delegate IDeviceSettings CreateDeviceSettingsDelegate(IParameterDocument parameterDocument, IDictionary parameters,

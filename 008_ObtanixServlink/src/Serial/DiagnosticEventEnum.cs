@@ -10,6 +10,8 @@ namespace Obtanix.Servlink.Serial
         DeviceInitiatedResend,
         FramingError,
         UnexpectedMessage,
-        Debugging
+        Debugging,
+        EventLogAndDebug,
+        ConnectionFailedTimeout
     }
 }

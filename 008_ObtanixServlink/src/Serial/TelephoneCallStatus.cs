@@ -12,6 +12,14 @@ namespace Obtanix.Servlink.Serial
         Ringback,
         Busy,
         Connected,
-        Disconnected
+        Disconnected,
+        CallInProgress,
+        CallNotAnswered,
+        CallBusy,
+        CallNotOpening,
+        CallModemNotFound,
+        CallEstablished,
+        InitialServerMessageMissing,
+        UnexpectedCallDrop
     }
 }

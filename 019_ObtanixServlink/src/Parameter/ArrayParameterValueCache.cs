@@ -20,6 +20,7 @@ namespace Obtanix.Servlink.Parameter
         }
 
         public event Action<IUpdateValue> ValueUpdated;
+        public DateTime ValueUpdatedTime { get; set; }
 
         public void SubscribeValueUpdatedNoImmediateCallback(Action<IUpdateValue> valueUpdated)
         {

@@ -3,7 +3,7 @@ using Obtanix.Servlink.Request;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using ParameterDescriptor = Obtanix.Sid.Descriptors.ParameterDescriptor;
-using ISession = Obtanix.Servlink.Parameter.ISession;
+using ISession = Obtanix.Servlink.ISession;
 
 namespace Obtanix.Servlink.Parameter
 {

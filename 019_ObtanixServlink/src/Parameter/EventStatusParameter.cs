@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Obtanix.Servlink.Request;
+using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Utility;
 
@@ -66,7 +67,7 @@ namespace Obtanix.Servlink.Parameter
         return;
       }
 
-      DataStream data = new MemoryDataStream();
+      DataStream data = new MemoryDataStream(false, true);
       data.WriteInt32( eventId );
 
       _executingCommand = command;
@@ -91,7 +92,7 @@ namespace Obtanix.Servlink.Parameter
 
     protected override void BeginCommand(EventStatusDescriptor.CommandDescriptor command)
     {
-      DataStream data = new MemoryDataStream();
+      DataStream data = new MemoryDataStream(false, true);
       command.DataTypeDescriptor.WriteValueToStream(command.InvokeValue, data);
 
       WriteValue writeRequest = new WriteValue( Descriptor.CommandCommunicationProperties.ServlinkHandle.Value,

@@ -113,7 +113,7 @@ namespace Obtanix.Servlink.Parameter
         throw new ArgumentException("Invalid LogicManager value: " + value.ToString());
       }
 
-      DataStream data = new MemoryDataStream();
+      DataStream data = new MemoryDataStream(false, true);
       value.WriteToStream(data);
 
       _writeRequest = new WriteValue(_descriptor.CommunicationProperties.ServlinkHandle.Value, data, CreateStructureDescriptor(), WriteReplyReceived);

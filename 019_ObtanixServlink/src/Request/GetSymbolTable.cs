@@ -116,8 +116,8 @@ namespace Obtanix.Servlink.Request
                     {
                         // Min comes before max; both are read with the entry's own type, so they
                         // are the same size as its value.
-                        rangeMin = new RangeLimitDescriptor(determinedAtRuntime: true, value: GetRangeLimitValue(inStream, (INumericDescriptor)dataTypeDescriptor));
-                        rangeMax = new RangeLimitDescriptor(determinedAtRuntime: true, value: GetRangeLimitValue(inStream, (INumericDescriptor)dataTypeDescriptor));
+                        rangeMin = new RangeLimitDescriptor(true, GetRangeLimitValue(inStream, (INumericDescriptor)dataTypeDescriptor));
+                        rangeMax = new RangeLimitDescriptor(true, GetRangeLimitValue(inStream, (INumericDescriptor)dataTypeDescriptor));
                     }
                 }
 
@@ -125,11 +125,13 @@ namespace Obtanix.Servlink.Request
                 // address.
                 ParameterDescriptor descriptor = new ParameterDescriptor(name: parameterName.ToString(),
                                                                          communicationProperties: new CommunicationProperties(servlinkHandle: valueHandle),
-                                                                         accessType: access,
-                                                                         fastPollingPreferred: false,
+                                                                         address: null,
+                                                                         access: access,
+                                                                         isHidden: false,
                                                                          dataTypeDescriptor: dataTypeDescriptor, 
-                                                                         rangeMin: rangeMin,
-                                                                         rangeMax: rangeMax
+                                                                         minimum: rangeMin,
+                                                                         maximum: rangeMax,
+                                                                         initialValue: null
                     );
                 _descriptors.Add(descriptor);
             }

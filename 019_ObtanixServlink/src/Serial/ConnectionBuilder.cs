@@ -3,7 +3,7 @@
 using System;
 using System.Diagnostics;
 using System.Timers;
-using Obtanix.DataAccess.Status;
+using static Obtanix.DataAccess.Status;
 
 #endregion
 
