@@ -10,6 +10,8 @@ using Trace = Obtanix.Utility.LoggingTrace;
 
 namespace Obtanix.Can.Ixxat
 {
+    using ICanChannel = global::Ixxat.Vci3.Bal.Can.ICanChannel;
+
     /// <summary>
     /// Channel on one CAN port of an IXXAT adapter, found again by its unique hardware id each time
     /// the adapter is needed.
@@ -42,7 +44,7 @@ namespace Obtanix.Can.Ixxat
             // With auto detection the constructor returns before the line is started;
             // FinishConstruction runs later on the synchronizing object's thread, so sends right
             // after construction are not yet on the bus.
-            if (baudRate == BaudRateMode.Auto)
+            if (baudRate == BaudRateMode.AutoDetection)
             {
                 DetectBaudRateAsync(delegate(CanBitrate detectedRate) { FinishConstruction(detectedRate, applicationProtocolFactory); });
             }

@@ -8,6 +8,8 @@ using Trace = Obtanix.Utility.LoggingTrace;
 
 namespace Obtanix.Can.Ixxat
 {
+    using ICanChannel = global::Ixxat.Vci3.Bal.Can.ICanChannel;
+
     /// <summary>
     /// Runs a background thread that waits for the driver event and passes received data frames to
     /// MessageReceived.

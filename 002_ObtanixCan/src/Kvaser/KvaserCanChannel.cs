@@ -283,7 +283,7 @@ namespace Obtanix.Can.Kvaser
             if (data == null)
                 throw new ArgumentNullException("data");
 
-            int messageFlags = (identifier.Size == IdentifierSize.Standard) ? Canlib.canMSG_STD : Canlib.canMSG_EXT;
+            int messageFlags = (identifier.Size == CanIdentifier.SizeEnum.Standard) ? Canlib.canMSG_STD : Canlib.canMSG_EXT;
 
             // The identifier is cast to int, so extended IDs keep their 29-bit value; the length
             // is passed straight from the array.

@@ -1,0 +1,54 @@
+// Added: RP1210 API return codes (TMC RP1210 standard) that the channel names.
+namespace Obtanix.Can.RP1210
+{
+    enum RP1210Error : short
+    {
+        ERR_NO_ERROR = 0,
+        ERR_DLL_NOT_INITIALIZED = 128,
+        ERR_INVALID_CLIENT_ID = 129,
+        ERR_CLIENT_ALREADY_CONNECTED = 130,
+        ERR_CLIENT_AREA_FULL = 131,
+        ERR_FREE_MEMORY = 132,
+        ERR_NOT_ENOUGH_MEMORY = 133,
+        ERR_INVALID_DEVICE = 134,
+        ERR_DEVICE_IN_USE = 135,
+        ERR_INVALID_PROTOCOL = 136,
+        ERR_TX_QUEUE_FULL = 137,
+        ERR_TX_QUEUE_CORRUPT = 138,
+        ERR_RX_QUEUE_FULL = 139,
+        ERR_RX_QUEUE_CORRUPT = 140,
+        ERR_MESSAGE_TOO_LONG = 141,
+        ERR_HARDWARE_NOT_RESPONDING = 142,
+        ERR_COMMAND_NOT_SUPPORTED = 143,
+        ERR_INVALID_COMMAND = 144,
+        ERR_TXMESSAGE_STATUS = 145,
+        ERR_ADDRESS_CLAIM_FAILED = 146,
+        ERR_CANNOT_SET_PRIORITY = 147,
+        ERR_CLIENT_DISCONNECTED = 148,
+        ERR_CONNECT_NOT_ALLOWED = 149,
+        ERR_CHANGE_MODE_FAILED = 150,
+        ERR_BUS_OFF = 151,
+        ERR_COULD_NOT_TX_ADDRESS_CLAIMED = 152,
+        ERR_ADDRESS_LOST = 153,
+        ERR_CODE_NOT_FOUND = 154,
+        ERR_BLOCK_NOT_ALLOWED = 155,
+        ERR_MULTIPLE_CLIENTS_CONNECTED = 156,
+        ERR_ADDRESS_NEVER_CLAIMED = 157,
+        ERR_WINDOW_HANDLE_REQUIRED = 158,
+        ERR_MESSAGE_NOT_SENT = 159,
+        ERR_MAX_NOTIFY_EXCEEDED = 160,
+        ERR_MAX_FILTERS_EXCEEDED = 161,
+        ERR_HARDWARE_STATUS_CHANGE = 162,
+    }
+
+    /// <summary>
+    /// RP1210_SendCommand numbers; both speed names ask for the connection speed.
+    /// </summary>
+    enum RP1210_Command : short
+    {
+        SET_ALL_FILTERS_STATES_TO_PASS = 3,
+        FLUSH_TX_RX_BUFFERS = 39,
+        GET_PROTOCOL_CONNECTION_SPEED = 45,
+        RP1210_GET_PROTOCOL_CONNECTION_SPEED2 = 45,
+    }
+}
