@@ -89,7 +89,7 @@ namespace Obtanix.Settings
             if (pDescriptor.IsDerived && !AddBase(pDescriptor))
             {
                 if (pDescriptor.IsComputed)
-                    TargetSettings.AddSetting(GetTargetDescriptor(pDescriptor.ComputedBaseParameterName), TargetSidDocument);
+                    TargetSettings.AddSetting((ParameterDescriptor)GetTargetDescriptor(pDescriptor.ComputedBaseParameterName), TargetSidDocument);
             }
             // The setting is added before the value is written; setting Value on a parameter that
             // was never added has nothing to write to.

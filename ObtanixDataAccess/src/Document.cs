@@ -45,6 +45,8 @@ namespace Obtanix.DataAccess
         StructureParameter GetStructureParameter(ParameterName name);
         bool IsCompatibleWithSession(ISession session);
         ParameterWriter GetParameterWriter(IParameterDocument targetParameterDocument, Action writeFinished, Action<string> writeFailed);
+        IDeviceSettings GetSettingsForRead();
+        IDeviceSettings GetSettingsForWrite();
 
         void LockIO(Action lockIOCompleted, Action<string> lockIOFailed, Action<string, string, Action> promptToEnableLockIO, Action<string> lockIODisabled);
         void SaveValues(Action saveFinished, Action<string> saveFailed, Action<string, string, Action> promptToEnableSaveValues, Action<string> saveValuesDisabled, ISynchronizeInvoke synchronizeObject);

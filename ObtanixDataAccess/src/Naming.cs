@@ -13,13 +13,23 @@ namespace Obtanix.DataAccess
     /// The name a tool gives one of the device applications it is designed for.
     /// </summary>
     [Serializable]
-    public class DeviceName : IComparable
+    public class DeviceName : IComparable, ISerializable
     {
         private readonly string _name;
 
         public DeviceName(string name)
         {
             _name = name ?? string.Empty;
+        }
+
+        protected DeviceName(SerializationInfo info, StreamingContext context)
+        {
+            _name = info.GetString("_name") ?? string.Empty;
+        }
+
+        public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            info.AddValue("_name", _name);
         }
 
         public string Name { get { return _name; } }

@@ -77,6 +77,7 @@ namespace Obtanix.Sid.Descriptors
             Unknown,
             DateTime,
             TimeSpan,
+            SetpointTimer,
         }
         #endregion
 

@@ -21,6 +21,7 @@ namespace Obtanix.VxService.Commands
         /// 6. When more than one parameter is returned the data is separated by null characters.
         /// 7. Responses cannot return data if the result code is bad.
         internal const Char Delimiter = '\0';
+        protected const Char endOfString = Delimiter;
 
         /// <summary>
         /// After a command is sent, a reply is expected within a time. If nothing is received by the time,

@@ -334,7 +334,7 @@ namespace Obtanix.VxService.Operations
         /// example, "abc:12" fails on the ':' before its letter count is looked at. The checks run
         /// in full even when the new password is empty, and a null new password throws.
         /// </summary>
-        public static bool IsPasswordValid(string oldPassword, string newPassword, ref string errorMessage)
+        public static bool IsPasswordValid(string oldPassword, string newPassword, out string errorMessage)
         {
             errorMessage = String.Empty;
 
@@ -411,7 +411,7 @@ namespace Obtanix.VxService.Operations
 
             var errorMessage = String.Empty;
             // Compared against the password used for the current login.
-            if (!IsPasswordValid(_securityCredentials.Password, _password, ref errorMessage))
+            if (!IsPasswordValid(_securityCredentials.Password, _password, out errorMessage))
                 throw new ArgumentException("Password is invalid.: " + errorMessage);
 
             // Only the reply decides success. A lost connection after sending raises the

@@ -65,6 +65,11 @@ namespace Obtanix.DataAccess.Formatters
             _writer.WriteLine("{0}: the data types differ", original.Name.DisplayName);
         }
 
+        public void RenderBasicParameterValueDifference(ParameterName name, CompositeValueFormatter value, string units)
+        {
+            _writer.WriteLine("{0} [{1}]: {2}", name.DisplayName, units, value);
+        }
+
         public void RenderArrayParameterValueDifference(ParameterName name, CompositeValueFormatter[] values, string units)
         {
             _writer.WriteLine("{0} [{1}]: {2}", name.DisplayName, units, Join(values));
