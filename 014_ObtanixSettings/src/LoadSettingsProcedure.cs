@@ -80,7 +80,7 @@ namespace Obtanix.Settings
 
         public void Start()
         {
-            if (!string.IsNullOrEmpty(_settingsFile.LoadMessage) && WaitingForPreloadMessageAcknowledge != null)
+            if (WaitingForPreloadMessageAcknowledge != null && !string.IsNullOrEmpty(_settingsFile.LoadMessage))
                 WaitingForPreloadMessageAcknowledge(_settingsFile);
             else
                 ContinueLoadWithPreloadMessage();

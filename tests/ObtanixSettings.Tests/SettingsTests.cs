@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Obtanix.DataAccess;
+using Obtanix.Settings;
+using Obtanix.SettingsConversion;
+using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
+using Xunit;
+
+namespace ObtanixSettings.Tests
+{
+    /// <summary>
+    /// The conversion library the conversion tests load: SpecB keeps SpecA's Speed under the name EngineSpeed.
+    /// </summary>
+    public class RenameSpeedConversionLibrary : ISettingsConversionLibrary2
+    {
+        public string Specification { get { return "SpecB"; } }
+        public bool CanConvertFrom(string sourceSpecification) { return sourceSpecification == "SpecA"; }
+
+        public void Convert(string sourceSpecification, ISettingsAccess2 settings, IUserMessages userMessages)
+        {
+            settings.AddTargetBasicSetting("EngineSpeed", settings.SourceBasicSetting("Speed").Value);
+            userMessages.AddInformation("Speed is now EngineSpeed");
+        }
+    }
+
+    public class SettingsTests
+    {
+        private static readonly string SpecA = Sids.Integer("Speed", 1, 100) + Sids.Integer("Gain", 2, 5);
+
+        private static SettingsFile SavedFile(SidDocument sid, params string[] values)
+        {
+            var file = new SettingsFile(sid, new List<GroupDescriptor>());
+            for (int i = 0; i < values.Length; i += 2)
+                file.Parameter(new ParameterName(values[i])).WriteValue(new TextValue(values[i + 1]), null);
+            file.FilePath = Sids.TempFile();
+            string failure = null;
+            file.Save(null, reason => failure = reason, null);
+            Assert.Null(failure);
+            var saved = new SettingsFile(file.FilePath);
+            saved.Read();
+            return saved;
+        }
+
+        [Fact]
+        public void DeviceSettingsSavedToFileLoadBackIntoTheDevice()
+        {
+            SidDocument sid = Sids.Build("SpecA", SpecA);
+            var device = new Device(sid);
+            device.Document.Parameter(new ParameterName("Speed"));
+            device.Cache("Speed").DeviceValue = new TextValue("120");
+            string path = Sids.TempFile();
+            string failure = null;
+            bool saved = false;
+            long read = 0;
+
+            var save = new SaveSettingsProcedure(device.Document, new SettingsFile(path), true, false, () => saved = true, reason => failure = reason);
+            save.SettingRead += count => read = count;
+            save.Start();
+
+            Assert.Null(failure);
+            Assert.True(saved);
+            Assert.Equal(2, read);
+            var file = new SettingsFile(path);
+            file.Read();
+            Assert.Equal("SpecA", file.SidSpecification);
+            Assert.Equal("120", file.Parameter(new ParameterName("Speed")).TextValue.AsString());
+
+            device.Cache("Speed").DeviceValue = new TextValue("7");
+            bool loaded = false;
+            var load = new LoadSettingsProcedure(file, device.Document, new InlineSynchronizer(), () => loaded = true, reason => failure = reason,
+                null, null, true, true, null);
+            load.Start();
+
+            Assert.Null(failure);
+            Assert.True(loaded);
+            Assert.Equal("120", device.Cache("Speed").DeviceValue.AsString());
+            Assert.Equal("5", device.Cache("Gain").DeviceValue.AsString());
+        }
+
+        [Fact]
+        public void ArraysAndLookupTablesKeepTheirValuesInTheFile()
+        {
+            string array = "<DataItem Name=\"{0}\" Handle=\"{1}\" Access=\"ReadWrite\"><Array Size=\"3\"><Integer Size=\"8\" IsSigned=\"false\"/></Array>" +
+                "<InitialValue>1 2 3</InitialValue></DataItem>";
+            SidDocument sid = Sids.Build("SpecA", SpecA + string.Format(array, "Axis", 4) + string.Format(array, "Curve", 5) + string.Format(array, "Trim", 6) +
+                "<LookupTable OutputArray=\"Curve\"><Index Name=\"Axis\" Input=\"Speed\"/></LookupTable>");
+            var file = new SettingsFile(sid, new List<GroupDescriptor>());
+            file.GetTableParameter(new ParameterName("Curve")).OutputArray.WriteValues(1, new[] { new TextValue("9") }, null);
+            file.GetArrayParameter(new ParameterName("Trim")).WriteValues(0, new[] { new TextValue("7"), new TextValue("8"), new TextValue("9") }, null);
+            Assert.True(file.HasChanged);
+            file.FilePath = Sids.TempFile();
+            file.Save(null, null, null);
+
+            var read = new SettingsFile(file.FilePath);
+            read.Read(sid);
+
+            Assert.False(read.IsPartial);
+            Assert.Equal("1 9 3", read.GetTableParameter(new ParameterName("Curve")).OutputArray.TextValue.ToString());
+            Assert.Equal("1 2 3", read.GetArrayParameter(new ParameterName("Axis")).TextValue.ToString());
+            Assert.Equal("7 8 9", read.GetArrayParameter(new ParameterName("Trim")).TextValue.ToString());
+        }
+
+        [Fact]
+        public void SaveFailsWhenASettingCannotBeRead()
+        {
+            var device = new Device(Sids.Build("SpecA", SpecA));
+            device.Document.Parameter(new ParameterName("Gain"));
+            device.Cache("Gain").ReadFails = true;
+            string failure = null;
+
+            new SaveSettingsProcedure(device.Document, new SettingsFile(Sids.TempFile()), true, false, () => { }, reason => failure = reason).Start();
+
+            Assert.StartsWith("Not every setting could be read", failure);
+        }
+
+        [Fact]
+        public void ComparedFilesListValueAndNameDifferences()
+        {
+            SettingsFile reference = SavedFile(Sids.Build("SpecA", SpecA + Sids.Integer("Limit", 3, 9)), "Speed", "120");
+            SettingsFile other = SavedFile(Sids.Build("SpecA", SpecA), "Speed", "130");
+
+            var difference = new SettingsFileDifference(reference.FilePath, other.FilePath);
+            difference.AddValueDifferences(reference.GetParameterValueDifferences(other)
+                .Select(name => new BasicValueDifference(reference.Parameter(name), other.Parameter(name))).ToList());
+            difference.AddOtherSettingDifferences(reference.GetSettingsMissingFrom(other)
+                .Select(name => new NameDifference(reference.GetIParameter(name), other.FilePath)));
+            string export = Sids.TempFile();
+            difference.Export(export, null);
+
+            Assert.Equal(new[] { "Speed" }, difference.SortedValueDifferences.Select(d => d.Name));
+            Assert.Equal("120", difference.ValueDifferences.Single().Value1);
+            Assert.Equal(new[] { "Limit" }, difference.UnmatchedOtherSettings.Select(d => d.Name.DisplayName));
+            string text = File.ReadAllText(export);
+            Assert.Contains("Speed []: 130 -> 120", text);
+            Assert.Contains("Limit: not in " + other.FilePath, text);
+        }
+
+        [Fact]
+        public void ConversionLibraryConvertsFileToAnotherSidVersion()
+        {
+            SettingsFile original = SavedFile(Sids.Build("SpecA", SpecA), "Speed", "120");
+            SidDocument target = Sids.Build("SpecB", Sids.Integer("EngineSpeed", 1, 100) + Sids.Integer("Gain", 2, 5));
+            string directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(directory);
+            File.Copy(typeof(RenameSpeedConversionLibrary).Assembly.Location, directory + "\\" + "SpecB.dll");
+            var messages = new Messages();
+            ConversionResult result = null;
+            string failure = null;
+            var done = new ManualResetEvent(false);
+
+            var procedure = new ConvertSettingsProcedure(original, directory, null, target, r => { result = r; done.Set(); },
+                reason => { failure = reason; done.Set(); }, new InlineSynchronizer(), messages, "converted.wset");
+            procedure.Convert();
+
+            Assert.True(done.WaitOne(10000));
+            Assert.Null(failure);
+            Assert.True(procedure.Finished);
+            Assert.Equal("SpecB", result.SettingsFile.SidSpecification);
+            Assert.Equal("120", result.SettingsFile.Parameter(new ParameterName("EngineSpeed")).TextValue.AsString());
+            Assert.Equal("5", result.SettingsFile.Parameter(new ParameterName("Gain")).TextValue.AsString());
+            Assert.Contains("Speed is now EngineSpeed", messages.Text.ToString());
+        }
+
+        [Fact]
+        public void LoadOfAFileForAnotherSidIsRefusedUnderStrictConversion()
+        {
+            SettingsFile original = SavedFile(Sids.Build("SpecA", SpecA), "Speed", "120");
+            SidDocument target = Sids.Build("SpecB", "<SettingsPolicies StrictConversion=\"true\"/>" + Sids.Integer("Speed", 1, 100));
+            var device = new Device(target);
+            string failure = null;
+            bool loaded = false;
+
+            new LoadSettingsProcedure(original, device.Document, new InlineSynchronizer(), () => loaded = true, reason => failure = reason,
+                null, null, false, false, new Messages()).Start();
+
+            Assert.False(loaded);
+            Assert.Equal("The settings file " + Path.GetFileName(original.FilePath) + " could not be converted to match the device application SpecB", failure);
+        }
+
+        [Fact]
+        public void WithoutLibraryValuesAreCopiedByNameAndMissingSettingsAreErrorsUntilGivenInitialValues()
+        {
+            SettingsFile original = SavedFile(Sids.Build("SpecA", SpecA), "Speed", "120");
+            SidDocument target = Sids.Build("SpecB", Sids.Integer("EngineSpeed", 1, 100) + Sids.Integer("Gain", 2, 5));
+            ConversionResult result = null;
+
+            new ConvertSettingsProcedure(original, null, null, target, r => result = r, reason => { }, new InlineSynchronizer(), new Messages()).Convert();
+
+            Assert.Equal("5", result.SettingsFile.Parameter(new ParameterName("Gain")).TextValue.AsString());
+            Assert.Null(result.SettingsFile.Parameter(new ParameterName("EngineSpeed")));
+            Assert.True(result.HasMissingTargetSettings);
+            Assert.True(result.SettingsFile.IsPartial);
+            var messages = new Messages();
+            result.WriteWarningsAndErrors(messages);
+            Assert.False(result.CanCompleteConversion);
+            Assert.Contains("Error: The setting EngineSpeed", messages.Text.ToString());
+            Assert.Contains("Warning: The setting Speed has no place", messages.Text.ToString());
+
+            result.AddMissingSettingsWithInitialValues(original.LoadMessage, original.ShowLoadMessageAsWarning, target);
+
+            Assert.Equal("100", result.SettingsFile.Parameter(new ParameterName("EngineSpeed")).TextValue.AsString());
+            Assert.False(result.HasMissingTargetSettings);
+            Assert.True(result.CanCompleteConversion);
+            Assert.False(result.SettingsFile.IsPartial);
+        }
+
+        [Fact]
+        public void FileOfAnotherKindIsRefused()
+        {
+            string path = Sids.TempFile();
+            File.WriteAllText(path, "not a settings file");
+
+            Assert.ThrowsAny<Exception>(() => new SettingsFile(path).Read());
+        }
+    }
+}
