@@ -7,6 +7,7 @@ using Obtanix.DataAccess.Security;
 using Obtanix.Sid;
 using Obtanix.Utility;
 using Obtanix.Can;
+using Timer = System.Timers.Timer;
 
 namespace Obtanix.CanOpen
 {
@@ -285,7 +286,7 @@ namespace Obtanix.CanOpen
         {
             var isDASecuritySupported = SidDocument != null && SidDocument.SupportsServlinkSecurity &&
                                         SidDocument.SecurityDescriptor.ServlinkAuthenticationType ==
-                                        SecurityDescriptor.AuthenticationTypes.DASecurity;
+                                        SecurityDescriptor.AuthenticationTypes.DataAccess;
             // Without DASecurity in the SID, _security stays null, and AuthorizedAt then grants
             // every level.
             _security = (isDASecuritySupported) ? new DASecurity(this, _synchronizingObject) : null;

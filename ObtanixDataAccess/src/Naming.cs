@@ -34,6 +34,8 @@ namespace Obtanix.DataAccess
 
         public string Name { get { return _name; } }
 
+        public string DefaultName { get { return _name; } }
+
         public int CompareTo(object obj)
         {
             var other = obj as DeviceName;

@@ -22,6 +22,14 @@ namespace Obtanix.DataAccess.Serialization
 
         public int Version { get; private set; }
 
+        /// <summary>
+        /// True for a context that converts a document's older components into their current form.
+        /// </summary>
+        public virtual bool ShouldConvertComponents
+        {
+            get { return false; }
+        }
+
         public void StoreTemporary(object value, object owner, string name)
         {
             _temporaries[Tuple.Create(owner, name)] = value;

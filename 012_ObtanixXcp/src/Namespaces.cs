@@ -1,0 +1,4 @@
+// Added: namespaces that the XCP files import and take nothing from.
+namespace Obtanix.Utility.Collections
+{
+}
