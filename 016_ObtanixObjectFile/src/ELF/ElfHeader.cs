@@ -58,7 +58,7 @@ namespace Obtanix.ObjectFile.ELF
 
         public void ParseDebugInfo(IObjectFileParserListener listener)
         {
-            var debugAbbrevSection = new Abbreviation.DebugAbbrevSection(_objStream, GetSectionHeaderByName(".debug_abbrev"));
+            var debugAbbrevSection = new DebugAbbrevSection(_objStream, GetSectionHeaderByName(".debug_abbrev"));
             var debugInfoSectionHeader = GetSectionHeaderByName(".debug_info");
             var debugStrSectionHeader = new StringSectionHeader(_objStream, GetSectionHeaderByName(".debug_str"));
 

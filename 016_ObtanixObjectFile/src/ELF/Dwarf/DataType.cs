@@ -105,7 +105,7 @@ namespace Obtanix.ObjectFile.ELF.Dwarf
 
         private static Int32 DataTypeHash(AbbreviationAttribute.BaseTypeEncodings encoding, Int32 byteSize)
         {
-            return (Int32) encoding << 8 + byteSize;
+            return ((Int32) encoding << 8) + byteSize;
         }
 
         private static string ReadSignedInteger8(ObjectFileStream inStream)
