@@ -192,7 +192,7 @@ namespace Obtanix.Servlink.Tests
                 if (corrupt)
                 {
                     Assert.StartsWith("The interface description read from the device is not valid", failure);
-                    Assert.True(_session.IsDisposed);
+                    Assert.True(SpinWait.SpinUntil(() => _session.IsDisposed, 5000)); // disposed after the failure handler ran
                 }
                 else
                 {
