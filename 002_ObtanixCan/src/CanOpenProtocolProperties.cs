@@ -25,6 +25,11 @@ namespace Obtanix.Can
             get { return Timeout > TimeSpan.Zero; }
         }
 
+        public bool SupportsLoadingApplication
+        {
+            get { return false; }
+        }
+
         public override string ToString()
         {
             return "CANopen";

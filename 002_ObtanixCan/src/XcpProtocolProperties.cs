@@ -45,6 +45,11 @@ namespace Obtanix.Can
             get { return LastConnectedDeviceIdentifiers != null && LastConnectedDeviceIdentifiers.Length > 0; }
         }
 
+        public bool SupportsLoadingApplication
+        {
+            get { return true; }
+        }
+
         public override string ToString()
         {
             return "XCP";

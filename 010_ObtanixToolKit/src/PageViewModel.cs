@@ -1,6 +1,7 @@
 using System.Windows;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.ToolGraph;
+using Obtanix.ToolKit.Tool;
 
 namespace Obtanix.ToolKit
 {

@@ -2,6 +2,7 @@ using System;
 using Obtanix.DataAccess.Security;
 using Obtanix.Servlink.Request;
 using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
 
 namespace Obtanix.Servlink
 {
@@ -40,9 +41,9 @@ namespace Obtanix.Servlink
                 Password = string.Empty;
             }
 
-            public int Level { get; set; }
+            public SecurityLevelDescriptor Level { get; set; }
             public string Password { get; set; }
-            public object Credentials { get { return new SecurityCredentials(Level, Password); } }
+            public object Credentials { get { return new SecurityCredentials(Level == null ? 0 : Level.Number, Password); } }
 
             public void Start(Action<int> loggedIn, Action<string> failed)
             {

@@ -8,6 +8,7 @@ using System.Windows;
 using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.WpfUtility;
+using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit
 {

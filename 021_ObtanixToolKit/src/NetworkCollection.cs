@@ -13,6 +13,7 @@ using Obtanix.Tcp;
 using Obtanix.Xcp.Can;
 using Obtanix.Xcp.Tcp;
 using System.Collections.Specialized;
+using ISession = Obtanix.DataAccess.ISession;
 
 namespace Obtanix.ToolKit
 {

@@ -16,6 +16,8 @@ using DataAccess = Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Tcp;
 using Obtanix.Utility;
+using Obtanix.ToolKit.ToolGraph;
+using ISession = Obtanix.DataAccess.ISession;
 
 namespace Obtanix.ToolKit
 {

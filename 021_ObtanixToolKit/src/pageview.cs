@@ -19,7 +19,7 @@ namespace Obtanix.ToolKit
     /// </summary>
     [Designer(typeof(PageViewDesigner), typeof(IRootDesigner))]
     [TypeConverter(typeof(PageViewConverter))]
-    public abstract class PageView : UserControl, IPageViewModel, IControlCollectionService
+    public abstract class PageView : UserControl, IPageViewModel, IControlCollectionService, IServiceProvider
     {
      
         #region Members
@@ -361,7 +361,7 @@ namespace Obtanix.ToolKit
 
             // Each added control raises OnControlAdded, which registers it and adds its descriptor
             // to the page.
-            foreach (var controlDescriptor in _currentPage.Children)
+            foreach (IControlDescriptor controlDescriptor in _currentPage.Children)
             {
                 AddControl(host, _presentationFactory.BuildView(controlDescriptor, this, host != null));
             }
@@ -525,7 +525,7 @@ namespace Obtanix.ToolKit
 
         private void DeselectControl(Stack<Node> selectionStack, Control.ControlCollection controls, ToolKitSelectionService selectionService)
         {
-            if (selectionService.CheckForOfflineEditor(selectionStack, isDeselect: true) == true)
+            if (selectionService.CheckForOfflineEditor(selectionStack, deselecting: true) == true)
             {
                 return;
             }

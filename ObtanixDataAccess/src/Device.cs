@@ -60,6 +60,31 @@ namespace Obtanix.DataAccess
             Security.LogIn(loginOperation, loggedIn, failed);
         }
 
+        /// <summary>
+        /// Logs in again with credentials kept from an earlier login; when that fails, failed gets this device.
+        /// </summary>
+        public void LogIn(System.Collections.Generic.Dictionary<DeviceIdAndSidSpecification, object> credentials, Action loggedIn, Action<Device> failed)
+        {
+            Security.LogIn(credentials, loggedIn, reason => { if (failed != null) failed(this); });
+        }
+
+        /// <summary>
+        /// Logs out of the device's security; loggedOut runs when done, failed gets the reason when it cannot.
+        /// </summary>
+        public void LogOut(Action loggedOut, Action<string> failed)
+        {
+            try
+            {
+                Security.LogOut();
+            }
+            catch (Exception e)
+            {
+                if (failed != null) failed(e.Message);
+                return;
+            }
+            if (loggedOut != null) loggedOut();
+        }
+
         public bool BoundTo(DesignedDeviceApplication designedDevice)
         {
             return Equals(_binding.DesignedDevice, designedDevice);

@@ -65,7 +65,7 @@ namespace Obtanix.DataAccess
     /// <summary>
     /// A document of setting values kept apart from a device (a settings file, a buffer).
     /// </summary>
-    public interface ISettingsFile : IParameterDocument
+    public interface ISettingsFile : ISearchableParameterDocument
     {
         IParameter AddSetting(ParameterDescriptor descriptor, TextValue value, ISidDocument sidDocument);
         IParameter AddSetting(StructureParameterDescriptor descriptor, TextValue value);

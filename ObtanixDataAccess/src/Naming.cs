@@ -13,9 +13,16 @@ namespace Obtanix.DataAccess
     /// The name a tool gives one of the device applications it is designed for.
     /// </summary>
     [Serializable]
-    public class DeviceName : IComparable, ISerializable
+    public class DeviceName : IComparable, ISerializable, Obtanix.Localize.ILocalizable
     {
         private readonly string _name;
+        private Obtanix.Localize.LocalizedString _localizedName;
+
+        /// <summary>
+        /// Raised with the previous text when the name shown for the device (LocalizedName) changes.
+        /// </summary>
+        [field: NonSerialized]
+        public event Action<string> Renamed;
 
         public DeviceName(string name)
         {
@@ -25,16 +32,49 @@ namespace Obtanix.DataAccess
         protected DeviceName(SerializationInfo info, StreamingContext context)
         {
             _name = info.GetString("_name") ?? string.Empty;
+            foreach (SerializationEntry entry in info)
+                if (entry.Name == "_localizedName") _localizedName = (Obtanix.Localize.LocalizedString)entry.Value;
         }
 
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             info.AddValue("_name", _name);
+            info.AddValue("_localizedName", _localizedName);
         }
 
         public string Name { get { return _name; } }
 
         public string DefaultName { get { return _name; } }
+
+        /// <summary>
+        /// The name shown for the device; the plain name until one is given.
+        /// </summary>
+        public Obtanix.Localize.LocalizedString LocalizedName
+        {
+            get { return _localizedName ?? new Obtanix.Localize.LocalizedString(_name); }
+            set
+            {
+                string previous = LocalizedName.ToString();
+                _localizedName = value;
+                if (Renamed != null) Renamed(previous);
+            }
+        }
+
+        public void AddLocalizationIndicesTo(ICollection<string> indices)
+        {
+            indices.Add(LocalizedName.LocalizationIndex);
+        }
+
+        public void AssignLocalizationIndices()
+        {
+            string text = LocalizedName.DefaultText;
+            LocalizedName = new Obtanix.Localize.LocalizedString(text, Obtanix.Localize.LocalizationProvider.GetLocalizationIndex(null, text));
+        }
+
+        public void ClearLocalizationIndices()
+        {
+            LocalizedName = new Obtanix.Localize.LocalizedString(LocalizedName.DefaultText);
+        }
 
         public int CompareTo(object obj)
         {
@@ -57,7 +97,7 @@ namespace Obtanix.DataAccess
     /// The device names of a tool; components share the one DeviceName object per name.
     /// </summary>
     [Serializable]
-    public class DeviceNamesList
+    public class DeviceNamesList : IEnumerable<DeviceName>
     {
         private readonly List<DeviceName> _names = new List<DeviceName>();
 
@@ -85,6 +125,12 @@ namespace Obtanix.DataAccess
         {
             if (_names.Remove(deviceName) && DeviceNameRemoved != null) DeviceNameRemoved(deviceName);
         }
+
+        public int Count { get { return _names.Count; } }
+
+        public IEnumerator<DeviceName> GetEnumerator() { return _names.GetEnumerator(); }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     /// <summary>
@@ -139,6 +185,29 @@ namespace Obtanix.DataAccess
         {
             return _deviceName == null ? _parameterName.ToString() : _deviceName + ":" + _parameterName;
         }
+
+        /// <summary>
+        /// "Device:Parameter" with the parameter name escaped, or the escaped parameter name alone
+        /// when no device is named; CreateToolParameterName reads it back.
+        /// </summary>
+        public string EscapedName
+        {
+            get { return _deviceName == null ? _parameterName.EscapedName : _deviceName.Name + ":" + _parameterName.EscapedName; }
+        }
+
+        /// <summary>
+        /// Reads an EscapedName, taking the tool's own DeviceName object for the device when it has one of that name.
+        /// </summary>
+        public static ToolParameterName CreateToolParameterName(string escapedName, IDeviceApplicationsProvider deviceApplicationsProvider)
+        {
+            int separator = escapedName.IndexOf(':');
+            if (separator < 0)
+                return new ToolParameterName(escapedName);
+            string deviceName = escapedName.Substring(0, separator);
+            DeviceApplications devices = deviceApplicationsProvider == null ? null : deviceApplicationsProvider.DeviceApplications;
+            DesignedDeviceApplication device = devices == null ? null : devices.FirstOrDefault(d => d.Name != null && d.Name.Name == deviceName);
+            return new ToolParameterName(device != null ? device.Name : new DeviceName(deviceName), new ParameterName(escapedName.Substring(separator + 1)));
+        }
     }
 
     /// <summary>
@@ -154,6 +223,11 @@ namespace Obtanix.DataAccess
         private ISidDocument _sidDocument;
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
+        /// <summary>
+        /// Raised when the SID the device is designed for changes (a new SID document or description).
+        /// </summary>
+        [field: NonSerialized]
+        public event Action SpecificationChanged;
 
         public DesignedDeviceApplication(DeviceName name, SidDescription sidDescription)
         {
@@ -176,10 +250,20 @@ namespace Obtanix.DataAccess
         public SidDescription SidDescription
         {
             get { return _sidDescription; }
-            set { _sidDescription = value; SignalPropertyChanged("SidDescription"); }
+            set { _sidDescription = value; SignalPropertyChanged("SidDescription"); SignalSpecificationChanged(); }
         }
 
         public string Specification { get { return _sidDescription == null ? null : _sidDescription.SidSpecification; } }
+
+        /// <summary>
+        /// The descriptor of the named basic parameter in this device's SID document, or null.
+        /// </summary>
+        public ParameterDescriptor ParameterDescriptor(ToolParameterName toolParameterName)
+        {
+            if (_sidDocument == null || _sidDocument.ParameterDescriptors == null || toolParameterName == null || toolParameterName.ParameterName == null)
+                return null;
+            return _sidDocument.ParameterDescriptors[toolParameterName.ParameterName] as ParameterDescriptor;
+        }
 
         public ISidDocument SidDocument
         {
@@ -189,13 +273,36 @@ namespace Obtanix.DataAccess
                 _sidDocument = value;
                 if (value != null) _sidDescription = new SidDescription(value.Specification, value.ApplicationDescription);
                 SignalPropertyChanged("SidDocument");
+                SignalSpecificationChanged();
             }
+        }
+
+        /// <summary>
+        /// The parameters of the SID document a design may use: every descriptor that is not hidden.
+        /// </summary>
+        public IEnumerable<IParameterDescriptor> VisibleParameters
+        {
+            get
+            {
+                if (_sidDocument == null) return Enumerable.Empty<IParameterDescriptor>();
+                return new[] { _sidDocument.ParameterDescriptors, _sidDocument.ArrayDescriptors, _sidDocument.LookupTableDescriptors,
+                               _sidDocument.FunctionDescriptors, _sidDocument.LogicManagerDescriptors, _sidDocument.EventStatusDescriptors }
+                    .Where(descriptors => descriptors != null)
+                    .SelectMany(descriptors => descriptors.Values.OfType<IParameterDescriptor>())
+                    .Where(descriptor => !descriptor.IsHidden).Distinct().ToList();
+            }
+        }
+
+        private void SignalSpecificationChanged()
+        {
+            if (SpecificationChanged != null) SpecificationChanged();
         }
 
         public DesignedDeviceApplication ShallowCopy()
         {
             var copy = (DesignedDeviceApplication)MemberwiseClone();
             copy.PropertyChanged = null;
+            copy.SpecificationChanged = null;
             return copy;
         }
 

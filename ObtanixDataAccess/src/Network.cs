@@ -23,6 +23,8 @@ namespace Obtanix.DataAccess
 
     public interface IProtocolProperties
     {
+        bool AreValid { get; }
+        bool SupportsLoadingApplication { get; }
     }
 
     public delegate void SaveFailedDelegate(string reason);
@@ -144,7 +146,7 @@ namespace Obtanix.DataAccess
         public abstract void Connect(bool interfaceDescriptoinRequired, Action<string> connectFailed);
         public abstract IParameterPollingGroup CreatePollingGroup();
 
-        public virtual bool CanConnect { get { return !IsDisposed && _sessions.Count == 0 && Properties.AreValid; } }
+        public virtual bool CanConnect { get { return !IsDisposed && _sessions.Count == 0; } }
         public virtual bool IsSingleDeviceNetwork { get { return false; } }
 
         public ISession[] Sessions { get { return _sessions.ToArray(); } }
@@ -223,6 +225,8 @@ namespace Obtanix.DataAccess
             Device device;
             if (_devices.TryGetValue(binding.Session, out device))
                 return device;
+            if (binding.Session.Security == null)
+                binding.Session.CreateSecurity();
             device = new Device(binding, ParameterDocumentCache);
             _devices.Add(binding.Session, device);
             if (DeviceCreated != null) DeviceCreated(device);

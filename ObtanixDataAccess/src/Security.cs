@@ -1,6 +1,8 @@
 // Security of a session: the access level granted by the last login, and the login operations.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using Obtanix.Sid.Descriptors;
 
 namespace Obtanix.DataAccess.Security
 {
@@ -106,7 +108,7 @@ namespace Obtanix.DataAccess.Security
 
     public interface IPasswordLevelSecurityLoginOperation : ISecurityLoginOperation
     {
-        int Level { get; set; }
+        SecurityLevelDescriptor Level { get; set; }
         string Password { get; set; }
     }
 
@@ -128,9 +130,9 @@ namespace Obtanix.DataAccess.Security
             Password = string.Empty;
         }
 
-        public int Level { get; set; }
+        public SecurityLevelDescriptor Level { get; set; }
         public string Password { get; set; }
-        public object Credentials { get { return new SecurityCredentials(Level, Password); } }
+        public object Credentials { get { return new SecurityCredentials(Level == null ? 0 : Level.Number, Password); } }
 
         public void Start(Action<int> loggedIn, Action<string> failed)
         {
@@ -156,16 +158,21 @@ namespace Obtanix.DataAccess.Security
         event Action<ISecurity> SecurityLevelChanged;
         event Action<ISecurity> AutoAuthenticated;
         event Action<ISecurity> CredentialsRequested;
+        event Action StateChanged;
+        bool CommunicationLost { get; }
         Obtanix.Sid.SecurityDescriptor.AuthenticationTypes AuthenticationType { get; }
         void Authenticate();
         void AcceptDefaultAuthorization();
         int SecurityLevel { get; }
         bool IsLoggedInWithCredentials { get; }
+        bool RequiresCredentials { get; }
         bool CanLogin { get; }
         object LastLoginCredentials { get; }
         bool AuthorizedAt(int level);
         void LogIn(ISecurityLoginOperation loginOperation, Action loggedIn, Action<string> failed);
         void LogOut();
+        bool IsValidCredentials(object credentials);
+        void LogIn(Dictionary<DeviceIdAndSidSpecification, object> credentialsBySpecification, Action loggedIn, Action<string> failed);
     }
 
     /// <summary>
@@ -188,12 +195,21 @@ namespace Obtanix.DataAccess.Security
         public event Action<ISecurity> AutoAuthenticated;
         public event Action<ISecurity> CredentialsRequested;
 
+        /// <summary>
+        /// Raised when the level or the login state (a login running or not) changes.
+        /// </summary>
+        public event Action StateChanged;
+
+        public bool CommunicationLost { get { return Session == null || !Session.IsConnected; } }
+
         public abstract Obtanix.Sid.SecurityDescriptor.AuthenticationTypes AuthenticationType { get; }
 
         /// <summary>
         /// Whether the device grants nothing useful until someone logs in.
         /// </summary>
         protected abstract bool RequiresCredentials { get; }
+
+        bool ISecurity.RequiresCredentials { get { return RequiresCredentials; } }
 
         public ISession Session { get; private set; }
         public int SecurityLevel { get; private set; }
@@ -214,17 +230,54 @@ namespace Obtanix.DataAccess.Security
                 return;
             }
             _runningLogin = loginOperation;
+            OnStateChanged();
             loginOperation.Start(level =>
             {
                 _runningLogin = null;
                 LastLoginCredentials = loginOperation.Credentials;
                 SetLevel(level);
+                OnStateChanged();
                 if (loggedIn != null) loggedIn();
             }, reason =>
             {
                 _runningLogin = null;
+                OnStateChanged();
                 if (failed != null) failed(reason);
             });
+        }
+
+        /// <summary>
+        /// Credentials this scheme logs in with: an account for account security, a level and password for a password scheme.
+        /// </summary>
+        public bool IsValidCredentials(object credentials)
+        {
+            if (AuthenticationType == Obtanix.Sid.SecurityDescriptor.AuthenticationTypes.Accounts)
+                return credentials is AccountBasedSecurityCredentials;
+            return credentials is SecurityCredentials && this is IPasswordLevelSecurityLoginOperationFactory;
+        }
+
+        /// <summary>
+        /// Logs in with the credentials kept for this device's identifier and SID specification.
+        /// </summary>
+        public void LogIn(Dictionary<DeviceIdAndSidSpecification, object> credentialsBySpecification, Action loggedIn, Action<string> failed)
+        {
+            object credentials;
+            var key = new DeviceIdAndSidSpecification(Session.DeviceId, Session.SidDocument.Specification);
+            if (!credentialsBySpecification.TryGetValue(key, out credentials) || !IsValidCredentials(credentials))
+            {
+                if (failed != null) failed("No valid credentials for this device.");
+                return;
+            }
+            var level = credentials as SecurityCredentials;
+            if (level == null)
+            {
+                LogIn(new AccountBasedSecurityLoginOperation(Session, credentials), loggedIn, failed);
+                return;
+            }
+            var operation = ((IPasswordLevelSecurityLoginOperationFactory)this).CreateLoginOperation();
+            operation.Level = new SecurityLevelDescriptor(level.Level, string.Empty);
+            operation.Password = level.Password;
+            LogIn(operation, loggedIn, failed);
         }
 
         /// <summary>
@@ -271,6 +324,11 @@ namespace Obtanix.DataAccess.Security
             bool changed = level != SecurityLevel;
             SecurityLevel = level;
             if (changed && SecurityLevelChanged != null) SecurityLevelChanged(this);
+        }
+
+        private void OnStateChanged()
+        {
+            if (StateChanged != null) StateChanged();
         }
     }
 

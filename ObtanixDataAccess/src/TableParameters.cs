@@ -27,6 +27,15 @@ namespace Obtanix.DataAccess
         public IArrayParameter OutputArray { get { return _arrays[_arrays.Length - 1]; } }
         public IArrayParameter[] IndexArrays { get { return _arrays.Take(_arrays.Length - 1).ToArray(); } }
 
+        /// <summary>
+        /// True when the other table has as many arrays as this one and each array the same size.
+        /// </summary>
+        public bool SizeEquals(LookupTableValue other)
+        {
+            return other != null && other._arrays.Length == _arrays.Length
+                && _arrays.Zip(other._arrays, (mine, theirs) => mine.Size == theirs.Size).All(same => same);
+        }
+
         public IArrayParameter GetArray(ParameterName arrayName)
         {
             return _arrays.FirstOrDefault(a => a.Name.Equals(arrayName));
@@ -87,6 +96,7 @@ namespace Obtanix.DataAccess
         public ParameterName Name { get { return _descriptor.Name; } }
         public IArrayParameter OutputArray { get { return _value.OutputArray; } }
         public IArrayParameter[] IndexArrays { get { return _value.IndexArrays; } }
+        public ParameterName[] InputParameterNames { get { return _descriptor.InputParameterNames; } }
         public IEnumerable<IArrayParameter> AllArrays { get { return _value.Arrays; } }
         public bool IsValued { get { return AllArrays.All(a => a.IsValued); } }
         public bool IsHidden { get { return _descriptor.IsHidden; } }

@@ -264,6 +264,11 @@ namespace Obtanix.DataAccess
             return this.FirstOrDefault(d => deviceName.Equals(d.Name));
         }
 
+        public DesignedDeviceApplication this[DeviceName deviceName]
+        {
+            get { return Find(deviceName); }
+        }
+
         public ParameterDescriptor ParameterDescriptor(ToolParameterName toolParameterName)
         {
             return Lookup(toolParameterName, sid => sid.ParameterDescriptors) as ParameterDescriptor;

@@ -83,7 +83,7 @@ namespace ObtanixTcp.Tests
                 bool disconnected = false;
                 network.Disconnected += n => disconnected = true;
                 // With no remembered device nothing is tried and nothing is reported.
-                Assert.False(network.CanConnect);
+                Assert.False(network.Properties.AreValid);
                 sync.Run(() => network.Connect(false, id => failed.Set()));
                 Assert.Empty(network.Sessions);
 

@@ -58,7 +58,11 @@ namespace Obtanix.Sid.Descriptors
             /// <summary>
             /// Group of settings that are expected to be applied via an apply command.
             /// </summary>
-            Settings
+            Settings,
+            /// <summary>
+            /// Group put together outside the SID, such as the parameters a tool's components use.
+            /// </summary>
+            External
         }
 
         /// <summary>

@@ -16,14 +16,14 @@ namespace Obtanix.ToolKit.Tool
     /// <summary>
     /// Interaction logic for ArrayGrid.xaml
     /// </summary>
-    public partial class ArrayGrid : UserControl
+    public partial class ArrayGridView : UserControl
     {
         private Label _currentLabel;
 
         private Border _selectionBorder;
         private Border _selectionHighlightBorder;
 
-        public ArrayGrid()
+        public ArrayGridView()
         {
             InitializeComponent();
             _selectionBorder = this.Resources["SelectionBorder"] as Border;
@@ -213,7 +213,7 @@ namespace Obtanix.ToolKit.Tool
                     label.DataContext = ArrayGridViewModel.CellViewModels[viewModelIndex];
 
                     // Set any view model specific bindings.
-                    Binding parameterValueBinding = new Binding()
+                    var parameterValueBinding = new System.Windows.Data.Binding()
                     {
                         Source = label.DataContext,
                         Path = new PropertyPath("ParameterValue"),
@@ -224,7 +224,7 @@ namespace Obtanix.ToolKit.Tool
 
                     label.SetBinding(ContentControl.ContentProperty, parameterValueBinding);
 
-                    Binding cellBackgroundColorBinding = new Binding()
+                    var cellBackgroundColorBinding = new System.Windows.Data.Binding()
                     {
                         Source = label.DataContext,
                         Path = new PropertyPath("Background"),

@@ -150,15 +150,15 @@ namespace Obtanix.ToolKit.Tool
 
                 // The progress bar is visible only while IsWriting is true, and counts
                 // ParametersWritten out of TotalParametersToWrite.
-                var progressBindingVisibility = new Binding("IsWriting");
+                var progressBindingVisibility = new System.Windows.Data.Binding("IsWriting");
                 progressBindingVisibility.Converter = new BooleanToVisibilityConverter();
                 _progressBar.SetBinding(VisibilityProperty, progressBindingVisibility);
 
-                var progressBindingValue = new Binding("ParametersWritten");
+                var progressBindingValue = new System.Windows.Data.Binding("ParametersWritten");
                 progressBindingValue.Mode = BindingMode.OneWay;
                 _progressBar.SetBinding(System.Windows.Controls.Primitives.RangeBase.ValueProperty, progressBindingValue);
 
-                var progressBindingMaximum = new Binding("TotalParametersToWrite");
+                var progressBindingMaximum = new System.Windows.Data.Binding("TotalParametersToWrite");
                 progressBindingMaximum.Mode = BindingMode.OneWay;
                 _progressBar.SetBinding(System.Windows.Controls.Primitives.RangeBase.MaximumProperty, progressBindingMaximum);
             }

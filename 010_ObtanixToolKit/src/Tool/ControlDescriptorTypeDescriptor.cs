@@ -197,9 +197,36 @@ namespace Obtanix.ToolKit.Tool
         /// Display name equals the property name, for example "Size" shows as "Size".
         /// </summary>
         protected static PropertyDescriptor CreatePropertyDescriptorDefaultDisplayName(Type componentType, Type propertyType, 
-            string category, string propertyName, string description, bool includeInSmartTag = false, object defaultValue = null)
+            string category, string propertyName, string description, bool includeInSmartTag = false, object defaultValue = null,
+            bool suppressPropertyChanged = false)
         {
-            return CreatePropertyDescriptor(componentType, propertyType, category, propertyName, propertyName, description, includeInSmartTag, defaultValue);
+            PropertyDescriptor descriptor = CreatePropertyDescriptor(componentType, propertyType, category, propertyName, propertyName, description, includeInSmartTag, defaultValue);
+            return suppressPropertyChanged ? new NoChangeEventsPropertyDescriptor(descriptor) : descriptor;
+        }
+
+        /// <summary>
+        /// Hands everything to the wrapped descriptor but raises and accepts no value-changed notifications.
+        /// </summary>
+        private class NoChangeEventsPropertyDescriptor : PropertyDescriptor
+        {
+            private readonly PropertyDescriptor _inner;
+
+            public NoChangeEventsPropertyDescriptor(PropertyDescriptor inner) : base(inner)
+            {
+                _inner = inner;
+            }
+
+            public override Type ComponentType => _inner.ComponentType;
+            public override Type PropertyType => _inner.PropertyType;
+            public override bool IsReadOnly => _inner.IsReadOnly;
+            public override bool SupportsChangeEvents => false;
+            public override bool CanResetValue(object component) => _inner.CanResetValue(component);
+            public override object GetValue(object component) => _inner.GetValue(component);
+            public override void ResetValue(object component) => _inner.ResetValue(component);
+            public override void SetValue(object component, object value) => _inner.SetValue(component, value);
+            public override bool ShouldSerializeValue(object component) => _inner.ShouldSerializeValue(component);
+            public override void AddValueChanged(object component, EventHandler handler) { }
+            public override void RemoveValueChanged(object component, EventHandler handler) { }
         }
 
         /// <summary>

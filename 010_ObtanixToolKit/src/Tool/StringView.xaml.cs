@@ -39,7 +39,7 @@ namespace Obtanix.ToolKit.Tool
         void ValidateInputTextBox(RoutedEventArgs e)
         {
             // Binding validation errors block the focus change so the bad entry can be edited.
-            if (Validation.GetHasError(_inputTextBox))
+            if (System.Windows.Controls.Validation.GetHasError(_inputTextBox))
             {
                 // Keep keyboard focus so user can make edits
                 e.Handled = true;

@@ -123,7 +123,7 @@ namespace Obtanix.ToolKit.Tool
 
                 // The status icon is collapsed while designing.
                 var visibilityBinding =
-                    new Binding("IsDesigning")
+                    new System.Windows.Data.Binding("IsDesigning")
                     {
                         Converter = new BooleanTrueToVisibilityCollapsedConverter(),
                     };
@@ -131,7 +131,7 @@ namespace Obtanix.ToolKit.Tool
                 _statusImage.SetBinding(VisibilityProperty, visibilityBinding);
 
                 var tooltipBinding =
-                    new Binding("Error");
+                    new System.Windows.Data.Binding("Error");
                 // The tooltip shows the view model's Error text.
                 _statusImage.SetBinding(ToolTipProperty, tooltipBinding);
             }

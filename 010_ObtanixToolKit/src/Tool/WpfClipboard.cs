@@ -17,11 +17,11 @@ namespace Obtanix.ToolKit.Tool
 
             foreach (DataFormat format in formattedData.Keys)
             {
-                if (format == DataFormat.Text)
+                if (format == DataFormat.TabDelimited)
                 {
                     dataObj.SetData(DataFormats.Text, formattedData[format]);
                 }
-                else if (format == DataFormat.CommaSeparatedValue)
+                else if (format == DataFormat.CommaDelimited)
                 {
                     // The CSV format is stored as a UTF-8 stream rather than a string, so readers
                     // that ask for the CSV format get bytes they can parse directly.

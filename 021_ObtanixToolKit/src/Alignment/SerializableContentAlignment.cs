@@ -15,6 +15,16 @@ namespace Obtanix.ToolKit.Alignment
 	[Serializable]
 	public class SerializableContentAlignment
 	{
+		public static readonly SerializableContentAlignment TopLeft = new SerializableContentAlignment(System.Windows.HorizontalAlignment.Left, System.Windows.VerticalAlignment.Top);
+		public static readonly SerializableContentAlignment TopCenter = new SerializableContentAlignment(System.Windows.HorizontalAlignment.Center, System.Windows.VerticalAlignment.Top);
+		public static readonly SerializableContentAlignment TopRight = new SerializableContentAlignment(System.Windows.HorizontalAlignment.Right, System.Windows.VerticalAlignment.Top);
+		public static readonly SerializableContentAlignment CenterLeft = new SerializableContentAlignment(System.Windows.HorizontalAlignment.Left, System.Windows.VerticalAlignment.Center);
+		public static readonly SerializableContentAlignment Center = new SerializableContentAlignment(System.Windows.HorizontalAlignment.Center, System.Windows.VerticalAlignment.Center);
+		public static readonly SerializableContentAlignment CenterRight = new SerializableContentAlignment(System.Windows.HorizontalAlignment.Right, System.Windows.VerticalAlignment.Center);
+		public static readonly SerializableContentAlignment BottomLeft = new SerializableContentAlignment(System.Windows.HorizontalAlignment.Left, System.Windows.VerticalAlignment.Bottom);
+		public static readonly SerializableContentAlignment BottomCenter = new SerializableContentAlignment(System.Windows.HorizontalAlignment.Center, System.Windows.VerticalAlignment.Bottom);
+		public static readonly SerializableContentAlignment BottomRight = new SerializableContentAlignment(System.Windows.HorizontalAlignment.Right, System.Windows.VerticalAlignment.Bottom);
+
 		/// <summary>
 		/// Member names match System.Windows.HorizontalAlignment, because conversion goes through
 		/// the names with Enum.TryParse.

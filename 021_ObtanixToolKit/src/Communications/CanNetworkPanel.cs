@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using System.Linq;
 
 using Obtanix.Can;
-using Obtanix.Can.CanNetwork;
+using static Obtanix.Can.CanNetwork;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
 

@@ -5,7 +5,7 @@ using System.Linq.Expressions;
 using System.Collections.Generic;
 
 using Obtanix.Can;
-using Obtanix.Can.CanNetwork;
+using static Obtanix.Can.CanNetwork;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Properties;
 

@@ -1,6 +1,8 @@
+using Obtanix.ToolKit.ToolGraph;
 namespace Obtanix.ToolKit.Communications
 {
   using DataAccess;
+  using DataAccess.Security;
   using Servlink;
   using System;
   using System.Collections.Generic;
@@ -11,6 +13,7 @@ namespace Obtanix.ToolKit.Communications
   using System.Windows.Input;
   using Tool;
   using Tcp;
+  using ISession = Obtanix.DataAccess.ISession;
 
   /// <summary>
   /// Keeps one SessionListItem per open session across all networks, gives each its list of

@@ -114,7 +114,7 @@ namespace Obtanix.ToolKit.Communications
             }
 
             // Any port typed earlier is replaced by the protocol default.
-            _portTextBox.Text = SelectedProtocol.DefaultPort.ToString(CultureInfo.CurrentCulture);
+            _portTextBox.Text = SelectedProtocol.DefaultPort?.ToString(CultureInfo.CurrentCulture);
             _portTextBox.Enabled = SelectedProtocol.IsPortConfigurable;
             _protocolComboBox.SelectedIndexChanged += _protocolComboBox_SelectedIndexChanged;
         }
@@ -250,7 +250,7 @@ namespace Obtanix.ToolKit.Communications
             UpdateListView();
 
             _newDeviceTextBox.Text = string.Empty;
-            _portTextBox.Text = SelectedProtocol.DefaultPort.ToString(CultureInfo.CurrentCulture);
+            _portTextBox.Text = SelectedProtocol.DefaultPort?.ToString(CultureInfo.CurrentCulture);
             // Stays disabled until the next text change re-evaluates the input.
             _addButton.Enabled = false;
         }
@@ -342,7 +342,7 @@ namespace Obtanix.ToolKit.Communications
             // Must be set before UpdateListView, because the per-protocol device lists are read
             // through the selected protocol.
             _networkProperties.SelectedProtocol = SelectedProtocol;
-            _portTextBox.Text = SelectedProtocol.DefaultPort.ToString(CultureInfo.CurrentCulture);
+            _portTextBox.Text = SelectedProtocol.DefaultPort?.ToString(CultureInfo.CurrentCulture);
             _portTextBox.Enabled = SelectedProtocol.IsPortConfigurable;
 
             UpdateListView();

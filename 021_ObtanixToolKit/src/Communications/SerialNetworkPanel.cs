@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using Obtanix.Servlink.Serial;
 using Obtanix.ToolKit.Tool;
+using Obtanix.DataAccess;
 
 namespace Obtanix.ToolKit.Communications
 {

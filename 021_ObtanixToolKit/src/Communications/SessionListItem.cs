@@ -74,7 +74,7 @@ namespace Obtanix.ToolKit.Communications
 			Session = session;
 			_bindingCache = bindingCache;
 			ToolDevices = toolDevices;
-			Session.PropertyChanged += SessionPropertyChanged;
+			((INotifyPropertyChanged)Session).PropertyChanged += SessionPropertyChanged;
 		}
 
 		public void Update(ISession session, BindingCache bindingCache)
@@ -127,7 +127,7 @@ namespace Obtanix.ToolKit.Communications
 		/// </summary>
 		public void Dispose()
 		{
-			Session.PropertyChanged -= SessionPropertyChanged;
+			((INotifyPropertyChanged)Session).PropertyChanged -= SessionPropertyChanged;
 		}
 	}
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Obtanix.DataAccess;
-using Obtanix.Servlink.Serial.TelephoneNetwork;
+using static Obtanix.Servlink.Serial.TelephoneNetwork;
 using Obtanix.ToolKit.Tool;
 
 namespace Obtanix.ToolKit.Communications

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Obtanix.DataAccess;
-using Obtanix.Servlink.Serial.TelephoneNetwork;
+using static Obtanix.Servlink.Serial.TelephoneNetwork;
 using Obtanix.ToolKit.Tool;
 
 namespace Obtanix.ToolKit.Communications

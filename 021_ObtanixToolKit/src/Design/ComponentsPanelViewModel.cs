@@ -1,7 +1,7 @@
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.ToolKit.Design.ParameterTree;
-using Obtanix.ToolKit.Design.ParameterTree.DelimitedNameTree;
+using static Obtanix.ToolKit.Design.ParameterTree.DelimitedNameTree;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.WpfUtility;
 using System;
@@ -10,6 +10,7 @@ using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;
+using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Design
 {

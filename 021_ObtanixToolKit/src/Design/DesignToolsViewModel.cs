@@ -1,3 +1,4 @@
+using Obtanix.ToolKit.ToolGraph;
 namespace Obtanix.ToolKit.Design
 {
    using System;

@@ -5,6 +5,7 @@ using System.Windows.Data;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using System.Windows.Forms.Integration;
+using ElementHost = System.Windows.Forms.Integration.ElementHost;
 using Obtanix.ToolKit.Alignment;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKit.WpfUtility;

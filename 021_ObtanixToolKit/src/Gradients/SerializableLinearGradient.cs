@@ -49,7 +49,7 @@ namespace Obtanix.ToolKit.Gradients
 			// When the start lies at or beyond (1,1) and the end is not before it, a single-colour
 			// PrimaryColor brush fills the rectangle.
 			if (_startPoint.X >= 1 && _startPoint.Y >= 1 && _endPoint.X >= _startPoint.X && _endPoint.Y >= _startPoint.Y)
-				return new System.Drawing.Drawing2D.LinearGradientBrush(rectangle, PrimaryColor.DrawingColor, PrimaryColor.DrawingColor, 0);
+				return new System.Drawing.Drawing2D.LinearGradientBrush(rectangle, PrimaryColor.DrawingColor, PrimaryColor.DrawingColor, 0f);
 			// The GDI+ brush uses only the first two stops, while WpfBrush uses all of them.
 			return new System.Drawing.Drawing2D.LinearGradientBrush(pStart, pEnd, PrimaryColor.DrawingColor, SecondaryColor.DrawingColor);
 		}

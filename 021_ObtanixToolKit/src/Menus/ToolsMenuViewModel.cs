@@ -5,6 +5,7 @@ using Obtanix.DataAccess;
 using Obtanix.ToolKit.Licensing;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.WpfUtility;
+using SystemIcons = System.Drawing.SystemIcons;
 
 
 namespace Obtanix.ToolKit.Menus

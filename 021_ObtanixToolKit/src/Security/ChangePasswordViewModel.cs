@@ -17,6 +17,7 @@ using Obtanix.Servlink.Security;
 using Obtanix.ToolKit.Tool;
 using Obtanix.DataAccess.Security;
 using Obtanix.Servlink;
+using ISession = Obtanix.DataAccess.ISession;
 
 namespace Obtanix.ToolKit.Security
 {

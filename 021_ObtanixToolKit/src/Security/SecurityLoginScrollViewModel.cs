@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
-using Obtanix.Sid.SecurityDescriptor;
+using static Obtanix.Sid.SecurityDescriptor;
 using Obtanix.Servlink;
 using Obtanix.Xcp;
 
@@ -67,15 +67,15 @@ namespace Obtanix.ToolKit.Security
                     SecurityLoginPanel = new PasswordSecurityLoginView();
                     return new PasswordSecurityLoginViewModel(device);
 
-                case AuthenticationTypes.Account:
+                case AuthenticationTypes.Accounts:
                     SecurityLoginPanel = new AccountSecurityLoginView();
                     return new AccountSecurityLoginViewModel(device);
 
-                case AuthenticationTypes.DA:
+                case AuthenticationTypes.DataAccess:
                     SecurityLoginPanel = new DASecurityLoginView();
                     return new DASecurityLoginViewModel(device);
 
-                case AuthenticationTypes.NoSecurity:
+                case AuthenticationTypes.None:
                 default:
                     throw new ArgumentException("Security authentication type is not supported");
             }

@@ -31,7 +31,7 @@ namespace Obtanix.ToolKit.Settings
                 _userInteraction,
                 (ParameterDescriptor)ParameterDescriptor,
                 NumberFormat,
-                _userInteraction.Owner);
+                (System.Windows.Window)_userInteraction.Owner);
             viewModel.ParametersAvailable(ParameterDocument, NullParameterPollingGroup.Singleton);
             viewModel.ShowDialog();
         }

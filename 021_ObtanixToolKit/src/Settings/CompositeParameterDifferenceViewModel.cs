@@ -263,7 +263,7 @@ namespace Obtanix.ToolKit.Settings
           Control parameter = null;
           if (paramDescriptor.DataTypeDescriptor is EnumeratedIntegerDescriptor)
           {
-            parameter = new EnumerationRow(paramDescriptor, toolParameterName, showEnabledBox: false, commitOnPick: false);
+            parameter = new EnumerationRow(paramDescriptor, toolParameterName, false, true);
             ((EnumerationRow)parameter).UnitsText = new LocalizedString(paramDescriptor.Units);
             ((EnumerationRow)parameter).ParametersAvailable(parameterDocument, NullParameterPollingGroup.Singleton);
           }
@@ -296,7 +296,7 @@ namespace Obtanix.ToolKit.Settings
           {
             // Only absolute times get a row; any other time type, like any unlisted data type,
             // leaves parameter null.
-            if (((WgTimeDescriptor)paramDescriptor.DataTypeDescriptor).Type == WgTimeDescriptor.WgTimeType.Absolute)
+            if (((WgTimeDescriptor)paramDescriptor.DataTypeDescriptor).Type == WgTimeDescriptor.WgTimeType.DateTime)
             {
               parameter = new DateTimeRow();
               ((DateTimeRow)parameter).ParameterName = paramDescriptor.Name;

@@ -46,7 +46,7 @@ namespace Obtanix.ToolKit.Settings
             _settingsView.SpecificationChanged += SettingsViewSpecificationChanged;
             // Selection support in the pages view model is on only when a ToolKitSelectionService
             // was supplied.
-            PagesViewModel = new PagesViewModel(_settingsView, this, this.UserInteraction, _toolKitSelectionService != null, ConstraintViolationPrecedence.Design);
+            PagesViewModel = new PagesViewModel(_settingsView, this, this.UserInteraction, _toolKitSelectionService != null, 1);
             PageHistoryViewModel = new PageHistoryViewModel(this, this.PagesViewModel);
             PageHistoryViewModel.HideAllHistoryRequested += HideAllHistory;
             WindowPositioner.Singleton.SetWindowPosition(owner, ApplicationProperties.DesignedSettingsWindowPosition);

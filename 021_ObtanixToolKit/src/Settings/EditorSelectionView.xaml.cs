@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
-using Obtanix.ToolKit.Settings.SettingsEditorFactory;
+using static Obtanix.ToolKit.Settings.SettingsEditorFactory;
 using Application = System.Windows.Application;
 
 namespace Obtanix.ToolKit.Settings

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
-using Obtanix.ToolKit.Settings.SettingsEditorFactory;
+using static Obtanix.ToolKit.Settings.SettingsEditorFactory;
 using Signal = Obtanix.ToolKit.Tool.NotificationExtensions;
 
 namespace Obtanix.ToolKit.Settings

@@ -39,7 +39,7 @@ namespace Obtanix.ToolKit.Settings
 
 		protected override void OnLaunchButtonClick(object sender, EventArgs e)
 		{
-			SettingsLookupTableEditorViewModel settingLookupEditorVM = new SettingsLookupTableEditorViewModel(new SettingsLookupTableEditorView(), this._userInteraction, (LookupTableDescriptor)_descriptor, _numberFomat, this._userInteraction.Owner);
+			SettingsLookupTableEditorViewModel settingLookupEditorVM = new SettingsLookupTableEditorViewModel(new SettingsLookupTableEditorView(), this._userInteraction, (LookupTableDescriptor)_descriptor, _numberFomat, (System.Windows.Forms.IWin32Window)this._userInteraction.Owner);
 			// The editor receives the row's document with a no-op polling group, so it reads
 			// values but does not poll.
 			settingLookupEditorVM.ParametersAvailable(this._paramDocument, NullParameterPollingGroup.Singleton);

@@ -32,7 +32,7 @@ namespace Obtanix.ToolKit.Settings
                 _userInteraction,
                 (LookupTableDescriptor)ParameterDescriptor,
                 NumberFormat,
-                _userInteraction.Owner);
+                (System.Windows.Window)_userInteraction.Owner);
             // A null polling group is passed because the editor works on the settings document
             // without polling a device.
             viewModel.ParametersAvailable(ParameterDocument, NullParameterPollingGroup.Singleton);

@@ -158,7 +158,7 @@ namespace Obtanix.ToolKit.Settings
                 return;
             }
 
-            foreach (var parameter in _settingsFile)
+            foreach (IParameter parameter in _settingsFile)
             {
                 // Hidden parameters are never added to the tree, so they can never go into a
                 // partial file.

@@ -226,7 +226,7 @@ namespace Obtanix.ToolKit.Settings
                         textRow.NumberFormat = ApplicationProperties.Singleton.DecimalPrecision;
                         control = textRow;
                     }
-                    else if (parameterDescriptor.DataTypeDescriptor is WgTimeDescriptor && ((WgTimeDescriptor)parameterDescriptor.DataTypeDescriptor).Type == WgTimeDescriptor.WgTimeType.AbsoluteTime)
+                    else if (parameterDescriptor.DataTypeDescriptor is WgTimeDescriptor && ((WgTimeDescriptor)parameterDescriptor.DataTypeDescriptor).Type == WgTimeDescriptor.WgTimeType.DateTime)
                     {
                         // Reached only for absolute times. Other WgTime types match no branch and
                         // get no row.

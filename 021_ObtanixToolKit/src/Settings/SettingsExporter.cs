@@ -75,7 +75,7 @@ namespace Obtanix.ToolKit.Settings
                 _userInteraction.Wait();
 
                 IExportFormatter formatter;
-                if (exportViewModel.SelectedExportFormat != ToolKit.ExportFormat.Hierarchical)
+                if (exportViewModel.SelectedExportFormat != ExportFormat.Hierarchical)
                 {
                     // Only the tabular formatter needs this count, so the file is scanned only for
                     // that format.

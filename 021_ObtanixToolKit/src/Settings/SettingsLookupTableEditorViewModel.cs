@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Dictionary;
 using Obtanix.Sid.Descriptors;
-using Obtanix.ToolKit.Sid;
 using Obtanix.ToolKit.Tool;
 
 namespace Obtanix.ToolKit.Settings

@@ -8,7 +8,7 @@ namespace Obtanix.ToolKit.Settings
     /// Page whose parameter users all get NullParameterPollingGroup.Singleton as their polling
     /// group.
     /// </summary>
-    public class SettingsPageView : PageView
+    public class SettingsPageView : Obtanix.ToolKit.PageView
     {
         /// <summary>
         /// Each constructor creates its own registry, so pages never share users.

@@ -7,6 +7,7 @@ using Obtanix.Localize;
 using Obtanix.ToolKit.Communications;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
+using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.StatusBars
 {

@@ -22,7 +22,7 @@ namespace Obtanix.ToolKit.Tool
             // Horizontal gives 1 row by Elements columns and vertical gives Elements rows by 1
             // column, so row * columns + column equals the element index either way. Each row is
             // 19 high.
-            _arrayGridViewModel = new ArrayGridViewModel(descriptor, descriptor.Elements, 19, _descriptor.HighlightColor, clipboard, registry, pollingGroupProvider, () => descriptor.NumberFormat, (_descriptor.Orientation == GridOrientation.Orientation.Horizontal ? 1 : descriptor.Elements), (_descriptor.Orientation == GridOrientation.Orientation.Horizontal ? descriptor.Elements : 1), userInteraction, serviceProvider);
+            _arrayGridViewModel = new ArrayGridViewModel(descriptor, descriptor.Elements, 19, _descriptor.HighlightColor, clipboard, registry, pollingGroupProvider, () => descriptor.NumberFormat, (_descriptor.Orientation == Array1DDescriptor.ArrayOrientation.Horizontal ? 1 : descriptor.Elements), (_descriptor.Orientation == Array1DDescriptor.ArrayOrientation.Horizontal ? descriptor.Elements : 1), userInteraction, serviceProvider);
             Initialize();
         }
 
@@ -110,7 +110,7 @@ namespace Obtanix.ToolKit.Tool
             var highlightCells = new System.Collections.Generic.List<CellReference>();
             foreach (int index in indexes)
             {
-                if (_descriptor.Orientation == GridOrientation.Orientation.Horizontal)
+                if (_descriptor.Orientation == Array1DDescriptor.ArrayOrientation.Horizontal)
                 {
                     highlightCells.Add(new CellReference(0, index));
                 }
@@ -139,7 +139,7 @@ namespace Obtanix.ToolKit.Tool
             // model, so editing stops and any highlights are lost.
             if (e.PropertyName == "Orientation")
             {
-                if (_descriptor.Orientation == GridOrientation.Orientation.Horizontal)
+                if (_descriptor.Orientation == Array1DDescriptor.ArrayOrientation.Horizontal)
                 {
                     _arrayGridViewModel.UpdateLayout(_descriptor.Elements, 1, _descriptor.Elements);
                 }

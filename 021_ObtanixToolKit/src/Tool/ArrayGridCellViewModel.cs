@@ -4,7 +4,6 @@ using Obtanix.DataAccess;
 using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
-using Obtanix.ToolKit.Resources;
 using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Tool

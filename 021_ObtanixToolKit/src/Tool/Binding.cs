@@ -130,7 +130,7 @@ namespace Obtanix.ToolKit.Tool
     {
         private readonly List<IDisposable> _bindings = new List<IDisposable>();
 
-        public BindingCollection(INotifyPropertyChanged source, object target, string[] properties)
+        public BindingCollection(INotifyPropertyChanged source, object target, params string[] properties)
         {
             foreach (string property in properties)
             {

@@ -157,7 +157,7 @@ namespace Obtanix.ToolKit.Tool
 			_presentationFactory = presentationFactory;
 			// One view model is created on first use and shared by every panel built from this
 			// descriptor afterwards; later service providers do not replace it.
-			if (_viewModel == null) _viewModel = new BufferedEditingViewModel((INetworkProvider)serviceProvider.GetService(typeof(INetworkProvider)));
+			if (_viewModel == null) _viewModel = new BufferedEditingViewModel(this, null, serviceProvider, (IUserInteraction)serviceProvider.GetService(typeof(IUserInteraction)));
 
 			BufferedEditingPanel bufferedEditingControl = new BufferedEditingPanel(_viewModel, this)
 			{
@@ -353,7 +353,7 @@ namespace Obtanix.ToolKit.Tool
         {
             // Passing the title through the Title setter records an undoable edit, and the index
             // is taken from the default text.
-            Title = new LocalizedString(Title.DefaultText, LocalizationProvider.GetLocalizationIndex(text: Title.DefaultText));
+            Title = new LocalizedString(Title.DefaultText, LocalizationProvider.GetLocalizationIndex(null, Title.DefaultText));
         }
 
         /// <summary>Clears the localization indices of all localizable data of this descriptor.</summary>

@@ -12,7 +12,7 @@ namespace Obtanix.ToolKit.Tool
     /// Buffers edits per device session in a separate ParameterDocument and writes them back one
     /// session at a time when ApplyChanges is called.
     /// </summary>
-    public class BufferedEditingViewModel : ComponentViewModelBase, IContainerViewModel
+    public partial class BufferedEditingViewModel : ComponentViewModelBase, IContainerViewModel
     {
         private readonly BufferedEditingViewDescriptor _descriptor;
         private INetworkProvider _networkProvider;
@@ -137,7 +137,7 @@ namespace Obtanix.ToolKit.Tool
             }
         }
 
-        private bool HasBufferedChanges
+        public bool HasBufferedChanges
         {
             get
             {
@@ -209,6 +209,7 @@ namespace Obtanix.ToolKit.Tool
             // Prompts WPF to re-evaluate command CanExecute, which updates Apply and Cancel
             // enablement.
             CommandManager.InvalidateRequerySuggested();
+            HasBufferedChangesChanged?.Invoke(this);
         }
 
         public void CancelChanges()
@@ -303,6 +304,8 @@ namespace Obtanix.ToolKit.Tool
                     _userInteraction.DisplayError("Error", FailureMessage);
                     SignalPropertyChanged(() => FailureMessage);
                 }
+                WriteFinished?.Invoke(string.IsNullOrEmpty(FailureMessage), FailureMessage);
+                HasBufferedChangesChanged?.Invoke(this);
 
                 return;
             }
@@ -326,6 +329,7 @@ namespace Obtanix.ToolKit.Tool
         {
             // Counts one per event; the numParameters argument is not added.
             ParametersWritten++;
+            ParameterWritten?.Invoke(numParameters);
         }
 
         private void ParameterDocumentWriteFinished()

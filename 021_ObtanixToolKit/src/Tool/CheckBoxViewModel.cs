@@ -106,7 +106,7 @@ namespace Obtanix.ToolKit.Tool
         protected override bool ParameterIsCompatible(IBasicOrArrayParameter parameter)
         {
             // Only writeable boolean parameters can bind, since the checkbox always writes.
-            return parameter.Descriptor.DataTypeDescriptor is BooleanDescriptor && ((IParameter)parameter).IsWriteable;
+            return parameter.Descriptor.DataTypeDescriptor is BooleanDescriptor && parameter.IsWriteable;
         }
 
         protected override void OnStatusChanged(ParameterStatus newStatus)

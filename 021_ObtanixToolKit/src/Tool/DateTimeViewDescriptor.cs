@@ -159,10 +159,10 @@ namespace Obtanix.ToolKit.Tool
             set
             {
                 var operation = new UndoRedo.EditBoundsOperation(
-                                                                    owner: this,
-                                                                    propertyName: "Location",
-                                                                    oldBounds: _bounds,
-                                                                    newBounds: new Rectangle(value, Size));
+                                                                    this,
+                                                                    "Location",
+                                                                    _bounds,
+                                                                    new Rectangle(value, Size));
                 _bounds.Location = value;
                 SignalPropertyChanged(operation);
             }
@@ -174,10 +174,10 @@ namespace Obtanix.ToolKit.Tool
             set
             {
                 var operation = new UndoRedo.EditBoundsOperation(
-                                                                    owner: this,
-                                                                    propertyName: "Size",
-                                                                    oldBounds: _bounds,
-                                                                    newBounds: new Rectangle(Location, value));
+                                                                    this,
+                                                                    "Size",
+                                                                    _bounds,
+                                                                    new Rectangle(Location, value));
                 _bounds.Size = value;
                 SignalPropertyChanged(operation);
             }

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Localize;
 using Obtanix.ToolKit.Tool.Shared;
 
 namespace Obtanix.ToolKit.Tool

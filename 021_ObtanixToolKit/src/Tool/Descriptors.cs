@@ -941,7 +941,7 @@ namespace Obtanix.ToolKit.Tool
   /// <summary>
   /// The standard ListView in .Net does not have Double-Buffering properties, this one does! :-))
   /// </summary>
-  public class DoubleBufferedListview : ListView
+  public class DoubleBufferedListview : System.Windows.Forms.ListView
   {
     private IContainer components;
 

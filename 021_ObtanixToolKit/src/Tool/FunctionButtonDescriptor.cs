@@ -20,7 +20,7 @@ namespace Obtanix.ToolKit.Tool
 	using Sid.Descriptors;
 	using ToolKit.Tool.UndoRedo;
 	using ToolKit.ToolGraph;
-	using Utility;
+	using Obtanix.Utility;
 
 	/// <summary>
 	/// Describes a button in a tool that executes a function.

@@ -19,7 +19,7 @@ namespace Obtanix.ToolKit.Tool
 		/// </summary>
 		private void ListView_MouseDown(object sender, MouseButtonEventArgs e)
 		{
-			((ListView)sender).Focus();
+			((System.Windows.Controls.ListView)sender).Focus();
 		}
 
 		private void CancelButton_Click(object sender, System.Windows.RoutedEventArgs e)

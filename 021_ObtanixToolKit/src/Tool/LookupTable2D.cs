@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using Obtanix.DataAccess;
 using Obtanix.Localize;
+using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.ToolKit.Settings;

@@ -119,7 +119,7 @@ namespace Obtanix.ToolKit.Tool
                 set { _navigationButton.ButtonText = new LocalizedString(value); }
             }
 
-            [TypeConverter(typeof(Obtanix.ToolKit.Design.PageGuidConverter))]
+            [TypeConverter(typeof(Obtanix.ToolKit.Tool.PageGuidConverter))]
             [Editor(typeof(PageEditor), typeof(UITypeEditor))]
             public Guid Page
             {

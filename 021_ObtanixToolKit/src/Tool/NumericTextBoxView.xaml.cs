@@ -23,7 +23,7 @@ namespace Obtanix.ToolKit.Tool
         {
             // A binding validation error blocks the focus change or Enter key until the text is
             // corrected.
-            if (Validation.GetHasError(this))
+            if (System.Windows.Controls.Validation.GetHasError(this))
             {
                 e.Handled = true;
                 return;

@@ -532,8 +532,8 @@ namespace Obtanix.ToolKit.Tool
         {
             // Each default text gets an index from the provider. The assignment goes through the
             // property setter, so it can be undone.
-            ButtonText = new LocalizedString(ButtonText.DefaultText, LocalizationProvider.GetLocalizationIndex(defaultText: ButtonText.DefaultText));
-            EditorTitle = new LocalizedString(EditorTitle.DefaultText, LocalizationProvider.GetLocalizationIndex(defaultText: EditorTitle.DefaultText));
+            ButtonText = new LocalizedString(ButtonText.DefaultText, LocalizationProvider.GetLocalizationIndex(null, ButtonText.DefaultText));
+            EditorTitle = new LocalizedString(EditorTitle.DefaultText, LocalizationProvider.GetLocalizationIndex(null, EditorTitle.DefaultText));
         }
 
         public override void ClearLocalizationIndices()

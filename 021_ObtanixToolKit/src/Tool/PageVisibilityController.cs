@@ -9,7 +9,7 @@ namespace Obtanix.ToolKit.Tool
     /// Drives page visibility from one device setting. Each page gets a visibility for each of the
     /// setting's values, and every page is shown when the setting can't be used.
     /// </summary>
-    public class PageVisibilityController : IPageVisibilityController
+    public class PageVisibilityController : IPageVisibilityController, IParameterDocumentUser, IParameterDocumentUserRegistryUser
     {
         private readonly PagesVisibilityConfiguration _pagesVisibilityConfiguration;
 

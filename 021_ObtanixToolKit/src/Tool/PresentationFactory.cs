@@ -74,13 +74,13 @@ namespace Obtanix.ToolKit.Tool
 
         private Control BuildNavigationButton(NavigationButtonDescriptor navigationButtonDescriptor, IServiceProvider serviceProvider, bool isInDesignMode)
         {
-            NavigationButtonViewModel viewModel = new WinFormsNavigationButtonViewModel(navigationButtonDescriptor, serviceProvider, isInDesignMode);
+            WinFormsNavigationButtonViewModel viewModel = new WinFormsNavigationButtonViewModel(navigationButtonDescriptor, serviceProvider, isInDesignMode);
             return new NavigationButton(viewModel) { Tag = navigationButtonDescriptor };
         }
 
         private Control BuildToggleButton(ToggleButtonDescriptor toggleButtonDescriptor, IServiceProvider serviceProvider, bool isInDesignMode)
         {
-            ToggleButtonViewModel viewModel = new WinFormsToggleButtonViewModel(toggleButtonDescriptor, serviceProvider, isInDesignMode);
+            WinFormsToggleButtonViewModel viewModel = new WinFormsToggleButtonViewModel(toggleButtonDescriptor, serviceProvider, isInDesignMode);
             return new ToggleButton(viewModel) { Tag = toggleButtonDescriptor };
         }
 

@@ -406,7 +406,7 @@ namespace Obtanix.ToolKit.Tool
         }
 
         [Browsable(false)]
-        public ObservableCollection<ReferenceLine> ReferenceLines
+        public ObservableCollection<ReferenceLine.ReferenceLine> ReferenceLines
         {
             get { return _roundGauge.ReferenceLines; }
             set 

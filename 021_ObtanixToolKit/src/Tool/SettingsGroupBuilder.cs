@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Obtanix.DataAccess;
+using Obtanix.DataAccess.Serialization;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.ToolGraph;
 

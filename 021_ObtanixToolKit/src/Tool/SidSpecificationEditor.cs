@@ -10,6 +10,7 @@ namespace Obtanix.ToolKit.Tool
     using SidSelection;
     using ToolKit;
     using Settings;
+    using ToolGraph;
 
 
     /// <summary>

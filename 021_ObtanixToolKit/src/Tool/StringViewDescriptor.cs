@@ -332,7 +332,7 @@ namespace Obtanix.ToolKit.Tool
 
             }
             // This requires a non-null parameter document.
-            System.Collections.ObjectModel.ReadOnlyCollection<string> foundValues =
+            string[] foundValues =
                 parameterDocument.SearchValue(searchExpression, options, ParameterName);
             foreach (var foundValue in foundValues)
             {

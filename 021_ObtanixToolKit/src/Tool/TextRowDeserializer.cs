@@ -60,10 +60,10 @@ namespace Obtanix.ToolKit.Tool
             }
             else
             {
-                // Up to version 26 this was a bool: true maps to All and false to None. Both
+                // Up to version 26 this was a bool: true maps to Both and false to None. Both
                 // increments then take the fixed defaults 10 and 1.
                 var oldFormat = info.GetBoolean("_spinEditTextBox.ShowUpDownButtons");
-                ShowUpDownButtons = oldFormat ? SpinEditTextBox.ShowButtons.All : SpinEditTextBox.ShowButtons.None;
+                ShowUpDownButtons = oldFormat ? SpinEditTextBox.ShowButtons.Both : SpinEditTextBox.ShowButtons.None;
                 FastUpdateIncrement = 10;
                 SlowUpdateIncrement = 1;
             }

@@ -478,6 +478,11 @@ namespace Obtanix.ToolKit.Tool
             return new ToggleButtonDescriptor(this);
         }
 
+        public Control CreateControl(bool isInDesignMode, IServiceProvider serviceProvider, PresentationFactory presentationFactory)
+        {
+            return presentationFactory.BuildView(this, serviceProvider, isInDesignMode);
+        }
+
         #endregion
 
         #region IExportable Members

@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 using System.Windows;
 using System.Xml.Serialization;
 using Obtanix.Utility;
+using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Tool
 {

@@ -8,7 +8,7 @@ namespace Obtanix.ToolKit.Tool
     /// Page collection view that lists only the pages the visibility controllers have not hidden.
     /// Edits go straight to the full collection.
     /// </summary>
-    public class VisiblePageCollection : IPageCollection
+    public class VisiblePageCollection : IPageCollection, IEnumerable<Page>
     {
         public event Action<IPageCollection, Page> PageAdded;
         public event Action<IPageCollection, Page> PageDeleted;

@@ -9,6 +9,7 @@ using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Utility;
+using Obtanix.ToolKit.Tool;
 
 namespace Obtanix.ToolKit.ToolGraph
 {

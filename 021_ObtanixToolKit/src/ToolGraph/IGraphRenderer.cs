@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.BarChart;
 using Obtanix.ToolKit.Tool.SwitchablePanel;
-using Obtanix.ToolKit.Tool.BarChart.Threshold;
+using static Obtanix.ToolKit.Tool.BarChart.Threshold;
 using Obtanix.ToolKit.Tool.Trending;
 using Obtanix.ToolKit.Tool.ReferenceLine;
 using Obtanix.ToolKit.Tool.UnitManagement;

@@ -9,6 +9,7 @@ using Obtanix.Sid;
 using Obtanix.ToolKit.Tool.Trending;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using Obtanix.Utility;
+using Obtanix.ToolKit.Tool;
 
 namespace Obtanix.ToolKit.ToolGraph
 {

@@ -8,6 +8,7 @@ using Obtanix.Servlink;
 using Obtanix.ToolKit.Communications;
 using Obtanix.ToolKit.SidSelection;
 using Obtanix.ToolKit.WpfUtility;
+using ISession = Obtanix.DataAccess.ISession;
 
 namespace Obtanix.ToolKit.Wizard
 {
@@ -307,7 +308,7 @@ namespace Obtanix.ToolKit.Wizard
             // Supplied credentials are used only for account-based security; any other kind, or a
             // null result, falls back to the interactive login.
             if (_securityCredentialsProvider != null &&
-                device.Session.Security is Obtanix.Servlink.AccountBasedSecurity)
+                device.Session.Security is AccountBasedSecurity)
             {
                 var credentials = _securityCredentialsProvider();
                 if (credentials != null)

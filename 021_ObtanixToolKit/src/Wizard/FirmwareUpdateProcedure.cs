@@ -14,6 +14,7 @@ using Obtanix.Sid.Descriptors;
 using Obtanix.Update;
 using Obtanix.VxService;
 using Obtanix.Xcp;
+using ISession = Obtanix.DataAccess.ISession;
 
 namespace Obtanix.ToolKit.Wizard
 {

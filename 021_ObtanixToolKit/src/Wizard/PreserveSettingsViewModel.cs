@@ -14,7 +14,7 @@ namespace Obtanix.ToolKit.Wizard
             {
                 _preserveDeviceSettings = value;
                 // Every set writes through to the application-wide option. False selects Default.
-                ApplicationProperties.Singleton.PreserveDeviceSettings = (_preserveDeviceSettings ? ApplicationProperties.SettingsPreservationOption.Preserve : ApplicationProperties.SettingsPreservationOption.Default);
+                ApplicationProperties.Singleton.PreserveDeviceSettings = (_preserveDeviceSettings ? ApplicationProperties.SettingsPreservationOption.Preserve : ApplicationProperties.SettingsPreservationOption.Overwrite);
             }
         }
     }

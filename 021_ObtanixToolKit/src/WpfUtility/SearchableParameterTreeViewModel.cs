@@ -9,7 +9,7 @@ using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Design;
 using Obtanix.ToolKit.Design.ParameterTree;
-using Obtanix.ToolKit.Design.ParameterTree.DelimitedNameTree;
+using static Obtanix.ToolKit.Design.ParameterTree.DelimitedNameTree;
 using Obtanix.ToolKit.Tool;
 using Application = System.Windows.Application;
 

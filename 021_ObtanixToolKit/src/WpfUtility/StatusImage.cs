@@ -18,6 +18,16 @@ namespace Obtanix.ToolKit.WpfUtility
         /// <summary>
         /// the item is locked
         /// </summary>
-        Lock
+        Lock,
+
+        /// <summary>
+        /// the item's value may be out of date
+        /// </summary>
+        Warning,
+
+        /// <summary>
+        /// there is no image (same as None)
+        /// </summary>
+        NoImage = None
     };
 }

@@ -9,7 +9,7 @@ namespace Obtanix.DataAccess.Serialization
     /// another (or for itself after deserialization); DeserializationFinished runs once the whole
     /// graph is read.
     /// </summary>
-    public class DocumentSerializationContext
+    public class DocumentSerializationContext : IServiceProvider
     {
         private readonly Dictionary<Tuple<object, string>, object> _temporaries = new Dictionary<Tuple<object, string>, object>(new KeyComparer());
 
@@ -21,6 +21,16 @@ namespace Obtanix.DataAccess.Serialization
         }
 
         public int Version { get; private set; }
+
+        /// <summary>
+        /// Services of the document being read (set by the document), offered to the objects it holds.
+        /// </summary>
+        public IServiceProvider ServiceProvider { get; set; }
+
+        public object GetService(Type serviceType)
+        {
+            return ServiceProvider == null ? null : ServiceProvider.GetService(serviceType);
+        }
 
         /// <summary>
         /// True for a context that converts a document's older components into their current form.

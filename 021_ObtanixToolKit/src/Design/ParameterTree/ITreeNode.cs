@@ -3,11 +3,11 @@ namespace Obtanix.ToolKit.Design.ParameterTree
 	public interface ITreeNode
 	{
 		ToolKitToolboxItem CreateDefaultToolboxItem(Tool.ToolDocument toolDocument,
-                                                  Tool.BaseView view,
+                                                  ToolGraph.BaseView view,
 		                                            System.IServiceProvider serviceProvider);
        
 		ToolKitToolboxItem[] CreateToolboxItems(Tool.ToolDocument toolDocument,
-                                              Tool.BaseView view,
+                                              ToolGraph.BaseView view,
 		                                          System.IServiceProvider serviceProvider);
 	}
 }

@@ -13,6 +13,7 @@ using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 {
+    using SwitchablePanel = Obtanix.ToolKit.Tool.SwitchablePanel.SwitchablePanel;
     /// <summary>
     /// The class provides the logic to take the graph tree structure and turn it into one that can be used by the wpf controls more easily (in particular,
     /// if you check the size of the container panel adapter you'll find it's really really huge and has all these people in it that it doesn't have to be huge 

@@ -7,6 +7,7 @@ using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 {
+    using SwitchablePanel = Obtanix.ToolKit.Tool.SwitchablePanel.SwitchablePanel;
     /// <summary>
     /// Lists the views, pages and containers where a shared element could be placed. One
     /// constructor handles a shared node and the other a shared page.

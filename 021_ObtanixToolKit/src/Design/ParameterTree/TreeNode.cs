@@ -15,7 +15,7 @@ namespace Obtanix.ToolKit.Design.ParameterTree
     /// LocalOrDescendantPropertyChanged. Each ancestor re-raises the second event, so a subscriber
     /// at the top sees changes from the whole subtree, with the original node as sender.
     /// </summary>
-    public abstract class TreeNode : INotifyPropertyChanged, ITreeNode
+    public abstract class TreeNode : INotifyPropertyChanged, WpfUtility.MultiSelectTreeView.ITreeNode
     {
         #region Private Member Variables
         private bool _isExpanded;

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Design.ToolTree
 {

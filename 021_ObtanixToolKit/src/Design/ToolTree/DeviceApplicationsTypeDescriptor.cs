@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Design.ToolTree
 {

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Design.ToolTree
 {

@@ -7,6 +7,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolKit.ToolGraph;
 
 #endregion
 namespace Obtanix.ToolKit.Design.ToolTree

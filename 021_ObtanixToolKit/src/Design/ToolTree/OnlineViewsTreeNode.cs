@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.UndoRedo;
+using Obtanix.ToolKit.ToolGraph;
 
 #endregion
 namespace Obtanix.ToolKit.Design.ToolTree

@@ -29,6 +29,8 @@ using Obtanix.ToolKit.Tool.NumericView;
 
 namespace Obtanix.ToolKit.Design.ToolTree
 {
+    using SwitchablePanel = Obtanix.ToolKit.Tool.SwitchablePanel.SwitchablePanel;
+    using ReferenceLine = Obtanix.ToolKit.Tool.ReferenceLine;
     /// <summary>Creates corresponding TreeNode structure (view model) for a given Tool (model).</summary>
     public abstract class ToolTreeFactory
     {
@@ -395,7 +397,7 @@ namespace Obtanix.ToolKit.Design.ToolTree
             // the two must match. This node must also be added before the loop.
             trendChartNode.ChildNodes.Add(GetTrendChartChildCollectionSubNode(trendChartDescriptor, trendChartNode, "Plots", typeof(TrendChartPlotTreeNode)));
 
-            foreach (Node subNode in trendChartDescriptor.Children)
+            foreach (Node subNode in ((Node)trendChartDescriptor).Children)
             {
                 AddTrendChartSubNode(trendChartNode, subNode);
             }

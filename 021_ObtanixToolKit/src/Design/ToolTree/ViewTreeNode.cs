@@ -4,6 +4,7 @@ using System.ComponentModel;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.UndoRedo;
+using Obtanix.ToolKit.ToolGraph;
 
 #endregion
 

@@ -7,6 +7,7 @@ using System.Runtime.Serialization;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Serialization;
 using Obtanix.Localize;
+using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Sid.Serialization;
 using Obtanix.Tool.FilteredTreeViewEditor;

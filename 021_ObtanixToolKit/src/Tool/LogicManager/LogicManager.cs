@@ -745,7 +745,7 @@ namespace Obtanix.ToolKit.Tool.LogicManager
             if( dialog.ShowDialog() == DialogResult.OK )
             {
                 // The button stays disabled and edits stay blocked until WriteFinished runs.
-                _parameter.WriteValue( dialog.Value, WriteFinished, null );
+                _parameter.WriteValue( dialog.Value, WriteFinished );
             }
             else
             {

@@ -15,7 +15,7 @@ namespace Obtanix.ToolKit.Tool.LogicManager
     using Sid;
     using Sid.Descriptors;
     using UndoRedo;
-    using Utility;
+    using Obtanix.Utility;
 
     [ProvideProperty("DelayOffText", typeof(LogicManager))]
     [ProvideProperty("DelayOnText", typeof(LogicManager))]
@@ -25,7 +25,7 @@ namespace Obtanix.ToolKit.Tool.LogicManager
     [ProvideProperty("Input2Enumeration", typeof(LogicManager))]
     [ProvideProperty("Input3Enumeration", typeof(LogicManager))]
     [Serializable]
-    public class LogicManagerControlDescriptor : ToolGraph.Node, IControlDescriptor, ISearchable, ILocalizable, ICompatibleTypesFilterProvider
+    public class LogicManagerControlDescriptor : ToolGraph.Node, IControlDescriptor, ISearchable, ILocalizable, ICompatibleTypesFilterProvider, IExtenderProvider
     {
         private Rectangle _bounds;
         private LocalizedString _delayOffText;

@@ -47,7 +47,7 @@ namespace Obtanix.ToolKit.Tool.NumericView
 
         private void ValidateInputTextBox(RoutedEventArgs e)
         {
-            if (Validation.GetHasError(_inputTextBox))
+            if (System.Windows.Controls.Validation.GetHasError(_inputTextBox))
             {
                 // Marking the event handled keeps focus in the box (or swallows Return) while the
                 // entry is invalid.

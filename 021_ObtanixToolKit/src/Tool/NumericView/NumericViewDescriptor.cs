@@ -217,6 +217,11 @@ namespace Obtanix.ToolKit.Tool.NumericView
 
     #region IControlDescriptor Members
 
+    public System.Windows.Forms.Control CreateControl(bool isInDesignMode, IServiceProvider serviceProvider, PresentationFactory presentationFactory)
+    {
+      return presentationFactory.BuildView(this, serviceProvider, isInDesignMode);
+    }
+
     public LocalizedString Identifier
     {
       get

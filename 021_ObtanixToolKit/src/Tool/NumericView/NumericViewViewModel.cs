@@ -273,7 +273,7 @@ namespace Obtanix.ToolKit.Tool.NumericView
             IDataTypeDescriptor paraDesc = parameter.Descriptor.DataTypeDescriptor;
 
             return ReadOnly ||
-                (((IParameter)parameter).IsWriteable && (paraDesc is FloatDescriptor || paraDesc is IntegerDescriptor || paraDesc is FixedRealDescriptor));
+                (parameter.IsWriteable && (paraDesc is FloatDescriptor || paraDesc is IntegerDescriptor || paraDesc is FixedRealDescriptor));
         }
 
         protected override void DescriptorPropertyChanged(PropertyChangedEventArgs e)

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool.BarChart;
-using Obtanix.ToolKit.Tool.BufferedEditingPanel;
+using static Obtanix.ToolKit.Tool.BufferedEditingPanel;
 using Obtanix.ToolKit.Tool.EventStatusControl;
 using Obtanix.ToolKit.Tool.LogicManager;
 using Obtanix.ToolKit.Tool.SwitchablePanel;

@@ -34,7 +34,7 @@ namespace Obtanix.ToolKit.Tool.Serialization
             }
             else
             {
-                _paramRowDeserializer = new EnumRowDeserializer(info, docSerializationContex);
+                _paramRowDeserializer = new EnumRowDeserializer(info, docSerializationContex, null);
             }
             
         }

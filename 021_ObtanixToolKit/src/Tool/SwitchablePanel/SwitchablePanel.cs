@@ -199,15 +199,15 @@ namespace Obtanix.ToolKit.Tool.SwitchablePanel
         /// Walks up the parent chain and returns the nearest PageView, or null if the top is
         /// reached without finding one.
         /// </summary>
-        private PageView GetPageView(Control control)
+        private Obtanix.ToolKit.PageView GetPageView(Control control)
         {
             if (control.Parent == null)
             {
                 return null;
             }
-            else if (control.Parent is PageView)
+            else if (control.Parent is Obtanix.ToolKit.PageView)
             {
-                return control.Parent as PageView;
+                return control.Parent as Obtanix.ToolKit.PageView;
             }
             else
             {

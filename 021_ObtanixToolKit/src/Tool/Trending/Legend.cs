@@ -6,7 +6,7 @@ namespace Obtanix.ToolKit.Tool.Trending
     using System.Windows.Forms;
 
     using Obtanix.ToolKit.Properties;
-    using Obtanix.ToolKit.Tool.Trending.DataLogging.ParameterValueLog;
+    using static Obtanix.ToolKit.Tool.Trending.DataLogging.ParameterValueLog;
 
     /// <summary>
     /// Grid listing each plot's colour swatch, label, current value, units and scale limits, kept

@@ -330,7 +330,7 @@ namespace Obtanix.ToolKit.Tool.Trending
 
         public override void Specify(IGraphRenderer formatter)
         {
-            formatter.RenderTrendChart(SampleRate, TimeSpan, null, Location, Size, IsShared);
+            formatter.RenderTrendChart(SampleRate, TimeSpan, null, Location, Size, IsShared, null);
         }
     }
 }

@@ -97,6 +97,14 @@ namespace Obtanix.ToolKit.Tool.Trending
         }
 
         /// <summary>
+        /// A new plot whose cache starts empty, over the default time span.
+        /// </summary>
+        internal Plot(SerializableColor penColor, ParameterValueLog parameterValueLog)
+            : this(penColor, parameterValueLog, DateTime.MaxValue, PlotView.DefaultTimespan)
+        {
+        }
+
+        /// <summary>
         ///     Determines whether the data type holds analog values.
         /// </summary>
         private static bool IsAnalog(IDataTypeDescriptor dataType)

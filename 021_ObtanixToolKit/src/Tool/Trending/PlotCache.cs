@@ -7,7 +7,7 @@ using System.Drawing;
 
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
-using Obtanix.ToolKit.Tool.Trending.DataLogging.ParameterValueLog;
+using static Obtanix.ToolKit.Tool.Trending.DataLogging.ParameterValueLog;
 
   /// <summary>
   /// Reduces logged samples to the minimum and maximum of each time segment, as points in

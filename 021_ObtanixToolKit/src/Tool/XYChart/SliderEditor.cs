@@ -4,6 +4,7 @@ namespace Obtanix.ToolKit.Tool.XYChart
     using System.Drawing.Design;
     using System.Windows.Forms.Design;
     using System.Windows.Forms.Integration;
+    using ElementHost = System.Windows.Forms.Integration.ElementHost;
     using System.ComponentModel.DataAnnotations;
     using System.Windows;
 

@@ -17,6 +17,7 @@ using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Tool.SwitchablePanel;
 using Obtanix.ToolKit.Tool.XYChart;
 using Obtanix.ToolKit.Tool.PlottingData;
+using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolDesigner.ToolTree
 {

@@ -1,6 +1,7 @@
 using System;
 
 using Obtanix.DataAccess;
+using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 {

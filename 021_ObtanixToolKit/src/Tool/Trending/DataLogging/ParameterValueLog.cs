@@ -373,7 +373,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 				if (_descriptor.DataTypeDescriptor is EnumeratedIntegerDescriptor)
 				{
 					// The double is truncated to int before lookup, so 2.7 looks up the name of 2.
-					return ((EnumeratedIntegerDescriptor)_descriptor.DataTypeDescriptor).Enumeration.GetName((int)value);
+					return ((EnumeratedIntegerDescriptor)_descriptor.DataTypeDescriptor).Enumeration.GetName((int)value, System.Globalization.CultureInfo.CurrentCulture);
 				}
 			}
 			return string.Empty;

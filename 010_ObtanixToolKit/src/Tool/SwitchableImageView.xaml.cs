@@ -1,0 +1,13 @@
+namespace Obtanix.ToolKit.Tool
+{
+    /// <summary>
+    /// Interaction logic for SwitchableImageView.xaml
+    /// </summary>
+    public partial class SwitchableImageView : System.Windows.Controls.Image
+    {
+        public SwitchableImageView()
+        {
+            InitializeComponent();
+        }
+    }
+}

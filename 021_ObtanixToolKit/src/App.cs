@@ -1,0 +1,22 @@
+using System;
+using System.Windows;
+using Obtanix.ToolKit.WpfUtility;
+
+namespace Obtanix.ToolKit
+{
+	/// <summary>
+	/// Starts the ToolKit: builds the application object model, whose builder makes the main
+	/// window and its view model, and runs the window until it closes.
+	/// </summary>
+	public class App : Application
+	{
+		[STAThread]
+		public static void Main(string[] args)
+		{
+			var app = new App();
+			var toolKit = new ToolKitApplication(new MainViewModelBuilder(), args, new DispatcherISyncInvokeAdapter(app.Dispatcher));
+			app.Exit += (sender, e) => toolKit.Close();
+			app.Run(toolKit.MainViewModel.MainWindow);
+		}
+	}
+}
