@@ -121,6 +121,43 @@ namespace ObdaFenProtocols.Tests
         }
 
         [Fact]
+        public void MemorySegmentAddressMappingRemapsCharacteristics()
+        {
+            string a2l = A2L.Replace("  /end MODULE", @"    /begin MOD_PAR ""params""
+      /begin MEMORY_SEGMENT Cal ""calibration"" DATA FLASH INTERN 0x4000 0x100 -1 -1 -1 -1 -1
+        /begin IF_DATA XCP
+          /begin SEGMENT 0 2 0 0 0
+            /begin CHECKSUM XCP_ADD_44 MAX_BLOCK_SIZE 0xFFFF EXTERNAL_FUNCTION """" /end CHECKSUM
+            /begin PAGE 0 ECU_ACCESS_DONT_CARE XCP_READ_ACCESS_DONT_CARE XCP_WRITE_ACCESS_NOT_ALLOWED /end PAGE
+            /begin PAGE
+              1
+              ECU_ACCESS_DONT_CARE
+              XCP_READ_ACCESS_DONT_CARE
+              XCP_WRITE_ACCESS_DONT_CARE
+            /end PAGE
+            /begin ADDRESS_MAPPING 0x4000 0x8000 0x100 /end ADDRESS_MAPPING
+          /end SEGMENT
+        /end IF_DATA
+      /end MEMORY_SEGMENT
+    /end MOD_PAR
+    /begin RECORD_LAYOUT
+      RL_UWORD
+      FNC_VALUES 1 UWORD COLUMN_DIR DIRECT
+    /end RECORD_LAYOUT
+    /begin CHARACTERISTIC IdleSpeed ""Idle speed"" VALUE 0x4010 RL_UWORD 0 CM_RPM 0 8000
+    /end CHARACTERISTIC
+  /end MODULE");
+
+            ASAPDevice device = Load(a2l);
+
+            Segment segment = device.ModParameters.MemorySegments.Single().Segment;
+            Assert.Equal(new[] { 0, 1 }, segment.Pages.Select(p => p.PageNumber));
+            Assert.Equal(CHECKSUM.XCP_ADD_44, segment.CheckSum.Value.CheckSumType);
+            Assert.Equal(0xFFFF, segment.CheckSum.Value.MaxBlockSize);
+            Assert.Equal(0x8010, device.Characteristics["IdleSpeed"].ECUAddress);
+        }
+
+        [Fact]
         public void CoefficientsConvertRawToPhysical()
         {
             var coefficients = new Coefficients(0, 2, 1, 0, 0, 1);

@@ -60,11 +60,81 @@ namespace ObdaFen.Protocols.Xcp
             while (!reader.EndOfStream && !IsEndASAP2Keyword(ref value, ASAP2_KEYWORDS.MEMORY_SEGMENT))
             {
                 CheckCancellation(cancellationToken);
+                if (MatchesIfDataTag(value, "XCP"))
+                    memSegment.Segment = ParseIfDataXCPSegment(ref reader, cancellationToken);
                 value = reader.ReadLine();
                 ClearComments(ref value);
             }
             if (memSegment == null || !IsEndASAP2Keyword(ref value, ASAP2_KEYWORDS.MEMORY_SEGMENT))
                 throw new XCPException("Invalid MEMORY_SEGMENT!", ASAP2_KEYWORDS.MEMORY_SEGMENT, "ParseMemorySegment");
+        }
+
+        /// <summary>
+        /// Reads the IF_DATA XCP of a MEMORY_SEGMENT up to its end tag: SEGMENT (number, page count,
+        /// address extension, compression, encryption) with its CHECKSUM, PAGE and ADDRESS_MAPPING
+        /// blocks. Other blocks are skipped; null when no SEGMENT is given.
+        /// </summary>
+        private static Segment ParseIfDataXCPSegment(ref A2LStreamReader reader, CancellationToken cancellationToken)
+        {
+            var sb = new StringBuilder();
+            string value;
+            do
+            {
+                CheckCancellation(cancellationToken);
+                value = reader.ReadLine();
+                ClearComments(ref value);
+                sb.Append(' ').Append(value);
+            } while (!reader.EndOfStream && !IsEndASAP2Keyword(ref value, ASAP2_KEYWORDS.IF_DATA));
+            if (!IsEndASAP2Keyword(ref value, ASAP2_KEYWORDS.IF_DATA))
+                throw new XCPException("Invalid IF_DATA XCP in MEMORY_SEGMENT!", ASAP2_KEYWORDS.IF_DATA, "ParseIfDataXCPSegment");
+
+            string[] t = SplitDelimitersIgnoreBetweenQuotes(sb.ToString(), WHITESPACE_DELIMITERS);
+            Segment segment = null;
+            int i = 0;
+            XCPException Invalid(ASAP2_KEYWORDS block) => new XCPException("Invalid " + block + "!", block, "ParseIfDataXCPSegment");
+            string Take(ASAP2_KEYWORDS block) => ++i < t.Length ? t[i] : throw Invalid(block);
+            for (; i + 1 < t.Length; i++)
+            {
+                if (t[i] != A2L_BEGIN_TAG || !Enum.TryParse(t[++i], out ASAP2_KEYWORDS block))
+                    continue;
+                switch (block)
+                {
+                    case ASAP2_KEYWORDS.SEGMENT:
+                        if (!TryParseIntHexDec(Take(block), out int number) || !TryParseIntHexDec(Take(block), out int pages) ||
+                            !TryParseIntHexDec(Take(block), out int addressExtension) || !TryParseByteHexDec(Take(block), out byte compression) ||
+                            !TryParseByteHexDec(Take(block), out byte encryption))
+                            throw Invalid(block);
+                        segment = new Segment(number, pages, addressExtension, compression, encryption);
+                        break;
+                    case ASAP2_KEYWORDS.CHECKSUM:
+                        if (segment == null || !Enum.TryParse(Take(block), out CHECKSUM type))
+                            throw Invalid(block);
+                        var checkSum = new CheckSum(type);
+                        while (i + 2 < t.Length && t[i + 1] != A2L_END_TAG)
+                        {
+                            string key = Take(block), arg = Take(block);
+                            if (key == ASAP2_KEYWORDS.MAX_BLOCK_SIZE.ToString())
+                                checkSum.MaxBlockSize = TryParseIntHexDec(arg, out int maxBlockSize) ? maxBlockSize : throw Invalid(block);
+                            else if (key == ASAP2_KEYWORDS.EXTERNAL_FUNCTION.ToString())
+                                checkSum.ExternalFunction = arg.Trim('"');
+                        }
+                        segment.CheckSum = checkSum;
+                        break;
+                    case ASAP2_KEYWORDS.PAGE:
+                        if (segment == null || !TryParseIntHexDec(Take(block), out int page) || !Enum.TryParse(Take(block), out ECU_ACCESS_TYPE ecuAccess) ||
+                            !Enum.TryParse(Take(block), out XCP_READ_ACCESS_TYPE readAccess) || !Enum.TryParse(Take(block), out XCP_WRITE_ACCESS_TYPE writeAccess))
+                            throw Invalid(block);
+                        segment.Pages.Add(new Page(page, ecuAccess, readAccess, writeAccess));
+                        break;
+                    case ASAP2_KEYWORDS.ADDRESS_MAPPING:
+                        if (segment == null || !TryParseIntHexDec(Take(block), out int source) || !TryParseIntHexDec(Take(block), out int destination) ||
+                            !TryParseIntHexDec(Take(block), out int length))
+                            throw Invalid(block);
+                        segment.AddressMappings.Add(new AddressMapping(source, destination, length));
+                        break;
+                }
+            }
+            return segment;
         }
     }
 }

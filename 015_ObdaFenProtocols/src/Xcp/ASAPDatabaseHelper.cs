@@ -153,7 +153,7 @@ namespace ObdaFen.Protocols.Xcp
             string toRemove = (A2L_BEGIN_TAG + ' ' + keyword.ToString());
             if (value.TrimStart().StartsWith(toRemove))
             {
-                return value.Substring(toRemove.Length, value.Length - toRemove.Length);
+                return value.TrimStart().Substring(toRemove.Length);
             }
             return value;
         }
