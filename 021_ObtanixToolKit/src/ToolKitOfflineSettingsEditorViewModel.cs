@@ -26,8 +26,8 @@ namespace Obtanix.ToolKit
 			: base(view, userInteraction, serviceProvider, descriptor, synchronizingObject, null)
 		{
 			view.Title = EditorTitle;
-			view.SetBinding(DialogCloser.DialogResultProperty, new Binding("DialogResult"));
-			view._closeButton.SetBinding(ContentControl.ContentProperty, new Binding("CloseButtonText"));
+			view.SetBinding(DialogCloser.DialogResultProperty, new System.Windows.Data.Binding("DialogResult"));
+			view._closeButton.SetBinding(ContentControl.ContentProperty, new System.Windows.Data.Binding("CloseButtonText"));
 			view._closeButton.Click += (sender, e) => view.Close();
 			view.SetCommandToolBar(BuildCommandToolBar());
 
@@ -85,7 +85,7 @@ namespace Obtanix.ToolKit
 			toolBar.Items.Add(Button("Apply", ApplyChanges));
 			toolBar.Items.Add(Button("Apply and Close", ApplyChangesAndClose));
 			var status = new TextBlock { Margin = new Thickness(5, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
-			status.SetBinding(TextBlock.TextProperty, new Binding("StatusText"));
+			status.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding("StatusText"));
 			toolBar.Items.Add(status);
 			return toolBar;
 		}

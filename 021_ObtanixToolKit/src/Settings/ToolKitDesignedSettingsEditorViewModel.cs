@@ -26,9 +26,9 @@ namespace Obtanix.ToolKit.Settings
 			: base(view, settingsView, serviceProvider, titleFactory, synchronizingObject, null)
 		{
 			view.DataContext = this;
-			view.SetBinding(System.Windows.Window.TitleProperty, new Binding("EditorTitle"));
-			view._statusBar.SetBinding(SettingsEditorStatusBar.SelectedSettingsConstraintProperty, new Binding("WriteConstraint"));
-			view._statusBar.SetBinding(SettingsEditorStatusBar.SettingsCountProperty, new Binding("SettingsFile.Count"));
+			view.SetBinding(System.Windows.Window.TitleProperty, new System.Windows.Data.Binding("EditorTitle"));
+			view._statusBar.SetBinding(SettingsEditorStatusBar.SelectedSettingsConstraintProperty, new System.Windows.Data.Binding("WriteConstraint"));
+			view._statusBar.SetBinding(SettingsEditorStatusBar.SettingsCountProperty, new System.Windows.Data.Binding("SettingsFile.Count"));
 			view._menu.Items.Add(BuildFileMenu());
 
 			_pageView = new SettingsPageView(PagesViewModel, this, presentationFactory);
