@@ -18,6 +18,7 @@ using Obtanix.Utility.Progress;
 using SettingsFile = Obtanix.Settings.SettingsFile;
 using Sid = Obtanix.Sid;
 using Task = System.Threading.Tasks.Task;
+using ISession = Obtanix.DataAccess.ISession;
 
 
 namespace Obtanix.Automation

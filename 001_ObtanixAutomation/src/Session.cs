@@ -11,7 +11,7 @@ namespace Obtanix.Automation {
     using Obtanix.Sid;
     using Obtanix.Tcp;
     using Obtanix.ToolKit.Xcp.IO.Packet;
-    using Obtanix.ToolKit.Wizard.DeviceBuilder;
+    using ISession = Obtanix.DataAccess.ISession;
 
     /// <summary>
     /// The Session handles the connection and communication between the client and device.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Obtanix.Tcp;
 using Obtanix.Xcp;
 using System.Xml;
+using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
 using Obtanix.DataAccess.Serialization;
@@ -165,11 +166,11 @@ namespace Obtanix.Automation
         }
 
         [Obsolete("This method is deprecated and will be removed in a future version.")]
-        public static void LoadApplication(string filePath, string networkName, string deviceId, Obtanix.Settings.ISecurityPasswordProvider securityPasswordProvider)
+        public static void LoadApplication(string filePath, string networkName, string deviceId, ISecurityPasswordProvider securityPasswordProvider)
         {
             using (SerialNetwork network = CreateSerialNetwork(networkName, SerialBaudRate.AutoDetection))
             {
-                network.ProgramDeviceServlink(filePath, securityPasswordProvider, null);
+                network.ProgramDeviceServlink(filePath, securityPasswordProvider, (Action<Progress>)null);
             }
         }
 

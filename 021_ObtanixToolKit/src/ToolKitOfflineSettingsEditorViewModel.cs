@@ -4,8 +4,9 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
+using Binding = System.Windows.Data.Binding;
 using Obtanix.DataAccess;
+using Obtanix.ToolKit.Design;
 using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.ToolGraph;
@@ -15,24 +16,26 @@ namespace Obtanix.ToolKit
 {
 	/// <summary>
 	/// The ToolKit's offline settings editor: reads the settings on the button's pages from the device, shows
-	/// them in a page view for editing and writes the changes back. Without a parameter document nothing is read.
+	/// them in a page view for editing and writes the changes back. Given a selection service, it opens the pages
+	/// in design mode instead and reads nothing.
 	/// </summary>
 	public class ToolKitOfflineSettingsEditorViewModel : OfflineSettingsEditorViewModel
 	{
-		private readonly SettingsPageView _pageView;
+		private readonly SettingsPageViewHost _pageViewHost;
 
 		public ToolKitOfflineSettingsEditorViewModel(OfflineSettingsEditorView view, IUserInteraction userInteraction, IServiceProvider serviceProvider,
-			OfflineEditorButtonDescriptor descriptor, ISynchronizeInvoke synchronizingObject, PresentationFactory presentationFactory)
-			: base(view, userInteraction, serviceProvider, descriptor, synchronizingObject, null)
+			OfflineEditorButtonDescriptor descriptor, ISynchronizeInvoke synchronizingObject, PresentationFactory presentationFactory,
+			ToolKitSelectionService toolKitSelectionService)
+			: base(view, userInteraction, serviceProvider, descriptor, synchronizingObject, toolKitSelectionService)
 		{
 			view.Title = EditorTitle;
-			view.SetBinding(DialogCloser.DialogResultProperty, new System.Windows.Data.Binding("DialogResult"));
-			view._closeButton.SetBinding(ContentControl.ContentProperty, new System.Windows.Data.Binding("CloseButtonText"));
+			view.SetBinding(DialogCloser.DialogResultProperty, new Binding("DialogResult"));
+			view._closeButton.SetBinding(ContentControl.ContentProperty, new Binding("CloseButtonText"));
 			view._closeButton.Click += (sender, e) => view.Close();
 			view.SetCommandToolBar(BuildCommandToolBar());
 
-			_pageView = new SettingsPageView(PagesViewModel, this, presentationFactory);
-			view.ContentView = new FixedWindowsFormsHost { Child = _pageView };
+			_pageViewHost = new SettingsPageViewHost(PagesViewModel, this, presentationFactory, view, userInteraction, toolKitSelectionService != null);
+			view.ContentView = _pageViewHost.Content;
 		}
 
 		public override bool IsUndoAvailable
@@ -47,10 +50,14 @@ namespace Obtanix.ToolKit
 
 		public override void SelectComponent(Stack<Node> selectionStack, Node view)
 		{
+			if (InitializedInDesignMode)
+				_pageViewHost.PageView.SelectControl(selectionStack, view, ToolKitSelectionService);
 		}
 
 		public override void DeselectComponent(Stack<Node> selectionStack)
 		{
+			if (InitializedInDesignMode)
+				_pageViewHost.PageView.DeselectControl(selectionStack, ToolKitSelectionService);
 		}
 
 		/// <summary>
@@ -64,19 +71,19 @@ namespace Obtanix.ToolKit
 
 		public override void Dispose()
 		{
-			_pageView.Dispose();
+			_pageViewHost.Dispose();
 			base.Dispose();
 		}
 
 		protected override void SaveSettingsFinished()
 		{
 			base.SaveSettingsFinished();
-			_pageView.NotifyParametersAvailable(SettingsFile);
+			_pageViewHost.PageView.NotifyParametersAvailable(SettingsFile);
 		}
 
 		protected override void LocalizationProviderCurrentCultureChanged(CultureInfo obj)
 		{
-			_pageView.ReloadPage();
+			_pageViewHost.PageView.ReloadPage();
 		}
 
 		private ToolBar BuildCommandToolBar()
@@ -85,7 +92,7 @@ namespace Obtanix.ToolKit
 			toolBar.Items.Add(Button("Apply", ApplyChanges));
 			toolBar.Items.Add(Button("Apply and Close", ApplyChangesAndClose));
 			var status = new TextBlock { Margin = new Thickness(5, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
-			status.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding("StatusText"));
+			status.SetBinding(TextBlock.TextProperty, new Binding("StatusText"));
 			toolBar.Items.Add(status);
 			return toolBar;
 		}

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO;
-using System.Windows;
 using Obtanix.DataAccess;
 using Obtanix.Settings;
 using Obtanix.Sid;
@@ -19,12 +17,14 @@ namespace Obtanix.ToolKit.Settings
 		private readonly IServiceProvider _serviceProvider;
 		private List<IParameterDescriptor> _selectedParameterDescriptors = new List<IParameterDescriptor>();
 
-		public GenericSettingsEditorViewModel(Window owner, SettingsFile settingsFile, SettingsEditorTitleFactory titleFactory,
+		public GenericSettingsEditorViewModel(GenericSettingsEditorView owner, SettingsFile settingsFile, SettingsEditorTitleFactory titleFactory,
 			ISynchronizeInvoke synchronizingObject, IServiceProvider serviceProvider)
 			: base(owner, settingsFile, titleFactory, synchronizingObject, serviceProvider)
 		{
 			_serviceProvider = serviceProvider;
-			SettingsTree = new GenericSettingsTree(Path.GetFileNameWithoutExtension(settingsFile.FilePath) ?? string.Empty, NodeSelectionChanged);
+			owner.SetBinding(System.Windows.Window.TitleProperty, new System.Windows.Data.Binding("EditorTitle"));
+			owner._menu.Items.Add(ToolKitDesignedSettingsEditorViewModel.BuildFileMenu(this, Search));
+			SettingsTree = new GenericSettingsTree(titleFactory.Title, NodeSelectionChanged);
 			foreach (IParameter parameter in settingsFile.SortedSettings)
 			{
 				if (!parameter.IsHidden)
