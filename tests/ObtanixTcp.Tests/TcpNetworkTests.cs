@@ -106,7 +106,7 @@ namespace ObtanixTcp.Tests
         {
             var factories = new ITcpApplicationProtocolFactory[] { new Obtanix.VxService.Tcp.ApplicationProtocolFactory(null) };
             var properties = new NetworkProperties(factories) { Protocols = factories };
-            var id = new NetworkProperties.DeviceIdentifier("10.0.0.5", 667) { Username = "operator", Alias = "Turbine" };
+            var id = new NetworkProperties.DeviceIdentifier("127.0.0.1", 667) { Username = "operator", Alias = "Turbine" };
             properties.LastConnectedDeviceIdsForSelectedProtocol = new[] { id };
 
             var stream = new MemoryStream();
@@ -117,7 +117,7 @@ namespace ObtanixTcp.Tests
 
             Assert.Same(factories[0], restored.SelectedProtocol);
             var restoredId = Assert.Single(restored.LastConnectedDeviceIdsForSelectedProtocol);
-            Assert.Equal("10.0.0.5", restoredId.Host);
+            Assert.Equal("127.0.0.1", restoredId.Host);
             Assert.Equal(667, restoredId.Port);
             Assert.Equal("Turbine", restoredId.Alias);
             Assert.Equal(string.Empty, restoredId.Username);
