@@ -162,6 +162,7 @@ namespace Obtanix.ToolKit
 			_designSurface = new HostSurfaceManager().CreateDesignSurface(this);
 			var host = (IDesignerHost)_designSurface.GetService(typeof(IDesignerHost));
 			host.AddService(typeof(DragDropComponentsService), new DragDropComponentsService());
+			host.AddService(typeof(System.Drawing.Design.IToolboxService), new ToolKitToolboxService());
 			host.AddService(typeof(System.ComponentModel.Design.Serialization.INameCreationService), new NameCreationService());
 			host.AddService(typeof(System.Windows.Forms.Design.IUIService), new UIService(new WindowWrapper(MainWindow), UserInteraction));
 			var serializationProvider = new DesignerSerializationProvider(host, PresentationFactory);

@@ -46,7 +46,7 @@ namespace Obtanix.ToolKit.Design
             return parameterDescriptor => new ParameterDescriptorTreeNodeFactory(parameterDescriptor);
         }
 
-        /// <summary>The three templates the panel reads: a name beside its icon, for components, folders and parameters.</summary>
+        /// <summary>The three templates the panel reads: a name beside its icon, for components, folders and parameters (a folder's nodes beneath it).</summary>
         protected override ResourceDictionary DataTemplatesDictionary
         {
             get
@@ -72,7 +72,7 @@ namespace Obtanix.ToolKit.Design
             var text = new FrameworkElementFactory(typeof(TextBlock));
             text.SetBinding(TextBlock.TextProperty, new Binding(namePath));
             panel.AppendChild(text);
-            return new DataTemplate { VisualTree = panel };
+            return new HierarchicalDataTemplate { VisualTree = panel, ItemsSource = new Binding("Nodes") };
         }
     }
 

@@ -30,6 +30,7 @@ namespace Obtanix.ToolKit.Settings
 			_designSurface = new HostSurfaceManager().CreateDesignSurface(serviceProvider);
 			var host = (IDesignerHost)_designSurface.GetService(typeof(IDesignerHost));
 			host.AddService(typeof(DragDropComponentsService), new DragDropComponentsService());
+			host.AddService(typeof(System.Drawing.Design.IToolboxService), new ToolKitToolboxService());
 			host.AddService(typeof(INameCreationService), new NameCreationService());
 			host.AddService(typeof(IUIService), new UIService(new WindowWrapper(owner), userInteraction));
 			_designSurface.BeginLoad(typeof(SettingsPageView));
