@@ -350,8 +350,21 @@ namespace Obtanix.DataAccess
                 else if (setting is ParameterDescriptor && SidDocument.ArrayDescriptors.Contains(setting.Name)) GetArrayParameter(setting.Name);
                 else if (setting is ParameterDescriptor) Parameter((ParameterDescriptor)setting);
             }
-            return _createDeviceSettings(this, _parameters, _arrayParameters, _lookupTableParameters, _logicManagerParameters,
-                _structureParameters, SidDocument, _session);
+            // Only the SID's settings are saved and loaded, not every parameter the document has built.
+            var settings = new Hashtable();
+            foreach (IParameterDescriptor setting in SidDocument.Settings) settings[setting.Name] = setting;
+            Hashtable SettingsOf(Hashtable built)
+            {
+                var result = new Hashtable();
+                foreach (DictionaryEntry entry in built) if (settings.ContainsKey(entry.Key)) result.Add(entry.Key, entry.Value);
+                return result;
+            }
+            // A lookup table's arrays are settings of the table only: the table takes its output array's name.
+            var arrays = SettingsOf(_arrayParameters);
+            foreach (LookupTableDescriptor table in SidDocument.LookupTableDescriptors.Values)
+                foreach (ParameterDescriptor array in table.LookupTableArrayDescriptors) arrays.Remove(array.Name);
+            return _createDeviceSettings(this, SettingsOf(_parameters), arrays, SettingsOf(_lookupTableParameters),
+                SettingsOf(_logicManagerParameters), SettingsOf(_structureParameters), SidDocument, _session);
         }
 
         public string[] SearchValue(string searchExpression, RegexOptions options, ParameterName parameterName)

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Security;
@@ -78,6 +79,50 @@ namespace ObtanixSettings.Tests
         }
     }
 
+    /// <summary>
+    /// A device array: reads report DeviceValue at once, writes replace its elements.
+    /// </summary>
+    internal sealed class DeviceArrayCache : IArrayParameterValueCache
+    {
+        public TextValue DeviceValue;
+
+        public DeviceArrayCache(ISession session, ParameterDescriptor descriptor) { Session = session; DeviceValue = descriptor.InitialValue; }
+
+        public event Action<IUpdateValue> ValueUpdated;
+        public event Action Changed { add { } remove { } }
+        public void SubscribeValueUpdatedNoImmediateCallback(Action<IUpdateValue> valueUpdated) { ValueUpdated += valueUpdated; }
+        public void UpdateValue(int priority) { TextValue = DeviceValue; if (ValueUpdated != null) ValueUpdated(this); }
+        public DateTime ValueUpdatedTime { get; set; }
+        public ISession Session { get; private set; }
+        public TextValue TextValue { get; private set; }
+        public bool IsValued { get { return TextValue != null; } }
+        public bool IsWriting { get { return false; } }
+        public bool IsReadRestricted { get { return false; } }
+        public bool IsWriteRestricted { get { return false; } }
+        public bool IsMultiParameterArray { get { return false; } }
+        public bool HasChanges { get { return false; } }
+        public void ClearChanges() { }
+        public TextValue GetElementValue(uint index) { return TextValue.Elements[index]; }
+        public void BeUnvalued() { TextValue = null; }
+        public void UpdateValue() { UpdateValue(0); }
+        public void AbortReadRequest() { }
+        public void AbortWriteRequest() { }
+
+        public void WriteValues(uint beginIndex, TextValue[] newValues, WriteFinishedDelegate writeFinished, int priority, object writeLock = null)
+        {
+            TextValue[] elements = DeviceValue.Elements.ToArray();
+            newValues.CopyTo(elements, beginIndex);
+            DeviceValue = new TextValue(elements);
+            UpdateValue(priority);
+            if (writeFinished != null) writeFinished(true);
+        }
+
+        public void WriteValues2(uint beginIndex, TextValue[] newValues, WriteFinishedDelegate writeFinished, int priority, object writeLock = null)
+        {
+            WriteValues(beginIndex, newValues, writeFinished, priority, writeLock);
+        }
+    }
+
     internal sealed class Device : IParameterBuilder, IApplicationProtocolFactory
     {
         public readonly Hashtable Caches = new Hashtable();
@@ -93,6 +138,7 @@ namespace ObtanixSettings.Tests
         public ParameterDocument Document { get; private set; }
 
         public DeviceCache Cache(string name) { return (DeviceCache)Caches[name]; }
+        public DeviceArrayCache ArrayCache(string name) { return (DeviceArrayCache)Caches[name]; }
 
         public IBasicParameter Parameter(ParameterDescriptor descriptor, ISession session, IParameterDocument paramDocument)
         {
@@ -101,7 +147,13 @@ namespace ObtanixSettings.Tests
             return new BasicParameter(cache, descriptor, paramDocument);
         }
 
-        public IArrayParameter ArrayParameter(ParameterDescriptor descriptor, ISession session, IParameterDocument paramDocument) { return null; }
+        public IArrayParameter ArrayParameter(ParameterDescriptor descriptor, ISession session, IParameterDocument paramDocument)
+        {
+            var cache = new DeviceArrayCache(session, descriptor);
+            Caches[descriptor.Name.ToString()] = cache;
+            return new ArrayParameter(cache, descriptor, paramDocument);
+        }
+
         public IEventStatusParameter EventStatusParameter(EventStatusDescriptor descriptor, ISession session) { return null; }
         public bool IsCompatibleWithSession(ISession session) { return true; }
         public IParameterBuilder ParameterBuilder { get { return this; } }

@@ -30,6 +30,10 @@ namespace ObtanixSettings.Tests
     public class SettingsTests
     {
         private static readonly string SpecA = Sids.Integer("Speed", 1, 100) + Sids.Integer("Gain", 2, 5);
+        private const string ArrayItem = "<DataItem Name=\"{0}\" Handle=\"{1}\" Access=\"ReadWrite\"><Array Size=\"3\"><Integer Size=\"8\" IsSigned=\"false\"/></Array>" +
+            "<InitialValue>1 2 3</InitialValue></DataItem>";
+        private static readonly string Tables = string.Format(ArrayItem, "Axis", 4) + string.Format(ArrayItem, "Curve", 5) + string.Format(ArrayItem, "Trim", 6) +
+            "<LookupTable OutputArray=\"Curve\"><Index Name=\"Axis\" Input=\"Speed\"/></LookupTable>";
 
         private static SettingsFile SavedFile(SidDocument sid, params string[] values)
         {
@@ -48,10 +52,14 @@ namespace ObtanixSettings.Tests
         [Fact]
         public void DeviceSettingsSavedToFileLoadBackIntoTheDevice()
         {
-            SidDocument sid = Sids.Build("SpecA", SpecA);
+            // Rpm has no initial value: not a setting, so it is not saved even once the document has built it.
+            SidDocument sid = Sids.Build("SpecA", SpecA + Tables + "<DataItem Name=\"Rpm\" Handle=\"7\" Access=\"Read\"><Integer Size=\"16\" IsSigned=\"true\"/></DataItem>");
             var device = new Device(sid);
             device.Document.Parameter(new ParameterName("Speed"));
+            device.Document.Parameter(new ParameterName("Rpm"));
+            device.Document.GetTableParameter(new ParameterName("Curve"));
             device.Cache("Speed").DeviceValue = new TextValue("120");
+            device.ArrayCache("Curve").DeviceValue = new TextValue("7 8 9");
             string path = Sids.TempFile();
             string failure = null;
             bool saved = false;
@@ -63,13 +71,17 @@ namespace ObtanixSettings.Tests
 
             Assert.Null(failure);
             Assert.True(saved);
-            Assert.Equal(2, read);
+            Assert.Equal(4, read);
             var file = new SettingsFile(path);
-            file.Read();
+            file.Read(sid);
+            Assert.False(file.IsPartial);
             Assert.Equal("SpecA", file.SidSpecification);
             Assert.Equal("120", file.Parameter(new ParameterName("Speed")).TextValue.AsString());
+            Assert.Null(file.Parameter(new ParameterName("Rpm")));
+            Assert.Equal("7 8 9", file.GetTableParameter(new ParameterName("Curve")).OutputArray.TextValue.ToString());
 
             device.Cache("Speed").DeviceValue = new TextValue("7");
+            device.ArrayCache("Curve").DeviceValue = new TextValue("0 0 0");
             bool loaded = false;
             var load = new LoadSettingsProcedure(file, device.Document, new InlineSynchronizer(), () => loaded = true, reason => failure = reason,
                 null, null, true, true, null);
@@ -79,15 +91,13 @@ namespace ObtanixSettings.Tests
             Assert.True(loaded);
             Assert.Equal("120", device.Cache("Speed").DeviceValue.AsString());
             Assert.Equal("5", device.Cache("Gain").DeviceValue.AsString());
+            Assert.Equal("7 8 9", device.ArrayCache("Curve").DeviceValue.ToString());
         }
 
         [Fact]
         public void ArraysAndLookupTablesKeepTheirValuesInTheFile()
         {
-            string array = "<DataItem Name=\"{0}\" Handle=\"{1}\" Access=\"ReadWrite\"><Array Size=\"3\"><Integer Size=\"8\" IsSigned=\"false\"/></Array>" +
-                "<InitialValue>1 2 3</InitialValue></DataItem>";
-            SidDocument sid = Sids.Build("SpecA", SpecA + string.Format(array, "Axis", 4) + string.Format(array, "Curve", 5) + string.Format(array, "Trim", 6) +
-                "<LookupTable OutputArray=\"Curve\"><Index Name=\"Axis\" Input=\"Speed\"/></LookupTable>");
+            SidDocument sid = Sids.Build("SpecA", SpecA + Tables);
             var file = new SettingsFile(sid, new List<GroupDescriptor>());
             file.GetTableParameter(new ParameterName("Curve")).OutputArray.WriteValues(1, new[] { new TextValue("9") }, null);
             file.GetArrayParameter(new ParameterName("Trim")).WriteValues(0, new[] { new TextValue("7"), new TextValue("8"), new TextValue("9") }, null);
