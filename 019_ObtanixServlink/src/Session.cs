@@ -17,7 +17,7 @@ namespace Obtanix.Servlink
     /// load, optional login and connected. It also restarts this sequence after link failures and
     /// checks identity every two seconds.
     /// </summary>
-    public sealed class Session : ISession
+    public sealed partial class Session : ISession
     {
         private const int IdentityCheckInterval = 2000;
         private static readonly ApplicationIdentifier InitialAppId = new ApplicationIdentifier();

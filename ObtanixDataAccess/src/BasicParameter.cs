@@ -184,9 +184,23 @@ namespace Obtanix.DataAccess
             _cache.AbortWriteRequest();
         }
 
+        /// <summary>
+        /// The value parses and, for a number, lies within the descriptor's minimum and maximum; a limit
+        /// naming another parameter is taken from that parameter's value when it is known.
+        /// </summary>
         public bool IsValidValue(TextValue value)
         {
-            return value != null && Descriptor.CanParse(value);
+            return value != null && Descriptor.CanParse(value) && Within(Descriptor.Minimum, value, 1) && Within(Descriptor.Maximum, value, -1);
+        }
+
+        private bool Within(RangeLimitDescriptor limit, TextValue value, int side)
+        {
+            var numeric = Descriptor.DataTypeDescriptor as INumericDescriptor;
+            IBasicParameter limitParameter = limit == null || limit.IsConstant || ParameterDocument == null ? null : ParameterDocument.Parameter(limit.ParameterName);
+            TextValue bound = numeric == null || limit == null ? null : limit.IsConstant ? limit.ConstantValue : limitParameter != null && limitParameter.IsValued ? limitParameter.TextValue : null;
+            if (bound == null) return true;
+            int comparison = side * numeric.Compare(value, bound);
+            return comparison > 0 || (comparison == 0 && limit.Inclusive);
         }
 
         public void WriteValue(TextValue value, WriteFinishedDelegate writeFinished, object writeLock = null)

@@ -140,6 +140,7 @@ namespace Obtanix.DataAccess
                 if (Session.Security != null)
                 {
                     Session.Security.SecurityLevelChanged += SecurityChanged;
+                    Session.Security.CredentialsRequested += security => { if (RequestForCredentials != null) RequestForCredentials(this); };
                     if (SupportsSecurity) Session.Security.Authenticate();
                 }
             }

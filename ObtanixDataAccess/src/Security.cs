@@ -282,11 +282,12 @@ namespace Obtanix.DataAccess.Security
 
         /// <summary>
         /// Called when a device's document opens: reports either that the default access will do or
-        /// that credentials are needed.
+        /// that credentials are needed; a password-level scheme asks for them too, and whoever is asked
+        /// may go on at the default level instead (AcceptDefaultAuthorization).
         /// </summary>
         public void Authenticate()
         {
-            if (RequiresCredentials && !IsLoggedInWithCredentials)
+            if ((RequiresCredentials || AuthenticationType == Obtanix.Sid.SecurityDescriptor.AuthenticationTypes.Password) && !IsLoggedInWithCredentials)
             {
                 if (CredentialsRequested != null) CredentialsRequested(this);
             }

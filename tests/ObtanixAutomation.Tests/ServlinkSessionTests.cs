@@ -20,13 +20,18 @@ namespace ObtanixAutomation.Tests
         {
             Display.Ensure();
             Directory.CreateDirectory(_sidFolder);
+            WriteSid(string.Empty);
+            _network = Tasks.CreateIpNetwork();
+        }
+
+        private void WriteSid(string security)
+        {
             File.WriteAllText(Path.Combine(_sidFolder, "APP1.sid"),
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><ServiceInterfaceDefinition xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" " +
                 "xsi:noNamespaceSchemaLocation=\"Sid22.xsd\" Specification=\"Engine\" Identifier=\"APP1\" ApplicationDescription=\"Test application\">" +
-                "<NonVolatileProtocol Type=\"ServlinkSaveValues\"/>" +
+                "<NonVolatileProtocol Type=\"ServlinkSaveValues\"/>" + security +
                 "<DataItem Name=\"Speed\" Handle=\"5\" Access=\"ReadWrite\"><Integer Size=\"16\" IsSigned=\"true\"/><InitialValue>0</InitialValue></DataItem>" +
                 "</ServiceInterfaceDefinition>", Encoding.UTF8);
-            _network = Tasks.CreateIpNetwork();
         }
 
         public void Dispose()
@@ -50,6 +55,34 @@ namespace ObtanixAutomation.Tests
             _device.Device.Replies[38] = request => new byte[] { 0xFE };
             using (Session session = _network.CreateServlinkTcpSession("127.0.0.1", _sidFolder, "1234", 3))
                 Assert.StartsWith("Failed to save to nonvolatile memory", Assert.Throws<Exception>(() => session.SaveToNonvolatileMemory()).Message);
+        }
+
+        [Fact]
+        public void AnAccountLogsInWithItsPassword()
+        {
+            WriteSid("<SecurityProtocol-AccountBased/>");
+            _device.Device.Replies[97] = request => Encoding.ASCII.GetString(request).Contains("secret") ? new byte[] { 0, 3 } : new byte[] { 1 };
+            using (_network.CreateServlinkTcpSession("127.0.0.1", _sidFolder, "operator", "secret"))
+                Assert.Contains(_device.Requests, r => r[0] == 97 && Encoding.ASCII.GetString(r).Contains("operator"));
+        }
+
+        [Fact]
+        public void AWrongAccountPasswordIsRefused()
+        {
+            WriteSid("<SecurityProtocol-AccountBased/>");
+            _device.Device.Replies[97] = request => new byte[] { 1 };
+            Assert.StartsWith("Security login failed : The device refused the account operator",
+                Assert.Throws<Exception>(() => _network.CreateServlinkTcpSession("127.0.0.1", _sidFolder, "operator", "wrong")).Message);
+        }
+
+        [Fact]
+        public void APasswordLevelLoginSendsTheLevelAndItsCodeAndARefusalIsReported()
+        {
+            WriteSid("<SecurityProtocol-ServlinkMsg><Level Name=\"Operator\" Number=\"1\"/><Level Name=\"Service\" Number=\"3\"/></SecurityProtocol-ServlinkMsg>");
+            _device.Device.Replies[96] = request => new byte[] { 0xFE };
+            Assert.Equal("Security login failed : The device refused the password for level 3.",
+                Assert.Throws<Exception>(() => _network.CreateServlinkTcpSession("127.0.0.1", _sidFolder, "1234", 3)).Message);
+            Assert.Contains(_device.Requests, r => r.SequenceEqual(new byte[] { 96, 3, 0, 0, 0x04, 0xD2 }));
         }
     }
 }

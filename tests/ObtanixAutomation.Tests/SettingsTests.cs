@@ -55,13 +55,16 @@ namespace ObtanixAutomation.Tests
         }
 
         [Fact]
-        public void UnknownSettingsAndValuesThatDoNotParseAreRefused()
+        public void UnknownSettingsAndValuesThatDoNotParseOrLieOutOfRangeAreRefused()
         {
             string sid = SidFile("SpecA", Body);
             using (Settings settings = Tasks.OpenSettings(SavedSettings(sid), sid))
             {
                 Assert.Equal("Setting descriptor not found: Torque", Assert.Throws<Exception>(() => settings.SetValue("Torque", 1)).Message);
                 Assert.Equal("Value fast is not valid for setting Speed.", Assert.Throws<Exception>(() => settings.SetStringValue("Speed", "fast")).Message);
+                Assert.Equal("Value 1001 is not valid for setting Speed.", Assert.Throws<Exception>(() => settings.SetStringValue("Speed", "1001")).Message);
+                Assert.Equal("Value -1 is not valid for setting Speed.", Assert.Throws<Exception>(() => settings.SetStringValue("Speed", "-1")).Message);
+                settings.SetStringValue("Speed", "1000");
             }
         }
 

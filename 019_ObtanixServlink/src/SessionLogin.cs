@@ -1,0 +1,30 @@
+// Added: the Servlink session carries the account login (AccountSecurityLogin) for the account security scheme.
+using System;
+using Obtanix.DataAccess.Security;
+using Obtanix.Servlink.Request;
+
+namespace Obtanix.Servlink
+{
+    public sealed partial class Session : ISecurityLoginTarget
+    {
+        public void LogIn(AccountBasedSecurityCredentials credentials, Action<int> loggedIn, Action<string> failed)
+        {
+            _connection.Send(new AccountSecurityLogin(credentials, request =>
+            {
+                if (request.DidSucceed)
+                    loggedIn(((AccountSecurityLogin)request).Level);
+                else
+                    failed(request.IsSecurityLockout ? "The device locked out the login of " + credentials.Name + "."
+                                                     : "The device refused the account " + credentials.Name + " or its password (result " + request.ResultCode + ").");
+            }));
+        }
+
+        /// <summary>
+        /// Password levels log in through MessageBasedSecurity's own exchange; data-access security writes its data items.
+        /// </summary>
+        public void LogIn(SecurityCredentials credentials, Action<int> loggedIn, Action<string> failed)
+        {
+            failed("A data-access security login is not supported by " + this);
+        }
+    }
+}
