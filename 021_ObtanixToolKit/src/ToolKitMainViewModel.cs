@@ -86,8 +86,10 @@ namespace Obtanix.ToolKit
 		{
 			if (serviceType == typeof(DesignToolsView))
 				return _designToolsViewModel == null ? null : _designToolsView;
-			if (serviceType == typeof(System.Windows.Forms.Design.IUIService) && _designSurface != null)
+			if ((serviceType == typeof(System.Windows.Forms.Design.IUIService) || serviceType == typeof(System.Drawing.Design.IToolboxService)) && _designSurface != null)
 				return _designSurface.GetService(serviceType);
+			if (serviceType == typeof(PresentationFactory))
+				return PresentationFactory;
 			return base.GetService(serviceType);
 		}
 

@@ -28,6 +28,7 @@ namespace Obtanix.ToolKit.Design
         private BaseView _view;
         private DesignedDeviceApplication _selectedDeviceApp;
         private SearchableParameterTreeViewModel _searchableParameterTreeViewModel;
+        private ComponentListItemViewModel _selectedComponent;
 
         //
         // Constructors
@@ -144,6 +145,15 @@ namespace Obtanix.ToolKit.Design
 
         public ICollection<ComponentListItemViewModel> Components { get; protected set; }
 
+        /// <summary>
+        /// The chosen static component; like a chosen parameter, it becomes the page designer's selected toolbox item.
+        /// </summary>
+        public ComponentListItemViewModel SelectedComponent
+        {
+            get { return _selectedComponent; }
+            set { _selectedComponent = value; SelectToolboxItem(value as ITreeNode); }
+        }
+
         public DataTemplateSelector StaticComponentDataTemplateSelector
         {
             get
@@ -199,6 +209,15 @@ namespace Obtanix.ToolKit.Design
                 this.ComponentBuildingFolderTreeNodeFactory,
                 this.CreateLeafFactoryDelegate(),
                 this.ComponentsTreeViewDataTemplateSelector);
+            var parameterTreeViewModel = ParameterTreeViewModel;
+            parameterTreeViewModel.SelectedItemChanged += () => SelectToolboxItem(parameterTreeViewModel.SelectedItem as ITreeNode);
+        }
+
+        private void SelectToolboxItem(ITreeNode node)
+        {
+            var toolboxService = (System.Drawing.Design.IToolboxService)ServiceProvider.GetService(typeof(System.Drawing.Design.IToolboxService));
+            if (toolboxService != null)
+                toolboxService.SetSelectedToolboxItem(node == null ? null : node.CreateDefaultToolboxItem(ToolDocument, View, ServiceProvider));
         }
 
         private DataTemplateSelector ComponentsTreeViewDataTemplateSelector

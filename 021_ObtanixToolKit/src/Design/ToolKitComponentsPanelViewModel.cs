@@ -27,12 +27,12 @@ namespace Obtanix.ToolKit.Design
         {
             Components = new List<ComponentListItemViewModel>
             {
-                new StaticComponentListItemViewModel("Label", "/ToolKit;component/Images/Label.png"),
-                new StaticComponentListItemViewModel("Image", "/ToolKit;component/Images/Image.png"),
-                new StaticComponentListItemViewModel("Navigation Button", "/ToolKit;component/Images/NavigationButton.png"),
-                new StaticComponentListItemViewModel("Run Button", "/ToolKit;component/Images/RunButton.png"),
-                new StaticComponentListItemViewModel("Parameter Group", "/ToolKit;component/Images/GroupBox.png"),
-                new StaticComponentListItemViewModel("Buffered Panel", "/ToolKit;component/Images/BufferedEditingPanel.png"),
+                new StaticComponentListItemViewModel("Label", "/ToolKit;component/Images/Label.png", () => new ToolLabelDescriptor()),
+                new StaticComponentListItemViewModel("Image", "/ToolKit;component/Images/Image.png", () => new StaticImageDescriptor()),
+                new StaticComponentListItemViewModel("Navigation Button", "/ToolKit;component/Images/NavigationButton.png", () => new NavigationButtonDescriptor()),
+                new StaticComponentListItemViewModel("Run Button", "/ToolKit;component/Images/RunButton.png", () => new RunButtonDescriptor()),
+                new StaticComponentListItemViewModel("Parameter Group", "/ToolKit;component/Images/GroupBox.png", () => new ParameterGroupDescriptor()),
+                new StaticComponentListItemViewModel("Buffered Panel", "/ToolKit;component/Images/BufferedEditingPanel.png", () => new BufferedEditingViewDescriptor()),
             };
         }
 
@@ -76,12 +76,25 @@ namespace Obtanix.ToolKit.Design
         }
     }
 
-    /// <summary>A component that needs no parameter.</summary>
-    public class StaticComponentListItemViewModel : ComponentListItemViewModel
+    /// <summary>A component that needs no parameter: its toolbox item places a new control of its descriptor.</summary>
+    public class StaticComponentListItemViewModel : ComponentListItemViewModel, ITreeNode
     {
-        public StaticComponentListItemViewModel(string componentName, string imageSource)
+        private readonly Func<IControlDescriptor> _createControlDescriptor;
+
+        public StaticComponentListItemViewModel(string componentName, string imageSource, Func<IControlDescriptor> createControlDescriptor)
             : base(componentName, imageSource)
         {
+            _createControlDescriptor = createControlDescriptor;
+        }
+
+        public ToolKitToolboxItem CreateDefaultToolboxItem(ToolDocument toolDocument, ToolGraph.BaseView view, IServiceProvider serviceProvider)
+        {
+            return new ToolKitToolboxItem(new[] { _createControlDescriptor() }, null, null, (PresentationFactory)serviceProvider.GetService(typeof(PresentationFactory)));
+        }
+
+        public ToolKitToolboxItem[] CreateToolboxItems(ToolDocument toolDocument, ToolGraph.BaseView view, IServiceProvider serviceProvider)
+        {
+            return new[] { CreateDefaultToolboxItem(toolDocument, view, serviceProvider) };
         }
     }
 }

@@ -1,13 +1,26 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.ToolKit.Tool;
+using Obtanix.ToolKit.Tool.BarChart;
+using Obtanix.ToolKit.Tool.EnumerationView;
+using Obtanix.ToolKit.Tool.EventStatusControl;
+using Obtanix.ToolKit.Tool.LogicManager;
+using Obtanix.ToolKit.Tool.NumericView;
+using Obtanix.ToolKit.Tool.Structure;
+using Obtanix.ToolKit.Tool.SwitchablePanel;
+using Obtanix.ToolKit.Tool.Trending;
+using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Design.ParameterTree
 {
     /// <summary>
     /// This class represents a parameter node in a tree.
     /// </summary>
-    internal class ParameterDescriptorTreeNode : TreeNode
+    internal class ParameterDescriptorTreeNode : TreeNode, ITreeNode
     {
         public ParameterDescriptorTreeNode(string name, TreeNode parent, IParameterDescriptor parameterDescriptor) :
             base(name, parent)
@@ -52,9 +65,87 @@ namespace Obtanix.ToolKit.Design.ParameterTree
             }
         }
 
+        public ToolKitToolboxItem CreateDefaultToolboxItem(ToolDocument toolDocument, BaseView view, IServiceProvider serviceProvider)
+        {
+            return CreateToolboxItems(view, serviceProvider).FirstOrDefault();
+        }
+
+        public ToolKitToolboxItem[] CreateToolboxItems(ToolDocument toolDocument, BaseView view, IServiceProvider serviceProvider)
+        {
+            return CreateToolboxItems(view, serviceProvider).ToArray();
+        }
+
+        /// <summary>
+        /// The controls that can show a parameter, its default control first; none for a descriptor no control shows.
+        /// </summary>
+        private static IEnumerable<IControlDescriptor> ControlDescriptors(IParameterDescriptor descriptor, ToolParameterName name, IDescriptorProvider descriptorProvider, IServiceProvider serviceProvider)
+        {
+            var parameterDescriptor = descriptor as ParameterDescriptor;
+            IDataTypeDescriptor dataType = parameterDescriptor == null ? null : parameterDescriptor.DataTypeDescriptor;
+            if (dataType is BooleanDescriptor)
+            {
+                yield return new CheckBoxViewDescriptor(name);
+                yield return new LedViewDescriptor(name);
+                yield return new ToggleButtonDescriptor(name);
+                yield return new SwitchableImageDescriptor(name, parameterDescriptor);
+                yield return new SwitchablePanelViewDescriptor(name, parameterDescriptor);
+            }
+            else if (dataType is EnumeratedIntegerDescriptor)
+            {
+                yield return new EnumerationRowDescriptor(name, parameterDescriptor);
+                yield return new EnumerationViewDescriptor(name, parameterDescriptor);
+                yield return new SwitchableImageDescriptor(name, parameterDescriptor);
+                yield return new SwitchablePanelViewDescriptor(name, parameterDescriptor);
+            }
+            else if (dataType is IntegerDescriptor || dataType is FloatDescriptor || dataType is FixedRealDescriptor)
+            {
+                yield return new TextRowDescriptor(name, parameterDescriptor, descriptorProvider);
+                yield return new NumericViewDescriptor(name, parameterDescriptor, descriptorProvider);
+                yield return new RoundGaugePanelDescriptor(name, parameterDescriptor, descriptorProvider);
+                yield return new BarChartDescriptor(name, parameterDescriptor, descriptorProvider);
+                yield return new TrendChartDescriptor(name, parameterDescriptor, (Tool.Trending.DataLogging.DataLogProvider)serviceProvider.GetService(typeof(Tool.Trending.DataLogging.DataLogProvider)), descriptorProvider);
+            }
+            else if (dataType is StringDescriptor)
+                yield return new StringViewDescriptor(name);
+            else if (dataType is WgTimeDescriptor)
+                yield return new DateTimeViewDescriptor(name, parameterDescriptor);
+            else if (dataType is ArrayDescriptor)
+                yield return new Array1DDescriptor(name, parameterDescriptor);
+            else if (descriptor is LookupTableDescriptor)
+                yield return ((LookupTableDescriptor)descriptor).IndexCount == 1
+                    ? (IControlDescriptor)new LookupTable2DDescriptor(name, (LookupTableDescriptor)descriptor)
+                    : new LookupTable3DDescriptor(name, (LookupTableDescriptor)descriptor);
+            else if (descriptor is EventStatusDescriptor)
+                yield return new EventStatusControlDescriptor(name, (EventStatusDescriptor)descriptor);
+            else if (descriptor is LogicManagerDescriptor)
+                yield return new LogicManagerControlDescriptor(name, (LogicManagerDescriptor)descriptor);
+            else if (descriptor is MomentaryFunctionDescriptor)
+                yield return new MomentaryButtonDescriptor(name);
+            else if (descriptor is FunctionDescriptor)
+                yield return new FunctionButtonDescriptor(name, (FunctionDescriptor)descriptor);
+            else if (descriptor is StructureParameterDescriptor)
+                // A structure is a panel of its fields' rows.
+                yield return new StructureControlDescriptor(name, ((StructureParameterDescriptor)descriptor).FieldParameterDescriptors
+                    .Select(field => ControlDescriptors(field, new ToolParameterName(name.DeviceName, field.Name), descriptorProvider, serviceProvider).FirstOrDefault())
+                    .Where(ToolDocument.IsRowDescriptor).ToArray());
+        }
+
         #endregion
 
         #region Private Methods
+
+        /// <summary>
+        /// One toolbox item per control of ControlDescriptors, for the parameter of the view's device whose SID holds it.
+        /// </summary>
+        private IEnumerable<ToolKitToolboxItem> CreateToolboxItems(BaseView view, IServiceProvider serviceProvider)
+        {
+            DesignedDeviceApplication device = view.DeviceApplications.FirstOrDefault(d => d.VisibleParameters.Contains(ParameterDescriptor));
+            var name = new ToolParameterName(device == null ? null : device.Name, ParameterDescriptor.Name);
+            var parameterDescriptors = new Dictionary<ToolParameterName, IParameterDescriptor> { { name, ParameterDescriptor } };
+            var presentationFactory = (PresentationFactory)serviceProvider.GetService(typeof(PresentationFactory));
+            return ControlDescriptors(ParameterDescriptor, name, view.DeviceApplications, serviceProvider)
+                .Select(controlDescriptor => new ToolKitToolboxItem(new[] { controlDescriptor }, parameterDescriptors, view.DeviceApplications, presentationFactory));
+        }
 
         private string ParameterImageSource()
         {
