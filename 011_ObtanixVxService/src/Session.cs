@@ -164,11 +164,6 @@ namespace Obtanix.VxService
             }));
         }
 
-        public void LogIn(SecurityCredentials credentials, Action<int> loggedIn, Action<string> failed)
-        {
-            failed("The VxWorks service has no password levels.");
-        }
-
         private void StartStatusPolling()
         {
             _statusPoller = new AppStatusPoller(_connection, StatusReceived, StatusError, _synchronizingObject);

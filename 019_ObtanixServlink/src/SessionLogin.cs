@@ -18,13 +18,5 @@ namespace Obtanix.Servlink
                                                      : "The device refused the account " + credentials.Name + " or its password (result " + request.ResultCode + ").");
             }));
         }
-
-        /// <summary>
-        /// Password levels log in through MessageBasedSecurity's own exchange; data-access security writes its data items.
-        /// </summary>
-        public void LogIn(SecurityCredentials credentials, Action<int> loggedIn, Action<string> failed)
-        {
-            failed("A data-access security login is not supported by " + this);
-        }
     }
 }

@@ -139,6 +139,7 @@ namespace Obtanix.DataAccess
                 _parameterDocument = _documentCache.GetParameterDocument(Session, DesignedDevice);
                 if (Session.Security != null)
                 {
+                    if (Session.Security is DASecurity) ((DASecurity)Session.Security).ParameterDocument = _parameterDocument;
                     Session.Security.SecurityLevelChanged += SecurityChanged;
                     Session.Security.CredentialsRequested += security => { if (RequestForCredentials != null) RequestForCredentials(this); };
                     if (SupportsSecurity) Session.Security.Authenticate();

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 
 namespace Obtanix.DataAccess.Security
@@ -54,13 +55,12 @@ namespace Obtanix.DataAccess.Security
     }
 
     /// <summary>
-    /// A session that can carry the login exchanges of the security schemes; each reports the level
-    /// the device granted or why it refused.
+    /// A session that can carry the account login exchange; it reports the level the device granted
+    /// or why it refused.
     /// </summary>
     public interface ISecurityLoginTarget
     {
         void LogIn(AccountBasedSecurityCredentials credentials, Action<int> loggedIn, Action<string> failed);
-        void LogIn(SecurityCredentials credentials, Action<int> loggedIn, Action<string> failed);
     }
 
     /// <summary>
@@ -118,15 +118,15 @@ namespace Obtanix.DataAccess.Security
     }
 
     /// <summary>
-    /// Logs in at a level with its password through the session.
+    /// Logs in at a level with its password through the scheme's login.
     /// </summary>
     internal sealed class PasswordLevelSecurityLoginOperation : IPasswordLevelSecurityLoginOperation
     {
-        private readonly ISession _session;
+        private readonly Action<SecurityCredentials, Action<int>, Action<string>> _logIn;
 
-        public PasswordLevelSecurityLoginOperation(ISession session)
+        public PasswordLevelSecurityLoginOperation(Action<SecurityCredentials, Action<int>, Action<string>> logIn)
         {
-            _session = session;
+            _logIn = logIn;
             Password = string.Empty;
         }
 
@@ -136,11 +136,7 @@ namespace Obtanix.DataAccess.Security
 
         public void Start(Action<int> loggedIn, Action<string> failed)
         {
-            var target = _session as ISecurityLoginTarget;
-            if (target == null)
-                failed("Password login is not supported by " + _session);
-            else
-                target.LogIn((SecurityCredentials)Credentials, loggedIn, failed);
+            _logIn((SecurityCredentials)Credentials, loggedIn, failed);
         }
     }
 
@@ -282,12 +278,12 @@ namespace Obtanix.DataAccess.Security
 
         /// <summary>
         /// Called when a device's document opens: reports either that the default access will do or
-        /// that credentials are needed; a password-level scheme asks for them too, and whoever is asked
+        /// that credentials are needed; a password-level scheme (password or data access) asks for them too, and whoever is asked
         /// may go on at the default level instead (AcceptDefaultAuthorization).
         /// </summary>
         public void Authenticate()
         {
-            if ((RequiresCredentials || AuthenticationType == Obtanix.Sid.SecurityDescriptor.AuthenticationTypes.Password) && !IsLoggedInWithCredentials)
+            if ((RequiresCredentials || this is IPasswordLevelSecurityLoginOperationFactory) && !IsLoggedInWithCredentials)
             {
                 if (CredentialsRequested != null) CredentialsRequested(this);
             }
@@ -361,7 +357,8 @@ namespace Obtanix.DataAccess.Security
 
     /// <summary>
     /// Password-level security held in the device's data items (SID security descriptor); level 0
-    /// is open without login, higher levels need a password login.
+    /// is open without login, higher levels need a password login: the password is written to the
+    /// password data item and the level data item read back.
     /// </summary>
     public class DASecurity : SecurityBase, IPasswordLevelSecurityLoginOperationFactory
     {
@@ -379,9 +376,56 @@ namespace Obtanix.DataAccess.Security
 
         protected override bool RequiresCredentials { get { return false; } }
 
+        /// <summary>
+        /// The document whose parameters carry the login on the session; the device sets it when it opens the document.
+        /// </summary>
+        public IParameterDocument ParameterDocument { get; set; }
+
         public IPasswordLevelSecurityLoginOperation CreateLoginOperation()
         {
-            return new PasswordLevelSecurityLoginOperation(Session);
+            return new PasswordLevelSecurityLoginOperation(LogIn);
+        }
+
+        /// <summary>
+        /// A level read back below the one asked for is a refusal.
+        /// </summary>
+        private void LogIn(SecurityCredentials credentials, Action<int> loggedIn, Action<string> failed)
+        {
+            var descriptor = Session.SidDocument.SecurityDescriptor.ServlinkDASecurityDescriptor;
+            if (ParameterDocument == null || descriptor == null)
+            {
+                failed("The device's security data items are not available.");
+                return;
+            }
+            IBasicParameter password = ParameterDocument.Parameter(descriptor.PasswordDescriptor);
+            IBasicParameter level = ParameterDocument.Parameter(descriptor.LevelDescriptor);
+            var value = new TextValue(credentials.Password);
+            if (!password.IsValidValue(value))
+            {
+                failed("The password is not a valid value of " + password.Name + ".");
+                return;
+            }
+            password.WriteValue(value, written =>
+            {
+                if (!written)
+                {
+                    failed("The device did not take the password.");
+                    return;
+                }
+                Action<IUpdateValue> levelRead = null;
+                levelRead = parameter =>
+                {
+                    level.ValueUpdated -= levelRead;
+                    if (!level.IsValued)
+                        failed("The device's security level could not be read.");
+                    else if (level.TextValue.AsInt() < credentials.Level)
+                        failed("The device refused the password for level " + credentials.Level + ".");
+                    else
+                        loggedIn(level.TextValue.AsInt());
+                };
+                level.SubscribeValueUpdatedNoImmediateCallback(levelRead);
+                level.UpdateValue();
+            });
         }
     }
 

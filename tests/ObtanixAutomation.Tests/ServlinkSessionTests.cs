@@ -84,5 +84,42 @@ namespace ObtanixAutomation.Tests
                 Assert.Throws<Exception>(() => _network.CreateServlinkTcpSession("127.0.0.1", _sidFolder, "1234", 3)).Message);
             Assert.Contains(_device.Requests, r => r.SequenceEqual(new byte[] { 96, 3, 0, 0, 0x04, 0xD2 }));
         }
+
+        private const string DASecurity = "<SecurityProtocol-ServlinkDA>" +
+            "<PasswordDataItem Name=\"Password\" Handle=\"10\" Access=\"ReadWrite\"><Integer Size=\"32\" IsSigned=\"false\"/></PasswordDataItem>" +
+            "<LevelDataItem Name=\"Level\" Handle=\"11\" Access=\"ReadOnly\"><Integer Size=\"8\" IsSigned=\"false\"/></LevelDataItem>" +
+            "<RandomDataItem Name=\"Random\" Handle=\"12\" Access=\"ReadOnly\"><Integer Size=\"32\" IsSigned=\"false\"/></RandomDataItem>" +
+            "</SecurityProtocol-ServlinkDA>";
+
+        private void PlayDASecurity()
+        {
+            WriteSid(DASecurity);
+            byte level = 0;
+            _device.Device.Replies[37] = request =>
+            {
+                level = (byte)(request.Skip(6).SequenceEqual(new byte[] { 0, 0, 0x04, 0xD2 }) ? 3 : 0);
+                return new byte[] { 0 };
+            };
+            _device.Device.Replies[35] = request => new byte[] { 0, level };
+        }
+
+        [Fact]
+        public void ADataAccessLoginWritesThePasswordAndReadsTheLevel()
+        {
+            PlayDASecurity();
+            using (_network.CreateServlinkTcpSession("127.0.0.1", _sidFolder, "1234", 3))
+            {
+                Assert.Contains(_device.Requests, r => r.SequenceEqual(new byte[] { 37, 0, 0, 0, 10, 132, 0, 0, 0x04, 0xD2 }));
+                Assert.Contains(_device.Requests, r => r.SequenceEqual(new byte[] { 35, 0, 0, 0, 11 }));
+            }
+        }
+
+        [Fact]
+        public void AWrongDataAccessPasswordIsRefused()
+        {
+            PlayDASecurity();
+            Assert.Equal("Security login failed : The device refused the password for level 3.",
+                Assert.Throws<Exception>(() => _network.CreateServlinkTcpSession("127.0.0.1", _sidFolder, "4321", 3)).Message);
+        }
     }
 }
