@@ -386,26 +386,13 @@ namespace LECMAuxPlatform.Core.Models
         public KnockCylinderIntensityRegionDataInterface(int region) : base(new KnockCylinderIntensityRegionDataModel(region))
         {
             int first = region * 8 + 1;
-            Data1 = new KnockCylinderIntensityData(first, Model.Intensity1);
-            Data2 = new KnockCylinderIntensityData(first + 1, Model.Intensity2);
-            Data3 = new KnockCylinderIntensityData(first + 2, Model.Intensity3);
-            Data4 = new KnockCylinderIntensityData(first + 3, Model.Intensity4);
-            Data5 = new KnockCylinderIntensityData(first + 4, Model.Intensity5);
-            Data6 = new KnockCylinderIntensityData(first + 5, Model.Intensity6);
-            Data7 = new KnockCylinderIntensityData(first + 6, Model.Intensity7);
-            Data8 = new KnockCylinderIntensityData(first + 7, Model.Intensity8);
+            IDataItem[] intensities = { Model.Intensity1, Model.Intensity2, Model.Intensity3, Model.Intensity4, Model.Intensity5, Model.Intensity6, Model.Intensity7, Model.Intensity8 };
+            Data = intensities.Select((x, i) => new KnockCylinderIntensityData(first + i, x)).ToArray();
         }
 
-        public KnockCylinderIntensityData Data1 { get; private set; }
-        public KnockCylinderIntensityData Data2 { get; private set; }
-        public KnockCylinderIntensityData Data3 { get; private set; }
-        public KnockCylinderIntensityData Data4 { get; private set; }
-        public KnockCylinderIntensityData Data5 { get; private set; }
-        public KnockCylinderIntensityData Data6 { get; private set; }
-        public KnockCylinderIntensityData Data7 { get; private set; }
-        public KnockCylinderIntensityData Data8 { get; private set; }
-
-        public IEnumerable<KnockCylinderIntensityData> Data { get { return new[] { Data1, Data2, Data3, Data4, Data5, Data6, Data7, Data8 }; } }
+        public KnockCylinderIntensityData[] Data { get; private set; }
+        public KnockCylinderIntensityData Data1 { get { return Data[0]; } }
+        public KnockCylinderIntensityData Data8 { get { return Data[7]; } }
     }
 
     /// <summary>

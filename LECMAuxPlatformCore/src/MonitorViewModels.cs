@@ -87,8 +87,6 @@ namespace LECMAuxPlatform.Core.Utilities
             return new MetricStatistics(mWindows.TryGetValue(Tuple.Create(cylinder, metric), out window) ? window : Enumerable.Empty<double>());
         }
 
-        public IEnumerable<int> Cylinders { get { return mWindows.Keys.Select(x => x.Item1).Distinct().OrderBy(x => x).ToArray(); } }
-
         public void Reset() { mWindows.Clear(); }
     }
 

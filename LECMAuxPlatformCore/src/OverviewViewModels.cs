@@ -67,12 +67,6 @@ namespace LECMAuxPlatform.Core.ViewModels
         public ICommand SnapCommand { get; private set; }
         public ICommand ClearSnapCommand { get; private set; }
 
-        public XYSeries GetSeries(string key)
-        {
-            XYSeries series;
-            return mSeries.TryGetValue(key, out series) ? series : null;
-        }
-
         protected void SetSeries(string key, IEnumerable<double> x, IEnumerable<double> y)
         {
             if (x == null || y == null)

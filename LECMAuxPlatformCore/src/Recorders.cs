@@ -28,10 +28,10 @@ namespace LECMAuxPlatform.Core.Models
             foreach (var item in items.Where(x => x.UpdateType == type && x.IsDataValid))
             {
                 double[] values = item.ToDoubleArray();
-                if (values.Length == 1 && !(item.Value is ObdaFen.Protocols.Xcp.Commands.XCPNumericVectorValue))
-                    Values[item.Name] = values[0];
-                else
+                if (item.Value is ObdaFen.Protocols.Xcp.Commands.XCPNumericVectorValue)
                     Vectors[item.Name] = values;
+                else
+                    Values[item.Name] = values[0];
             }
         }
     }

@@ -76,6 +76,8 @@ namespace LECMAuxPlatform.Core.Models
         public void UpdateBar(int index, double bar, PressureWaveformScaling scaling)
         {
             mBar[index] = bar;
+            if (mADC.Length != mBar.Count)
+                mADC = mBar.Select(scaling.ToADC).ToArray();
             mADC[index] = scaling.ToADC(bar);
             UpdateProperty("Bar");
         }

@@ -287,7 +287,9 @@ namespace LECMAuxPlatform.Core.Models
             byte[] seed = response.Skip(2).Take(response[1]).ToArray();
             byte[] key;
             string error;
-            if (!SecurityDll.CalculateKeyFromSeed(privilege, seed, out key, out error))
+            // A password selects the library's password-based key at ObdaFen.Core's default security level 8, as its XCP drivers do.
+            if (!(string.IsNullOrEmpty(SecurityPassword) ? SecurityDll.CalculateKeyFromSeed(privilege, seed, out key, out error)
+                : SecurityDll.CalculateKeyFromPassword(privilege, seed, 8, SecurityPassword, out key, out error)))
                 return false;
             for (int offset = 0; offset < key.Length; offset += 6)
             {

@@ -96,5 +96,15 @@ namespace LECMAuxKnockRTCDC.Tests
             chart.SpeedRPM = null;
             Assert.Equal(new[] { 0.0, 1.0 }, chart.GetAxis(2, 10.0));
         }
+
+        [Fact]
+        public void Waveform_NewWaveformTakesNoiseOnItsZeroPressures()
+        {
+            var waveform = new PressureWaveform("New");
+            waveform.SetCrankAngle(new[] { -1.0, 0.0, 1.0 });
+            waveform.UpdateBar(1, 10.0, new PressureWaveformScaling { Gain = 2.0, Offset = 5.0 });
+            Assert.Equal(new[] { 0.0, 10.0, 0.0 }, waveform.Bar);
+            Assert.Equal(new[] { 5.0, 25.0, 5.0 }, waveform.ADC);
+        }
     }
 }
