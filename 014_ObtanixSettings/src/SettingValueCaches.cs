@@ -8,14 +8,12 @@ using Obtanix.Sid.Descriptors;
 namespace Obtanix.Settings
 {
     /// <summary>
-    /// Holds the value of a basic or array setting. Reads report the held value; writes replace it
-    /// (an array write replaces the elements from the index given) and mark it changed.
+    /// What the setting caches share: no session and no restriction; a read reports the held value
+    /// and a write marks it changed. It keeps no serialized state of its own.
     /// </summary>
     [Serializable]
-    internal class SettingValueCache : IBasicParameterValueCache, IArrayParameterValueCache
+    internal abstract class SettingCacheBase : IUpdateValue
     {
-        private readonly ParameterDescriptor _descriptor;
-        private TextValue _value;
         [NonSerialized]
         private bool _hasChanges;
         [field: NonSerialized]
@@ -23,22 +21,12 @@ namespace Obtanix.Settings
         [field: NonSerialized]
         public event Action Changed;
 
-        public SettingValueCache(ParameterDescriptor descriptor, TextValue value)
-        {
-            _descriptor = descriptor;
-            _value = value;
-        }
-
+        public abstract DateTime ValueUpdatedTime { get; set; }
         public ISession Session { get { return null; } set { } }
-        public ParameterDescriptor Descriptor { get { return _descriptor; } }
-        public TextValue TextValue { get { return _value; } }
-        public bool IsValued { get { return _value != null; } }
         public bool IsWriting { get { return false; } }
         public bool IsReadRestricted { get { return false; } }
         public bool IsWriteRestricted { get { return false; } }
-        public bool IsMultiParameterArray { get { return _descriptor.DataTypeDescriptor is MultiParameterArrayDescriptor; } }
         public bool HasChanges { get { return _hasChanges; } }
-        public DateTime ValueUpdatedTime { get; set; }
 
         public void ClearChanges()
         {
@@ -72,6 +60,41 @@ namespace Obtanix.Settings
         public void AbortWriteRequest()
         {
         }
+
+        /// <summary>
+        /// After the new value is held: reports the write, then the value, then the change.
+        /// </summary>
+        protected void Written(WriteFinishedDelegate writeFinished)
+        {
+            ValueUpdatedTime = DateTime.Now;
+            if (writeFinished != null) writeFinished(true);
+            UpdateValue();
+            _hasChanges = true;
+            if (Changed != null) Changed();
+        }
+    }
+
+    /// <summary>
+    /// Holds the value of a basic or array setting. Reads report the held value; writes replace it
+    /// (an array write replaces the elements from the index given) and mark it changed.
+    /// </summary>
+    [Serializable]
+    internal class SettingValueCache : SettingCacheBase, IBasicParameterValueCache, IArrayParameterValueCache
+    {
+        private readonly ParameterDescriptor _descriptor;
+        private TextValue _value;
+
+        public SettingValueCache(ParameterDescriptor descriptor, TextValue value)
+        {
+            _descriptor = descriptor;
+            _value = value;
+        }
+
+        public ParameterDescriptor Descriptor { get { return _descriptor; } }
+        public TextValue TextValue { get { return _value; } }
+        public bool IsValued { get { return _value != null; } }
+        public bool IsMultiParameterArray { get { return _descriptor.DataTypeDescriptor is MultiParameterArrayDescriptor; } }
+        public override DateTime ValueUpdatedTime { get; set; }
 
         public TextValue GetElementValue(uint index)
         {
@@ -118,11 +141,7 @@ namespace Obtanix.Settings
         private void Write(TextValue value, WriteFinishedDelegate writeFinished)
         {
             _value = value;
-            ValueUpdatedTime = DateTime.Now;
-            if (writeFinished != null) writeFinished(true);
-            UpdateValue();
-            _hasChanges = true;
-            if (Changed != null) Changed();
+            Written(writeFinished);
         }
     }
 
@@ -130,71 +149,23 @@ namespace Obtanix.Settings
     /// Holds the value of a logic manager setting; it starts at the descriptor's initial value.
     /// </summary>
     [Serializable]
-    internal class LogicManagerParameterValueCache : ILogicManagerParameterValueCache
+    internal class LogicManagerParameterValueCache : SettingCacheBase, ILogicManagerParameterValueCache
     {
         private LogicManagerValue _value;
-        [NonSerialized]
-        private bool _hasChanges;
-        [field: NonSerialized]
-        public event Action<IUpdateValue> ValueUpdated;
-        [field: NonSerialized]
-        public event Action Changed;
 
         public LogicManagerParameterValueCache(LogicManagerDescriptor descriptor)
         {
             _value = descriptor.InitialValue == null ? null : new LogicManagerValue(descriptor.InitialValue, descriptor);
         }
 
-        public ISession Session { get { return null; } set { } }
         public LogicManagerValue Value { get { return _value; } }
-        public bool IsWriting { get { return false; } }
         public bool WriteAllowed { get { return true; } }
-        public bool IsReadRestricted { get { return false; } }
-        public bool IsWriteRestricted { get { return false; } }
-        public bool HasChanges { get { return _hasChanges; } }
-        public DateTime ValueUpdatedTime { get; set; }
-
-        public void ClearChanges()
-        {
-            _hasChanges = false;
-            if (Changed != null) Changed();
-        }
-
-        public void SubscribeValueUpdatedNoImmediateCallback(Action<IUpdateValue> valueUpdated)
-        {
-            ValueUpdated += valueUpdated;
-        }
-
-        public void UpdateValue()
-        {
-            if (ValueUpdated != null) ValueUpdated(this);
-        }
-
-        public void UpdateValue(int priority)
-        {
-            UpdateValue();
-        }
-
-        public void BeUnvalued()
-        {
-        }
-
-        public void AbortReadRequest()
-        {
-        }
-
-        public void AbortWriteRequest()
-        {
-        }
+        public override DateTime ValueUpdatedTime { get; set; }
 
         public void WriteValue(LogicManagerValue value, WriteFinishedDelegate writeFinished, int priority)
         {
             _value = value;
-            ValueUpdatedTime = DateTime.Now;
-            if (writeFinished != null) writeFinished(true);
-            UpdateValue();
-            _hasChanges = true;
-            if (Changed != null) Changed();
+            Written(writeFinished);
         }
     }
 }

@@ -41,7 +41,6 @@ namespace Obtanix.Settings
 
         public IEnumerable<NameDifference> UnmatchedOtherSettings { get { return _unmatchedOtherSettings; } }
         public IEnumerable<NameDifference> UnmatchedReferenceSettings { get { return _unmatchedReferenceSettings; } }
-        public bool HasUnmatchedOtherSettings { get { return _unmatchedOtherSettings.Count > 0; } }
         public bool HasUnmatchedReferenceSettings { get { return _unmatchedReferenceSettings.Count > 0; } }
         public IEnumerable<KeyValuePair<IParameterDescriptor, Exception>> DataTypeDifferences { get { return _dataTypeDifferences; } }
         public IEnumerable<SettingsMap> MappedSettings { get { return _mappedSettings; } }

@@ -33,7 +33,6 @@ namespace Obtanix.DataAccess
         private readonly FunctionDescriptor _descriptor;
         private readonly Action _writeFinished;
         private readonly Action<string> _writeFailed;
-        private readonly IParameterDocument _parameterDocument;
         private readonly Queue<KeyValuePair<IBasicParameter, TextValue>> _writes = new Queue<KeyValuePair<IBasicParameter, TextValue>>();
         private readonly System.Timers.Timer _resultTimer;
         private IBasicParameter _invokeParameter;
@@ -46,7 +45,6 @@ namespace Obtanix.DataAccess
             _descriptor = descriptor;
             _writeFinished = writeFinished;
             _writeFailed = writeFailed;
-            _parameterDocument = parameterDocument;
             _resultTimer = new System.Timers.Timer(ResultPollInterval) { AutoReset = false, SynchronizingObject = synchronizingObject };
             _resultTimer.Elapsed += (sender, args) => ReadResult();
 
@@ -71,8 +69,6 @@ namespace Obtanix.DataAccess
             _writes.Enqueue(new KeyValuePair<IBasicParameter, TextValue>(_invokeParameter, new TextValue(descriptor.InvokeValue.ToString())));
             WriteNext();
         }
-
-        public bool IsFinished { get { return _isFinished; } }
 
         public void Abort()
         {

@@ -41,7 +41,7 @@ namespace Obtanix.DataAccess
             {
                 if (write.Key == null)
                 {
-                    Fail("The function's parameters are not available.");
+                    Finish("The function's parameters are not available.");
                     return;
                 }
                 _writes.Enqueue(write);
@@ -71,7 +71,7 @@ namespace Obtanix.DataAccess
                 {
                     if (_isFinished) return;
                     if (didSucceed) WriteNext();
-                    else Fail("Unable to write " + write.Key.Name);
+                    else Finish("Unable to write " + write.Key.Name);
                 });
                 return;
             }
@@ -113,11 +113,6 @@ namespace Obtanix.DataAccess
                 }
             }
             _statusTimer.Start();
-        }
-
-        private void Fail(string reason)
-        {
-            Finish(reason);
         }
 
         private void Finish(string failure)

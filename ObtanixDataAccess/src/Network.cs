@@ -121,7 +121,6 @@ namespace Obtanix.DataAccess
     {
         private readonly List<ISession> _sessions = new List<ISession>();
         private readonly Dictionary<ISession, Device> _devices = new Dictionary<ISession, Device>();
-        private bool _communicationsSuspended;
 
         public event Action<ISession> SessionCreated;
         public event Action<Device> DeviceCreated;
@@ -153,7 +152,6 @@ namespace Obtanix.DataAccess
         public Device[] Devices { get { return _devices.Values.ToArray(); } }
         public int ConnectedDeviceCount { get { return _sessions.Count(s => s.IsConnected); } }
         public int ReconnectingDeviceCount { get { return _sessions.Count(s => s.Status != null && s.Status.IsReconnectingStatus); } }
-        public bool CommunicationsSuspended { get { return _communicationsSuspended; } }
 
         public virtual void Dispose()
         {
@@ -267,12 +265,10 @@ namespace Obtanix.DataAccess
 
         public virtual void SuspendCommunications()
         {
-            _communicationsSuspended = true;
         }
 
         public virtual void RestoreCommunications()
         {
-            _communicationsSuspended = false;
         }
 
         protected void SignalStatusChanged()

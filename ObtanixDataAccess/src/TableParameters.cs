@@ -257,7 +257,6 @@ namespace Obtanix.DataAccess
             _valueUpdated += valueUpdated;
         }
 
-        public IBasicParameter BaseParameter { get { return _baseParameter; } }
         public ParameterName Name { get { return _descriptor.Name; } }
         public ParameterDescriptor Descriptor { get { return _descriptor; } }
         public TextValue TextValue { get { return IsValued ? new TextValue(_field.ExtractFieldValue(_baseParameter.TextValue)) : null; } }

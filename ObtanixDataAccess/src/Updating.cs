@@ -45,7 +45,6 @@ namespace Obtanix.DataAccess
         }
 
         public IUpdateValue Parameter { get; private set; }
-        public IEnumerable<object> Users { get { return _users; } }
         public bool IsBeingUsed { get { return _users.Count > 0; } }
 
         public void AddUser(object user)
@@ -263,8 +262,6 @@ namespace Obtanix.DataAccess.Updating
             get { return (int)_timer.Interval; }
             set { _timer.Interval = Math.Max(1, value); }
         }
-
-        public IEnumerable<IUpdateGroup> UpdateGroups { get { return _updateGroups.Values; } }
 
         public void Add(IUpdateValue parameter, object user)
         {
