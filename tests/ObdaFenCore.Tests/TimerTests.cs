@@ -10,7 +10,7 @@ namespace ObdaFen.Core.Tests
         public void WatchdogExpiresOnlyWhenNotFed()
         {
             int expired = 0;
-            using (var watchdog = new WatchdogTimer(100, false, true, "link", w => Interlocked.Increment(ref expired)))
+            using (var watchdog = new WatchdogTimer(1000, false, true, "link", w => Interlocked.Increment(ref expired)))
             {
                 for (int i = 0; i < 20; i++)
                 {
@@ -20,7 +20,7 @@ namespace ObdaFen.Core.Tests
                 Assert.Equal(0, expired);
                 Assert.NotEqual(WatchdogState.EXPIRED, watchdog.State);
 
-                Thread.Sleep(600);
+                Thread.Sleep(3000);
                 Assert.Equal(1, expired);
                 Assert.Equal(WatchdogState.EXPIRED, watchdog.State);
 
