@@ -281,7 +281,8 @@ namespace LECMAuxPlatform.Core.ViewModels
         public override UserSettings GetSettings(string name)
         {
             var settings = new UserSettings();
-            settings.Write("SelectedMetrics", SelectedMetrics);
+            // The list overload: Write<T> would store the set's type name.
+            settings.Write("SelectedMetrics", (IEnumerable<string>)SelectedMetrics.ToList());
             return settings;
         }
 

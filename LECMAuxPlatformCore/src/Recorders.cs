@@ -283,14 +283,12 @@ namespace LECMAuxPlatform.Core.ViewModels
 
 namespace LECMAuxPlatform.Core.Views
 {
-    /// <summary>The record manager's window; its data context is the record manager view model.</summary>
-    public class RecordManagerWindowView : System.Windows.Window
+    /// <summary>The record manager's window (RecordManagerWindowView.xaml); its data context is the record manager view model.</summary>
+    public partial class RecordManagerWindowView : System.Windows.Window
     {
         public RecordManagerWindowView(ViewModels.RecordManagerWindowViewModel viewModel)
         {
-            Title = "Record Manager";
-            Width = 640;
-            Height = 480;
+            InitializeComponent();
             DataContext = viewModel;
         }
     }

@@ -4,7 +4,8 @@ using System.Windows.Media;
 
 namespace SciChart.Charting.Visuals
 {
-    public static class SciChartSurface
+    /// <summary>The chart surface the views place for each chart view model; here an empty control.</summary>
+    public class SciChartSurface : System.Windows.Controls.Control
     {
         public static string RuntimeLicenseKey { get; private set; }
 

@@ -1,11 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using LECMAuxKnockRTCDC.Models;
 using LECMAuxKnockRTCDC.ViewModels;
 using LECMAuxPlatform.Core.Enumerations;
 using LECMAuxPlatform.Core.Models;
 using LECMAuxPlatform.Core.ViewModels;
+using ObdaFen.Protocols.Xcp;
 using Xunit;
 
 namespace LECMAuxKnockRTCDC.Tests
@@ -115,16 +117,50 @@ namespace LECMAuxKnockRTCDC.Tests
         }
 
         [Fact]
-        public void Records_ExportedToMatReloadAsDemoWaveformsAndUserWaveformsPersist()
+        public void OverviewView_SavedByNameRestoresTheTrendMetrics()
+        {
+            var cache = new AppCacheManagerViewModel(true);
+            var overview = new OverviewViewModel(new LECMAuxCANConnectionViewModel(), cache);
+            overview.SelectChart2Command.Execute(overview.CombustionMetricsTrendChartViewModels[1]);
+            overview.CombustionMetricsTrendChartViewModels[1].SelectedMetrics.Add("CA50");
+            overview.SaveCurrentViewCommand.Execute("Mine");
+
+            var restarted = new AppCacheManagerViewModel(true);
+            var other = new OverviewViewModel(new LECMAuxCANConnectionViewModel(), restarted);
+            other.SetViewCommand.Execute(restarted.OverviewUserViews.Single(x => x.Name == "Mine"));
+
+            Assert.Same(other.CombustionMetricsTrendChartViewModels[1], other.Chart2DataContext);
+            Assert.Equal(new[] { "CA50" }, other.CombustionMetricsTrendChartViewModels[1].SelectedMetrics);
+        }
+
+        /// <summary>The control's memory through the bound variable's own converter, as the upload reads it.</summary>
+        private static void Upload(LECMAuxPlatform.Core.Interfaces.IDataItem item, byte[] memory)
+        {
+            item.UpdateValue(item.Variable.Converter.ConvertFromMemory(memory, 0, true));
+        }
+
+        [Fact]
+        public void Records_OverviewEventExportedToMatReloadsAsDemoWaveformAndUserWaveformsPersist()
         {
             var aux = new LECMAuxCANConnectionViewModel();
-            var recorder = new RTCDCDataRecorderViewModel { State = DataRecorderState.Run };
             var rtcdc = aux.Model.RTCDCDataInterface.Model;
-            rtcdc.CycleNumber.UpdateValue(7u);
+            var device = new ASAPDevice("LECMAux", "");
+            foreach (var item in rtcdc.GetDataItems())
+                device.Measurements[item.Name] = new Measurement(item.Name, "", item == rtcdc.CycleNumber ? DATATYPE.ULONG : DATATYPE.FLOAT32_IEEE, "NO_COMPU_METHOD", 0, 0, 0, 0);
+            aux.Model.Bind(device);
+            var overview = new OverviewViewModel(aux, new AppCacheManagerViewModel(true)) { Cylinder = new CylinderViewModel(1, true) };
+            var recorder = overview.RTCDCRecorder;
+            recorder.State = DataRecorderState.Run;
+            Upload(rtcdc.CycleNumber, BitConverter.GetBytes(7u));
+            Upload(rtcdc.PeakPressure, BitConverter.GetBytes(42.5f));
             rtcdc.FullCycleCylinderPressureVector.UpdateValue(new ObdaFen.Protocols.Xcp.Commands.XCPNumericVectorValue(new[] { 1.0, 2.5, 40.0 }));
-            var record = new RTCDCDataRecord(1);
-            Assert.True(record.CopyDataFromInterface(aux.Model));
-            recorder.Append(record);
+
+            // What the Overview does with an uploaded RTCDC event (its run loop needs a connected control).
+            foreach (string step in new[] { "UpdateCombustionMetrics", "UpdateRTCDCRecorder" })
+                typeof(OverviewViewModel).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(overview, null);
+            Assert.Equal(7.0, overview.CombustionMetrics["CycleNumber"]);
+            Assert.Equal(42.5, overview.CombustionMetrics["PeakPressure"]);
+            Assert.Equal(1, recorder.Count);
             string mat = Path.Combine(Root, "records.mat");
             recorder.ExportToMatFile(mat, aux.Model);
 
