@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -25,7 +26,9 @@ namespace ObdaFen.Core.Tests
             }
             catch (NotImplementedException) when (Type.GetType("Mono.Runtime") != null)
             {
-                // The parser's finally block waits with GC.WaitForFullGCComplete, which Mono does not implement; database is already set.
+                // The parser's finally block waits with GC.WaitForFullGCComplete, which Mono does not implement; that hides
+                // the parse error, which ErrorDetails still holds.
+                Assert.Equal("Detailed Error Information N/A", A2LParser.ErrorDetails);
             }
             return database;
         }
@@ -106,18 +109,45 @@ namespace ObdaFen.Core.Tests
             }
         }
 
-        private static byte[] Answer(byte[] command)
+        /// <summary>
+        /// Answers as the Intel-order slave of engine.a2l: SHORT_UPLOAD and SET_MTA take their address low byte first,
+        /// uploads read the memory from that address and DOWNLOAD writes it at the MTA.
+        /// </summary>
+        private static Func<byte[], byte[]> Answer(byte[] memory)
         {
-            switch (command[0])
+            int mta = 0;
+            return command =>
             {
-                case 0xFF: return new byte[] { 0xFF, 0x15, 0x00, 8, 8, 0, 1, 1 };  // CONNECT: DAQ+CAL, Intel, byte granularity, MAX_CTO/DTO 8
-                case 0xFD: return new byte[] { 0xFF, 0x00, 0x00, 0x00, 0x00, 0x00 }; // GET_STATUS: nothing protected
-                case 0xF4: return new byte[] { 0xFF, 0xB8, 0x0B };                   // SHORT_UPLOAD: raw 3000
-                case 0xF6: return new byte[] { 0xFF };                               // SET_MTA
-                case 0xF0: return new byte[] { 0xFF };                               // DOWNLOAD
-                case 0xDD: return new byte[] { 0xFF };                               // START_STOP_SYNCH
-                default: return new byte[] { 0xFE, 0x20 };                           // ERR_CMD_UNKNOWN
-            }
+                long address = command.Length == 8 ? BitConverter.ToUInt32(command, 4) : 0;
+                switch (command[0])
+                {
+                    case 0xFF: return new byte[] { 0xFF, 0x15, 0x00, 8, 8, 0, 1, 1 };  // CONNECT: DAQ+CAL, Intel, byte granularity, MAX_CTO/DTO 8
+                    case 0xFD: return new byte[] { 0xFF, 0x00, 0x00, 0x00, 0x00, 0x00 }; // GET_STATUS: nothing protected
+                    case 0xF4:                                                           // SHORT_UPLOAD
+                        if (address + command[1] > memory.Length)
+                            return new byte[] { 0xFE, 0x22 };                            // ERR_OUT_OF_RANGE
+                        return new byte[] { 0xFF }.Concat(memory.Skip((int)address).Take(command[1])).ToArray();
+                    case 0xF6:                                                           // SET_MTA
+                        if (address >= memory.Length)
+                            return new byte[] { 0xFE, 0x22 };
+                        mta = (int)address;
+                        return new byte[] { 0xFF };
+                    case 0xF0:                                                           // DOWNLOAD
+                        Buffer.BlockCopy(command, 2, memory, mta, command[1]);
+                        mta += command[1];
+                        return new byte[] { 0xFF };
+                    case 0xDD: return new byte[] { 0xFF };                               // START_STOP_SYNCH
+                    default: return new byte[] { 0xFE, 0x20 };                           // ERR_CMD_UNKNOWN
+                }
+            };
+        }
+
+        private static byte[] EngineMemory()
+        {
+            var memory = new byte[0x1002];
+            memory[0x1000] = 0xB8;  // EngineSpeed raw 3000
+            memory[0x1001] = 0x0B;
+            return memory;
         }
 
         [Fact]
@@ -142,8 +172,10 @@ namespace ObdaFen.Core.Tests
         [Fact]
         public void MasterCommandsAndResponsesOverLoopbackTcp()
         {
-            var speed = ParseEngine().ASAPDevices["Engine"].Measurements["EngineSpeed"];
-            using (var slave = new LoopbackSlave(Answer))
+            var device = ParseEngine().ASAPDevices["Engine"];
+            var speed = device.Measurements["EngineSpeed"];
+            var memory = EngineMemory();
+            using (var slave = new LoopbackSlave(Answer(memory)))
             using (var connection = new ConcurrentNetConnection())
             {
                 Assert.True(connection.Connect(IPAddress.Loopback, slave.Port, 2000), connection.LastError);
@@ -156,17 +188,19 @@ namespace ObdaFen.Core.Tests
                 Assert.Equal(BYTE_ORDER.MSB_LAST, connect.ByteOrder);
                 Assert.Equal(8, connect.MaxCTO);
 
+                // Upload and download are built as XCPTcpIpDriver builds them for this Intel-order device.
                 XCPUploadResponseData upload;
                 Assert.Equal(XCPResult.SUCCESS, XCPOnCANHelper.ValidateUploadResponse(
-                    Exchange(connection, new XCPTcpIpMessage(1, XCPOnCANHelper.GetShortUploadMessage(2, 0, speed.ECUAddress.Value))), true, out upload, out error));
+                    Exchange(connection, XCPOnTcpIpHelper.GetShortUploadMessage(1, 2, 0, speed.ECUAddress.Value)), true, out upload, out error));
                 double physical;
                 Assert.True(speed.Convert(BitConverter.ToUInt16(upload.DataElements, 0), out physical));
                 Assert.Equal(6000, physical);  // raw 3000 through COEFFS 0 1 0 0 0 2
 
                 Assert.Equal(XCPResult.SUCCESS, XCPOnCANHelper.ValidateSetMTAResponse(
-                    Exchange(connection, new XCPTcpIpMessage(2, XCPOnCANHelper.GetSetMTAMessage(speed.ECUAddress.Value, 0, true))), out error));
+                    Exchange(connection, new XCPTcpIpMessage(2, XCPOnCANHelper.GetSetMTAMessage(speed.ECUAddress.Value, 0, device.XCPCommon.ProtocolLayer.IsLittleEndian))), out error));
                 Assert.Equal(XCPResult.SUCCESS, XCPOnCANHelper.ValidateDownloadResponse(
                     Exchange(connection, new XCPTcpIpMessage(3, XCPOnCANHelper.GetDownloadByteAddressingMessage(2, new byte[] { 0x10, 0x27 }))), out error));
+                Assert.Equal(new byte[] { 0x10, 0x27 }, memory.Skip(0x1000));
 
                 // An unknown command is answered with an error packet and not taken as success.
                 Assert.Equal(XCPResult.ERROR, XCPOnCANHelper.ValidateClearDAQListResponse(
@@ -183,7 +217,6 @@ namespace ObdaFen.Core.Tests
                 lock (slave.Commands)
                 {
                     Assert.Equal(new byte[] { 0xFF, 0x00 }, slave.Commands[0]);
-                    Assert.Equal(new byte[] { 0xF4, 2, 0, 0, 0, 0, 0x10, 0x00 }, slave.Commands[1]);
                     Assert.Equal(new byte[] { 0xF0, 2, 0x10, 0x27 }, slave.Commands[3]);
                 }
             }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using ObdaFen.Protocols.Xcp;
+using ObdaFen.Protocols.Xcp.Commands;
 using ObdaFen.Protocols.Xcp.Interfaces;
 using Xunit;
 
@@ -155,6 +156,40 @@ namespace ObdaFenProtocols.Tests
             Assert.Equal(CHECKSUM.XCP_ADD_44, segment.CheckSum.Value.CheckSumType);
             Assert.Equal(0xFFFF, segment.CheckSum.Value.MaxBlockSize);
             Assert.Equal(0x8010, device.Characteristics["IdleSpeed"].ECUAddress);
+        }
+
+        [Fact]
+        public void CurvesAndMapsConvertOneValuePerAxisPoint()
+        {
+            const string axis = @"
+      /begin AXIS_DESCR
+        FIX_AXIS
+        EngineSpeed
+        CM_RPM
+        {0}
+        0
+        8000
+        FIX_AXIS_PAR_DIST 0 100 {0}
+      /end AXIS_DESCR";
+            string a2l = A2L.Replace("  /end MODULE", @"    /begin MOD_PAR ""params""
+    /end MOD_PAR
+    /begin RECORD_LAYOUT
+      RL_UWORD
+      FNC_VALUES 1 UWORD COLUMN_DIR DIRECT
+    /end RECORD_LAYOUT
+    /begin CHARACTERISTIC IdleCurve ""Idle speed curve"" CURVE 0x4010 RL_UWORD 0 CM_RPM 0 8000" + string.Format(axis, 5) + @"
+    /end CHARACTERISTIC
+    /begin CHARACTERISTIC IdleMap ""Idle speed map"" MAP 0x4020 RL_UWORD 0 CM_RPM 0 8000" + string.Format(axis, 5) + string.Format(axis, 3) + @"
+    /end CHARACTERISTIC
+  /end MODULE");
+
+            ASAPDevice device = Load(a2l);
+            var curve = (XCPNumericVectorValue)device.Characteristics["IdleCurve"].Converter.ConvertFromMemory(
+                new byte[] { 0x84, 0x03, 0x84, 0x03, 0x84, 0x03, 0x84, 0x03, 0xE4, 0x0C }, 0, true);
+            var map = (XCPNumericVectorValue)device.Characteristics["IdleMap"].Converter.ConvertFromMemory(new byte[30], 0, true);
+
+            Assert.Equal(new[] { 100.0, 100.0, 100.0, 100.0, 400.0 }, Enumerable.Range(0, curve.Length).Select(i => curve[i]));
+            Assert.Equal(15, map.Length);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using ObdaFen.Protocols.Dbc;
+using ObdaFen.Protocols.J1939;
 using Xunit;
 
 namespace ObdaFenProtocols.Tests
@@ -18,6 +19,7 @@ BO_ 2364540158 EEC1: 8 ENGINE
 
 CM_ BO_ 2364540158 ""Electronic engine controller 1"";
 CM_ SG_ 2364540158 EngineSpeed ""Actual engine speed"";
+CM_ SG_ 2364540158 TorqueMode ""Engine torque mode"";
 BA_DEF_ SG_ ""SPN"" INT 0 524287;
 BA_DEF_DEF_ ""SPN"" 0;
 BA_ ""SPN"" SG_ 2364540158 EngineSpeed 190;
@@ -45,6 +47,12 @@ BA_ ""SPN"" SG_ 2364540158 EngineSpeed 190;
                 Assert.Equal(190, speed.GetAttribute("SPN").ValueAsInt);
                 Assert.Equal(new[] { "ENGINE", "TOOL" }, database.Nodes.Select(n => n.Name));
                 Assert.True(database.Query(0x0CF004FE, out DbcMessage found) && found == message);
+
+                // J1939 signals take comment and unit from the file (the comment compared without a literal, which would be interned).
+                J1939Message j1939 = message.ToJ1939Message(message.Identifier);
+                Assert.NotNull(message["TorqueMode"].Comment);
+                Assert.Equal(message["TorqueMode"].Comment, j1939.GetSignalByNameOrDefault("TorqueMode").Comment);
+                Assert.Equal("rpm", j1939.GetSignalByNameOrDefault("EngineSpeed").Units);
             }
             finally
             {

@@ -134,7 +134,7 @@ namespace ObdaFen.Protocols.Dbc
             Match match = Regex.Match(text.Trim(), SG_REGEX);
             if (!match.Success)
                 throw new FormatException(string.Format("Invalid signal definition!\n{0}", text));
-            return new DbcSignal
+            var signal = new DbcSignal
             {
                 Name = match.Groups[1].Value,
                 Multiplexer = match.Groups[2].Value,
@@ -150,6 +150,10 @@ namespace ObdaFen.Protocols.Dbc
                 Receivers = match.Groups[12].Value.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries),
                 Message = message
             };
+            // The unit is read as the "Units" attribute when the signal becomes a J1939 signal.
+            if (signal.Units.Length > 0)
+                signal.AddAttribute(new DbcAttribute("Units", null, signal.Units, AttributeAssociation.Signal, signal));
+            return signal;
         }
 
         private static double ParseDouble(string text)

@@ -299,7 +299,7 @@ namespace ObdaFen.Protocols.J1939
 
             if (!string.IsNullOrEmpty(comment))
             {
-                mComment = string.IsInterned(comment);
+                mComment = string.Intern(comment);
             }
             else
             {
@@ -308,7 +308,7 @@ namespace ObdaFen.Protocols.J1939
 
             if (!string.IsNullOrEmpty(units))
             {
-                mUnits = string.IsInterned(units);
+                mUnits = string.Intern(units);
             }
             else
             {

@@ -75,13 +75,21 @@ namespace ObdaFen.Protocols.Xcp
         public void ResolveComputeMethod(Coefficients coefficients, RecordLayout recordLayout)
         {
             RecordLayout = recordLayout;
-            mValueConverter = new XCPCharacteristicValueConverter(recordLayout.FunctionValues, coefficients, mValueConverter.Dimensions);
+            mValueConverter = new XCPCharacteristicValueConverter(recordLayout.FunctionValues, coefficients, AxisDimensions());
         }
 
         public void ResolveComputeMethod(CompuVerbalTab table, RecordLayout recordLayout)
         {
             RecordLayout = recordLayout;
-            mValueConverter = new XCPCharacteristicValueConverter(recordLayout.FunctionValues, table, mValueConverter.Dimensions);
+            mValueConverter = new XCPCharacteristicValueConverter(recordLayout.FunctionValues, table, AxisDimensions());
+        }
+
+        // A CURVE or MAP holds one value per point of its axes (MaxAxisPoints of each AXIS_DESCR).
+        private MatrixDim AxisDimensions()
+        {
+            return XAxisDescription.HasValue
+                ? new MatrixDim(XAxisDescription.Value.MaxAxisPoints, YAxisDescription.HasValue ? YAxisDescription.Value.MaxAxisPoints : 1, 1)
+                : mValueConverter.Dimensions;
         }
 
         public void RemapAddress(int address)

@@ -294,13 +294,16 @@ namespace ObdaFen.Core.XCP.CAN
         /// <returns>The pay load for a set mta command</returns>
         public static byte[] GetSetMTAMessage(int address, int addressExtension, bool isLittleEndian)
         {
-            // Bytes 1 and 2 are reserved and sent as zero. The address follows high byte first, as
-            // for write daq.
-            return new byte[] { 0xF6, (byte)0x00, (byte)0x00, (byte)(addressExtension & 0xFF), 
+            // Bytes 1 and 2 are reserved and sent as zero. The address follows in the device's
+            // byte order.
+            byte[] message = new byte[] { 0xF6, (byte)0x00, (byte)0x00, (byte)(addressExtension & 0xFF), 
                                 (byte)((address & 0xFF000000) >> 24),
                                 (byte)((address & 0x00FF0000) >> 16),
                                 (byte)((address & 0x0000FF00) >> 8),
                                 (byte)(address & 0x000000FF)};
+            if (isLittleEndian)
+                Array.Reverse(message, 4, 4);
+            return message;
         }
 
         /// <summary>
