@@ -34,7 +34,7 @@ namespace Obtanix.VxService
         /// Returns the same properties for every network name and discards saves, so the temporary
         /// connection never reads or writes stored network settings.
         /// </summary>
-        private class VxServiceNetworkPropertiesStore : INetworkPropertiesStore
+        internal class VxServiceNetworkPropertiesStore : INetworkPropertiesStore
         {
             private readonly NetworkProperties _networkProperties;
 

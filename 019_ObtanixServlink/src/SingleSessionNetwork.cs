@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Updating;
+using Obtanix.Settings;
 
 namespace Obtanix.Servlink
 {
@@ -20,7 +21,10 @@ namespace Obtanix.Servlink
         }
 
         private SingleSessionNetwork(ISynchronizeInvoke synchronizingObject, INetworkPropertiesStore propertiesStore, ApplicationProtocolFactory applicationProtocolFactory)
-            : base(synchronizingObject, new ParameterDocumentBuilder(applicationProtocolFactory), propertiesStore)
+            : base(synchronizingObject, new ParameterDocumentBuilder(applicationProtocolFactory,
+                (document, parameters, arrays, tables, logicManagers, structures, sid, session) => new DeviceSettings(document, parameters, arrays, tables,
+                    logicManagers, structures, sid, new SettingsSaver(parameters.Values, arrays.Values, tables.Values, logicManagers.Values,
+                        structures.Values, session, applicationProtocolFactory))), propertiesStore)
         {
             _applicationProtocolFactory = applicationProtocolFactory;
         }

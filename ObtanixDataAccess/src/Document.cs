@@ -446,14 +446,17 @@ namespace Obtanix.DataAccess
     }
 
     /// <summary>
-    /// Builds documents for sessions with the protocol factory's parameter builder; settings access
-    /// needs a protocol-specific builder.
+    /// Builds documents for sessions with the protocol factory's parameter builder and the
+    /// protocol's device settings.
     /// </summary>
     public class ParameterDocumentBuilder : IParameterDocumentBuilder
     {
-        public ParameterDocumentBuilder(IApplicationProtocolFactory applicationProtocolFactory)
+        private readonly CreateDeviceSettingsDelegate _createDeviceSettings;
+
+        public ParameterDocumentBuilder(IApplicationProtocolFactory applicationProtocolFactory, CreateDeviceSettingsDelegate createDeviceSettings)
         {
             ApplicationProtocolFactory = applicationProtocolFactory;
+            _createDeviceSettings = createDeviceSettings;
         }
 
         public IApplicationProtocolFactory ApplicationProtocolFactory { get; set; }
@@ -462,7 +465,7 @@ namespace Obtanix.DataAccess
         {
             if (ApplicationProtocolFactory == null)
                 throw new InvalidOperationException("No application protocol for " + session);
-            return new ParameterDocument(designedDeviceApplication, session, ApplicationProtocolFactory.ParameterBuilder, null, new ChangeStatus());
+            return new ParameterDocument(designedDeviceApplication, session, ApplicationProtocolFactory.ParameterBuilder, _createDeviceSettings, new ChangeStatus());
         }
     }
 

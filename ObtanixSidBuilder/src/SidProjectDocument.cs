@@ -1,10 +1,12 @@
-// A SID project: the SID definition whose data items are placed by the object file's debug information. Opening it
-// against an object file moves each data item to its symbol's address; the SID is written beside the project.
+// A SID project: the SID definition whose data items are placed by the object file's (ELF or COFF) debug information.
+// Opening it against an object file moves each data item's XCP address to its symbol's address; the SID is written
+// beside the project.
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Xml;
 using Obtanix.ObjectFile;
+using Obtanix.ObjectFile.Coff;
 using Obtanix.ObjectFile.ELF;
 using Obtanix.Sid.Descriptors;
 
@@ -27,8 +29,20 @@ namespace Obtanix.SidBuilder
         {
             var project = new SidProjectDocument(projectFilePath);
             var symbols = new Symbols();
+            bool isElf;
             using (var stream = new FileStream(objectFilePath, FileMode.Open, FileAccess.Read))
-                new ElfParser(stream).Parse(symbols);
+            {
+                isElf = stream.ReadByte() == 0x7F && stream.ReadByte() == 'E' && stream.ReadByte() == 'L' && stream.ReadByte() == 'F';
+                stream.Position = 0;
+                if (isElf)
+                    new ElfParser(stream).Parse(symbols);
+            }
+            if (!isElf)
+            {
+                var coff = new CoffFileParser(objectFilePath, symbols);
+                coff.Parse();
+                coff.Close();
+            }
             foreach (XmlElement item in project._project.GetElementsByTagName("DataItem"))
             {
                 string name = item.GetAttribute("Name");
@@ -39,10 +53,20 @@ namespace Obtanix.SidBuilder
                     continue;
                 }
                 string text = XmlConvert.ToString(address);
-                if (item.GetAttribute("Address") == text)
+                // XCP reads the address from CommunicationProperties/XCP, made when missing; a Handle attribute then goes
+                // into the element, which takes the attribute's place.
+                var properties = item["CommunicationProperties"];
+                if (properties == null)
+                {
+                    properties = (XmlElement)item.AppendChild(project._project.CreateElement("CommunicationProperties"));
+                    if (item.HasAttribute("Handle"))
+                        ((XmlElement)properties.AppendChild(project._project.CreateElement("Servlink"))).SetAttribute("Handle", item.GetAttribute("Handle"));
+                }
+                var xcp = properties["XCP"] ?? (XmlElement)properties.AppendChild(project._project.CreateElement("XCP"));
+                if (xcp.GetAttribute("Address") == text)
                     continue;
                 diagnostics.Add("Data item " + name + " moved to address " + text + ".");
-                item.SetAttribute("Address", text);
+                xcp.SetAttribute("Address", text);
                 project.HasChanged = true;
             }
             return project;

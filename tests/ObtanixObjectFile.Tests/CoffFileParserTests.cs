@@ -122,6 +122,12 @@ namespace ObtanixObjectFile.Tests
         }
 
         [Fact]
+        public void ASidIsBuiltFromACoffFile()
+        {
+            Assert.Equal(0x100u, ElfParserTests.BuildSid(TICoff1File(out _), "count").XcpAddress);
+        }
+
+        [Fact]
         public void UnknownVersionOrTruncatedFileIsRefused()
         {
             var file = TICoff1File(out int length);

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Obtanix.ObjectFile.ELF;
+using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
+using Obtanix.SidBuilder;
 using Xunit;
 
 namespace ObtanixObjectFile.Tests
@@ -113,6 +116,34 @@ namespace ObtanixObjectFile.Tests
                 "item name[3] @1013 UnsignedInteger8 = 0",
                 "item main..c.hits @1014 SignedInteger32 = 3"
             }, Parse(ElfFile()));
+        }
+
+        // Builds a SID from a project holding one data item (with a Servlink handle) and the object file, as 001's BuildSid does.
+        internal static CommunicationProperties BuildSid(byte[] objectFile, string name)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), project = Path.Combine(folder, "engine.sidproj");
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(Path.Combine(folder, "engine.out"), objectFile);
+            File.WriteAllText(project, "<?xml version=\"1.0\" encoding=\"utf-8\"?><ServiceInterfaceDefinition xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" " +
+                "xsi:noNamespaceSchemaLocation=\"Sid22.xsd\" Specification=\"Engine\" Identifier=\"APP1\" " +
+                "ApplicationDescription=\"Test\"><DataItem Name=\"" + name + "\" Handle=\"3\" Access=\"ReadWrite\"><Integer Size=\"16\" IsSigned=\"true\"/></DataItem></ServiceInterfaceDefinition>");
+            try
+            {
+                SidProjectDocument.Create(project, Path.Combine(folder, "engine.out"), new List<string>()).WriteToSidFile();
+                return ((ParameterDescriptor)new SidDocument(Path.ChangeExtension(project, ".sid")).ParameterDescriptors[new ParameterName(name)]).CommunicationProperties;
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ABuiltSidPlacesItsDataItemsAtTheirXcpAddresses()
+        {
+            CommunicationProperties speed = BuildSid(ElfFile(), "speed");
+            Assert.Equal(0x1000u, speed.XcpAddress);
+            Assert.Equal(3u, speed.ServlinkHandle);
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using System.Threading;
 using Obtanix.DataAccess;
 using Obtanix.Servlink.Request.Programming;
 using Obtanix.Servlink.Serial;
+using Obtanix.Settings;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Xunit;
@@ -140,6 +141,33 @@ namespace Obtanix.Servlink.Tests
             network.Connect(false, reason => failure = reason);
             Assert.NotNull(failure);
             Assert.Empty(network.Sessions);
+        }
+
+        [Fact]
+        public void TheSettingsOfASerialNetworksDeviceAreSaved()
+        {
+            _device.Replies[35] = request => new byte[] { 0, 0x01, 0x2C };
+            var sid = new SidDocument(new MemoryStream(System.Text.Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
+                "<ServiceInterfaceDefinition xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"Sid22.xsd\" " +
+                "Specification=\"Engine\" Identifier=\"APP1\" ApplicationDescription=\"Test application\">" +
+                "<DataItem Name=\"Speed\" Handle=\"5\" Access=\"ReadWrite\"><Integer Size=\"16\" IsSigned=\"true\"/><InitialValue>0</InitialValue></DataItem>" +
+                "</ServiceInterfaceDefinition>")));
+            var connected = new ManualResetEventSlim();
+            _session = _context.Run(() =>
+            {
+                var session = new Session(true, _device);
+                session.SidRequested += s => session.SidDocument = sid;
+                session.Connected += (s, reconnected) => connected.Set();
+                return session;
+            });
+            Assert.True(connected.Wait(5000));
+            var network = new ServlinkSerialNetwork(SharedSerialClient.Create(null, TimeSpan.FromSeconds(1)), "COM9", new PropertiesStore(), null);
+            var file = new SettingsFile(string.Empty);
+
+            string failure = OnSessionThread<string>(finished => new SaveSettingsProcedure(network.ParameterDocumentCache.GetParameterDocument(_session,
+                new DesignedDeviceApplication(new DeviceName("Engine"), sid)), file, false, false, () => finished(null), finished).Start());
+            Assert.Null(failure);
+            Assert.Equal("300", file.Parameter(new ParameterName("Speed")).TextValue.AsString());
         }
 
         [Fact]

@@ -39,6 +39,41 @@ namespace Obtanix.SharedMemoryRegions.Tests
         }
 
         [Fact]
+        public void SignedAndBooleanArrayItemsReadTheirValuesFromRegionPages()
+        {
+            var offsets = new SharedMemoryRegionInt32ArrayDataItem("Offsets", new SharedMemoryRegionDataItemAccessorProperties(minPage: 1, maxPage: 2), new int[3]);
+            var trims = new SharedMemoryRegionInt16ArrayDataItem("Trims", new SharedMemoryRegionDataItemAccessorProperties(pageNumber: 1, pageOffset: 4), new short[2]);
+            var steps = new SharedMemoryRegionInt8ArrayDataItem("Steps", new SharedMemoryRegionDataItemAccessorProperties(minPage: 1, maxPage: 2), new sbyte[10]);
+            var flags = new SharedMemoryRegionBooleanArrayDataItem("Flags", new SharedMemoryRegionDataItemAccessorProperties(pageNumber: 1, bitOffset: 7), new bool[3]);
+
+            foreach (var page in new[] { Page(2, 1, 0x00, 0x00, 0x01, 0x00, 0xFF, 0xFE, 0x80, 0x01), Page(2, 2, 0xFF, 0xFF, 0xFF, 0xFD, 0x7F, 0x00, 0x00, 0x00) })
+            {
+                offsets.Update(page);
+                trims.Update(page);
+                steps.Update(page);
+                flags.Update(page);
+            }
+
+            Assert.Equal(new[] { 256, -98303, -3 }, offsets.Value);
+            Assert.Equal(new short[] { -2, -32767 }, trims.Value);
+            Assert.Equal(new sbyte[] { 0, 0, 1, 0, -1, -2, -128, 1, -1, -1 }, steps.Value);
+            Assert.Equal(new[] { false, false, true }, flags.Value);
+            Assert.True(flags.Age < 1000);
+        }
+
+        [Fact]
+        public void AFloat32ArrayItemKeepsItsDefaultForResetAndClone()
+        {
+            var pressures = new SharedMemoryRegionFloat32ArrayDataItem("Pressures", new SharedMemoryRegionDataItemAccessorProperties(pageNumber: 6), new float[2]);
+            pressures.Update(Page(2, 6, 0x3F, 0x80, 0x00, 0x00, 0xC0, 0x00, 0x00, 0x00));
+            Assert.Equal(new[] { 1f, -2f }, pressures.Value);
+
+            Assert.Equal(new float[2], ((SharedMemoryRegionFloat32ArrayDataItem)pressures.Clone()).Value);
+            pressures.Reset();
+            Assert.Equal(new float[2], pressures.Value);
+        }
+
+        [Fact]
         public void UnsupportedItemTypeIsRefusedAndOnlyPage511IsAConfigurationPage()
         {
             Assert.Throws<NotSupportedException>(() => new DecimalItem());

@@ -79,7 +79,7 @@ namespace ObtanixTcp.Tests
                 var factories = new ITcpApplicationProtocolFactory[] { new Obtanix.VxService.Tcp.ApplicationProtocolFactory(sync) };
                 var failed = new ManualResetEvent(false);
                 string failedId = null;
-                TcpNetwork network = sync.Run(() => new TcpNetwork(new VxServiceNetworkPropertiesStore(factories), sync, factories));
+                TcpNetwork network = sync.Run(() => new TcpNetwork(new UpdateLoaderFactory.VxServiceNetworkPropertiesStore(factories), sync, factories));
                 bool disconnected = false;
                 network.Disconnected += n => disconnected = true;
                 // With no remembered device nothing is tried and nothing is reported.

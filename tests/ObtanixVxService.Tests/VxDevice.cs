@@ -88,7 +88,7 @@ namespace Obtanix.Tests
             var factories = new ITcpApplicationProtocolFactory[] { new Obtanix.VxService.Tcp.ApplicationProtocolFactory(sync) };
             return sync.Run(() =>
             {
-                var network = new TcpNetwork(new VxServiceNetworkPropertiesStore(factories), sync, factories);
+                var network = new TcpNetwork(new UpdateLoaderFactory.VxServiceNetworkPropertiesStore(factories), sync, factories);
                 ((NetworkProperties)network.Properties).LastConnectedDeviceIdsForSelectedProtocol =
                     new[] { new NetworkProperties.DeviceIdentifier("127.0.0.1", Port) };
                 network.SessionCreated += session => sessionCreated((Session)session);

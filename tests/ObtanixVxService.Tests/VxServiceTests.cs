@@ -109,7 +109,7 @@ namespace ObtanixVxService.Tests
                 IUpdateLoader built = null;
                 sync.Run(() =>
                 {
-                    provider.Network = new TcpNetwork(new VxServiceNetworkPropertiesStore(factories), sync, factories);
+                    provider.Network = new TcpNetwork(new UpdateLoaderFactory.VxServiceNetworkPropertiesStore(factories), sync, factories);
                     ((NetworkProperties)provider.Network.Properties).LastConnectedDeviceIdsForSelectedProtocol =
                         new[] { new NetworkProperties.DeviceIdentifier("127.0.0.1", 5000) };
                     // The factory goes to the service port (667) of the application's host, where nothing listens here.

@@ -363,7 +363,7 @@ namespace Obtanix.VxService.Operations
         private void ConnectOverVxService()
         {
             var factories = new ITcpApplicationProtocolFactory[] { new ApplicationProtocolFactory(_synchronizingObject) };
-            _network = new TcpNetwork(new VxServiceNetworkPropertiesStore(factories), _synchronizingObject, factories);
+            _network = new TcpNetwork(new UpdateLoaderFactory.VxServiceNetworkPropertiesStore(factories), _synchronizingObject, factories);
             // Throws if the application network has no last connected device, since element 0 is
             // read directly.
             var defaultHost = ((NetworkProperties)_applicationNetwork.Properties).LastConnectedDeviceIdsForSelectedProtocol[0].Host;

@@ -153,6 +153,19 @@ namespace Obtanix.SharedMemoryRegions.Common
 
         public override void Update(SharedMemoryRegionPage page)
         {
+            if (page.PageNumber < AccessorProperties.MinPage || (page.PageNumber > AccessorProperties.MaxPage))
+                return;
+
+            var offset = (page.PageNumber - AccessorProperties.MinPage) * (page.Count() / 4);
+            var maximumIndex = offset +
+                               Math.Min((page.Count() - AccessorProperties.PageOffset) / 4, NumberOfElements - offset) - 1;
+
+            for (var pageIndex = AccessorProperties.PageOffset; offset <= maximumIndex; ++offset, pageIndex += 4)
+                Value[offset] = (page[pageIndex] << 24) + (page[pageIndex + 1] << 16) + (page[pageIndex + 2] << 8) + page[pageIndex + 3];
+
+            mLastUpdatedTicks = Stopwatch.GetTimestamp();
+            UpdateProperty("Value");
+            UpdateProperty("Age");
         }
 
         /// <summary />
@@ -325,6 +338,19 @@ namespace Obtanix.SharedMemoryRegions.Common
 
         public override void Update(SharedMemoryRegionPage page)
         {
+            if (page.PageNumber < AccessorProperties.MinPage || (page.PageNumber > AccessorProperties.MaxPage))
+                return;
+
+            var offset = (page.PageNumber - AccessorProperties.MinPage) * (page.Count() / 2);
+            var maximumIndex = offset +
+                               Math.Min((page.Count() - AccessorProperties.PageOffset) / 2, NumberOfElements - offset) - 1;
+
+            for (var pageIndex = AccessorProperties.PageOffset; offset <= maximumIndex; ++offset, pageIndex += 2)
+                Value[offset] = (Int16) ((page[pageIndex] << 8) + page[pageIndex + 1]);
+
+            mLastUpdatedTicks = Stopwatch.GetTimestamp();
+            UpdateProperty("Value");
+            UpdateProperty("Age");
         }
 
         /// <summary />
@@ -492,6 +518,18 @@ namespace Obtanix.SharedMemoryRegions.Common
 
         public override void Update(SharedMemoryRegionPage page)
         {
+            if (page.PageNumber < AccessorProperties.MinPage || (page.PageNumber > AccessorProperties.MaxPage))
+                return;
+
+            var offset = (page.PageNumber - AccessorProperties.MinPage) * page.Count();
+            var maximumIndex = offset + Math.Min(page.Count(), NumberOfElements - offset) - 1;
+
+            for (var pageIndex = 0; offset <= maximumIndex; ++offset, ++pageIndex)
+                Value[offset] = (SByte) page[pageIndex];
+
+            mLastUpdatedTicks = Stopwatch.GetTimestamp();
+            UpdateProperty("Value");
+            UpdateProperty("Age");
         }
 
         /// <summary />
@@ -564,6 +602,18 @@ namespace Obtanix.SharedMemoryRegions.Common
 
         public override void Update(SharedMemoryRegionPage page)
         {
+            if (page.PageNumber < AccessorProperties.MinPage || (page.PageNumber > AccessorProperties.MaxPage))
+                return;
+
+            var offset = (page.PageNumber - AccessorProperties.MinPage) * page.Count();
+            var maximumIndex = offset + Math.Min(page.Count(), NumberOfElements - offset) - 1;
+
+            for (var pageIndex = 0; offset <= maximumIndex; ++offset, ++pageIndex)
+                Value[offset] = Convert.ToBoolean(page[pageIndex] & AccessorProperties.BitMask);
+
+            mLastUpdatedTicks = Stopwatch.GetTimestamp();
+            UpdateProperty("Value");
+            UpdateProperty("Age");
         }
 
         /// <summary />

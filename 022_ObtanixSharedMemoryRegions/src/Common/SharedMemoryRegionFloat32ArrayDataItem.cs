@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 
 namespace Obtanix.SharedMemoryRegions.Common
@@ -65,18 +64,18 @@ namespace Obtanix.SharedMemoryRegions.Common
             var offset = (page.PageNumber - AccessorProperties.MinPage) * (page.Count() / 4);
             var maximumIndex = offset +
                                Math.Min((page.Count() - AccessorProperties.PageOffset) / 4, NumberOfElements - offset) - 1;
+            // The values go into a copy, so the default array stays as it was for Reset and Clone.
+            var value = (float[]) Value.Clone();
 
             for (var pageIndex = AccessorProperties.PageOffset; offset <= maximumIndex; ++offset, pageIndex += 4)
             {
                 // Big-endian, as the other 32-bit items.
                 var bits = ((uint) page[pageIndex] << 24) + ((uint) page[pageIndex + 1] << 16) +
                            ((uint) page[pageIndex + 2] << 8) + page[pageIndex + 3];
-                Value[offset] = BitConverter.ToSingle(BitConverter.GetBytes(bits), 0);
+                value[offset] = BitConverter.ToSingle(BitConverter.GetBytes(bits), 0);
             }
 
-            mLastUpdatedTicks = Stopwatch.GetTimestamp();
-            UpdateProperty("Value");
-            UpdateProperty("Age");
+            Update(value);
         }
 
         /// <summary>
@@ -85,8 +84,6 @@ namespace Obtanix.SharedMemoryRegions.Common
         /// <returns> A new object that is a copy of this instance. </returns>
         public override object Clone()
         {
-            // The default array is passed to the clone as the same reference, so both items see
-            // changes made to its contents.
             return new SharedMemoryRegionFloat32ArrayDataItem(Name, AccessorProperties, DefaultValue, Description);
         }
         #endregion Methods
