@@ -1,6 +1,8 @@
 using System;
 using System.Windows;
+using System.Windows.Input;
 using Obtanix.ToolKit.WpfUtility;
+using Obtanix.ToolKit.WpfUtility.Commands;
 
 namespace Obtanix.ToolKit
 {
@@ -13,6 +15,10 @@ namespace Obtanix.ToolKit
 		[STAThread]
 		public static void Main(string[] args)
 		{
+			// Every ToolKitCommands field gets its command before the main view refers to it.
+			foreach (var field in typeof(ToolKitCommands).GetFields())
+				field.SetValue(null, new RoutedCommand(field.Name, typeof(ToolKitCommands)));
+
 			var app = new App();
 			var toolKit = new ToolKitApplication(new MainViewModelBuilder(), args, new DispatcherISyncInvokeAdapter(app.Dispatcher));
 			app.Exit += (sender, e) => toolKit.Close();

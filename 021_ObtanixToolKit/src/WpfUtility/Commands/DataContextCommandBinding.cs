@@ -5,27 +5,33 @@ namespace Obtanix.ToolKit.WpfUtility.Commands
 {
     /// <summary>
     /// Command binding that calls methods, named by CanExecute and Executed, on the data context of
-    /// the element that holds the binding. Without a data context the command cannot execute.
+    /// the element that holds the binding. Without a data context the command cannot execute. A
+    /// method takes no argument, or one object argument that receives the command parameter.
     /// </summary>
     public class DataContextCommandBinding : CommandBinding
     {
-        public DataContextCommandBinding(ICommand command)
-            : base(command)
+        public DataContextCommandBinding()
         {
             base.CanExecute += OnCanExecute;
             base.Executed += OnExecuted;
         }
 
-        /// <summary>Name of a parameterless bool method on the data context; null means always executable.</summary>
+        public DataContextCommandBinding(ICommand command)
+            : this()
+        {
+            Command = command;
+        }
+
+        /// <summary>Name of a bool method on the data context; null means always executable.</summary>
         public new string CanExecute { get; set; }
 
-        /// <summary>Name of a parameterless method on the data context.</summary>
+        /// <summary>Name of a method on the data context.</summary>
         public new string Executed { get; set; }
 
         private void OnCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             object dataContext = (sender as FrameworkElement)?.DataContext;
-            e.CanExecute = dataContext != null && (CanExecute == null || (bool)Invoke(dataContext, CanExecute));
+            e.CanExecute = dataContext != null && (CanExecute == null || (bool)Invoke(dataContext, CanExecute, e.Parameter));
             e.Handled = true;
         }
 
@@ -33,13 +39,16 @@ namespace Obtanix.ToolKit.WpfUtility.Commands
         {
             object dataContext = (sender as FrameworkElement)?.DataContext;
             if (dataContext != null && Executed != null)
-                Invoke(dataContext, Executed);
+                Invoke(dataContext, Executed, e.Parameter);
             e.Handled = true;
         }
 
-        private static object Invoke(object target, string methodName)
+        private static object Invoke(object target, string methodName, object parameter)
         {
-            return target.GetType().GetMethod(methodName, System.Type.EmptyTypes).Invoke(target, null);
+            var method = target.GetType().GetMethod(methodName, System.Type.EmptyTypes);
+            if (method != null)
+                return method.Invoke(target, null);
+            return target.GetType().GetMethod(methodName, new[] { typeof(object) }).Invoke(target, new[] { parameter });
         }
     }
 }
