@@ -1,4 +1,5 @@
 // Added: builds the parameters of a settings file, whose values are held in memory (no device).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Obtanix.DataAccess;
@@ -15,15 +16,30 @@ namespace Obtanix.Settings
     {
         /// <summary>
         /// A basic or array parameter (by its data type) holding the value given, else the initial value.
+        /// A given value that does not parse, has not the array's size (or one element), or lies outside
+        /// a constant limit (each element of an array) is refused.
         /// </summary>
         public static IParameter CreateSettingParameter(ParameterDescriptor descriptor, IParameterDocument parameterDocument, TextValue value)
         {
+            var numeric = descriptor.DataTypeDescriptor as INumericDescriptor;
+            if (value != null && (!descriptor.CanParse(value) || (numeric != null && value.Elements.Any(element =>
+                !Within(numeric, descriptor.Minimum, element, 1) || !Within(numeric, descriptor.Maximum, element, -1)))))
+            {
+                throw new Exception(string.Format("Value {0} is not valid for setting {1}.", value, descriptor.Name.DisplayName));
+            }
             var cache = new SettingValueCache(descriptor, value ?? descriptor.InitialValue);
             if (descriptor.DataTypeDescriptor is IArrayDescriptor)
             {
                 return new ArrayParameter(cache, descriptor, parameterDocument);
             }
             return new BasicParameter(cache, descriptor, parameterDocument);
+        }
+
+        private static bool Within(INumericDescriptor numeric, RangeLimitDescriptor limit, TextValue value, int side)
+        {
+            if (limit == null || !limit.IsConstant) return true;
+            int comparison = side * numeric.Compare(value, limit.ConstantValue);
+            return comparison > 0 || (comparison == 0 && limit.Inclusive);
         }
 
         public static IParameter CreateBitFieldParameter(ParameterDescriptor descriptor, INumericParameter baseParameter)

@@ -31,6 +31,7 @@ namespace ObtanixAutomation.Tests
                 "xsi:noNamespaceSchemaLocation=\"Sid22.xsd\" Specification=\"Engine\" Identifier=\"APP1\" ApplicationDescription=\"Test application\">" +
                 "<NonVolatileProtocol Type=\"ServlinkSaveValues\"/>" + security +
                 "<DataItem Name=\"Speed\" Handle=\"5\" Access=\"ReadWrite\"><Integer Size=\"16\" IsSigned=\"true\"/><InitialValue>0</InitialValue></DataItem>" +
+                "<DataItem Name=\"Load\" Handle=\"6\" Access=\"ReadWrite\"><Integer Size=\"8\" IsSigned=\"false\"/><InitialValue>0</InitialValue></DataItem>" +
                 "</ServiceInterfaceDefinition>", Encoding.UTF8);
         }
 
@@ -47,6 +48,19 @@ namespace ObtanixAutomation.Tests
             using (Session session = _network.CreateServlinkTcpSession("127.0.0.1", _sidFolder, "1234", 3))
                 session.SaveToNonvolatileMemory();
             Assert.Contains(_device.Requests, r => r[0] == 38);
+        }
+
+        [Fact(Timeout = 30000)]
+        public async System.Threading.Tasks.Task TwoValuesAreReadOneByOneFromADeviceThatRefusesReadingSeveral()
+        {
+            // No reply for message 40 (ReadMultipleValues): the device answers it as unsupported.
+            _device.Device.Replies[35] = request => request[4] == 5 ? new byte[] { 0, 0x04, 0xD2 } : new byte[] { 0, 9 };
+            await System.Threading.Tasks.Task.Run(() =>
+            {
+                using (Session session = _network.CreateServlinkTcpSession("127.0.0.1", _sidFolder, "1234", 3))
+                    Assert.Equal(new[] { "1234", "9" }, session.ReadValues(new[] { "Speed", "Load" }).Select(v => v.ToString()));
+            });
+            Assert.Contains(_device.Requests, r => r[0] == 40);
         }
 
         [Fact]

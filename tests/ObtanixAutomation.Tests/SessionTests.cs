@@ -14,15 +14,16 @@ namespace ObtanixAutomation.Tests
     /// </summary>
     public class SessionTests : IDisposable
     {
-        private static string Item(string name, int address, string type)
+        private static string Item(string name, int address, string type, string limits = "")
         {
-            return "<DataItem Name=\"" + name + "\" Access=\"ReadWrite\">" + type + "<InitialValue>0</InitialValue>" +
+            return "<DataItem Name=\"" + name + "\" Access=\"ReadWrite\">" + type + "<InitialValue>0</InitialValue>" + limits +
                 "<CommunicationProperties><XCP Address=\"" + address + "\"/></CommunicationProperties></DataItem>";
         }
 
         private const string Bytes = "<Array Size=\"3\"><Integer Size=\"8\" IsSigned=\"false\"/></Array>";
 
-        private static readonly string Items = Item("Speed", 256, "<Integer Size=\"16\" IsSigned=\"true\"/>") + Item("Gain", 260, "<Integer Size=\"8\" IsSigned=\"false\"/>") +
+        private static readonly string Items = Item("Speed", 256, "<Integer Size=\"16\" IsSigned=\"true\"/>", "<Maximum>5000</Maximum>") +
+            Item("Idle", 258, "<Integer Size=\"16\" IsSigned=\"true\"/>") + Item("Gain", 260, "<Integer Size=\"8\" IsSigned=\"false\"/>") +
             Item("Trim", 272, Bytes) + Item("Axis", 288, Bytes) + Item("Curve", 304, Bytes) +
             "<LookupTable OutputArray=\"Curve\"><Index Name=\"Axis\" Input=\"Speed\"/></LookupTable>" +
             "<Group Name=\"Tuning\" Type=\"Settings\"><Parameter>Speed</Parameter><Parameter>Gain</Parameter></Group>" +
@@ -88,6 +89,25 @@ namespace ObtanixAutomation.Tests
                 Assert.Equal(new byte[] { 4, 5, 6, 11, 21, 31, 70, 80, 90 },
                     new[] { 272, 288, 304 }.SelectMany(a => _device.Slave.Memory.Skip(a).Take(3)).ToArray());
             }
+        }
+
+        [Fact(Timeout = 30000)]
+        public async System.Threading.Tasks.Task ValuesThatDoNotParseOrFitAreRefusedByNameAndTheOthersWritten()
+        {
+            await System.Threading.Tasks.Task.Run(() =>
+            {
+                using (Session session = _network.CreateXcpTcpSession("127.0.0.1", _device.Port, _sidFolder))
+                {
+                    Assert.Equal(new[] { "Value 9000 is not valid for setting Speed.", "Value abc is not valid for setting Gain.", string.Empty },
+                        session.WriteValues(new[] { "Speed", "Gain", "Idle" }, new[] { "9000", "abc", "-7" }));
+                    Assert.Equal(new[] { "Value 4 999 6 is not valid for setting Trim.", "Value 1 2 is not valid for setting Axis." },
+                        session.WriteArrays(new[] { "Trim", "Axis" }, new[] { new[] { "4", "999", "6" }, new[] { "1", "2" } }));
+                    var table = new LookupTableValue(DateTime.Now, null, new[] { new IConvertible[] { 11, 21, 31 } }, new IConvertible[] { 70, 400, 90 });
+                    Assert.Equal("Value 70 400 90 is not valid for setting Curve.", session.WriteLookupTables(new[] { "Curve" }, new[] { table })[0]);
+                }
+            });
+            Assert.Equal(new byte[] { 0, 0, 0xF9, 0xFF, 0 }, _device.Slave.Memory.Skip(256).Take(5).ToArray());
+            Assert.Equal(new byte[9], new[] { 272, 288, 304 }.SelectMany(a => _device.Slave.Memory.Skip(a).Take(3)).ToArray());
         }
 
         [Fact]

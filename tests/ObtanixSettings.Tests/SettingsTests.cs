@@ -59,7 +59,7 @@ namespace ObtanixSettings.Tests
             device.Document.Parameter(new ParameterName("Rpm"));
             device.Document.GetTableParameter(new ParameterName("Curve"));
             device.Cache("Speed").DeviceValue = new TextValue("120");
-            device.ArrayCache("Curve").DeviceValue = new TextValue("7 8 9");
+            device.ArrayCache("Curve").DeviceValue = TextValue.FromSpaceDelimited("7 8 9");
             string path = Sids.TempFile();
             string failure = null;
             bool saved = false;
@@ -81,7 +81,7 @@ namespace ObtanixSettings.Tests
             Assert.Equal("7 8 9", file.GetTableParameter(new ParameterName("Curve")).OutputArray.TextValue.ToString());
 
             device.Cache("Speed").DeviceValue = new TextValue("7");
-            device.ArrayCache("Curve").DeviceValue = new TextValue("0 0 0");
+            device.ArrayCache("Curve").DeviceValue = TextValue.FromSpaceDelimited("0 0 0");
             bool loaded = false;
             var load = new LoadSettingsProcedure(file, device.Document, new InlineSynchronizer(), () => loaded = true, reason => failure = reason,
                 null, null, true, true, null);

@@ -98,7 +98,7 @@ namespace Obtanix.Servlink.Tcp
                 _exchanges.Remove(current);
                 current.StoreReply(serviceData);
                 current.DeliverReply();
-                if (!_isDisposed)
+                if (!_isDisposed && _current == null)
                     SendNext();
             }), null);
         }
