@@ -37,9 +37,7 @@ namespace Obtanix.Settings
 
         private static bool Within(INumericDescriptor numeric, RangeLimitDescriptor limit, TextValue value, int side)
         {
-            if (limit == null || !limit.IsConstant) return true;
-            int comparison = side * numeric.Compare(value, limit.ConstantValue);
-            return comparison > 0 || (comparison == 0 && limit.Inclusive);
+            return BasicParameter.IsWithin(numeric, limit, limit != null && limit.IsConstant ? limit.ConstantValue : null, value, side);
         }
 
         public static IParameter CreateBitFieldParameter(ParameterDescriptor descriptor, INumericParameter baseParameter)

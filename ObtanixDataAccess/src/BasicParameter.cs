@@ -198,6 +198,15 @@ namespace Obtanix.DataAccess
             var numeric = Descriptor.DataTypeDescriptor as INumericDescriptor;
             IBasicParameter limitParameter = limit == null || limit.IsConstant || ParameterDocument == null ? null : ParameterDocument.Parameter(limit.ParameterName);
             TextValue bound = numeric == null || limit == null ? null : limit.IsConstant ? limit.ConstantValue : limitParameter != null && limitParameter.IsValued ? limitParameter.TextValue : null;
+            return IsWithin(numeric, limit, bound, value, side);
+        }
+
+        /// <summary>
+        /// True when there is no bound or the value lies on the bound's inner side (side 1 for a minimum, -1 for a
+        /// maximum); on the bound itself only when the limit is inclusive.
+        /// </summary>
+        public static bool IsWithin(INumericDescriptor numeric, RangeLimitDescriptor limit, TextValue bound, TextValue value, int side)
+        {
             if (bound == null) return true;
             int comparison = side * numeric.Compare(value, bound);
             return comparison > 0 || (comparison == 0 && limit.Inclusive);

@@ -58,8 +58,7 @@ namespace Obtanix.Servlink.Tcp
             var sent = new SentMessageExchange(exchange, AllowSlowReplies ? int.MaxValue / 2 : TimeoutMilliseconds);
             _exchanges[sent] = exchange;
             _pending.Enqueue(sent);
-            if (_current == null)
-                SendNext();
+            SendNext();
         }
 
         public void AbortMessageExchange(IMessageExchange exchange)
@@ -98,7 +97,7 @@ namespace Obtanix.Servlink.Tcp
                 _exchanges.Remove(current);
                 current.StoreReply(serviceData);
                 current.DeliverReply();
-                if (!_isDisposed && _current == null)
+                if (!_isDisposed)
                     SendNext();
             }), null);
         }
@@ -108,9 +107,10 @@ namespace Obtanix.Servlink.Tcp
             _synchronizingObject.BeginInvoke(new Action(Fail), null);
         }
 
+        /// <summary>Sends the next pending exchange, unless one is still waiting for its reply.</summary>
         private void SendNext()
         {
-            while (_pending.Count > 0)
+            while (_current == null && _pending.Count > 0)
             {
                 var next = _pending.Dequeue();
                 if (_exchanges[next].Aborted)
