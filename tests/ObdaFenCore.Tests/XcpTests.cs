@@ -202,6 +202,15 @@ namespace ObdaFen.Core.Tests
                     Exchange(connection, new XCPTcpIpMessage(3, XCPOnCANHelper.GetDownloadByteAddressingMessage(2, new byte[] { 0x10, 0x27 }))), out error));
                 Assert.Equal(new byte[] { 0x10, 0x27 }, memory.Skip(0x1000));
 
+                // XCPCANDriver's SHORT_UPLOAD reads it back; it and WRITE_DAQ carry the address in the device's byte order too.
+                Assert.Equal(XCPResult.SUCCESS, XCPOnCANHelper.ValidateUploadResponse(
+                    Exchange(connection, new XCPTcpIpMessage(4, XCPOnCANHelper.GetShortUploadMessage(2, 0, speed.ECUAddress.Value, true))), true, out upload, out error));
+                Assert.Equal(10000, BitConverter.ToUInt16(upload.DataElements, 0));
+                Assert.Equal(new byte[] { 0xF4, 2, 0, 0, 0, 0, 0x10, 0x00 }, XCPOnCANHelper.GetShortUploadMessage(2, 0, 0x1000, false));
+                Assert.Equal(new byte[] { 0xE1, 0xFF, 2, 0, 0x78, 0x56, 0x34, 0x12 }, XCPOnCANHelper.GetWriteDAQMessage(0xFF, 2, 0, 0x12345678, true));
+                Assert.Equal(new byte[] { 0xE1, 0xFF, 2, 0, 0x12, 0x34, 0x56, 0x78 }, XCPOnCANHelper.GetWriteDAQMessage(0xFF, 2, 0, 0x12345678, false));
+                Assert.Equal(new byte[] { 0xE1, 0xFF, 2, 0, 0x78, 0x56, 0x34, 0x12 }, XCPOnTcpIpHelper.GetWriteDAQMessage(0, 0xFF, 2, 0, 0x12345678, true).Data);
+
                 // An unknown command is answered with an error packet and not taken as success.
                 Assert.Equal(XCPResult.ERROR, XCPOnCANHelper.ValidateClearDAQListResponse(
                     Exchange(connection, new XCPTcpIpMessage(4, XCPOnCANHelper.GetClearDAQListConfigurationMessage(0, true))), out error));

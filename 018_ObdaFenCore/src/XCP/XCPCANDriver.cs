@@ -1579,7 +1579,7 @@ namespace ObdaFen.Core.XCP
                     if (!IsResponsePending)
                     {
                         EnqueueCommand(XCP_COMMANDS.SHORT_UPLOAD, source);
-                        if (!mCANConnection.SendCANMessage(mCANChannel, mMasterToSlaveID, XCPOnCANHelper.GetShortUploadMessage(source.NumberOfDataElements, source.AddressExtension, source.Address)))
+                        if (!mCANConnection.SendCANMessage(mCANChannel, mMasterToSlaveID, XCPOnCANHelper.GetShortUploadMessage(source.NumberOfDataElements, source.AddressExtension, source.Address, mProtocolLayer.IsLittleEndian)))
                         {
                             RemoveLastCommand();
                         }
@@ -1589,7 +1589,7 @@ namespace ObdaFen.Core.XCP
                         EnqueuePendingCommand(() =>
                                               {
                                                   EnqueueCommand(XCP_COMMANDS.SHORT_UPLOAD, source);
-                                                  if (!mCANConnection.SendCANMessage(mCANChannel, mMasterToSlaveID, XCPOnCANHelper.GetShortUploadMessage(source.NumberOfDataElements, source.AddressExtension, source.Address)))
+                                                  if (!mCANConnection.SendCANMessage(mCANChannel, mMasterToSlaveID, XCPOnCANHelper.GetShortUploadMessage(source.NumberOfDataElements, source.AddressExtension, source.Address, mProtocolLayer.IsLittleEndian)))
                                                   {
                                                       RemoveLastCommand();
                                                   }
@@ -1617,7 +1617,7 @@ namespace ObdaFen.Core.XCP
                         if (!IsResponsePending)
                         {
                             EnqueueCommand(XCP_COMMANDS.SHORT_UPLOAD, source);
-                            if (!mCANConnection.SendCANMessage(mCANChannel, mMasterToSlaveID, XCPOnCANHelper.GetShortUploadMessage(source.NumberOfDataElements, source.AddressExtension, source.Address)))
+                            if (!mCANConnection.SendCANMessage(mCANChannel, mMasterToSlaveID, XCPOnCANHelper.GetShortUploadMessage(source.NumberOfDataElements, source.AddressExtension, source.Address, mProtocolLayer.IsLittleEndian)))
                             {
                                 RemoveLastCommand();
                                 break;
@@ -1655,7 +1655,7 @@ namespace ObdaFen.Core.XCP
                             // reply therefore only fills mUploadWaitPacket and is not enqueued on
                             // source.
                             EnqueueCommand(XCP_COMMANDS.SHORT_UPLOAD);
-                            if (!mCANConnection.SendCANMessage(mCANChannel, mMasterToSlaveID, XCPOnCANHelper.GetShortUploadMessage(source.NumberOfDataElements, source.AddressExtension, source.Address)))
+                            if (!mCANConnection.SendCANMessage(mCANChannel, mMasterToSlaveID, XCPOnCANHelper.GetShortUploadMessage(source.NumberOfDataElements, source.AddressExtension, source.Address, mProtocolLayer.IsLittleEndian)))
                             {
                                 RemoveLastCommand();
                                 break;
@@ -1697,7 +1697,7 @@ namespace ObdaFen.Core.XCP
                                                                XCPOnCANHelper.GetShortUploadMessage(
                                                                    source.NumberOfDataElements,
                                                                    source.ECUAddressExtension.GetValueOrDefault(0x00),
-                                                                   source.ECUAddress.GetValueOrDefault(0))))
+                                                                   source.ECUAddress.GetValueOrDefault(0), mProtocolLayer.IsLittleEndian)))
                             {
                                 RemoveLastCommand();
                                 break;
@@ -1737,7 +1737,7 @@ namespace ObdaFen.Core.XCP
                             EnqueueCommand(XCP_COMMANDS.SHORT_UPLOAD, source);
                             // Element index steps the address by the element size. For example,
                             // base 0x1000 with 4-byte elements and index 3 reads from 0x100C.
-                            if (!mCANConnection.SendCANMessage(mCANChannel, mMasterToSlaveID, XCPOnCANHelper.GetShortUploadMessage(source.NumberOfDataElements, source.ECUAddressExtension.GetValueOrDefault(0x00), source.ECUAddress.GetValueOrDefault(0) + index*source.NumberOfDataElements)))
+                            if (!mCANConnection.SendCANMessage(mCANChannel, mMasterToSlaveID, XCPOnCANHelper.GetShortUploadMessage(source.NumberOfDataElements, source.ECUAddressExtension.GetValueOrDefault(0x00), source.ECUAddress.GetValueOrDefault(0) + index*source.NumberOfDataElements, mProtocolLayer.IsLittleEndian)))
                             {
                                 RemoveLastCommand();
                                 break;
@@ -1775,7 +1775,7 @@ namespace ObdaFen.Core.XCP
                     {
                         EnqueueCommand(XCP_COMMANDS.SHORT_UPLOAD, source);
                         if (!mCANConnection.SendCANMessage(mCANChannel, mMasterToSlaveID, XCPOnCANHelper.GetShortUploadMessage(source.NumberOfDataElements, source.AddressExtension,
-                                                                                                            source.Address)))
+                                                                                                            source.Address, mProtocolLayer.IsLittleEndian)))
                         {
                             RemoveLastCommand();
                             break;

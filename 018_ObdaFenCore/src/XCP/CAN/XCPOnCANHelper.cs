@@ -203,9 +203,10 @@ namespace ObdaFen.Core.XCP.CAN
         /// It must be set with SET_DAQ_PTR before every first write_daq command</remarks>
         public static byte[] GetWriteDAQMessage(int bitOffset, int sizeDAQElement, int addressExtension, int address, bool isLittleEndian)
         {
-            // The 32-bit address is written high byte first. 0x12345678 becomes 12 34 56 78.
+            // The 32-bit address is written in the device's byte order. 0x12345678 becomes
+            // 12 34 56 78, or 78 56 34 12 on a little-endian device.
             // Negative int addresses keep their two's complement bytes.
-            return new byte[] { 0xE1, 
+            byte[] message = new byte[] { 0xE1, 
                                 (byte)(bitOffset & 0xFF),
                                 (byte)(sizeDAQElement & 0xFF),
                                 (byte)(addressExtension & 0xFF),
@@ -213,6 +214,9 @@ namespace ObdaFen.Core.XCP.CAN
                                 (byte)((address & 0x00FF0000) >> 16),
                                 (byte)((address & 0x00FF00) >> 8),
                                 (byte)(address & 0xFF)};
+            if (isLittleEndian)
+                Array.Reverse(message, 4, 4);
+            return message;
         }
 
         /// <summary>
@@ -323,15 +327,19 @@ namespace ObdaFen.Core.XCP.CAN
         /// <param name="numberOfDataElements">The number of data elements to be uploaded</param>
         /// <param name="addressExtension">The address extension</param>
         /// <param name="address">The address</param>
+        /// <param name="isLittleEndian">Determines the byte order of the multi-byte values</param>
         /// <returns>The pay load for a short upload command</returns>
-        public static byte[] GetShortUploadMessage(int numberOfDataElements, int addressExtension, int address)
+        public static byte[] GetShortUploadMessage(int numberOfDataElements, int addressExtension, int address, bool isLittleEndian)
         {
-            // Byte 2 is reserved and sent as zero.
-            return new byte[] { 0xF4, (byte)(numberOfDataElements & 0xFF), (byte)0x00, (byte)(addressExtension & 0xFF),
+            // Byte 2 is reserved and sent as zero. The address follows in the device's byte order.
+            byte[] message = new byte[] { 0xF4, (byte)(numberOfDataElements & 0xFF), (byte)0x00, (byte)(addressExtension & 0xFF),
                                 (byte)((address & 0xFF000000) >> 24),
                                 (byte)((address & 0x00FF0000) >> 16),
                                 (byte)((address & 0x0000FF00) >> 8),
                                 (byte)(address & 0x000000FF)};
+            if (isLittleEndian)
+                Array.Reverse(message, 4, 4);
+            return message;
         }
 
         /// <summary>

@@ -134,10 +134,13 @@ namespace ObdaFen.Core.XCP.TcpIp
 
     public static XCPTcpIpMessage GetWriteDAQMessage(int counter, int bitOffset, int sizeDAQElement, int addressExtension, int address, bool isLittleEndian)
     {
-      // The address is always written most significant byte first, whatever isLittleEndian says.
-      return new XCPTcpIpMessage(counter, new byte[] { 0xE1, (byte) (bitOffset & 0x00FF), (byte) (sizeDAQElement & 0x00FF), (byte)(addressExtension & 0x00FF),
+      // The address is written in the device's byte order.
+      byte[] message = new byte[] { 0xE1, (byte) (bitOffset & 0x00FF), (byte) (sizeDAQElement & 0x00FF), (byte)(addressExtension & 0x00FF),
                                                      (byte) ((address & 0xFF000000) >> 24), (byte)((address & 0x00FF0000) >> 16), (byte)((address & 0x0000FF00) >> 8), 
-                                                     (byte)((address & 0x000000FF)) });
+                                                     (byte)((address & 0x000000FF)) };
+      if (isLittleEndian)
+        Array.Reverse(message, 4, 4);
+      return new XCPTcpIpMessage(counter, message);
     }
 
     public static XCPTcpIpMessage GetStartStopDAQListMessage(int counter, StartStopDAQListMode mode, int daqListNumber, bool isLittleEndian)
