@@ -30,12 +30,13 @@ namespace LECMAuxPlatform.Core.Models
 
         /// <summary>
         /// 015's converters give every scalar as a double; an unconverted one is kept in its variable's
-        /// own type (float for FLOAT32_IEEE, uint for ULONG …), the type its readers unbox.
+        /// own type (float for FLOAT32_IEEE, uint for ULONG …), and a float one stays a float after its
+        /// conversion too: the types its readers unbox.
         /// </summary>
         public void UpdateValue(IConvertible value)
         {
             IXCPValueConverter converter = Variable?.Converter;
-            if (value is double && ((converter as XCPMeasurementValueConverter)?.ConversionType == CONVERSION_TYPE.NONE || (converter as XCPCharacteristicValueConverter)?.ConversionType == CONVERSION_TYPE.NONE))
+            if (value is double && (converter?.Type == TypeCode.Single || (converter as XCPMeasurementValueConverter)?.ConversionType == CONVERSION_TYPE.NONE || (converter as XCPCharacteristicValueConverter)?.ConversionType == CONVERSION_TYPE.NONE))
                 value = (IConvertible)Convert.ChangeType(value, converter.Type);
             mValue = value;
             IsDataValid = value != null;

@@ -1,6 +1,7 @@
 // Monitor view models of the LECM Aux platform: rolling per-cylinder statistics of the cyclic metrics and the charts and tables over them.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using LECMAuxPlatform.Core.Enumerations;
 using LECMAuxPlatform.Core.Models;
@@ -308,28 +309,42 @@ namespace LECMAuxPlatform.Core.ViewModels
     }
 
     /// <summary>The pressure sensor status of each cylinder as the control reports it.</summary>
-    public sealed class CylinderHealthStatusTableViewModel
+    /// <remarks>Each table is read as a new copy, like a chart's Series, so a change notice refreshes what is bound to it.</remarks>
+    public sealed class CylinderHealthStatusTableViewModel : INotifyPropertyChanged
     {
-        public IDictionary<int, string> SensorStatus { get; } = new SortedDictionary<int, string>();
+        private readonly IDictionary<int, string> mSensorStatus = new SortedDictionary<int, string>();
 
-        public void UpdateSensorStatus(int cylinder, IConvertible status) { SensorStatus[cylinder] = status.ToString(null); }
-        public void ResetSensorStatus(int cylinder) { SensorStatus.Remove(cylinder); }
-        public void Clear() { SensorStatus.Clear(); }
+        public IDictionary<int, string> SensorStatus { get { return new SortedDictionary<int, string>(mSensorStatus); } }
+
+        public void UpdateSensorStatus(int cylinder, IConvertible status) { mSensorStatus[cylinder] = status.ToString(null); UpdateProperty("SensorStatus"); }
+        public void ResetSensorStatus(int cylinder) { mSensorStatus.Remove(cylinder); UpdateProperty("SensorStatus"); }
+        public void Clear() { mSensorStatus.Clear(); UpdateProperty("SensorStatus"); }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        private void UpdateProperty(string name) { PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name)); }
     }
 
-    public sealed class CylinderCombustionMetricTableViewModel
+    public sealed class CylinderCombustionMetricTableViewModel : INotifyPropertyChanged
     {
-        public IDictionary<int, CylinderCombustionMetricsStatistics> Rows { get; } = new SortedDictionary<int, CylinderCombustionMetricsStatistics>();
-        public IDictionary<int, string> PressureSensorStatus { get; } = new SortedDictionary<int, string>();
+        private readonly IDictionary<int, CylinderCombustionMetricsStatistics> mRows = new SortedDictionary<int, CylinderCombustionMetricsStatistics>();
+        private readonly IDictionary<int, string> mPressureSensorStatus = new SortedDictionary<int, string>();
 
-        public void UpdateCylinderMetrics(CylinderCombustionMetricsStatistics statistics) { Rows[statistics.Cylinder] = statistics; }
-        public void UpdateCylinderPressureSensorStatus(int cylinder, IConvertible status) { PressureSensorStatus[cylinder] = status.ToString(null); }
-        public void ResetPressureSensorStatus(int cylinder) { PressureSensorStatus.Remove(cylinder); }
+        public IDictionary<int, CylinderCombustionMetricsStatistics> Rows { get { return new SortedDictionary<int, CylinderCombustionMetricsStatistics>(mRows); } }
+        public IDictionary<int, string> PressureSensorStatus { get { return new SortedDictionary<int, string>(mPressureSensorStatus); } }
+
+        public void UpdateCylinderMetrics(CylinderCombustionMetricsStatistics statistics) { mRows[statistics.Cylinder] = statistics; UpdateProperty("Rows"); }
+        public void UpdateCylinderPressureSensorStatus(int cylinder, IConvertible status) { mPressureSensorStatus[cylinder] = status.ToString(null); UpdateProperty("PressureSensorStatus"); }
+        public void ResetPressureSensorStatus(int cylinder) { mPressureSensorStatus.Remove(cylinder); UpdateProperty("PressureSensorStatus"); }
 
         public void Clear()
         {
-            Rows.Clear();
-            PressureSensorStatus.Clear();
+            mRows.Clear();
+            mPressureSensorStatus.Clear();
+            UpdateProperty("Rows");
+            UpdateProperty("PressureSensorStatus");
         }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        private void UpdateProperty(string name) { PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name)); }
     }
 }

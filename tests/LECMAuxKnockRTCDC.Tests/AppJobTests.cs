@@ -147,12 +147,14 @@ namespace LECMAuxKnockRTCDC.Tests
             var device = new ASAPDevice("LECMAux", "");
             foreach (var item in rtcdc.GetDataItems())
                 device.Measurements[item.Name] = new Measurement(item.Name, "", item == rtcdc.CycleNumber ? DATATYPE.ULONG : DATATYPE.FLOAT32_IEEE, "NO_COMPU_METHOD", 0, 0, 0, 0);
+            device.Measurements[rtcdc.IMEPNet.Name].ResolveComputeMethod(new Coefficients(0, 2, 0, 0, 0, 1));
             aux.Model.Bind(device);
             var overview = new OverviewViewModel(aux, new AppCacheManagerViewModel(true)) { Cylinder = new CylinderViewModel(1, true) };
             var recorder = overview.RTCDCRecorder;
             recorder.State = DataRecorderState.Run;
             Upload(rtcdc.CycleNumber, BitConverter.GetBytes(7u));
             Upload(rtcdc.PeakPressure, BitConverter.GetBytes(42.5f));
+            Upload(rtcdc.IMEPNet, BitConverter.GetBytes(21f));
             rtcdc.FullCycleCylinderPressureVector.UpdateValue(new ObdaFen.Protocols.Xcp.Commands.XCPNumericVectorValue(new[] { 1.0, 2.5, 40.0 }));
 
             // What the Overview does with an uploaded RTCDC event (its run loop needs a connected control).
@@ -160,6 +162,7 @@ namespace LECMAuxKnockRTCDC.Tests
                 typeof(OverviewViewModel).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(overview, null);
             Assert.Equal(7.0, overview.CombustionMetrics["CycleNumber"]);
             Assert.Equal(42.5, overview.CombustionMetrics["PeakPressure"]);
+            Assert.Equal(10.5, overview.CombustionMetrics["IMEPNet"]);
             Assert.Equal(1, recorder.Count);
             string mat = Path.Combine(Root, "records.mat");
             recorder.ExportToMatFile(mat, aux.Model);
