@@ -84,12 +84,15 @@ namespace LECMAuxKnockRTCDC.Tests
             monitor.SelectChart2Command.Execute(monitor.CylinderHealthStatusTableViewModel);
             monitor.Recorder.State = DataRecorderState.Recording;
             var cylinder2 = aux.RTCDCCylinderCyclicDataInterfaces.ElementAt(1);
+            string changed = null;
+            monitor.CylinderHealthStatusTableViewModel.PropertyChanged += (s, e) => changed = e.PropertyName;
 
             Feed(cylinder2, 1, 50.0);
             Feed(cylinder2, 2, 60.0);
 
             Assert.Equal(55.0, bars.Values[2], 6);
             Assert.Equal("OK", monitor.CylinderHealthStatusTableViewModel.SensorStatus[2]);
+            Assert.Equal("SensorStatus", changed);
             Assert.Equal(2, monitor.Recorder.Count);
             Assert.Equal(2, monitor.RTCDCMaxUpdateCount);
         }
