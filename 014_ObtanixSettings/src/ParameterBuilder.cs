@@ -15,7 +15,7 @@ namespace Obtanix.Settings
     public static class ParameterBuilder
     {
         /// <summary>
-        /// A basic or array parameter (by its data type) holding the value given, else the initial value.
+        /// A basic or array parameter (by its data type) holding the value given (none if null).
         /// A given value that does not parse, has not the array's size (or one element), or lies outside
         /// a constant limit (each element of an array) is refused.
         /// </summary>
@@ -27,7 +27,7 @@ namespace Obtanix.Settings
             {
                 throw new Exception(string.Format("Value {0} is not valid for setting {1}.", value, descriptor.Name.DisplayName));
             }
-            var cache = new SettingValueCache(descriptor, value ?? descriptor.InitialValue);
+            var cache = new SettingValueCache(descriptor, value);
             if (descriptor.DataTypeDescriptor is IArrayDescriptor)
             {
                 return new ArrayParameter(cache, descriptor, parameterDocument);

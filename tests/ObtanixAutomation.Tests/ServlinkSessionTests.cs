@@ -58,7 +58,13 @@ namespace ObtanixAutomation.Tests
             await System.Threading.Tasks.Task.Run(() =>
             {
                 using (Session session = _network.CreateServlinkTcpSession("127.0.0.1", _sidFolder, "1234", 3))
+                {
                     Assert.Equal(new[] { "1234", "9" }, session.ReadValues(new[] { "Speed", "Load" }).Select(v => v.ToString()));
+                    // The device refuses the read of Load: it comes back with an error and no value.
+                    _device.Device.Replies[35] = request => request[4] == 5 ? new byte[] { 0, 0x04, 0xD2 } : new byte[] { 0xFE };
+                    var load = session.ReadValues(new[] { "Speed", "Load" })[1];
+                    Assert.Equal(new object[] { "Value for Load not available.", null }, new object[] { load.ErrorMessage, load.Data });
+                }
             });
             Assert.Contains(_device.Requests, r => r[0] == 40);
         }

@@ -68,6 +68,9 @@ namespace ObtanixAutomation.Tests
                 string[] errors = session.WriteValues(new[] { "Speed" }, new[] { "-7" });
                 Assert.Equal(string.Empty, errors[0]);
                 Assert.Equal(-7, BitConverter.ToInt16(_device.Slave.Memory, 256));
+
+                BitConverter.GetBytes((short)9000).CopyTo(_device.Slave.Memory, 256);
+                Assert.Equal("Value for Speed not available.", session.ReadValues(new[] { "Speed" })[0].ErrorMessage);
             }
         }
 
