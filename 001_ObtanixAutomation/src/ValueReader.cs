@@ -425,11 +425,10 @@ namespace Obtanix.Automation
         private LookupTableParameter CreateLookupTableParameter(LookupTableDescriptor tableDescriptor, TextValue outputValue, 
             IList<TextValue> indexValues)
         {
-            // Initial values are used only when both the output value and the index values are
-            // given. If either is null, the table is built without values.
+            // If either the output value or the index values are null, the table is built without values.
             if ((outputValue == null) || (indexValues == null))
             {
-                return ParameterBuilder.CreateLookupTableParameter(tableDescriptor, this);
+                return ParameterBuilder.CreateLookupTableParameter(tableDescriptor, this, null, new TextValue[tableDescriptor.IndexArrayDescriptors.Length]);
             }
             return ParameterBuilder.CreateLookupTableParameter(tableDescriptor, this, 
                 outputValue, indexValues);

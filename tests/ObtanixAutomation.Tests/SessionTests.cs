@@ -24,7 +24,7 @@ namespace ObtanixAutomation.Tests
 
         private static readonly string Items = Item("Speed", 256, "<Integer Size=\"16\" IsSigned=\"true\"/>", "<Maximum>5000</Maximum>") +
             Item("Idle", 258, "<Integer Size=\"16\" IsSigned=\"true\"/>") + Item("Gain", 260, "<Integer Size=\"8\" IsSigned=\"false\"/>") +
-            Item("Trim", 272, Bytes) + Item("Axis", 288, Bytes) + Item("Curve", 304, Bytes) +
+            Item("Trim", 272, Bytes) + Item("Axis", 288, Bytes) + Item("Curve", 304, Bytes, "<Maximum>200</Maximum>") +
             "<LookupTable OutputArray=\"Curve\"><Index Name=\"Axis\" Input=\"Speed\"/></LookupTable>" +
             "<Group Name=\"Tuning\" Type=\"Settings\"><Parameter>Speed</Parameter><Parameter>Gain</Parameter></Group>" +
             "<EventStatus Name=\"Alarms\"><Attribute Name=\"Code\" IsConst=\"true\"><Integer Size=\"16\" IsSigned=\"false\"/></Attribute>" +
@@ -91,6 +91,9 @@ namespace ObtanixAutomation.Tests
                 Assert.Equal(string.Empty, session.WriteLookupTables(new[] { "Curve" }, new[] { changed })[0]);
                 Assert.Equal(new byte[] { 4, 5, 6, 11, 21, 31, 70, 80, 90 },
                     new[] { 272, 288, 304 }.SelectMany(a => _device.Slave.Memory.Skip(a).Take(3)).ToArray());
+
+                _device.Slave.Memory[304] = 250;
+                Assert.Equal("Value for Curve not available.", session.ReadLookupTables(new[] { "Curve" })[0].ErrorMessage);
             }
         }
 
