@@ -134,13 +134,8 @@ namespace ObdaFen.Core.XCP.TcpIp
 
     public static XCPTcpIpMessage GetWriteDAQMessage(int counter, int bitOffset, int sizeDAQElement, int addressExtension, int address, bool isLittleEndian)
     {
-      // The address is written in the device's byte order.
-      byte[] message = new byte[] { 0xE1, (byte) (bitOffset & 0x00FF), (byte) (sizeDAQElement & 0x00FF), (byte)(addressExtension & 0x00FF),
-                                                     (byte) ((address & 0xFF000000) >> 24), (byte)((address & 0x00FF0000) >> 16), (byte)((address & 0x0000FF00) >> 8), 
-                                                     (byte)((address & 0x000000FF)) };
-      if (isLittleEndian)
-        Array.Reverse(message, 4, 4);
-      return new XCPTcpIpMessage(counter, message);
+      // The payload is the one XCP on CAN sends: the address in the device's byte order.
+      return new XCPTcpIpMessage(counter, XCPOnCANHelper.GetWriteDAQMessage(bitOffset, sizeDAQElement, addressExtension, address, isLittleEndian));
     }
 
     public static XCPTcpIpMessage GetStartStopDAQListMessage(int counter, StartStopDAQListMode mode, int daqListNumber, bool isLittleEndian)
