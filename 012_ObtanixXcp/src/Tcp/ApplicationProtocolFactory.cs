@@ -29,7 +29,7 @@ namespace Obtanix.Xcp.Tcp
 
         public IParameterPollingGroup CreatePollingGroup()
         {
-            return NullParameterPollingGroup.Singleton;
+            return new ParameterPollingGroup(this, _synchronizingObject);
         }
 
         public IDisposable CreateSaveValuesOperation(IParameterDocument paramDocument, uint[] groupIds, Action saveFinishedDelegate,
