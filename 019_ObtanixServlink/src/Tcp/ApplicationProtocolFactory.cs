@@ -30,7 +30,7 @@ namespace Obtanix.Servlink.Tcp
 
         public IParameterPollingGroup CreatePollingGroup()
         {
-            return new ParameterPollingGroup(this, _synchronizingObject);
+            return new DataAccess.Updating.ParameterPollingGroup(this, _synchronizingObject);
         }
 
         public IDisposable CreateSaveValuesOperation(IParameterDocument paramDocument, uint[] groupIds, Action saveFinishedDelegate,
