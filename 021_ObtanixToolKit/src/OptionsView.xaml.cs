@@ -15,6 +15,9 @@ namespace Obtanix.ToolKit
 
         private void OkClick(object sender, RoutedEventArgs e)
         {
+            // Writes the edited options back through the view model's SaveOptions before closing.
+            bool commandExecuted = true;
+            CommandExecutionManager.TryExecuteCommand(DataContext, null, true, "SaveOptions", null, out commandExecuted);
             DialogResult = true;
         }
 

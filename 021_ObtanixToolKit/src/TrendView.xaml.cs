@@ -13,7 +13,7 @@ namespace Obtanix.ToolKit
         #region Constructor
 
         /// <summary>
-        /// This window has no content of its own; its XAML is an empty grid.
+        /// The window shows the chart host of its TrendViewModel data context.
         /// </summary>
         public TrendView()
         {

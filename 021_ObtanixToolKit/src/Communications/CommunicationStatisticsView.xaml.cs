@@ -11,7 +11,8 @@ namespace Obtanix.ToolKit.Communications
         #region Init/Destruction
 
         /// <summary>
-        /// The window has no content of its own; its XAML declares only the CustomWindow root.
+        /// Lists the sessions of the network given as DataContext, each with its
+        /// CommunicationStatistics text.
         /// </summary>
         public CommunicationStatisticsView()
         {

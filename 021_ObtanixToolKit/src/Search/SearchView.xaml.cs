@@ -20,6 +20,16 @@ namespace Obtanix.ToolKit.Search
             _searchTextBox.SelectAll();
         }
 
+        private void SearchTextBoxKeyDown(object sender, KeyEventArgs e)
+        {
+            // Enter searches for the box's text, gated by CanSearch, so a blank text is ignored.
+            if (e.Key == Key.Enter)
+            {
+                bool handled = true;
+                CommandExecutionManager.TryExecuteCommand(DataContext, _searchTextBox.Text, true, "Search", "CanSearch", out handled);
+            }
+        }
+
         private void ListViewItem_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // Only rows with content navigate. The command is looked up by name on the DataContext

@@ -1,4 +1,6 @@
+using System.ComponentModel;
 using Obtanix.ToolKit.WpfUtility;
+using Obtanix.ToolKit.WpfUtility.Commands;
 
 namespace Obtanix.ToolKit.Security
 {
@@ -16,5 +18,19 @@ namespace Obtanix.ToolKit.Security
             InitializeComponent();
         }
         #endregion
+
+        /// <summary>
+        /// A finished login closes the window through LoginFinishedOrCancelled with a true result.
+        /// Any other close (Cancel, Esc or the close box) asks the view model's CancelSave, which
+        /// says whether the window may close.
+        /// </summary>
+        private void WindowClosing(object sender, CancelEventArgs e)
+        {
+            if (DialogResult != true)
+            {
+                bool allowClose = true;
+                e.Cancel = CommandExecutionManager.TryExecuteCommand(DataContext, null, false, null, "CancelSave", out allowClose) && !allowClose;
+            }
+        }
     }
 }

@@ -24,6 +24,8 @@ namespace Obtanix.ToolKit.Security
             _securityLoginScrollViewModel = new SecurityLoginScrollViewModel(device);
             SecurityLoginPanel = new SecurityLoginScrollView();
             SecurityLoginPanel.DataContext = _securityLoginScrollViewModel;
+            // The base constructor made this the view's data context before the panel existed.
+            SignalPropertyChanged("SecurityLoginPanel");
             _securityLoginScrollViewModel.SecurityLoginPanelViewModel.LogInAttemptCompleted += LogInAttemptCompleted;
             _securityLoginScrollViewModel.SecurityLoginPanelViewModel.CredentialsChanging += CredentialsChanging;
             // These session events refresh the login command, so it follows the connection state,

@@ -16,5 +16,13 @@ namespace Obtanix.ToolKit.SidSelection {
         public void SetDialogResult(bool result) {
             this.DialogResult = result;
         }
+
+        private void BrowseClick(object sender, System.Windows.RoutedEventArgs e) {
+            // A SID file chosen through Browse closes the dialog as approved.
+            var viewModel = this.DataContext as SidNotFoundViewModel;
+            if (viewModel != null) {
+                viewModel.Browse();
+            }
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 using Obtanix.ToolKit.WpfUtility;
@@ -12,6 +13,18 @@ namespace Obtanix.ToolKit.Tool
         public ArrayGridEditView()
         {
             this.InitializeComponent();            
+        }
+
+        /// <summary>
+        /// Closes the dialog only when the view model has written the new values.
+        /// </summary>
+        private void OkClick(object sender, RoutedEventArgs e)
+        {
+            var viewModel = DataContext as ArrayGridEditViewModel;
+            if (viewModel != null && viewModel.CanCommitAction() && viewModel.CommitAndCloseAction())
+            {
+                DialogResult = true;
+            }
         }
     }
 }
