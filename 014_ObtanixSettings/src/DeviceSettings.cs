@@ -64,6 +64,8 @@ namespace Obtanix.Settings
             set { _loader.ExpectSaveValuesAfterLoad = value; }
         }
 
+        public int SaveCount { get { return _saver.SaveCount; } }
+
         public bool ReadFailed { get { return _saver.ReadFailed; } }
 
         public bool WriteHasFailed { get { return _loader.WriteHasFailed; } }

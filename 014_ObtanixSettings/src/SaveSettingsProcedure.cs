@@ -63,7 +63,7 @@ namespace Obtanix.Settings
             }
             _deviceSettings.File = _settingsFile;
             _deviceSettings.SaveSettingsGroups = groups;
-            if (SaveStarted != null) SaveStarted(_deviceSettings.Count);
+            if (SaveStarted != null) SaveStarted(_deviceSettings.SaveCount);
             _reading = true;
             SaveNextSetting();
         }

@@ -52,6 +52,16 @@ namespace Obtanix.Settings {
 
 		public bool ReadFailed { get; private set; }
 
+		/// <summary>
+		/// The number of settings that the chosen groups save, one for each report to the delegate.
+		/// </summary>
+		public int SaveCount {
+			get {
+				return GetIncludeParameters(_parameters).Length + GetIncludeParameters(_arrayParameters).Length + GetIncludeParameters(_lookupTableParameters).Length
+					+ GetIncludeParameters(_logicManagerParameters).Length + GetIncludeParameters(_structureParameters).Length;
+			}
+		}
+
 		public void Abort() {
 			_updateGroup.Clear();
 			foreach (var operation in _lookupTableOperations) {

@@ -28,7 +28,7 @@ namespace Obtanix.DataAccess
         private IParameterDocument _parameterDocument;
         private bool _openRequested;
 
-        public event Action<IParameterDocument> ParameterDocumentAvailable;
+        private Action<IParameterDocument> _parameterDocumentAvailable;
         public event Action<IParameterDocument> ParameterDocumentUnavailable;
         public event Action<Device> SecurityLevelChanged;
         public event Action<Device> Disposed;
@@ -41,6 +41,19 @@ namespace Obtanix.DataAccess
             _documentCache = documentCache;
             Session.Connected += SessionConnected;
             Session.Reconnecting += SessionReconnecting;
+        }
+
+        /// <summary>
+        /// A subscriber learns at once of a document already offered, so that it never waits for the next offer.
+        /// </summary>
+        public event Action<IParameterDocument> ParameterDocumentAvailable
+        {
+            add
+            {
+                _parameterDocumentAvailable += value;
+                if (_parameterDocument != null && !IsDisposed && Session.IsConnected) value(_parameterDocument);
+            }
+            remove { _parameterDocumentAvailable -= value; }
         }
 
         public ISession Session { get { return _binding.Session; } }
@@ -92,10 +105,12 @@ namespace Obtanix.DataAccess
 
         /// <summary>
         /// Asks for the document: it is offered through ParameterDocumentAvailable now if the session is
-        /// connected, else once it connects.
+        /// connected, else once it connects. A document already offered was given to each subscriber when it
+        /// subscribed, so it is not offered twice.
         /// </summary>
         public void OpenParameterDocument()
         {
+            if (_openRequested && _parameterDocument != null) return;
             _openRequested = true;
             if (Session.IsConnected) OfferDocument();
         }
@@ -145,7 +160,7 @@ namespace Obtanix.DataAccess
                     if (SupportsSecurity) Session.Security.Authenticate();
                 }
             }
-            if (ParameterDocumentAvailable != null) ParameterDocumentAvailable(_parameterDocument);
+            if (_parameterDocumentAvailable != null) _parameterDocumentAvailable(_parameterDocument);
         }
 
         private void SecurityChanged(ISecurity security)

@@ -123,7 +123,7 @@ namespace Obtanix.DataAccess
         private readonly Dictionary<ISession, Device> _devices = new Dictionary<ISession, Device>();
 
         public event Action<ISession> SessionCreated;
-        public event Action<Device> DeviceCreated;
+        private Action<Device> _deviceCreated;
         public event Action<INetwork> StatusChanged;
         public event Action<INetwork> Disconnected;
         public event Action<INetwork> Disposed;
@@ -133,6 +133,19 @@ namespace Obtanix.DataAccess
             SynchronizingObject = synchronizingObject;
             PropertiesStore = propertiesStore;
             ParameterDocumentCache = new ParameterDocumentCache(parameterDocumentBuilder);
+        }
+
+        /// <summary>
+        /// A subscriber learns at once of the devices already created, so that it never waits for the next one.
+        /// </summary>
+        public event Action<Device> DeviceCreated
+        {
+            add
+            {
+                _deviceCreated += value;
+                foreach (Device device in Devices) value(device);
+            }
+            remove { _deviceCreated -= value; }
         }
 
         public ISynchronizeInvoke SynchronizingObject { get; private set; }
@@ -227,7 +240,7 @@ namespace Obtanix.DataAccess
                 binding.Session.CreateSecurity();
             device = new Device(binding, ParameterDocumentCache);
             _devices.Add(binding.Session, device);
-            if (DeviceCreated != null) DeviceCreated(device);
+            if (_deviceCreated != null) _deviceCreated(device);
             return device;
         }
 

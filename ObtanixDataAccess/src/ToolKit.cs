@@ -200,15 +200,13 @@ namespace Obtanix.DataAccess
             _network = network;
             if (_network == null) return;
             _network.DeviceCreated += DeviceCreated;
-            foreach (Device device in _network.Devices) DeviceCreated(device);
         }
 
         private void DeviceCreated(Device device)
         {
-            device.ParameterDocumentAvailable += ParametersAvailable;
             device.ParameterDocumentUnavailable += ParametersUnavailable;
             device.SecurityLevelChanged += DeviceSecurityLevelChanged;
-            if (device.ParameterDocument != null && device.Session.IsConnected) ParametersAvailable(device.ParameterDocument);
+            device.ParameterDocumentAvailable += ParametersAvailable;
         }
 
         private void Unfollow(Device device)
