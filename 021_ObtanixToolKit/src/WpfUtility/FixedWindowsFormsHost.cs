@@ -12,7 +12,7 @@ namespace Obtanix.ToolKit.WpfUtility
     public class FixedWindowsFormsHost : WindowsFormsHost, IServiceProvider
     {
         public static readonly DependencyProperty WinFormPanelProperty = 
-            DependencyProperty.Register("WinFormPanel", typeof(Panel), typeof(FixedWindowsFormsHost), 
+            DependencyProperty.Register("WinFormPanel", typeof(Control), typeof(FixedWindowsFormsHost), 
             new PropertyMetadata(new PropertyChangedCallback(WinFormPanelChanged)));
 
         /// <summary>
@@ -32,8 +32,8 @@ namespace Obtanix.ToolKit.WpfUtility
         }
 
         /// <summary>
-        /// The value must be a Windows Forms Panel, the type the property is registered with;
-        /// setting it replaces the hosted Child.
+        /// Any Windows Forms control, such as a settings table; setting it replaces the hosted
+        /// Child.
         /// </summary>
         public System.Windows.Forms.Control WinFormPanel
         {
