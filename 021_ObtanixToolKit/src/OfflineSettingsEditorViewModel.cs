@@ -47,6 +47,8 @@ namespace Obtanix.ToolKit
             // CanUndo and CanRedo also require this flag, so undo and redo are offered only in
             // design mode.
             InitializedInDesignMode = (_toolKitSelectionService != null);
+            // The base constructor made this the view's data context before the flag was set.
+            SignalPropertyChanged(() => InitializedInDesignMode);
 
             LocalizationProvider.CurrentCultureChanged += LocalizationProviderCurrentCultureChanged;
 

@@ -10,7 +10,7 @@ namespace Obtanix.ToolKit.Settings
         }
 
         /// <summary>
-        /// Accepting only closes the dialog; this view contains nothing else.
+        /// Accepting only closes the dialog; the caller then reads the chosen format and file name.
         /// </summary>
         private void OkClick(object sender, RoutedEventArgs e)
         {

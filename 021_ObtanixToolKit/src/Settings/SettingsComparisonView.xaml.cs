@@ -11,7 +11,7 @@ namespace Obtanix.ToolKit.Settings
     public partial class SettingsComparisonView : CustomWindow
     {
         /// <summary>
-        /// The XAML declares only an empty grid for this window.
+        /// The XAML shows the value differences, with View and Export, and the name differences panel.
         /// </summary>
         public SettingsComparisonView()
         {
