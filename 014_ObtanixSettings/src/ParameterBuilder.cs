@@ -1,6 +1,7 @@
 // Added: builds the parameters of a settings file, whose values are held in memory (no device).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
@@ -15,12 +16,20 @@ namespace Obtanix.Settings
     public static class ParameterBuilder
     {
         /// <summary>
-        /// A basic or array parameter (by its data type) holding the value given (none if null).
+        /// A basic or array parameter (by its data type) holding the value given (none if null; a computed
+        /// one with no value given holds the document's valued base parameter through its expression).
         /// A given value that does not parse, has not the array's size (or one element), or lies outside
         /// a constant limit (each element of an array) is refused.
         /// </summary>
         public static IParameter CreateSettingParameter(ParameterDescriptor descriptor, IParameterDocument parameterDocument, TextValue value)
         {
+            if (value == null && descriptor.IsComputed)
+            {
+                // A base missing from the document fails here, as a bit field's does.
+                IBasicParameter baseParameter = parameterDocument.Parameter(descriptor.ComputedBaseParameterName);
+                if (baseParameter.IsValued)
+                    value = descriptor.ExpressionDescriptor.Evaluate(baseParameter.TextValue, null, CultureInfo.InvariantCulture);
+            }
             var numeric = descriptor.DataTypeDescriptor as INumericDescriptor;
             if (value != null && (!descriptor.CanParse(value) || (numeric != null && value.Elements.Any(element =>
                 !Within(numeric, descriptor.Minimum, element, 1) || !Within(numeric, descriptor.Maximum, element, -1)))))

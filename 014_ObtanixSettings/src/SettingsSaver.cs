@@ -90,7 +90,7 @@ namespace Obtanix.Settings {
 			var includeStructures = GetIncludeParameters(_structureParameters);
             // With nothing to read, no callback would ever arrive, so move straight on instead of
             // waiting.
-            if (includeParameters.Length == 0 && includeStructures.Length == 0)
+            if (includeParameters.All(param => ((IBasicParameter)param).IsDerived) && includeStructures.Length == 0)
                 return Step2_EndSaveBasicParametersAndStructures();
 			// Derived parameters are not read from the device; they are saved afterwards from
 			// their already saved base values.

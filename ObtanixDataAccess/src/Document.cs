@@ -178,6 +178,12 @@ namespace Obtanix.DataAccess
                 if (baseParameter == null) return null;
                 parameter = new BitFieldParameter(paramDesc, baseParameter);
             }
+            else if (paramDesc.IsComputed)
+            {
+                IBasicParameter baseParameter = Parameter(paramDesc.ComputedBaseParameterName);
+                if (baseParameter == null) return null;
+                parameter = new ComputedParameter(paramDesc, baseParameter);
+            }
             else
             {
                 parameter = _parameterBuilder.Parameter(paramDesc, _session, this);

@@ -238,7 +238,7 @@ namespace Obtanix.DataAccess
         {
             _descriptor = descriptor;
             _baseParameter = baseParameter;
-            _field = (IBitFieldDataTypeDescriptor)descriptor.DataTypeDescriptor;
+            _field = descriptor.DataTypeDescriptor as IBitFieldDataTypeDescriptor;
             _baseParameter.SubscribeValueUpdatedNoImmediateCallback(BaseValueUpdated);
         }
 
@@ -259,7 +259,7 @@ namespace Obtanix.DataAccess
 
         public ParameterName Name { get { return _descriptor.Name; } }
         public ParameterDescriptor Descriptor { get { return _descriptor; } }
-        public TextValue TextValue { get { return IsValued ? new TextValue(_field.ExtractFieldValue(_baseParameter.TextValue)) : null; } }
+        public TextValue TextValue { get { return IsValued ? FromBase(_baseParameter.TextValue) : null; } }
         public string ValueAsString(string numberFormat = null, CultureInfo cultureInfo = null)
         {
             return IsValued ? TextValue.AsString() : string.Empty;
@@ -340,7 +340,7 @@ namespace Obtanix.DataAccess
                 if (writeFinished != null) writeFinished(false);
                 return;
             }
-            _baseParameter.WriteValue(_field.InsertFieldValue(value, _baseParameter.TextValue), writeFinished, priority, writeLock);
+            _baseParameter.WriteValue(ToBase(value, _baseParameter), writeFinished, priority, writeLock);
         }
 
         [Obsolete("Writes without the device's non-volatile prepare step; the values must be saved afterwards.")]
@@ -357,7 +357,7 @@ namespace Obtanix.DataAccess
                 if (writeFinished != null) writeFinished(false);
                 return;
             }
-            _baseParameter.WriteValue2(_field.InsertFieldValue(value, _baseParameter.TextValue), writeFinished, priority, writeLock);
+            _baseParameter.WriteValue2(ToBase(value, _baseParameter), writeFinished, priority, writeLock);
         }
 
         public void AbortWriteRequest()
@@ -378,6 +378,38 @@ namespace Obtanix.DataAccess
         private void BaseValueUpdated(IUpdateValue baseParameter)
         {
             if (_valueUpdated != null) _valueUpdated(this);
+        }
+
+        protected virtual TextValue FromBase(TextValue baseValue)
+        {
+            return new TextValue(_field.ExtractFieldValue(baseValue));
+        }
+
+        protected virtual TextValue ToBase(TextValue value, IBasicParameter baseParameter)
+        {
+            return _field.InsertFieldValue(value, baseParameter.TextValue);
+        }
+    }
+
+    /// <summary>
+    /// A computed parameter: its value is the base value through its expression, and a write goes
+    /// to the base through the inverse expression.
+    /// </summary>
+    [Serializable]
+    public class ComputedParameter : BitFieldParameter
+    {
+        public ComputedParameter(ParameterDescriptor descriptor, IBasicParameter baseParameter) : base(descriptor, baseParameter)
+        {
+        }
+
+        protected override TextValue FromBase(TextValue baseValue)
+        {
+            return Descriptor.ExpressionDescriptor.Evaluate(baseValue, null, CultureInfo.InvariantCulture);
+        }
+
+        protected override TextValue ToBase(TextValue value, IBasicParameter baseParameter)
+        {
+            return Descriptor.ExpressionDescriptor.InverseEvaluate(value, CultureInfo.InvariantCulture, baseParameter.Descriptor.DataTypeDescriptor);
         }
     }
 }

@@ -23,10 +23,12 @@ namespace ObtanixAutomation.Tests
         private const string Bytes = "<Array Size=\"3\"><Integer Size=\"8\" IsSigned=\"false\"/></Array>";
 
         private static readonly string Items = Item("Speed", 256, "<Integer Size=\"16\" IsSigned=\"true\"/>", "<Maximum>5000</Maximum>") +
+            Item("SpeedHalf", 256, "<Integer Size=\"16\" IsSigned=\"true\"/><Expression>Speed 0.5 0</Expression>") +
             Item("Idle", 258, "<Integer Size=\"16\" IsSigned=\"true\"/>") + Item("Gain", 260, "<Integer Size=\"8\" IsSigned=\"false\"/>") +
             Item("Trim", 272, Bytes) + Item("Axis", 288, Bytes) + Item("Curve", 304, Bytes, "<Maximum>200</Maximum>") +
             "<LookupTable OutputArray=\"Curve\"><Index Name=\"Axis\" Input=\"Speed\"/></LookupTable>" +
             "<Group Name=\"Tuning\" Type=\"Settings\"><Parameter>Speed</Parameter><Parameter>Gain</Parameter></Group>" +
+            "<Group Name=\"Half\" Type=\"Settings\"><Parameter>SpeedHalf</Parameter></Group>" +
             "<EventStatus Name=\"Alarms\"><Attribute Name=\"Code\" IsConst=\"true\"><Integer Size=\"16\" IsSigned=\"false\"/></Attribute>" +
             "<Attribute Name=\"Active\" IsConst=\"false\"><Integer Size=\"8\" IsSigned=\"false\"/></Attribute>" +
             "<Event Identifier=\"1\"><Constant>101</Constant></Event><Event Identifier=\"2\"><Constant>102</Constant></Event>" +
@@ -61,9 +63,15 @@ namespace ObtanixAutomation.Tests
             using (Session session = _network.CreateXcpTcpSession("127.0.0.1", _device.Port, _sidFolder))
             {
                 Assert.Equal(XcpSlave.ApplicationName, session.ApplicationIdentifier);
-                Value[] values = session.ReadValues(new[] { "Speed", "Gain" });
+                Value[] values = session.ReadValues(new[] { "Speed", "Gain", "SpeedHalf" });
                 Assert.Equal("1234", values[0].ToString());
                 Assert.Equal("0", values[1].ToString());
+                Assert.Equal("617", values[2].ToString());
+                Assert.Equal(string.Empty, session.WriteValues(new[] { "SpeedHalf" }, new[] { "600" })[0]);
+                Assert.Equal(1200, BitConverter.ToInt16(_device.Slave.Memory, 256));
+                Assert.Equal("600", session.ReadValues(new[] { "SpeedHalf" })[0].ToString());
+                // A group of only computed items returns; its base was not read into the file.
+                Record.Exception(() => session.SaveSettings(Path.Combine(_sidFolder, "half.wset"), new[] { "Half" }, null));
 
                 string[] errors = session.WriteValues(new[] { "Speed" }, new[] { "-7" });
                 Assert.Equal(string.Empty, errors[0]);
