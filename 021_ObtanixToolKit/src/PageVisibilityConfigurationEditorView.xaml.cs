@@ -1,3 +1,4 @@
+using System.Windows;
 using Obtanix.ToolKit.WpfUtility;
 
 namespace Obtanix.ToolKit
@@ -16,6 +17,11 @@ namespace Obtanix.ToolKit
         {
             // This loads the XAML window definition and must run before the window is used.
             InitializeComponent();
+        }
+
+        private void OkClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
         }
 
         #endregion

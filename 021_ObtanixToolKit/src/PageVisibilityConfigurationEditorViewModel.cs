@@ -118,6 +118,13 @@ namespace Obtanix.ToolKit
                 // which builds the tree and subscribes. At least one device must exist.
                 SelectedDevice = DeviceNames[0];
             }
+
+            // The base constructor gave the view its data context before these were set.
+            SignalPropertyChanged(() => PageVisibilityValues);
+            SignalPropertyChanged(() => DeviceNames);
+            SignalPropertyChanged(() => SelectedDevice);
+            SignalPropertyChanged(() => UpdateContinuously);
+            SignalPropertyChanged(() => ReplacingExistingMap);
         }
 
         /// <summary>

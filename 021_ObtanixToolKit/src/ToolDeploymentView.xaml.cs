@@ -5,7 +5,7 @@ namespace Obtanix.ToolKit
     public partial class ToolDeploymentView : CustomWindow
     {
         /// <summary>
-        /// Deployment window whose layout, a single label, is defined in XAML.
+        /// Deployment window whose layout is defined in XAML.
         /// </summary>
         public ToolDeploymentView()
         {

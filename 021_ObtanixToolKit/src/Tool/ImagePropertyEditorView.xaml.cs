@@ -3,6 +3,7 @@ namespace Obtanix.ToolKit.Tool
 	using System.Windows.Controls;
 	using System.Windows.Input;
 	using WpfUtility;
+	using WpfUtility.Commands;
 
 	/// <summary>
 	///   Interaction logic for ImagePropertyEditorView.xaml
@@ -20,6 +21,21 @@ namespace Obtanix.ToolKit.Tool
 		private void ListView_MouseDown(object sender, MouseButtonEventArgs e)
 		{
 			((System.Windows.Controls.ListView)sender).Focus();
+		}
+
+		/// <summary>
+		/// Enter ends the rename keeping the typed name, Escape ends it keeping the old one: the image's
+		/// RenameImageFinished is told which, then the typed name is handed to the image.
+		/// </summary>
+		private void RenameTextBox_KeyDown(object sender, KeyEventArgs e)
+		{
+			if (e.Key != Key.Enter && e.Key != Key.Escape)
+				return;
+			var textBox = (TextBox)sender;
+			bool finished;
+			CommandExecutionManager.TryExecuteCommand(textBox.DataContext, e.Key == Key.Escape, true, "RenameImageFinished", null, out finished);
+			textBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+			e.Handled = true;
 		}
 
 		private void CancelButton_Click(object sender, System.Windows.RoutedEventArgs e)

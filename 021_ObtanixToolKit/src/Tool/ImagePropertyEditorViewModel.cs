@@ -41,6 +41,9 @@ namespace Obtanix.ToolKit.Tool
             this._clonedImageRepository = ImageRepository.Singleton.Clone();
                         
             this.ImageViewModels = new ObservableCollection<ImageViewModel>();
+            // The view got its data context in the base constructor, so the list is announced
+            // before the selection is set.
+            this.SignalPropertyChanged(() => this.ImageViewModels);
 
             // An image not yet in the library is added under "Image". Add can return a different
             // name, as used in AddImage.

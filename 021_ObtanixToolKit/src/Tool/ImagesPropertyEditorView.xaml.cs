@@ -12,5 +12,10 @@ namespace Obtanix.ToolKit.Tool
 			// Builds the window defined in the matching XAML.
 			InitializeComponent();
 		}
+
+		private void OkClick(object sender, System.Windows.RoutedEventArgs e)
+		{
+			DialogResult = true;
+		}
 	}
 }

@@ -15,9 +15,11 @@ namespace Obtanix.ToolKit.Tool
     /// image panel or from a switchable image descriptor and returns the edited pairs through
     /// ImageMappings.
     /// </summary>
-    public class ImagesPropertyEditorViewModel : DialogViewModel
+    public class ImagesPropertyEditorViewModel : DialogViewModel, INotifyPropertyChanged
     {
         private Window _view;
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Every constructor funnels into an Initialize overload, so the collection, the view and
@@ -136,6 +138,11 @@ namespace Obtanix.ToolKit.Tool
             {
                 SelectedValueImagePairingViewModel = ValueImagePairingViewModels[0];
             }
+
+            // The view got its data context in the base constructor, before these were set.
+            PropertyChanged.Notify(() => ValueImagePairingViewModels);
+            PropertyChanged.Notify(() => ParameterName);
+            PropertyChanged.Notify(() => SelectedValueImagePairingViewModel);
         }
 
         private void Initialize(Window view, SwitchableImageDescriptor switchableImageDescriptor)
@@ -159,6 +166,11 @@ namespace Obtanix.ToolKit.Tool
             {
                 SelectedValueImagePairingViewModel = ValueImagePairingViewModels[0];
             }
+
+            // The view got its data context in the base constructor, before these were set.
+            PropertyChanged.Notify(() => ValueImagePairingViewModels);
+            PropertyChanged.Notify(() => ParameterName);
+            PropertyChanged.Notify(() => SelectedValueImagePairingViewModel);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Windows;
 using Obtanix.ToolKit.Design.ParameterTree;
 using Obtanix.ToolKit.Tool;
@@ -6,7 +7,7 @@ using Obtanix.ToolKit.WpfUtility;
 
 namespace Obtanix.ToolKit.Tool.Sharing
 {
-    public class SharingSelectionViewModel : DialogViewModel
+    public class SharingSelectionViewModel : DialogViewModel, INotifyPropertyChanged
     {
         private readonly ToolDocument _toolDocument;
         private readonly IUserInteraction _userInteraction;
@@ -20,6 +21,8 @@ namespace Obtanix.ToolKit.Tool.Sharing
             // document.
             _userInteraction.Wait();
             SharingTree = new SharingTree(toolDocument.AllViews, sharedNode);
+            // The view got its data context in the base constructor, before the tree was built.
+            PropertyChanged.Notify(() => SharingTree);
             _toolDocument = toolDocument;
             _userInteraction.StopWaiting();
         }
@@ -36,11 +39,14 @@ namespace Obtanix.ToolKit.Tool.Sharing
         {
             // This constructor builds the tree without showing the busy indicator.
             SharingTree = new SharingTree(toolDocument.AllViews, sharedPage);
+            PropertyChanged.Notify(() => SharingTree);
             _userInteraction = userInteraction;
             _toolDocument = toolDocument;
         }
 
         public SharingTree SharingTree { get; set; }
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public bool AllowUpdateSharingSelection()
         {

@@ -11,11 +11,16 @@ namespace Obtanix.ToolKit.Tool.SwitchablePanel
 	public partial class SwitchablePanelMappingEditorView : CustomWindow
 	{
 	    /// <summary>
-	    /// All content and behaviour come from the XAML part.
+	    /// Content comes from the XAML part; OK closes the dialog as approved.
 	    /// </summary>
 	    public SwitchablePanelMappingEditorView()
 		{
 			this.InitializeComponent();
+		}
+
+		private void OkClick(object sender, RoutedEventArgs e)
+		{
+			DialogResult = true;
 		}
 	}
 }

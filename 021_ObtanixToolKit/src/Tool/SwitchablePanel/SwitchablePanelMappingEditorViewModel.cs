@@ -127,6 +127,9 @@ namespace Obtanix.ToolKit.Tool.SwitchablePanel
             {
                 ValuePanelPairingList.Add(new ValuePanelPairing(keyValPair.Key, keyValPair.Value));
             }
+            // The view got its data context in the base constructor, so the list is announced
+            // before the selection is set.
+            SignalPropertyChanged(() => ValuePanelPairingList);
             // Selects the first pairing; an empty mapping makes this index throw.
             SelectedValuePanelPairing = ValuePanelPairingList[0];
         }
