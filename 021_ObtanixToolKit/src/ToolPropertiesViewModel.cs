@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows;
 using Obtanix.ToolKit.WpfUtility;
 using Obtanix.ToolKit.Tool;
@@ -7,7 +8,7 @@ using Obtanix.Sid;
 
 namespace Obtanix.ToolKit
 {
-    public class ToolPropertiesViewModel : DialogViewModel
+    public class ToolPropertiesViewModel : DialogViewModel, INotifyPropertyChanged
     {
         private List<SidFileProperties> _sidData;
 
@@ -22,6 +23,7 @@ namespace Obtanix.ToolKit
             Version = toolDocument.Version.ToString();
             Description = toolDocument.Description.ToString();
             _sidData = new List<SidFileProperties>(0);
+            SignalValuesSet();
         }
 
         public ToolPropertiesViewModel(Window view, Window owner, ToolDocument toolDocument, SidFileProperties[] sidProperties) : this(view, owner)
@@ -32,6 +34,17 @@ namespace Obtanix.ToolKit
             Description = toolDocument.Description.ToString();
             _sidData = new List<SidFileProperties>(sidProperties.Length);
             _sidData.AddRange(sidProperties);
+            SignalValuesSet();
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// The base constructor made this the view's data context before the values were set.
+        /// </summary>
+        private void SignalValuesSet()
+        {
+            if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(string.Empty));
         }
 
         public string ToolFileName { get; private set; }
