@@ -56,6 +56,12 @@ namespace ObtanixTcp.Tests
                 Assert.Same(session, document.Session);
                 Assert.Same(session.SidDocument, document.SidDocument);
 
+                // A subscriber that comes after the document is offered still learns of the device and its document, once.
+                var seen = new System.Collections.Generic.List<object>();
+                sync.Run(() => network.DeviceCreated += d => { seen.Add(d); d.ParameterDocumentAvailable += seen.Add; });
+                sync.Run(() => network.Devices[0].OpenParameterDocument());
+                Assert.Equal(new object[] { network.Devices[0], document }, seen);
+
                 var polling = sync.Run(() => network.CreatePollingGroup());
                 Assert.NotNull(polling);
                 Assert.True(VxDevice.WaitUntil(() => Array.FindAll(device.RequestsSoFar(), r => r == "9").Length >= 2));
