@@ -18,14 +18,23 @@ namespace Obtanix.DataAccess
     /// </summary>
     public enum ParameterStatus
     {
-        None, Normal, Good, OK, Valid, Available, Connected, Connecting, Disconnected, NotConnected, NotSubscribed,
-        Loading, Working, Adjusting, WriteInProgress, Stale, Outdated, Unvalued, ValueUnavailable, Unavailable,
-        CommunicationInterrupted, HardwareFailure, Error, ValueError, BadValue, ParseOrDataError, Invalid, OutOfRange,
-        Minimum, Maximum, Monotonic, Limited, Locked, CurrentlyLocked, Hidden, NoParameter, DoesNotExist,
+        None, Available, Connected, Connecting, NotConnected, NotSubscribed,
+        Loading, Working, Adjusting, WriteInProgress, Stale, Outdated, Unvalued, ValueUnavailable,
+        HardwareFailure, Invalid, OutOfRange,
+        Minimum, Maximum, Monotonic, Limited, Locked, CurrentlyLocked, Hidden,
         UnknownParameter, ParameterNotFound, ParameterNotAvailable, ParametersNotAvailable, ParametersUnavailable,
-        ParameterUnsupported, Incompatible, IncompatibleParameterType, ParameterNotCompatibleWithView,
-        DependencyNotSatisfied, DesignError, NotAuthorized, InsufficientAccessLevel, ReadRestricted, WriteRestricted,
-        ReadAccessDenied, WriteAccessDenied, ReadAccessNotAllowed, WriteAccessNotAllowed
+        ParameterUnsupported, Incompatible, ParameterNotCompatibleWithView,
+        DependencyNotSatisfied, DesignError, NotAuthorized,
+        ReadAccessNotAllowed, WriteAccessNotAllowed,
+
+        // Other names that components give the same states.
+        Normal = Connected, Good = Connected, OK = Connected, Valid = Connected,
+        Disconnected = NotConnected, Unavailable = NotConnected, CommunicationInterrupted = NotConnected,
+        NoParameter = ParameterNotFound, DoesNotExist = ParameterNotFound, Error = ParameterNotFound,
+        ValueError = ValueUnavailable, ParseOrDataError = ValueUnavailable,
+        IncompatibleParameterType = ParameterNotCompatibleWithView, BadValue = ParameterNotCompatibleWithView,
+        ReadRestricted = ReadAccessNotAllowed, ReadAccessDenied = ReadAccessNotAllowed, InsufficientAccessLevel = ReadAccessNotAllowed,
+        WriteRestricted = WriteAccessNotAllowed, WriteAccessDenied = WriteAccessNotAllowed
     }
 
     /// <summary>

@@ -5,7 +5,7 @@ namespace Obtanix.ToolKit.Tool
 {
     /// <summary>
     /// Maps each parameter status to its message text and status image. A status missing from
-    /// either table throws KeyNotFoundException.
+    /// a table has nothing to say: it gets empty text and no image.
     /// </summary>
     internal class ParameterStatusTextImageMap
     {
@@ -25,7 +25,8 @@ namespace Obtanix.ToolKit.Tool
 
         internal static string GetText(ParameterStatus parameterStatus)
         {
-            return ErrorTextParamStatusMapping[parameterStatus];
+            string text;
+            return ErrorTextParamStatusMapping.TryGetValue(parameterStatus, out text) ? text : string.Empty;
         }
 
         private static readonly Dictionary<ParameterStatus, ComponentImageList.Images> ImageIndexMapping = new Dictionary<ParameterStatus, ComponentImageList.Images>
@@ -44,7 +45,8 @@ namespace Obtanix.ToolKit.Tool
         /// </summary>
         internal static int GetImageIndex(ParameterStatus parameterStatus)
         {
-            return (int)ImageIndexMapping[parameterStatus];
+            ComponentImageList.Images image;
+            return (int)(ImageIndexMapping.TryGetValue(parameterStatus, out image) ? image : ComponentImageList.Images.NoImage);
         }
     }
 }

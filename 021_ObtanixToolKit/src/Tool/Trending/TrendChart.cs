@@ -10,14 +10,17 @@ using Obtanix.ToolKit.Tool.Trending.DataLogging;
 namespace Obtanix.ToolKit.Tool.Trending
 {
     /// <summary>
-    /// Trend chart over a data log: a plot view above a legend, redrawn from the log twice a second.
-    /// Each bindable property raises its XxxChanged event.
+    /// Trend chart over a data log: a plot view above a legend and the Start/Stop and Export buttons,
+    /// redrawn from the log twice a second. Each bindable property raises its XxxChanged event.
     /// </summary>
     public class TrendChart : UserControl
     {
         private readonly PlotView _plotView = new PlotView();
         private readonly Legend _legend = new Legend();
         private readonly Timer _refreshTimer = new Timer { Interval = 500 };
+        private readonly Button _startStopButton = new Button { Text = "Start", Enabled = false };
+        private readonly Button _exportButton = new Button { Text = "Export...", Enabled = false };
+        private DataLog _dataLog;
         private readonly IUserInteraction _userInteraction;
         private TimeSpan _timeSpan = PlotView.DefaultTimespan;
         private int _sampleRate = DataLog.DefaultSampleRate;
@@ -37,6 +40,11 @@ namespace Obtanix.ToolKit.Tool.Trending
             _legend.Dock = DockStyle.Bottom;
             Controls.Add(_plotView);
             Controls.Add(_legend);
+            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
+            buttons.Controls.AddRange(new Control[] { _startStopButton, _exportButton });
+            Controls.Add(buttons);
+            _startStopButton.Click += (sender, e) => TrendingEnabled = !TrendingEnabled;
+            _exportButton.Click += (sender, e) => _plotView.Export();
             BorderStyle = BorderStyle.FixedSingle;
             ResumeLayout(false);
             _legend.SetPlots(_plotView.Plots);
@@ -136,6 +144,33 @@ namespace Obtanix.ToolKit.Tool.Trending
         public void SetDataLog(DataLog dataLog)
         {
             _plotView.SetDataLog(dataLog);
+            _dataLog = dataLog;
+            _dataLog.ConnectionStatusChanged += ConnectionStatusChanged;
+        }
+
+        /// <summary>
+        /// Start is offered only while the log is connected; losing the device stops logging.
+        /// </summary>
+        private void ConnectionStatusChanged(bool connected)
+        {
+            _startStopButton.Enabled = connected;
+            TrendingEnabled = connected && TrendingEnabled;
+        }
+
+        /// <summary>
+        /// Starting clears the plots; export is offered only while stopped with data to export.
+        /// </summary>
+        private bool TrendingEnabled
+        {
+            get { return _dataLog != null && _dataLog.LoggingEnabled; }
+            set
+            {
+                if (!TrendingEnabled && value)
+                    _plotView.Clear();
+                _dataLog.LoggingEnabled = value;
+                _startStopButton.Text = value ? "Stop" : "Start";
+                _exportButton.Enabled = !value && _dataLog.ExportAllowed;
+            }
         }
 
         public void Add(ToolParameterName toolParameterName, ParameterDescriptor descriptor, LocalizedString label, LocalizedString units, LocalizedEnumeration enumeration)
@@ -150,6 +185,8 @@ namespace Obtanix.ToolKit.Tool.Trending
             {
                 _refreshTimer.Stop();
                 _refreshTimer.Dispose();
+                if (_dataLog != null)
+                    _dataLog.ConnectionStatusChanged -= ConnectionStatusChanged;
             }
             base.Dispose(disposing);
         }

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Obtanix.DataAccess;
+using Obtanix.DataAccess.Updating;
+using Obtanix.Localize;
+using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
+using Obtanix.ToolKit.Tool.Trending;
+using Obtanix.ToolKit.Tool.Trending.DataLogging;
+using ObtanixSettings.Tests;
+using Xunit;
+
+namespace Obtanix.ToolKit.Tests
+{
+    public class TrendChartTests
+    {
+        /// <summary>
+        /// A network whose polling groups read the fake device; connecting makes it the provider's network.
+        /// </summary>
+        private sealed class Bench : NetworkBase, INetworkProvider
+        {
+            private readonly ObtanixSettings.Tests.Device _device;
+
+            public Bench(ObtanixSettings.Tests.Device device) : base(new InlineSynchronizer(), null, null) { _device = device; }
+
+            public event Action<INetwork> NetworkChanged;
+            public INetwork Network { get { return this; } }
+            public override INetworkProperties Properties { get { return null; } }
+            public override IApplicationProtocolFactory ApplicationProtocolFactory { get { return _device; } }
+            public override void Connect(bool interfaceDescriptionRequired, Action<string> connectFailed) { NetworkChanged(this); }
+            public override IParameterPollingGroup CreatePollingGroup() { return new ParameterPollingGroup(_device, SynchronizingObject); }
+        }
+
+        [Fact]
+        public void StartLogsTheChangingValueOfATrendChartsPlotUntilStop()
+        {
+            ToolKitResources.Install();
+            var device = new ObtanixSettings.Tests.Device(Sids.Build("Engine", Sids.Integer("Temp", 1, 20)));
+            var temp = new ToolParameterName(null, new ParameterName("Temp"));
+            var network = new Bench(device);
+            var registry = new ParameterDocumentUserRegistry();
+            var dataLog = new DataLog();
+            using (var form = new Form())
+            {
+                var chart = new TrendChart(null);
+                form.Controls.Add(chart);
+                form.Show();
+                chart.SetDataLog(dataLog);
+                dataLog.Activate(registry, network);
+                chart.Add(temp, device.Session.SidDocument.ParameterDescriptors[temp.ParameterName] as ParameterDescriptor,
+                    new LocalizedString("Temp"), null, null);
+                network.Connect(false, null);
+                registry.ParametersAvailable(device.Document);
+
+                Button start = chart.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().First();
+                start.PerformClick();
+                Assert.Equal("Stop", start.Text);
+                Thread.Sleep(500);
+                device.Cache("Temp").DeviceValue = new TextValue("25");
+                Thread.Sleep(500);
+                start.PerformClick();
+                device.Cache("Temp").DeviceValue = new TextValue("30");
+                Thread.Sleep(500);
+
+                var samples = new List<double>();
+                dataLog.IterateSamples(temp, DateTime.Now.AddMinutes(-1), TimeSpan.FromMinutes(2), sample => samples.Add(sample.Value));
+                Assert.Contains(20.0, samples);
+                Assert.Contains(25.0, samples);
+                Assert.DoesNotContain(30.0, samples);
+            }
+        }
+    }
+}
