@@ -19,8 +19,8 @@ namespace Obtanix.DataAccess
         }
 
         /// <summary>
-        /// True when the element type accepts the value and, for a monotonic array, the value lies
-        /// between the neighbouring elements.
+        /// True when the element type accepts the value, the value lies within the array's limits and, for a
+        /// monotonic array, between the neighbouring elements.
         /// </summary>
         public static bool IsValidValue(this IArrayParameter parameter, uint index, TextValue value)
         {
@@ -28,12 +28,19 @@ namespace Obtanix.DataAccess
             if (value == null || !elementType.CanParse(value))
                 return false;
             var numeric = elementType as INumericDescriptor;
+            if (numeric != null && (!Within(numeric, parameter.Descriptor.Minimum, value, 1) || !Within(numeric, parameter.Descriptor.Maximum, value, -1)))
+                return false;
             if (!parameter.IsMonotonicRestricted || numeric == null)
                 return true;
             TextValue previous = Neighbour(parameter, (long)index - 1);
             TextValue next = Neighbour(parameter, (long)index + 1);
             return (previous == null || numeric.Compare(previous, value) <= 0)
                 && (next == null || numeric.Compare(value, next) <= 0);
+        }
+
+        private static bool Within(INumericDescriptor numeric, RangeLimitDescriptor limit, TextValue value, int side)
+        {
+            return BasicParameter.IsWithin(numeric, limit, limit != null && limit.IsConstant ? limit.ConstantValue : null, value, side);
         }
 
         /// <summary>

@@ -184,6 +184,11 @@ namespace Obtanix.DataAccess
                 if (baseParameter == null) return null;
                 parameter = new ComputedParameter(paramDesc, baseParameter);
             }
+            else if (paramDesc is StructureFieldParameterDescriptor && GetStructureParameter(((StructureFieldParameterDescriptor)paramDesc).BaseParameterName) != null)
+            {
+                // A field is cut from its structure's value, which the device reads and writes as a whole.
+                parameter = new StructureFieldParameter((StructureFieldParameterDescriptor)paramDesc, this);
+            }
             else
             {
                 parameter = _parameterBuilder.Parameter(paramDesc, _session, this);

@@ -286,7 +286,8 @@ namespace Obtanix.DataAccess
             {
                 if (_sidDocument == null) return Enumerable.Empty<IParameterDescriptor>();
                 return new[] { _sidDocument.ParameterDescriptors, _sidDocument.ArrayDescriptors, _sidDocument.LookupTableDescriptors,
-                               _sidDocument.FunctionDescriptors, _sidDocument.LogicManagerDescriptors, _sidDocument.EventStatusDescriptors }
+                               _sidDocument.FunctionDescriptors, _sidDocument.LogicManagerDescriptors, _sidDocument.EventStatusDescriptors,
+                               _sidDocument.StructureParameterDescriptors }
                     .Where(descriptors => descriptors != null)
                     .SelectMany(descriptors => descriptors.Values.OfType<IParameterDescriptor>())
                     .Where(descriptor => !descriptor.IsHidden).Distinct().ToList();

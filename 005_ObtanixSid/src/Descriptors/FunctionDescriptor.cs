@@ -10,7 +10,7 @@ namespace Obtanix.Sid.Descriptors
     /// Used to describe Module 30 Functions.
     /// </summary>
     [Serializable]
-    public class FunctionDescriptor : IFunctionDescriptor
+    public class FunctionDescriptor : IFunctionDescriptor, IParameterDescriptor
     {
         /// <summary>
         /// A public static mutable field shared by every instance.

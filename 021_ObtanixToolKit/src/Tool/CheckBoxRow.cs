@@ -17,7 +17,7 @@ namespace Obtanix.ToolKit.Tool
     /// must stay in step with InitializeComponent.
     /// </summary>
     [Designer(typeof(RowDesigner))]
-    public class CheckBoxRow : UserControl, IParameterDocumentUser, IParameterGroupRow
+    public class CheckBoxRow : UserControl, IParameterDocumentUser, IParameterDocumentUserRegistryUser, IParameterGroupRow
     {
         #region Fields
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Obtanix.DataAccess;
 using Obtanix.Localize;
@@ -20,7 +21,11 @@ namespace Obtanix.ToolKit.Tool.LogicManager
             {
                 string input = elements[7 + i].AsString();
                 if (inputEnumerations != null && i < inputEnumerations.Length && inputEnumerations[i] != null)
-                    input = inputEnumerations[i].GetDisplayString(input);
+                {
+                    // The device sends the input's number; the enumeration looks elements up by name.
+                    LocalizedEnumeration.Element element = Array.Find(inputEnumerations[i].Elements, e => e.NonLocalizedElement.Value.ToString() == input);
+                    input = inputEnumerations[i].GetDisplayString(element == null ? input : element.DefaultText);
+                }
                 if (i > 0)
                     parts.Add(((LogicManagerValue.BinaryOperator)elements[2 * i + 1].AsInt()).ToString());
                 var unary = (LogicManagerValue.UnaryOperator)elements[2 + 2 * i].AsInt();

@@ -1,15 +1,14 @@
-// Added: a field of a structure setting, seen as a basic parameter.
+// Added: a field of a structure parameter (of a settings file or a device), seen as a basic parameter.
 using System;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
-using Obtanix.DataAccess;
 using Obtanix.DataAccess.Serialization;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 
-namespace Obtanix.Settings
+namespace Obtanix.DataAccess
 {
     /// <summary>
     /// Its value is cut from the value of the structure parameter of the same document; a write puts
