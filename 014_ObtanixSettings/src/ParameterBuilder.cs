@@ -32,7 +32,7 @@ namespace Obtanix.Settings
             }
             var numeric = descriptor.DataTypeDescriptor as INumericDescriptor;
             if (value != null && (!descriptor.CanParse(value) || (numeric != null && value.Elements.Any(element =>
-                !Within(numeric, descriptor.Minimum, element, 1) || !Within(numeric, descriptor.Maximum, element, -1)))))
+                !BasicParameter.IsWithinConstant(numeric, descriptor.Minimum, element, 1) || !BasicParameter.IsWithinConstant(numeric, descriptor.Maximum, element, -1)))))
             {
                 throw new Exception(string.Format("Value {0} is not valid for setting {1}.", value, descriptor.Name.DisplayName));
             }
@@ -42,11 +42,6 @@ namespace Obtanix.Settings
                 return new ArrayParameter(cache, descriptor, parameterDocument);
             }
             return new BasicParameter(cache, descriptor, parameterDocument);
-        }
-
-        private static bool Within(INumericDescriptor numeric, RangeLimitDescriptor limit, TextValue value, int side)
-        {
-            return BasicParameter.IsWithin(numeric, limit, limit != null && limit.IsConstant ? limit.ConstantValue : null, value, side);
         }
 
         public static IParameter CreateBitFieldParameter(ParameterDescriptor descriptor, INumericParameter baseParameter)

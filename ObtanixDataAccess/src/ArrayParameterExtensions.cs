@@ -28,7 +28,7 @@ namespace Obtanix.DataAccess
             if (value == null || !elementType.CanParse(value))
                 return false;
             var numeric = elementType as INumericDescriptor;
-            if (numeric != null && (!Within(numeric, parameter.Descriptor.Minimum, value, 1) || !Within(numeric, parameter.Descriptor.Maximum, value, -1)))
+            if (numeric != null && (!BasicParameter.IsWithinConstant(numeric, parameter.Descriptor.Minimum, value, 1) || !BasicParameter.IsWithinConstant(numeric, parameter.Descriptor.Maximum, value, -1)))
                 return false;
             if (!parameter.IsMonotonicRestricted || numeric == null)
                 return true;
@@ -36,11 +36,6 @@ namespace Obtanix.DataAccess
             TextValue next = Neighbour(parameter, (long)index + 1);
             return (previous == null || numeric.Compare(previous, value) <= 0)
                 && (next == null || numeric.Compare(value, next) <= 0);
-        }
-
-        private static bool Within(INumericDescriptor numeric, RangeLimitDescriptor limit, TextValue value, int side)
-        {
-            return BasicParameter.IsWithin(numeric, limit, limit != null && limit.IsConstant ? limit.ConstantValue : null, value, side);
         }
 
         /// <summary>

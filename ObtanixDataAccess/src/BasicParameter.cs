@@ -212,6 +212,14 @@ namespace Obtanix.DataAccess
             return comparison > 0 || (comparison == 0 && limit.Inclusive);
         }
 
+        /// <summary>
+        /// IsWithin for a limit known without a document: a constant bound is checked, any other is not.
+        /// </summary>
+        public static bool IsWithinConstant(INumericDescriptor numeric, RangeLimitDescriptor limit, TextValue value, int side)
+        {
+            return IsWithin(numeric, limit, limit != null && limit.IsConstant ? limit.ConstantValue : null, value, side);
+        }
+
         public void WriteValue(TextValue value, WriteFinishedDelegate writeFinished, object writeLock = null)
         {
             WriteValue(value, writeFinished, UpdateGroup.DefaultPriority, writeLock);

@@ -139,7 +139,14 @@ namespace Obtanix.ToolKit.Tool
                 SelectedValueImagePairingViewModel = ValueImagePairingViewModels[0];
             }
 
-            // The view got its data context in the base constructor, before these were set.
+            SignalValuesSet();
+        }
+
+        /// <summary>
+        /// The view got its data context in the base constructor, before these were set.
+        /// </summary>
+        private void SignalValuesSet()
+        {
             PropertyChanged.Notify(() => ValueImagePairingViewModels);
             PropertyChanged.Notify(() => ParameterName);
             PropertyChanged.Notify(() => SelectedValueImagePairingViewModel);
@@ -167,10 +174,7 @@ namespace Obtanix.ToolKit.Tool
                 SelectedValueImagePairingViewModel = ValueImagePairingViewModels[0];
             }
 
-            // The view got its data context in the base constructor, before these were set.
-            PropertyChanged.Notify(() => ValueImagePairingViewModels);
-            PropertyChanged.Notify(() => ParameterName);
-            PropertyChanged.Notify(() => SelectedValueImagePairingViewModel);
+            SignalValuesSet();
         }
 
         /// <summary>
