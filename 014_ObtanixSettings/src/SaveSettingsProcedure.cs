@@ -80,6 +80,7 @@ namespace Obtanix.Settings
 
         public void Cancel(string reason)
         {
+            if (_ended && _saveFailed != null) _saveFailed(reason);
             Fail(reason);
         }
 

@@ -128,6 +128,24 @@ namespace ObtanixSettings.Tests
         }
 
         [Fact]
+        public void CancelAfterAFailedReadReportsItsReasonThroughTheFailureCallback()
+        {
+            var device = new Device(Sids.Build("SpecA", SpecA));
+            device.Document.Parameter(new ParameterName("Gain"));
+            device.Cache("Gain").ReadFails = true;
+            var failures = new List<string>();
+            SaveSettingsProcedure save = null;
+            // As the wizard does: the first failure is answered by cancelling with its message.
+            save = new SaveSettingsProcedure(device.Document, new SettingsFile(Sids.TempFile()), true, false, () => { },
+                reason => { failures.Add(reason); if (failures.Count == 1) save.Cancel(reason); });
+
+            save.Start();
+
+            Assert.Equal(2, failures.Count);
+            Assert.StartsWith("Not every setting could be read", failures[1]);
+        }
+
+        [Fact]
         public void ComparedFilesListValueAndNameDifferences()
         {
             SettingsFile reference = SavedFile(Sids.Build("SpecA", SpecA + Sids.Integer("Limit", 3, 9)), "Speed", "120");

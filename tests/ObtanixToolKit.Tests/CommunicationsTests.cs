@@ -6,6 +6,8 @@ using System.Threading;
 using Obtanix.Can;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Communications;
+using Obtanix.ToolKit.Wizard;
+using ObtanixSettings.Tests;
 using Xunit;
 
 namespace Obtanix.ToolKit.Tests
@@ -79,6 +81,35 @@ namespace Obtanix.ToolKit.Tests
             Assert.True(builder.Channel.IsDisposed);
             Assert.True(xcp.Aborted);
             Assert.True(network.CanConnect);
+        }
+
+        [Fact]
+        public void TheDeviceStepFinishesWithTheDocumentOfTheDeviceTheSessionAlreadyHas()
+        {
+            var engine = new ObtanixSettings.Tests.Device(Sids.Build("Engine", Sids.Integer("Speed", 1, 20)));
+            var network = new Bench(engine);
+            Obtanix.DataAccess.Device device = network.CreateDevice(new DeviceBinding(engine.Session, null));
+            device.OpenParameterDocument();
+            IParameterDocument finished = null;
+            var builder = new DeviceBuilder(network, true, (n, session, document) => finished = document, reason => { }, null, new InlineSynchronizer());
+            builder.RequestToSelectDevice += n => builder.ContinueWithDevice(new DeviceBinding(engine.Session, null));
+
+            builder.Build();
+
+            Assert.NotNull(device.ParameterDocument);
+            Assert.Same(device.ParameterDocument, finished);
+        }
+
+        /// <summary>
+        /// A network holding the fake device's session; its documents are built on the fake device.
+        /// </summary>
+        private sealed class Bench : NetworkBase
+        {
+            public Bench(ObtanixSettings.Tests.Device device) : base(new InlineSynchronizer(), new ParameterDocumentBuilder(device, null), null) { AddSession(device.Session); }
+            public override INetworkProperties Properties { get { return null; } }
+            public override IApplicationProtocolFactory ApplicationProtocolFactory { get { return null; } }
+            public override void Connect(bool interfaceDescriptionRequired, Action<string> connectFailed) { }
+            public override IParameterPollingGroup CreatePollingGroup() { return null; }
         }
 
         private sealed class Store : INetworkPropertiesStore

@@ -35,13 +35,13 @@ namespace Obtanix.ToolKit.Tool
         {
             _descriptor = descriptor;
             _userInteraction = userInteraction;
+            ParameterDocumentUserRegistry = new ParameterDocumentUserRegistry();
+            PollingGroupProvider = pollingGroupProvider;
             _networkProvider = serviceProvider.GetService(typeof(INetworkProvider)) as INetworkProvider;
             if (_networkProvider != null)
             {
                 _networkProvider.NetworkChanged += NetworkChanged;
             }
-            ParameterDocumentUserRegistry = new ParameterDocumentUserRegistry();
-            PollingGroupProvider = pollingGroupProvider;
             _descriptor.ChildAdded += _descriptor_ChildAdded;
             _descriptor.ChildRemoved += _descriptor_ChildRemoved;
         }

@@ -462,20 +462,14 @@ namespace Obtanix.ToolKit.Wizard
                 {
                     try
                     {
-                        _device = _network.GetDevice(binding);
-
-                        // An existing device for this binding means the builder returns without
-                        // subscribing and without signalling finished or failed.
-                        if (_device != null)
-                        {
-                            return;
-                        }
-
-                        _device = _network.CreateDevice(binding);
+                        // An existing device for this binding is used as it is; only a new one is
+                        // created and hooked for security.
+                        Device existingDevice = _network.GetDevice(binding);
+                        _device = existingDevice ?? _network.CreateDevice(binding);
 
                         // Subscriptions are made before OpenParameterDocument so an immediate
                         // document or security event is not missed.
-                        if (_device.SupportsSecurity)
+                        if (existingDevice == null && _device.SupportsSecurity)
                         {
                             _currentState = State.WaitForSecurityAuthentication;
                             _device.Security.AutoAuthenticated += SecurityInitialized;
