@@ -94,9 +94,14 @@ namespace Obtanix.DataAccess
             if (Structure != null) Structure.AbortWriteRequest();
         }
 
+        /// <summary>
+        /// The value parses and, for a number, lies within the field's constant limits (by default what its type holds).
+        /// </summary>
         public bool IsValidValue(TextValue value)
         {
-            return value != null && _descriptor.CanParse(value);
+            var numeric = _descriptor.DataTypeDescriptor as INumericDescriptor;
+            return value != null && _descriptor.CanParse(value) && (numeric == null ||
+                BasicParameter.IsWithinConstant(numeric, _descriptor.Minimum, value, 1) && BasicParameter.IsWithinConstant(numeric, _descriptor.Maximum, value, -1));
         }
 
         public bool IsValidPartialValue(TextValue value)

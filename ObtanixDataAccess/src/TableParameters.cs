@@ -229,7 +229,7 @@ namespace Obtanix.DataAccess
     public class BitFieldParameter : IBasicParameter, ISessionBound
     {
         private readonly ParameterDescriptor _descriptor;
-        private readonly IBasicParameter _baseParameter;
+        protected readonly IBasicParameter _baseParameter;
         private readonly IBitFieldDataTypeDescriptor _field;
         [NonSerialized]
         private Action<IUpdateValue> _valueUpdated;
@@ -265,7 +265,7 @@ namespace Obtanix.DataAccess
             return IsValued ? TextValue.AsString() : string.Empty;
         }
 
-        public bool IsValidValue(TextValue value)
+        public virtual bool IsValidValue(TextValue value)
         {
             return value != null && _descriptor.CanParse(value);
         }
@@ -410,6 +410,21 @@ namespace Obtanix.DataAccess
         protected override TextValue ToBase(TextValue value, IBasicParameter baseParameter)
         {
             return Descriptor.ExpressionDescriptor.InverseEvaluate(value, CultureInfo.InvariantCulture, baseParameter.Descriptor.DataTypeDescriptor);
+        }
+
+        /// <summary>
+        /// The value parses and its base value is valid for the base parameter; a base value the base's type cannot hold is not.
+        /// </summary>
+        public override bool IsValidValue(TextValue value)
+        {
+            try
+            {
+                return base.IsValidValue(value) && _baseParameter.IsValidValue(ToBase(value, _baseParameter));
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                return false;
+            }
         }
     }
 }

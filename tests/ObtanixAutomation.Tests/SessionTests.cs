@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Obtanix.Automation;
 using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
 using Obtanix.Xcp.Tests;
 using Xunit;
 
@@ -70,8 +71,11 @@ namespace ObtanixAutomation.Tests
                 Assert.Equal(string.Empty, session.WriteValues(new[] { "SpeedHalf" }, new[] { "600" })[0]);
                 Assert.Equal(1200, BitConverter.ToInt16(_device.Slave.Memory, 256));
                 Assert.Equal("600", session.ReadValues(new[] { "SpeedHalf" })[0].ToString());
-                // A group of only computed items returns; its base was not read into the file.
-                Record.Exception(() => session.SaveSettings(Path.Combine(_sidFolder, "half.wset"), new[] { "Half" }, null));
+                // A computed value whose base value lies outside the base's limits (Speed at most 5000) is refused.
+                Assert.False(new ObtanixSettings.Tests.Device(ObtanixSettings.Tests.Sids.Build("Engine", Items)).Document.Parameter(new ParameterName("SpeedHalf")).IsValidValue(new TextValue("3000")));
+                // A group of only computed items is refused, as their base is not read.
+                Assert.Equal("Failed to save settings: Not every setting could be read from the device. See the Diagnostic Log for details.",
+                    Assert.Throws<Exception>(() => session.SaveSettings(Path.Combine(_sidFolder, "half.wset"), new[] { "Half" }, null)).Message);
 
                 string[] errors = session.WriteValues(new[] { "Speed" }, new[] { "-7" });
                 Assert.Equal(string.Empty, errors[0]);

@@ -87,6 +87,8 @@ namespace Obtanix.ToolKit.Tests
             var name = new ToolParameterName(application.Name, new ParameterName("Pid.Limit"));
             Control row = Show(new TextRowDescriptor(name, (ParameterDescriptor)Sid.ParameterDescriptors[name.ParameterName], new DeviceApplications(application)), document);
             Assert.Contains("1200", Descendants(row).Select(control => control.Text));
+            // The Gain field row refuses a value its u8 field cannot hold.
+            Assert.False(document.Parameter(new ParameterName("Pid.Gain")).IsValidValue(new TextValue("300")));
         }
 
         [Fact]
