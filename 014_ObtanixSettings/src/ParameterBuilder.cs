@@ -32,7 +32,7 @@ namespace Obtanix.Settings
             }
             var numeric = descriptor.DataTypeDescriptor as INumericDescriptor;
             if (value != null && (!descriptor.CanParse(value) || (numeric != null && value.Elements.Any(element =>
-                !BasicParameter.IsWithinConstant(numeric, descriptor.Minimum, element, 1) || !BasicParameter.IsWithinConstant(numeric, descriptor.Maximum, element, -1)))))
+                !BasicParameter.IsWithinConstant(numeric, descriptor.Minimum, descriptor.Maximum, element)))))
             {
                 throw new Exception(string.Format("Value {0} is not valid for setting {1}.", value, descriptor.Name.DisplayName));
             }

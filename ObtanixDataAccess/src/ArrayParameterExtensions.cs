@@ -28,7 +28,7 @@ namespace Obtanix.DataAccess
             if (value == null || !elementType.CanParse(value))
                 return false;
             var numeric = elementType as INumericDescriptor;
-            if (numeric != null && (!BasicParameter.IsWithinConstant(numeric, parameter.Descriptor.Minimum, value, 1) || !BasicParameter.IsWithinConstant(numeric, parameter.Descriptor.Maximum, value, -1)))
+            if (numeric != null && !BasicParameter.IsWithinConstant(numeric, parameter.Descriptor.Minimum, parameter.Descriptor.Maximum, value))
                 return false;
             if (!parameter.IsMonotonicRestricted || numeric == null)
                 return true;

@@ -213,11 +213,12 @@ namespace Obtanix.DataAccess
         }
 
         /// <summary>
-        /// IsWithin for a limit known without a document: a constant bound is checked, any other is not.
+        /// IsWithin both limits as known without a document: a constant bound is checked, any other is not.
         /// </summary>
-        public static bool IsWithinConstant(INumericDescriptor numeric, RangeLimitDescriptor limit, TextValue value, int side)
+        public static bool IsWithinConstant(INumericDescriptor numeric, RangeLimitDescriptor minimum, RangeLimitDescriptor maximum, TextValue value)
         {
-            return IsWithin(numeric, limit, limit != null && limit.IsConstant ? limit.ConstantValue : null, value, side);
+            return IsWithin(numeric, minimum, minimum != null && minimum.IsConstant ? minimum.ConstantValue : null, value, 1)
+                && IsWithin(numeric, maximum, maximum != null && maximum.IsConstant ? maximum.ConstantValue : null, value, -1);
         }
 
         public void WriteValue(TextValue value, WriteFinishedDelegate writeFinished, object writeLock = null)

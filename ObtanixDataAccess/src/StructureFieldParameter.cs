@@ -100,8 +100,7 @@ namespace Obtanix.DataAccess
         public bool IsValidValue(TextValue value)
         {
             var numeric = _descriptor.DataTypeDescriptor as INumericDescriptor;
-            return value != null && _descriptor.CanParse(value) && (numeric == null ||
-                BasicParameter.IsWithinConstant(numeric, _descriptor.Minimum, value, 1) && BasicParameter.IsWithinConstant(numeric, _descriptor.Maximum, value, -1));
+            return value != null && _descriptor.CanParse(value) && (numeric == null || BasicParameter.IsWithinConstant(numeric, _descriptor.Minimum, _descriptor.Maximum, value));
         }
 
         public bool IsValidPartialValue(TextValue value)

@@ -11,21 +11,11 @@ namespace Obtanix.ToolKit.Tests
 {
     public class ParameterStatusTests
     {
-        private sealed class Faults : EventStatusParameter
-        {
-            public Faults(EventStatusDescriptor descriptor) : base(null, descriptor) { IsInitialRead = false; }
-            protected override void Command(EventStatusDescriptor.CommandDescriptor command, int eventId) { }
-            protected override void BeginCommand(EventStatusDescriptor.CommandDescriptor command) { }
-            protected override bool IsUpdating { get { return false; } }
-            protected override void AbortReadRequest() { }
-            protected override void BeginReadEventsState() { }
-        }
-
         private sealed class Builder : IParameterBuilder
         {
             public IBasicParameter Parameter(ParameterDescriptor descriptor, ISession session, IParameterDocument paramDocument) { return null; }
             public IArrayParameter ArrayParameter(ParameterDescriptor descriptor, ISession session, IParameterDocument paramDocument) { return null; }
-            public IEventStatusParameter EventStatusParameter(EventStatusDescriptor descriptor, ISession session) { return new Faults(descriptor); }
+            public IEventStatusParameter EventStatusParameter(EventStatusDescriptor descriptor, ISession session) { return new ToolComponentTests.EventList(descriptor); }
             public bool IsCompatibleWithSession(ISession session) { return true; }
         }
 

@@ -15,7 +15,7 @@ namespace Obtanix.ToolKit.Tests
 {
     public class ToolComponentTests
     {
-        private sealed class EventList : EventStatusParameter
+        internal sealed class EventList : EventStatusParameter
         {
             public EventList(EventStatusDescriptor descriptor, params IStructure[] events) : base(null, descriptor)
             {
