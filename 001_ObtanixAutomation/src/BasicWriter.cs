@@ -77,7 +77,17 @@ namespace Obtanix.Automation
         {
             if (parameter.IsDerived) 
             {
-                AddBaseParameter(parameterDocument, parameter.Descriptor, value, parameters, valueStore); 
+                try
+                {
+                    AddBaseParameter(parameterDocument, parameter.Descriptor, value, parameters, valueStore);
+                }
+                catch (Exception)
+                {
+                    // A value, or base value, that is refused is reported under the derived parameter's name.
+                    errorMsgs.Add(parameter.Name.EscapedName, String.Format("Value {0} is not valid for setting {1}.", value, parameter.Name.DisplayName));
+                    RemoveBaseParameter(parameterDocument, parameter.Descriptor, parameters, valueStore);
+                    return;
+                }
             }
             parameters.Add(parameter.Name, parameter);
             if (!AddSetting(parameter.Descriptor, value, valueStore, errorMsgs))

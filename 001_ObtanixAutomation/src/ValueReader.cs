@@ -159,7 +159,7 @@ namespace Obtanix.Automation
     /// <summary>
     /// In-memory parameter document that receives values read from the device. It keeps basic,
     /// array and lookup-table parameters in separate maps keyed by name. Members outside these
-    /// reader paths throw NotImplementedException.
+    /// reader and writer paths throw NotImplementedException.
     /// </summary>
     class ValueStore: Obtanix.DataAccess.ISettingsFile, ISearchableParameterDocument, IParameterDocument, IDisposable
     {
@@ -451,12 +451,15 @@ namespace Obtanix.Automation
 
         public void RemoveSetting(ParameterName name)
         {
-            throw new NotImplementedException();
+            _basicParameters.Remove(name);
+            _arrayParameters.Remove(name);
+            _lookupTableParameters.Remove(name);
         }
 
         public IParameter GetIParameter(ParameterName paramName)
         {
-            throw new NotImplementedException();
+            IBasicParameter parameter;
+            return _basicParameters.TryGetValue(paramName, out parameter) ? parameter : (IParameter)GetArrayParameter(paramName) ?? GetTableParameter(paramName);
         }
 
         public void AssociateWith(ISidDocument sidDocument)

@@ -378,7 +378,7 @@ namespace Obtanix.DataAccess
                 return string.Empty;
             string minimum = descriptor.MinimumString(numberFormat, cultureInfo);
             string maximum = descriptor.MaximumString(numberFormat, cultureInfo);
-            return minimum.Length == 0 && maximum.Length == 0 ? string.Empty : "Range: " + minimum + " to " + maximum;
+            return minimum.Length == 0 && maximum.Length == 0 ? string.Empty : minimum + " to " + maximum;
         }
 
         public static bool Same(TextValue first, TextValue second)

@@ -162,7 +162,7 @@ namespace Obtanix.DataAccess
 
         public string GetWriteConstraintString(string numberFormat, CultureInfo cultureInfo)
         {
-            return _descriptor.IsReadOnly ? "Read only" : string.Empty;
+            return ParameterText.WriteConstraint(_descriptor, numberFormat, cultureInfo);
         }
 
         public void AddToPollingGroup(IParameterPollingGroup pollingGroup, object user)

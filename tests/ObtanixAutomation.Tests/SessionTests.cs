@@ -71,6 +71,9 @@ namespace ObtanixAutomation.Tests
                 Assert.Equal(string.Empty, session.WriteValues(new[] { "SpeedHalf" }, new[] { "600" })[0]);
                 Assert.Equal(1200, BitConverter.ToInt16(_device.Slave.Memory, 256));
                 Assert.Equal("600", session.ReadValues(new[] { "SpeedHalf" })[0].ToString());
+                // A computed value whose base value Speed refuses is refused under its own name; the call's other values are written.
+                Assert.Equal(new[] { "Value 2600 is not valid for setting SpeedHalf.", string.Empty }, session.WriteValues(new[] { "SpeedHalf", "Gain" }, new[] { "2600", "9" }));
+                Assert.Equal(new byte[] { 0xB0, 0x04, 9 }, new[] { _device.Slave.Memory[256], _device.Slave.Memory[257], _device.Slave.Memory[260] });
                 // A computed value whose base value lies outside the base's limits (Speed at most 5000) is refused.
                 Assert.False(new ObtanixSettings.Tests.Device(ObtanixSettings.Tests.Sids.Build("Engine", Items)).Document.Parameter(new ParameterName("SpeedHalf")).IsValidValue(new TextValue("3000")));
                 // A group of only computed items is refused, as their base is not read.

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel.Design;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using Obtanix.DataAccess;
@@ -89,6 +90,9 @@ namespace Obtanix.ToolKit.Tests
             Assert.Contains("1200", Descendants(row).Select(control => control.Text));
             // The Gain field row refuses a value its u8 field cannot hold.
             Assert.False(document.Parameter(new ParameterName("Pid.Gain")).IsValidValue(new TextValue("300")));
+            // Its range as the row's message and the status bar show it after their own "Range: ", as a plain u8 item's.
+            Assert.Equal("0 to 255", document.Parameter(new ParameterName("Pid.Gain")).GetWriteConstraintString(null, CultureInfo.InvariantCulture));
+            Assert.Equal("0 to 255", new ObtanixSettings.Tests.Device(Sid).Document.GetArrayParameter(new ParameterName("Curve")).GetWriteConstraintString(0, null, CultureInfo.InvariantCulture));
         }
 
         [Fact]
