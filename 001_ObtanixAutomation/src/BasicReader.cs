@@ -43,9 +43,12 @@ namespace Obtanix.Automation
             {
                 AddBaseParameter(parameterDocument, param.Descriptor, parameters);
             }
-            // Add throws if the same name is requested twice or was already added as another
-            // parameter's base.
-            parameters.Add(param.Name, param);
+            // A name already present, whether requested before or added as another parameter's
+            // base, is not added again.
+            if (!parameters.ContainsKey(param.Name))
+            {
+                parameters.Add(param.Name, param);
+            }
         }
         private static void AddBaseParameter(IParameterDocument paramDoc, ParameterDescriptor paramDesc, IDictionary<ParameterName, Object> parameters)
         {
