@@ -130,9 +130,9 @@ namespace Obtanix.Automation
                             break;
                         }
                     }
-                    // An unknown name aborts and disposes, yet the save still continues with the
-                    // groups found; a null name list passes an empty list.
-                    if (!nameFound) { Abort(new Exception("Invalid group name: " + groupName)); }
+                    // An unknown name aborts and disposes, and the save does not continue;
+                    // a null name list passes an empty list.
+                    if (!nameFound) { Abort(new Exception("Invalid group name: " + groupName)); return; }
                 }
             }
             _saveProcedure.ContinueSaveWithGroups(groups);
