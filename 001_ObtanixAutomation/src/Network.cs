@@ -79,11 +79,16 @@ namespace Obtanix.Automation
             // is first built, since that collection captures _sharedSerialClient.
             if (SerialPort.GetPortNames().Contains(networkName))
             {
+                var hadSerialClient = _sharedSerialClient != null;
                 _sharedSerialClient = Servlink.Serial.SharedSerialHostActivation.ActivateHostSync(synchronizingObject);
+                if (!hadSerialClient && _networks != null)
+                {
+                    _networks.RefreshSerialPorts(synchronizingObject, _sharedSerialClient);
+                }
             }
 
-            // The collection is built once, so a serial client that becomes active after that
-            // first call is not passed to it.
+            // A collection built before the serial client became active gets its serial networks
+            // added above.
             var network = GetNetworks(synchronizingObject)[networkName];
 
             // Networks that are missing or can't connect are both reported as ArgumentException.
