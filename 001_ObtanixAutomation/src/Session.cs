@@ -229,7 +229,7 @@ namespace Obtanix.Automation {
                     _dispatcher.BeginInvoke( (Action)( ()=> {
                         try {
                             ValidateConnection();
-                            valueReader = new BasicReader(parameterNames, _device.ParameterDocument, this.OperationComplete, _network.ApplicationProtocolFactory);
+                            valueReader = new BasicReader(parameterNames, _device.ParameterDocument, () => this.CompleteFor((Form)sender), _network.ApplicationProtocolFactory);
                         }
                         catch(Exception e) {
                             this.SwitchExceptionContext(e);
@@ -249,7 +249,7 @@ namespace Obtanix.Automation {
             }
 
             // If creating the reader threw, valueReader is still null when this line runs.
-            return this.ReadValues<ICollection, Value>(valueReader.Values, parameterNames.Length);
+            return this.ReadValues<ICollection, Value>(valueReader == null ? null : valueReader.Values, parameterNames.Length);
         }
 
         /// <summary>
@@ -266,7 +266,7 @@ namespace Obtanix.Automation {
                     _dispatcher.BeginInvoke( (Action)( ()=> {
                         try {
                             ValidateConnection();
-                            arrayReader = new ArrayReader(parameterNames, _device.ParameterDocument, this.OperationComplete, _network.ApplicationProtocolFactory);
+                            arrayReader = new ArrayReader(parameterNames, _device.ParameterDocument, () => this.CompleteFor((Form)sender), _network.ApplicationProtocolFactory);
                         }
                         catch(Exception e) {
                             this.SwitchExceptionContext(e);
@@ -284,7 +284,7 @@ namespace Obtanix.Automation {
                 throw e;
             }
 
-            return this.ReadValues<ICollection, ArrayValue>(arrayReader.Values, parameterNames.Length);
+            return this.ReadValues<ICollection, ArrayValue>(arrayReader == null ? null : arrayReader.Values, parameterNames.Length);
         }
 
         public LookupTableValue[] ReadLookupTables(string[] parameterNames) {
@@ -302,7 +302,7 @@ namespace Obtanix.Automation {
                     {
                         try {
                             ValidateConnection();
-                            tableReader = new LookupTableReader(parameterNames, _device.ParameterDocument, this.OperationComplete, _network.ApplicationProtocolFactory);
+                            tableReader = new LookupTableReader(parameterNames, _device.ParameterDocument, () => this.CompleteFor((Form)sender), _network.ApplicationProtocolFactory);
                         }
                         catch(Exception e) {
                             this.SwitchExceptionContext(e);
@@ -321,7 +321,7 @@ namespace Obtanix.Automation {
                 this.LogException(e);
                 throw e;
             }
-            return this.ReadValues<ICollection, LookupTableValue>(tableReader.Values, parameterNames.Length);
+            return this.ReadValues<ICollection, LookupTableValue>(tableReader == null ? null : tableReader.Values, parameterNames.Length);
         }
 
         /// <summary>
@@ -367,7 +367,7 @@ namespace Obtanix.Automation {
                     _dispatcher.BeginInvoke( (Action)( ()=> {
                         try {
                             ValidateConnection();
-                            eventReader = new EventReader(parameterName, _device.ParameterDocument, this.OperationComplete);
+                            eventReader = new EventReader(parameterName, _device.ParameterDocument, () => this.CompleteFor((Form)sender));
                         }
                         catch(Exception e) {
                             this.SwitchExceptionContext(e);
@@ -413,7 +413,7 @@ namespace Obtanix.Automation {
                     _dispatcher.BeginInvoke( (Action)( ()=> {
                         try {
                             ValidateConnection();
-                            valueWriter = new BasicWriter(parameterNames, values, _device.ParameterDocument, this.OperationComplete, _cultureInfo, _network.ApplicationProtocolFactory);
+                            valueWriter = new BasicWriter(parameterNames, values, _device.ParameterDocument, () => this.CompleteFor((Form)sender), _cultureInfo, _network.ApplicationProtocolFactory);
                         }
                         catch(Exception e) {
                             this.SwitchExceptionContext(e);
@@ -452,7 +452,7 @@ namespace Obtanix.Automation {
                     _dispatcher.BeginInvoke( (Action)( ()=> {
                         try {
                             ValidateConnection();
-                            arrayWriter = new ArrayWriter(parameterNames, values, _device.ParameterDocument, this.OperationComplete, _cultureInfo, _network.ApplicationProtocolFactory);
+                            arrayWriter = new ArrayWriter(parameterNames, values, _device.ParameterDocument, () => this.CompleteFor((Form)sender), _cultureInfo, _network.ApplicationProtocolFactory);
                         }
                         catch(Exception e) {
                             this.SwitchExceptionContext(e);
@@ -488,7 +488,7 @@ namespace Obtanix.Automation {
                     _dispatcher.BeginInvoke( (Action)( ()=> {
                         try {
                             ValidateConnection();
-                            lookupWriter = new LookupTableWriter(parameterNames, values, _device.ParameterDocument, this.OperationComplete, _cultureInfo, _network.ApplicationProtocolFactory);
+                            lookupWriter = new LookupTableWriter(parameterNames, values, _device.ParameterDocument, () => this.CompleteFor((Form)sender), _cultureInfo, _network.ApplicationProtocolFactory);
                         }
                         catch(Exception e) {
                             this.SwitchExceptionContext(e);
@@ -557,7 +557,7 @@ namespace Obtanix.Automation {
                             try
                             {
                                 ValidateConnection();
-                                asyncOperation = new SaveToNonVolatileAsync(_device, _dispatcher, this.OperationComplete);
+                                asyncOperation = new SaveToNonVolatileAsync(_device, _dispatcher, () => this.CompleteFor((Form)sender));
                             }
                             catch (Exception e)
                             {
@@ -607,7 +607,7 @@ namespace Obtanix.Automation {
                         try
                         {
                             ValidateConnection();
-                            asyncOperation = new LoadSettingsAsync(_device, settingsFilePath, strictCompatibility, _dispatcher, this.OperationComplete);
+                            asyncOperation = new LoadSettingsAsync(_device, settingsFilePath, strictCompatibility, _dispatcher, () => this.CompleteFor((Form)sender));
                         }
                         catch (Exception e)
                         {
@@ -656,7 +656,7 @@ namespace Obtanix.Automation {
                          try
                          {
                              ValidateConnection();
-                             asyncOperation = new SaveSettingsAsync(_device, settingsFilePath, settingsGroupNames, notes, _dispatcher, this.OperationComplete);
+                             asyncOperation = new SaveSettingsAsync(_device, settingsFilePath, settingsGroupNames, notes, _dispatcher, () => this.CompleteFor((Form)sender));
                          }
                          catch (Exception e)
                          {
@@ -707,7 +707,7 @@ namespace Obtanix.Automation {
                          try
                          {
                              ValidateConnection();
-                             asyncCompare = new CompareSettingsAsync(_device, settingsFilePath, settingsGroupNames, _dispatcher, this.OperationComplete);
+                             asyncCompare = new CompareSettingsAsync(_device, settingsFilePath, settingsGroupNames, _dispatcher, () => this.CompleteFor((Form)sender));
                          }
                          catch (Exception e)
                          {
@@ -725,7 +725,7 @@ namespace Obtanix.Automation {
                 }
                 // asyncCompare is null if the dialog was cancelled before the dispatcher created
                 // it.
-                return asyncCompare.SettingsMatch;
+                return asyncCompare != null && asyncCompare.SettingsMatch;
             }
             catch(Exception e) {
                 this.LogException(e);
@@ -747,7 +747,7 @@ namespace Obtanix.Automation {
         /// <param name="progressUpdated">The progress updated.</param>
         internal void LoadApplication(string filePath, ISecurityPasswordProvider securityPasswordProvider, Action<Progress> progressUpdated)
         {
-            this.LoadApplication(() => new LoadApplicationAsync(_network, _session, filePath, securityPasswordProvider, _dispatcher, progressUpdated, this.OperationComplete));
+            this.LoadApplication(completed => new LoadApplicationAsync(_network, _session, filePath, securityPasswordProvider, _dispatcher, progressUpdated, completed));
         }
 
         /// <summary>
@@ -758,7 +758,7 @@ namespace Obtanix.Automation {
         /// <param name="progressUpdated">The progress updated.</param>
         internal void LoadApplication(string filePath, string securityDllPath, Action<Progress> progressUpdated)
         {
-            this.LoadApplication(() => new LoadApplicationAsync(_network, _session, filePath, securityDllPath, _dispatcher, progressUpdated, this.OperationComplete));
+            this.LoadApplication(completed => new LoadApplicationAsync(_network, _session, filePath, securityDllPath, _dispatcher, progressUpdated, completed));
         }
 
         /// <summary>
@@ -770,14 +770,14 @@ namespace Obtanix.Automation {
         /// <param name="progressUpdated">The progress updated.</param>
         internal void LoadApplication(string filePath, string securityDllPath, string password, Action<Progress> progressUpdated)
         {
-            this.LoadApplication(() => new LoadApplicationAsync(_network, _session, filePath, securityDllPath, password, _dispatcher, progressUpdated, this.OperationComplete));
+            this.LoadApplication(completed => new LoadApplicationAsync(_network, _session, filePath, securityDllPath, password, _dispatcher, progressUpdated, completed));
         }
 
         /// <summary>
         /// The factory is called on the dispatcher inside the Load handler, so _session is read
         /// only after the connection is validated.
         /// </summary>
-        private void LoadApplication(Func<LoadApplicationAsync> createLoadApplicationAsync)
+        private void LoadApplication(Func<Action, LoadApplicationAsync> createLoadApplicationAsync)
         {
             ValidateDispatcher();
             LoadApplicationAsync asyncOperation = null;
@@ -792,7 +792,7 @@ namespace Obtanix.Automation {
                         try
                         {
                             ValidateConnection();
-                            asyncOperation = createLoadApplicationAsync();
+                            asyncOperation = createLoadApplicationAsync(() => this.CompleteFor((Form)sender));
                         }
                         catch (Exception e)
                         {
@@ -841,6 +841,15 @@ namespace Obtanix.Automation {
             _threadBlocker.Close();
             this.SetNotificationText(ActiveText);
             this.ResetContextMenu();
+        }
+
+        /// <summary>
+        /// Completes the operation only if its blocker is still the current one.
+        /// </summary>
+        private void CompleteFor(Form blocker) {
+            if(blocker == _threadBlocker) {
+                this.OperationComplete();
+            }
         }
 
         /// <summary>
