@@ -37,6 +37,7 @@ namespace Obtanix.Automation
         private readonly Action _valuesRead;
         private readonly int _requestedCount;
         private readonly string[] _parameterNames;
+        private bool _valuesSignalled;
         protected abstract SettingsSaver GetSettingsSaver(IDictionary parameters, 
             IParameterDocument parameterDocument, IApplicationProtocolFactory applicationProtocolFactory);
         protected abstract ICollection GetValues(ValueStore valueStore, 
@@ -123,6 +124,10 @@ namespace Obtanix.Automation
         /// </summary>
         private void ValueRead(bool successful, ParameterName name)
         {
+            if (_valuesSignalled)
+            {
+                return;
+            }
             if (!successful)
             {
                 AddSetting(_valueStore, _parameters, name);
@@ -152,6 +157,7 @@ namespace Obtanix.Automation
         private void SignalValuesRead(ISession session)
         {
             session.Reconnecting -= Reconnecting;
+            _valuesSignalled = true;
             _valuesRead();
         }
     }
