@@ -61,11 +61,11 @@ namespace Obtanix.Automation
             addParameters(parameterNames, values, _parameters, parameterDocument, cultureInfo,
                 _valueStore, _writeErrorMsgs);
 
-            // With nothing to write, completion is signalled at once, but construction still goes
-            // on to build settings and start writing.
+            // With nothing to write, completion is signalled at once and construction stops there.
             if (_parameters.Count == 0)
             {
                 _valuesWritten();
+                return;
             }
 
             _deviceSettings = GetDeviceSettings(_parameters, parameterDocument, applicationProtocolFactory);
@@ -168,13 +168,13 @@ namespace Obtanix.Automation
             }
 
             // An empty entry marks an earlier successful write and may be overwritten; any other
-            // existing key makes Add throw.
+            // existing entry is kept.
             if (_writeErrorMsgs.ContainsKey(refinedParameterName)
                 && _writeErrorMsgs[refinedParameterName] == string.Empty)
             {
                 _writeErrorMsgs[refinedParameterName] = errorMsg;
             }
-            else
+            else if (!_writeErrorMsgs.ContainsKey(refinedParameterName))
             {
                 _writeErrorMsgs.Add(refinedParameterName, errorMsg);
             }
