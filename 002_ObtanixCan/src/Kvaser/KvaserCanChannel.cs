@@ -181,7 +181,7 @@ namespace Obtanix.Can.Kvaser
                 Trace.WriteLine("Kvaser Canlib.canSetBusOutputControl failed; unable to establish Silent mode.");
 
             // Rates are tried from slowest to fastest, and the first one that goes on bus with
-            // fewer than 5 error frames wins, so a quiet bus picks 125k.
+            // fewer than 5 error frames and at least 5 received frames wins.
             foreach (var canBitRate in canBitRates)
             {
                 if (SetBusSpeed(canBitRate))
@@ -192,6 +192,10 @@ namespace Obtanix.Can.Kvaser
                     // Error frames are counted over the 500 ms wait in SetBusSpeed; for example 5
                     // or more means the rate is rejected.
                     if (stats.errFrame >= MIN_REQUIRED_FRAMES)
+                        continue;
+
+                    // A rate is only accepted when frames were actually received at it.
+                    if (stats.stdData + stats.stdRemote + stats.extData + stats.extRemote < MIN_REQUIRED_FRAMES)
                         continue;
 
                     result = canBitRate;
