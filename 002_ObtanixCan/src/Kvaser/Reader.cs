@@ -161,6 +161,7 @@ namespace Obtanix.Can.Kvaser
 
                 if (!messageFlags.HasErrors)
                 {
+                    if (dlc < data.Length) Array.Resize(ref data, dlc);
                     _messageReceived(new ReceivedFrameInfo(new CanIdentifier(messageFlags.IsExtendedFormat, (uint)id), data, DateTime.Now));
                 }
             }
