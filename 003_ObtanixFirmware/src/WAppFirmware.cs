@@ -190,6 +190,7 @@ namespace Obtanix.Firmware
             VerifyCurrentStateIs( State.Initial );
             _firmwareLoader = firmwareLoader;
             _currentState = State.WaitingForPrepareFinished;
+            _currentApplicationDataBlock = 0;
             // The range is the first block's address plus the total length of all blocks. It
             // assumes the blocks run on from one another. Empty program data throws here, on index
             // 0.
@@ -263,8 +264,8 @@ namespace Obtanix.Firmware
         /// </summary>
         public void SoftbootStarted()
         {
-            // This callback does not check the state. _currentApplicationDataBlock is not reset
-            // here or in Load, so a second load goes on from the index left by the first.
+            // This callback does not check the state. _currentApplicationDataBlock is reset
+            // in Load, so each load starts from the first block.
             _currentState = State.WaitingForWriteFinished;
 
             // Start loading program data blocks.
