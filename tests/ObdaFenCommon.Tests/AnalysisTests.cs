@@ -17,10 +17,35 @@ namespace ObdaFenCommon.Tests
             var half = FourierTransform.Abs(transform, TransformScale.ZeroToPi).ToList();
 
             Assert.Equal(33, half.Count);
-            // Bin 8 is the peak; the product spaces bins by fs/(N+1).
+            // Bin 8 is the peak; bins are spaced by fs/N.
             var peak = half.OrderByDescending(p => p.Y).First();
-            Assert.Equal(8 * 64.0 / 65, peak.X, 6);
+            Assert.Equal(8.0, peak.X, 6);
             Assert.Equal(3.0, peak.Y, 6);
+        }
+
+        [Fact]
+        public void LinearInterpolateFillsBetweenNeighbouringSamples()
+        {
+            double[] interpolated;
+
+            Assert.True(FourierTransform.LinearInterpolate(new[] { 0.0, 3, 6 }, out interpolated, 3));
+            Assert.Equal(new[] { 0.0, 1, 2, 3, 4, 5, 6, 7, 8 }, interpolated);
+        }
+
+        [Fact]
+        public void ComplexExpLogAndPowAreTheComplexFunctions()
+        {
+            var minusOne = Complex.Exp(new Complex(0, Math.PI));
+            Assert.Equal(-1.0, minusOne.Real, 9);
+            Assert.Equal(0.0, minusOne.Imaginary, 9);
+
+            var log = Complex.Log(new Complex(-1, 0));
+            Assert.Equal(0.0, log.Real, 9);
+            Assert.Equal(Math.PI, log.Imaginary, 9);
+
+            var cube = Complex.Pow(new Complex(2, 0), new Complex(3, 0));
+            Assert.Equal(8.0, cube.Real, 9);
+            Assert.Equal(0.0, cube.Imaginary, 9);
         }
 
         [Fact]

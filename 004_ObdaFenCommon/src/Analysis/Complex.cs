@@ -444,7 +444,9 @@ namespace ObdaFen.Common.Analysis {
         /// <param name="n2">The power complex number.</param>
         /// <returns>The first complex number raised to the power of the second complex number.</returns>
         public static Complex Pow(Complex n1, Complex n2) {
-            return new Complex(Math.Pow(n1.Real, n2.Real), Math.Pow(n1.Imaginary, n2.Imaginary));
+            if(n1 == Complex.ZERO)
+                return Complex.ZERO;
+            return Complex.Exp(Complex.Multiply(n2, Complex.Log(n1)));
         }
 
         /// <summary>
@@ -453,7 +455,7 @@ namespace ObdaFen.Common.Analysis {
         /// <param name="n">The complex number to get the logarithm of.</param>
         /// <returns>The base 10 logarithm of the specified complex number.</returns>
         public static Complex Log10(Complex n) {
-            return new Complex(Math.Log10(n.Real), Math.Log10(n.Imaginary));
+            return new Complex(Math.Log10(n.Magnitude), n.Phase / Math.Log(10));
         }
 
         /// <summary>
@@ -463,7 +465,7 @@ namespace ObdaFen.Common.Analysis {
         /// <param name="baseValue">The base of the logarithm.</param>
         /// <returns>The logarithm of the complex number for the base specified by baseValue.</returns>
         public static Complex Log(Complex n, double baseValue) {
-            return new Complex(Math.Log(n.Real, baseValue), Math.Log(n.Imaginary, baseValue));
+            return new Complex(Math.Log(n.Magnitude, baseValue), n.Phase / Math.Log(baseValue));
         }
 
         /// <summary>
@@ -472,7 +474,7 @@ namespace ObdaFen.Common.Analysis {
         /// <param name="n">The complex number for which a logarithm is desired.</param>
         /// <returns>The natural logarithm of n.</returns>
         public static Complex Log(Complex n) {
-            return new Complex(Math.Log(n.Real), Math.Log(n.Imaginary));
+            return new Complex(Math.Log(n.Magnitude), n.Phase);
         }
 
         /// <summary>
@@ -481,7 +483,7 @@ namespace ObdaFen.Common.Analysis {
         /// <param name="n">The complex number the e will be raised to.</param>
         /// <returns>e raised to the power of the given complex number.</returns>
         public static Complex Exp(Complex n) {
-            return new Complex(Math.Exp(n.Real), Math.Exp(n.Imaginary));
+            return Complex.FromPolarCoordinates(Math.Exp(n.Real), n.Imaginary);
         }
 
         /// <summary>
