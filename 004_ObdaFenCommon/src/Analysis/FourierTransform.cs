@@ -145,9 +145,10 @@ namespace ObdaFen.Common.Analysis {
             } else { 
                 // L − 1 zeros follow each sample, so 100 samples with L = 3 become 300.
                 x = ZeroStuff(x, L);
-                // With an odd L and an FFT, the stuffed length is cut to a power of two below it:
-                // 300 becomes 256. An exact power of two is halved, so 256 becomes 128.
-                if(L%2 != 0 && algorithm != FourierAlgorithm.DFT) 
+                // With an FFT and either an odd L or a stuffed length that is not a power of two,
+                // the stuffed length is cut to a power of two below it: 300 becomes 256. An exact
+                // power of two with an even L is kept.
+                if(algorithm != FourierAlgorithm.DFT && (L%2 != 0 || !IsPowerOfTwo(x.Length))) 
                     x = Truncate(x, (int)Math.Pow(2, PreviousPowerOfTwo(x.Length))); 
                 switch(algorithm) {
                     // The smoothing factor is 0.5/L (0.25 for L = 2), and the sampling frequency
@@ -311,11 +312,11 @@ namespace ObdaFen.Common.Analysis {
                 start = freqValues.Count/2;
                 end = freqValues.Count + freqValues.Count/2;
             } else {
-                start = freqValues.Count/2;
-                end = freqValues.Count + freqValues.Count/2;
+                start = freqValues.Count/2 + 1;
+                end = freqValues.Count + freqValues.Count/2 + 1;
             }
 
-            double halfLength = freqValues[start].X;
+            double halfLength = freqValues[freqValues.Count/2].X;
             double step = freqValues[1].X - freqValues[0].X;
             double current = -halfLength;
             for(int i = start; i < end; ++i) {
@@ -346,7 +347,7 @@ namespace ObdaFen.Common.Analysis {
                
                 for(int i = N;  i < interpolated.Length; i += N) {
                     start = x[counter];
-                    next = x[(counter++)+delay];
+                    next = x[++counter];
                     interpolated[i-N] = start;
                     interpolated[i] = next;
 
@@ -407,7 +408,7 @@ namespace ObdaFen.Common.Analysis {
             int N = (int)x.Length; 
             var result = new List<KeyValuePair<double, Complex>>(N);
             Complex wN, sum;
-            double step = fsample/(N+1.0);
+            double step = fsample/(double)N;
            
             // Window scales the array in place, so the array passed to Transform is itself
             // modified.
@@ -452,7 +453,7 @@ namespace ObdaFen.Common.Analysis {
 
             var result = new List<KeyValuePair<double, Complex>>(N);
             Complex[] fftResult = FFT(Complex.ToComplex(x), N); 
-            double step = fsample/(N+1.0);
+            double step = fsample/(double)N;
             int count = 0;
             foreach(var r in fftResult) 
                 result.Add(new KeyValuePair<double, Complex>(step*count++, r));
