@@ -39,7 +39,10 @@ namespace ObdaFen.Common.Collections
         {
             get
             {
-                return mShortNames;
+                lock (mSyncRoot)
+                {
+                    return mShortNames.ToArray();
+                }
             }
         }
 
@@ -47,7 +50,10 @@ namespace ObdaFen.Common.Collections
         {
             get
             {
-                return mFullNames;
+                lock (mSyncRoot)
+                {
+                    return mFullNames.ToArray();
+                }
             }
         }
 
