@@ -28,7 +28,7 @@ namespace ObdaFen.Common.Collections
 
         private bool mIsExpanded;
 
-        private IEnumerable<IDataSourceFolder> mAllFolders;
+        private IEnumerable<IDataSourceFolder> mAllFolders = new IDataSourceFolder[0];
 
         private object mSyncRoot;
 
