@@ -44,8 +44,13 @@ namespace ObdaFen.Common.Collections
             {
                 // The old value is read first, so setting a missing key throws
                 // KeyNotFoundException. Use Add for new keys.
-                YValue oldValue = mDictionary[key];
-                mDictionary[key] = value;
+                YValue oldValue;
+                lock (mSyncRoot)
+                {
+                    oldValue = mDictionary[key];
+                    mDictionary[key] = value;
+                }
+
                 if (CollectionChanged != null)
                 {
                     // Dispatcher.Invoke is synchronous, so the caller waits until every handler
@@ -89,13 +94,14 @@ namespace ObdaFen.Common.Collections
             {
                 // A duplicate key throws here, before any event is raised.
                 mDictionary.Add(key, value);
-                if (CollectionChanged != null)
+            }
+
+            if (CollectionChanged != null)
+            {
+                this.Dispatcher.Invoke(new Action<YValue>((val) =>
                 {
-                    this.Dispatcher.Invoke(new Action<YValue>((val) =>
-                    {
-                        CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, val));
-                    }), value);
-                }
+                    CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, val));
+                }), value);
             }
         }
 
@@ -117,13 +123,14 @@ namespace ObdaFen.Common.Collections
                     return false;
                 }
                 removed = mDictionary.Remove(key);
-                if (CollectionChanged != null)
+            }
+
+            if (CollectionChanged != null)
+            {
+                this.Dispatcher.Invoke(new Action<YValue>((val) =>
                 {
-                    this.Dispatcher.Invoke(new Action<YValue>((val) =>
-                    {
-                        CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, val));
-                    }), value);
-                }
+                    CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, val));
+                }), value);
             }
 
             return removed;
@@ -144,15 +151,16 @@ namespace ObdaFen.Common.Collections
             lock (mSyncRoot)
             {
                 mDictionary.Clear();
-                if (CollectionChanged != null)
+            }
+
+            if (CollectionChanged != null)
+            {
+                this.Dispatcher.Invoke(new Action(() =>
                 {
-                    this.Dispatcher.Invoke(new Action(() =>
-                    {
-                        // Reset carries no items, so listeners have to re-read the whole
-                        // dictionary.
-                        CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-                    }));
-                }
+                    // Reset carries no items, so listeners have to re-read the whole
+                    // dictionary.
+                    CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+                }));
             }
         }
 
