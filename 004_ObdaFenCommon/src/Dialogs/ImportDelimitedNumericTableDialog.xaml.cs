@@ -381,16 +381,17 @@ namespace ObdaFen.Common.Dialogs
                                 mPreviewDataTable.EndLoadData();
                             }
 
-                        }, ImportedItemsListView.Items.OfType<DelimitedNumericTableItem>(), CancellationToken.None, TaskCreationOptions.PreferFairness, TaskScheduler.Default).
+                        }, ImportedItemsListView.Items.OfType<DelimitedNumericTableItem>().ToList(), CancellationToken.None, TaskCreationOptions.PreferFairness, TaskScheduler.Default).
                         ContinueWith(tsk =>
                         {
                             //Hide the icons...
                             ErrorImage.Visibility = Visibility.Collapsed;
                             SuccessImage.Visibility = Visibility.Collapsed;
 
-                            // Faults from building the preview table are reported here, not faults
-                            // from the read.
-                            if (tsk.IsFaulted == true)
+                            // Faults from building the preview table are reported here, and
+                            // otherwise faults from the read.
+                            var fault = tsk.Exception ?? task.Exception;
+                            if (fault != null)
                             {
                                 ErrorImage.Visibility = Visibility.Visible;
 
@@ -398,26 +399,29 @@ namespace ObdaFen.Common.Dialogs
 
                                 // Walks the exception chain from the outer exception down to the
                                 // innermost, one "==> message" line each.
-                                for (Exception e = tsk.Exception; e != null; e = e.InnerException)
+                                for (Exception e = fault; e != null; e = e.InnerException)
                                 {
                                     builder.AppendFormat("==> {0}", e.Message);
                                     builder.AppendLine();
                                 }
 
-                                ErrorImage.ToolTip = tsk.Exception != null ? builder.ToString() : null;
+                                ErrorImage.ToolTip = builder.ToString();
                             }
 
                             else if (ImportedItemsListView.HasItems == true)
                                 SuccessImage.Visibility = Visibility.Visible;
 
                             PreviewDataGrid.Opacity = 1.0;
-                            // The build task has finished, so this binds the newly built table.
-                            PreviewDataGrid.ItemsSource = mPreviewDataTable.DefaultView;
+                            lock (mSyncRoot)
+                            {
+                                // The build task has finished, so this binds the newly built table.
+                                PreviewDataGrid.ItemsSource = mPreviewDataTable.DefaultView;
 
-                            for (var i = 0; i < PreviewDataGrid.Columns.Count; ++i)
-                                PreviewDataGrid.Columns[i].Header = mPreviewDataTable.Columns[i].Caption;
+                                for (var i = 0; i < PreviewDataGrid.Columns.Count; ++i)
+                                    PreviewDataGrid.Columns[i].Header = mPreviewDataTable.Columns[i].Caption;
 
-                            PreviewDataGrid.Items.Refresh();
+                                PreviewDataGrid.Items.Refresh();
+                            }
 
                         }, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
                     }
