@@ -123,7 +123,7 @@ namespace ObdaFen.Common.IO {
         // With a valid DLC, exactly dlc byte columns must parse. One bad byte fails the whole row
         // and leaves data null.
         if(GetDlc(out int dlc)) {
-          if(DataColumn + dlc >= Columns) {
+          if(DataColumn + dlc > Columns) {
             return false;
           }
           data = new byte[dlc];
