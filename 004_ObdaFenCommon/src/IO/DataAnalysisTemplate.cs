@@ -230,8 +230,8 @@ namespace ObdaFen.Common.IO
         public static IEnumerable<MatArray> ReadDataPart(string zipFileName)
         {
             IEnumerable<MatArray> dataPart = null;
-            // FileMode.Open requires the archive to exist and opens it for read and write access.
-            using (var zip = System.IO.Packaging.Package.Open(zipFileName, System.IO.FileMode.Open))
+            // FileMode.Open requires the archive to exist and opens it for read access only.
+            using (var zip = System.IO.Packaging.Package.Open(zipFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
             {
                 var dataPartName = ".\\Data.mat";
                 var dataPartUri = System.IO.Packaging.PackUriHelper.CreatePartUri(new Uri(dataPartName, UriKind.Relative));
@@ -265,7 +265,7 @@ namespace ObdaFen.Common.IO
             var templates = new List<DataAnalysisItemTemplate>();
             var config = new DataAnalysisToolConfigurationTemplate();
 
-            using (var zip = System.IO.Packaging.Package.Open(zipFileName, System.IO.FileMode.Open))
+            using (var zip = System.IO.Packaging.Package.Open(zipFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
             {
                 var fileName = ".\\Template.xml";
                 var partUri = System.IO.Packaging.PackUriHelper.CreatePartUri(new Uri(fileName, UriKind.Relative));
