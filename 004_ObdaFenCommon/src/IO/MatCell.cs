@@ -151,6 +151,11 @@ namespace ObdaFen.Common.IO
                 stream.Write(BitConverter.GetBytes((UInt32)name.Length), 0, 4);
                 stream.Write(newArray, 0, newArray.Length);
             }
+            else
+            {
+                stream.Write(GetMatFileDataTypeBytes(MatFileDataTypes.miInt8), 0, 4);
+                stream.Write(BitConverter.GetBytes((UInt32)0), 0, 4);
+            }
         }
 
         /// <summary>
@@ -163,7 +168,7 @@ namespace ObdaFen.Common.IO
 
             if (String.IsNullOrEmpty(this.Name))
             {
-                nameBytesSize = 0;
+                nameBytesSize = 8; // tag only, with a length of zero
                 nameDataSectionSize = 0;
             }
             else
@@ -187,7 +192,7 @@ namespace ObdaFen.Common.IO
 
             // The 32 bytes are the 16-byte flags subelement plus the 16-byte dimensions
             // subelement. Each child adds its own 8-byte tag on top of its NumberOfBytes. An
-            // unnamed cell writes no name element at all.
+            // unnamed cell writes only the 8-byte tag of an empty name element.
             int numBytes = 32 + nameBytesSize + nameDataSectionSize + dataBytes;
 
             if (numBytes % 8 != 0)
