@@ -74,6 +74,7 @@ namespace ObdaFen.Common.IO
         protected override void WriteData(Stream stream)
         {
             List<Byte> data = new List<Byte>();
+            Int32 dataLength = 0;
 
             if (!String.IsNullOrEmpty(this.mValue))
             {
@@ -82,13 +83,16 @@ namespace ObdaFen.Common.IO
                 for (int i = 0; i < this.mValue.Length; i++)
                 {
                     // get the encoded utf-8 bytes for each character
-                    Byte[] utf8chars = Encoding.UTF8.GetBytes(characters, i, 1);
+                    int count = (Char.IsHighSurrogate(characters[i]) && i + 1 < characters.Length && Char.IsLowSurrogate(characters[i + 1])) ? 2 : 1;
+                    Byte[] utf8chars = Encoding.UTF8.GetBytes(characters, i, count);
+                    i += count - 1;
 
                     data.AddRange(utf8chars);
                 }
 
-                // Data elements must end on an 8-byte boundary. The padding is counted in the size
-                // written below, so the declared length includes the zero bytes.
+                // Data elements must end on an 8-byte boundary. The padding is not counted in the size
+                // written below, so the declared length excludes the zero bytes.
+                dataLength = data.Count;
                 while (data.Count % 8 != 0)
                 {
                     data.Add(0);
@@ -97,7 +101,7 @@ namespace ObdaFen.Common.IO
 
             // write the binary data into the stream
             stream.Write(GetMatFileDataTypeBytes(MatFileDataTypes.miUTF8), 0, 4);
-            stream.Write(BitConverter.GetBytes((UInt32)data.Count), 0, 4);
+            stream.Write(BitConverter.GetBytes((UInt32)dataLength), 0, 4);
             stream.Write(data.ToArray(), 0, data.Count);
         }
     }
