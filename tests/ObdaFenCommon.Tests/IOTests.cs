@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ObdaFen.Common.IO;
@@ -39,6 +40,18 @@ namespace ObdaFenCommon.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void MatDoubleMatrixIndexerFollowsItsShape()
+        {
+            var transposed = new MatDoubleMatrix("grid", new double[,] { { 1, 2, 3 }, { 4, 5, 6 } }, true);
+            Assert.Equal(3, transposed.Rows);
+            Assert.Equal(6.0, transposed[2, 1]);
+
+            var pairs = new MatDoubleMatrix("curve", new[] { new KeyValuePair<double, double>(1, 10), new KeyValuePair<double, double>(2, 20) });
+            Assert.Equal(2.0, pairs[1, 0]);
+            Assert.Equal(20.0, pairs[1, 1]);
         }
 
         [Fact]

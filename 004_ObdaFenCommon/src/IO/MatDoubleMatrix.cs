@@ -86,39 +86,37 @@ namespace ObdaFen.Common.IO
                 }
                 else if (this.mKeyValueVector != null)
                 {
-                    // A key/value vector is 2 x N or N x 2, yet only the Value of each pair is
-                    // returned, and a key/value vector with a single pair fails both shape tests
-                    // and throws.
-                    if (this.Rows == 1 && this.Columns >= 1)
+                    // A key/value vector is 2 x N when transposed, with keys in row 0 and values
+                    // in row 1, and N x 2 otherwise, with keys in column 0 and values in column 1.
+                    if (this.mTranpose == true)
                     {
-                        if (row != 0 || column < 0 || column >= this.mKeyValueVector.Count())
+                        if (row < 0 || row > 1 || column < 0 || column >= this.mKeyValueVector.Count())
                         {
                             throw new ArgumentOutOfRangeException("Invalid row/column index.");
                         }
 
-                        return this.mKeyValueVector.ElementAt(column).Value;
+                        return row == 0 ? this.mKeyValueVector.ElementAt(column).Key : this.mKeyValueVector.ElementAt(column).Value;
                     }
-                    else if (this.Columns == 1 && this.Rows >= 1)
+                    else
                     {
-                        if (column != 0 || row < 0 || row >= this.mKeyValueVector.Count())
+                        if (column < 0 || column > 1 || row < 0 || row >= this.mKeyValueVector.Count())
                         {
                             throw new ArgumentOutOfRangeException("Invalid row/column index.");
                         }
 
-                        return this.mKeyValueVector.ElementAt(row).Value;
+                        return column == 0 ? this.mKeyValueVector.ElementAt(row).Key : this.mKeyValueVector.ElementAt(row).Value;
                     }
                 }
                 else if (this.mMatrix != null)
                 {
                     // For a stored 2D array, Rows and Columns already account for transposition,
-                    // but the lookup reads mMatrix directly, so a transposed matrix is indexed in
-                    // its untransposed layout.
+                    // and the lookup swaps the indices into mMatrix for a transposed matrix.
                     if (row < 0 || row >= this.Rows || column < 0 || column >= this.Columns)
                     {
                         throw new ArgumentOutOfRangeException("Invalid row/column index.");
                     }
 
-                    return this.mMatrix[row, column];
+                    return this.mTranpose == true ? this.mMatrix[column, row] : this.mMatrix[row, column];
                 }
 
                 // This is reached when no backing field is set, or when a vector's shape matches
@@ -422,7 +420,7 @@ namespace ObdaFen.Common.IO
 
                     for (int i = 0; i < this.Columns; i++)
                     {
-                        pairs[i] = new KeyValuePair<double, double>(this.mMatrix[0, i] * scaleX, this.mMatrix[1, i] * scaleY);
+                        pairs[i] = new KeyValuePair<double, double>(this[0, i] * scaleX, this[1, i] * scaleY);
                     }
 
                     return pairs;
@@ -435,7 +433,7 @@ namespace ObdaFen.Common.IO
 
                     for (int i = 0; i < this.Rows; i++)
                     {
-                        pairs[i] = new KeyValuePair<double, double>(this.mMatrix[i, 0] * scaleX, this.mMatrix[i, 1] * scaleY);
+                        pairs[i] = new KeyValuePair<double, double>(this[i, 0] * scaleX, this[i, 1] * scaleY);
                     }
 
                     return pairs;
