@@ -221,7 +221,8 @@ namespace ObdaFen.Common.IO
                         matrices.Add(new MatLazyLoadedArray(mFileStream, tagLength, mBitConverter, mFileName));
                         break;
                     default:
-                        // If it doesn't validate, the next tag won't validate and will throw a format exception.
+                        // Skip the payload of elements that are not matrices.
+                        mFileStream.Position += tagLength;
                         break;
                 }
             }
@@ -253,7 +254,8 @@ namespace ObdaFen.Common.IO
                         if (filter(llarray)) matrices.Add(llarray);
                         break;
                     default:
-                        // If it doesn't validate, the next tag won't validate and will throw a format exception.
+                        // Skip the payload of elements that are not matrices.
+                        mFileStream.Position += tagLength;
                         break;
                 }
             }
@@ -285,7 +287,8 @@ namespace ObdaFen.Common.IO
                         matrices.Add(llarray.LoadImmediate(mFileStream));
                         break;
                     default:
-                        // If it doesn't validate, the next tag won't validate and will throw a format exception.
+                        // Skip the payload of elements that are not matrices.
+                        mFileStream.Position += tagLength;
                         break;
                 }
             }
