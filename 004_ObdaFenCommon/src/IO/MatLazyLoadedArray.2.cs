@@ -322,7 +322,7 @@ namespace ObdaFen.Common.IO
             // the type in the lower half, and up to 4 name bytes are packed into the same 8 bytes.
             if ((dataType & 0xffff0000) != 0)
             {
-                int length = this.mBitConverter.ToInt16(buffer, 2);
+                int length = (int)(dataType >> 16);
 
                 if (length <= 0 || length > 4)
                 {
@@ -355,9 +355,9 @@ namespace ObdaFen.Common.IO
                 }
 
                 // make a new buffer available
-                buffer = new byte[numberOfPadBytes];
+                buffer = new byte[Math.Max(numberOfPadBytes, 16)];
 
-                numberOfBytesRead += stream.Read(buffer, 0, buffer.Length);
+                numberOfBytesRead += stream.Read(buffer, 0, numberOfPadBytes);
                 this.mName = Encoding.UTF8.GetString(buffer, 0, nameLength).TrimEnd();
             }
             else
