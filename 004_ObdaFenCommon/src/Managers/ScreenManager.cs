@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using System.Windows.Media;
 
 namespace ObdaFen.Common.Managers
 {
@@ -112,14 +113,25 @@ namespace ObdaFen.Common.Managers
 
         /// <summary>
         /// Values come from the Windows Forms WorkingArea, the screen area not covered by taskbars,
-        /// and are assigned unscaled to the WPF window properties.
+        /// and are converted from device pixels to device-independent units before being assigned
+        /// to the WPF window properties.
         /// </summary>
         private static void TileAllWindows(IEnumerable<Window> windows, System.Windows.Forms.Screen screen, FavoredDistribution favoredDistribution = FavoredDistribution.AcrossWidth)
         {
-            double width  = screen.WorkingArea.Width;
-            double height = screen.WorkingArea.Height;
-            double top    = screen.WorkingArea.Top;
-            double left   = screen.WorkingArea.Left;
+            double scaleX = SystemParameters.PrimaryScreenWidth / System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
+            double scaleY = SystemParameters.PrimaryScreenHeight / System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
+            PresentationSource source = PresentationSource.FromVisual(windows.First());
+            if (source != null && source.CompositionTarget != null)
+            {
+                Matrix fromDevice = source.CompositionTarget.TransformFromDevice;
+                scaleX = fromDevice.M11;
+                scaleY = fromDevice.M22;
+            }
+
+            double width  = screen.WorkingArea.Width * scaleX;
+            double height = screen.WorkingArea.Height * scaleY;
+            double top    = screen.WorkingArea.Top * scaleY;
+            double left   = screen.WorkingArea.Left * scaleX;
 
             // Layout by count: 2 or 3 in a single row or column, 4 as a 2x2 grid, 5 as two over
             // three, 6 as a 2x3 or 3x2 grid; 1 or more than 6 fill the whole working area.
