@@ -32,11 +32,12 @@ namespace ObdaFen.Common.Managers
         /// <returns>Implements a task.</returns>
         public static Task StartStaTask(Action action, out int taskId)
         {
-            taskId = NextTaskId;
+            lock (mActiveTasks)
+            {
+                taskId = NextTaskId++;
+            }
             // Copied to a local because an out parameter cannot be captured by the lambda below.
             int thisTaskId = taskId;
-
-            NextTaskId++;
 
             var tcs = new TaskCompletionSource<object>();
             // A dedicated thread is used because thread pool threads are MTA and cannot be
@@ -56,15 +57,21 @@ namespace ObdaFen.Common.Managers
                 {
                     // The entry is removed whether the action finished or threw, so KillTaskById
                     // on a completed id does nothing.
-                    if (mActiveTasks.ContainsKey(thisTaskId))
+                    lock (mActiveTasks)
                     {
-                        mActiveTasks.Remove(thisTaskId);
+                        if (mActiveTasks.ContainsKey(thisTaskId))
+                        {
+                            mActiveTasks.Remove(thisTaskId);
+                        }
                     }
                 }
             });
 
             // Registered before Start so the finally block above always finds the entry to remove.
-            mActiveTasks.Add(taskId, thread);
+            lock (mActiveTasks)
+            {
+                mActiveTasks.Add(taskId, thread);
+            }
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
 
@@ -79,12 +86,22 @@ namespace ObdaFen.Common.Managers
         {
             Thread activeThread;
 
-            if(mActiveTasks.TryGetValue(taskId, out activeThread))
+            bool found;
+
+            lock (mActiveTasks)
+            {
+                found = mActiveTasks.TryGetValue(taskId, out activeThread);
+                if (found)
+                {
+                    mActiveTasks.Remove(taskId);
+                }
+            }
+
+            if(found)
             {
                 // Abort raises ThreadAbortException inside the action; the catch above turns it
                 // into a faulted task.
                 activeThread.Abort();
-                mActiveTasks.Remove(taskId);
             }
         }
     }
