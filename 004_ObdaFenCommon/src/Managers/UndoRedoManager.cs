@@ -78,6 +78,7 @@ namespace ObdaFen.Common.Managers
         {
             // Sets are pushed whether or not the manager is enabled.
             mUndoStack.Push(set);
+            mRedoStack.Clear();
         }
     }
 }
