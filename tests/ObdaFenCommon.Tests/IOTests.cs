@@ -106,5 +106,21 @@ namespace ObdaFenCommon.Tests
             Assert.Equal("hidden", loaded.ReadSecure("Key"));
             Assert.Equal(2.0, loaded.ReadUserSettings("Chart").ReadDouble("Zoom"));
         }
+
+        [Fact]
+        public void UserSettingsWithAnEmptyArrayReadBack()
+        {
+            var settings = new UserSettings();
+            settings.Write("Bins", new int[0].AsEnumerable());
+            settings.Write("Title", "Cylinder 3");
+
+            var stream = new MemoryStream();
+            settings.Save(stream);
+            var loaded = new UserSettings();
+            loaded.Load(new MemoryStream(stream.ToArray()));
+
+            Assert.Empty(loaded.ReadIntArray("Bins"));
+            Assert.Equal("Cylinder 3", loaded.ReadString("Title"));
+        }
     }
 }

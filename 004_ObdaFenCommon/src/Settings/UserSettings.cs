@@ -1590,6 +1590,11 @@ namespace ObdaFen.Common.Settings
                         if (!reader.MoveToAttribute("Name"))
                             throw new InvalidDataException(string.Format("An invalid child node, \"{0}\", on line {1} position {2} is missing a \"Name\" attribute!", reader.Name, reader.Settings.LineNumberOffset, reader.Settings.LinePositionOffset));
 
+                        // Save writes an empty array as a self-closing Setting with no Element
+                        // children, so its list is read without stepping into the next node.
+                        bool emptySetting = reader.MoveToElement() && reader.IsEmptyElement;
+                        reader.MoveToAttribute("Name");
+
                         // A missing Value throws here only when IsEmptyElement is also true. Array
                         // and nested settings carry their data in child elements instead of a
                         // Value attribute.
@@ -1614,6 +1619,7 @@ namespace ObdaFen.Common.Settings
                                     // the current item, not to the Setting.
                                     var name = reader.GetAttribute("Name");
                                     var value = new List<string>();
+                                    if (emptySetting) { Write(name, (IEnumerable<string>)value); break; }
 
                                     // Save writes each item as a self-closing Element, which
                                     // produces no EndElement node, so the first EndElement reached
@@ -1674,6 +1680,7 @@ namespace ObdaFen.Common.Settings
                                 {
                                     var name = reader.GetAttribute("Name");
                                     var value = new List<bool>();
+                                    if (emptySetting) { Write(name, (IEnumerable<bool>)value); break; }
 
                                     while (reader.Read())
                                     {
@@ -1720,6 +1727,7 @@ namespace ObdaFen.Common.Settings
                                 {
                                     var name = reader.GetAttribute("Name");
                                     var value = new List<sbyte>();
+                                    if (emptySetting) { Write(name, (IEnumerable<sbyte>)value); break; }
 
                                     while (reader.Read())
                                     {
@@ -1763,6 +1771,7 @@ namespace ObdaFen.Common.Settings
                                 {
                                     var name = reader.GetAttribute("Name");
                                     var value = new List<byte>();
+                                    if (emptySetting) { Write(name, (IEnumerable<byte>)value); break; }
 
                                     while (reader.Read())
                                     {
@@ -1806,6 +1815,7 @@ namespace ObdaFen.Common.Settings
                                 {
                                     var name = reader.GetAttribute("Name");
                                     var value = new List<short>();
+                                    if (emptySetting) { Write(name, (IEnumerable<short>)value); break; }
 
                                     while (reader.Read())
                                     {
@@ -1849,6 +1859,7 @@ namespace ObdaFen.Common.Settings
                                 {
                                     var name = reader.GetAttribute("Name");
                                     var value = new List<ushort>();
+                                    if (emptySetting) { Write(name, (IEnumerable<ushort>)value); break; }
 
                                     while (reader.Read())
                                     {
@@ -1893,6 +1904,7 @@ namespace ObdaFen.Common.Settings
                                 {
                                     var name = reader.GetAttribute("Name");
                                     var value = new List<int>();
+                                    if (emptySetting) { Write(name, (IEnumerable<int>)value); break; }
 
                                     while (reader.Read())
                                     {
@@ -1936,6 +1948,7 @@ namespace ObdaFen.Common.Settings
                                 {
                                     var name = reader.GetAttribute("Name");
                                     var value = new List<uint>();
+                                    if (emptySetting) { Write(name, (IEnumerable<uint>)value); break; }
 
                                     while (reader.Read())
                                     {
@@ -1979,6 +1992,7 @@ namespace ObdaFen.Common.Settings
                                 {
                                     var name = reader.GetAttribute("Name");
                                     var value = new List<long>();
+                                    if (emptySetting) { Write(name, (IEnumerable<long>)value); break; }
 
                                     while (reader.Read())
                                     {
@@ -2023,6 +2037,7 @@ namespace ObdaFen.Common.Settings
                                 {
                                     var name = reader.GetAttribute("Name");
                                     var value = new List<ulong>();
+                                    if (emptySetting) { Write(name, (IEnumerable<ulong>)value); break; }
 
                                     while (reader.Read())
                                     {
@@ -2066,6 +2081,7 @@ namespace ObdaFen.Common.Settings
                                 {
                                     var name = reader.GetAttribute("Name");
                                     var value = new List<float>();
+                                    if (emptySetting) { Write(name, (IEnumerable<float>)value); break; }
 
                                     while (reader.Read())
                                     {
@@ -2109,6 +2125,7 @@ namespace ObdaFen.Common.Settings
                                 {
                                     var name = reader.GetAttribute("Name");
                                     var value = new List<double>();
+                                    if (emptySetting) { Write(name, (IEnumerable<double>)value); break; }
 
                                     while (reader.Read())
                                     {
