@@ -253,6 +253,11 @@ namespace Obtanix.Sid
 
 			foreach (XmlNode bitsChildNode in dataTypeNode.ChildNodes)
 			{
+				if (bitsChildNode.NodeType != XmlNodeType.Element)
+				{
+					continue;
+				}
+
 				ParameterName name = null;
 
 				int bit = -1;
