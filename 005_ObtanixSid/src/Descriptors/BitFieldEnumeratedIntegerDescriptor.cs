@@ -41,9 +41,12 @@ namespace Obtanix.Sid.Descriptors
         public String ExtractFieldValue(TextValue baseValue)
         {
             var fieldValue = _bitFieldIntegerDescriptor.GetFieldValue(baseValue);
-            // The raw field value is cast to int without sign extension, so negative enumerator
-            // values in signed fields won't map.
-            return Enumeration.GetName((int)fieldValue, baseValue.CultureInfo);
+            // The raw field value is cast to int and sign extended for signed fields, so negative
+            // enumerator values map.
+            var intValue = (int)fieldValue;
+            if (IsSigned && Size < 32)
+                intValue = (intValue << (32 - Size)) >> (32 - Size);
+            return Enumeration.GetName(intValue, baseValue.CultureInfo);
         }
 
         public TextValue InsertFieldValue(TextValue fieldValue, TextValue baseValue)
@@ -51,8 +54,10 @@ namespace Obtanix.Sid.Descriptors
             // Enumerator names are turned into raw numbers before packing; negative values wrap to
             // large uint values.
             var value = (uint) Enumeration.GetValue(fieldValue);
-            // PutFieldValue does not mask the value to the field width, so a value wider than Size
-            // spills into the neighbouring bits.
+            // PutFieldValue does not mask the value to the field width, so it is masked here to
+            // keep it out of the neighbouring bits.
+            if (Size < 32)
+                value &= (1u << Size) - 1;
             return _bitFieldIntegerDescriptor.PutFieldValue(value, baseValue, _bitFieldIntegerDescriptor.Position);
         }
 
