@@ -147,8 +147,10 @@ namespace Obtanix.Sid.Descriptors
 			var resultValue = initialValue ?? new TextValue("0");
 			foreach (var bitFieldDescriptor in _bitFieldDescriptors)
 			{
-				// Keys are matched by name suffix, and the first match wins.
-				var key = bitFieldDescriptorsWithFieldValues.Keys.FirstOrDefault(fieldDescriptor => fieldDescriptor.Name.ToString().EndsWith(bitFieldDescriptor.Name));
+				// Keys are matched by name suffix, skipping keys that a longer field name also
+				// matches, and the first match wins.
+				var key = bitFieldDescriptorsWithFieldValues.Keys.FirstOrDefault(fieldDescriptor => fieldDescriptor.Name.ToString().EndsWith(bitFieldDescriptor.Name)
+					&& !_bitFieldDescriptors.Any(other => other.Name.Length > bitFieldDescriptor.Name.Length && fieldDescriptor.Name.ToString().EndsWith(other.Name)));
 				// Without an initial value every field must have a supplied value, or the call
 				// throws.
 				if (key == null && initialValue == null)
