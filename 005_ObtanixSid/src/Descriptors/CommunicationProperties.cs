@@ -146,6 +146,11 @@ namespace Obtanix.Sid.Descriptors {
                 fileWriter.WriteAttributeString("Multiplexor",XmlConvert.ToString(_canOpenMultiplexor.Value));
                 fileWriter.WriteEndElement();
             }
+            if(_xcpAddress.HasValue) {
+                fileWriter.WriteStartElement("XCP");
+                fileWriter.WriteAttributeString("Address",XmlConvert.ToString(_xcpAddress.Value));
+                fileWriter.WriteEndElement();
+            }
             fileWriter.WriteEndElement();
         }
 
