@@ -36,12 +36,21 @@ namespace Obtanix.Sid.Descriptors
                 (EnumerationDescriptor)
                     info.GetValue(
                         "_enumeration", typeof(EnumerationDescriptor));
+            try
+            {
+                _isBoolean = info.GetBoolean("_isBoolean");
+            }
+            catch (SerializationException)
+            {
+                _isBoolean = false;
+            }
         }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
             info.AddValue("_enumeration", _enumeration);
+            info.AddValue("_isBoolean", _isBoolean);
         }
 
         /// <summary>
