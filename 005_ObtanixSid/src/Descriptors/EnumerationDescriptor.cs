@@ -311,8 +311,13 @@ namespace Obtanix.Sid.Descriptors
 
         public override int GetHashCode()
         {
-            // Array.GetHashCode is by reference, so equal descriptors generally hash differently.
-            return _elements.GetHashCode() ^ (_elseText != null ? _elseText.GetHashCode() : 0);
+            // The hash combines the elements in order and the else text, as Equals compares them.
+            int hash = _elseText != null ? _elseText.GetHashCode() : 0;
+            foreach (EnumerationElement element in _elements)
+            {
+                hash = unchecked(hash * 31 + element.GetHashCode());
+            }
+            return hash;
         }
 
         public EnumerationElement[] Elements
