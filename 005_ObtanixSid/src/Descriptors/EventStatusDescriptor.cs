@@ -142,7 +142,7 @@ namespace Obtanix.Sid.Descriptors
 			// Three stream layouts are handled: one with no _attributes that uses the reset-handle
 			// names, one with _attributes and plain handles, and the current one with
 			// communication-property objects. When _attributes is missing, _attributes stays null
-			// until a caller supplies it.
+			// here and InsertPredefinedAttributes starts it empty.
 			if( info.Exists("_attributes") )
             {
                 if (info.Exists("_commandCommunicationProperties"))
@@ -963,8 +963,8 @@ namespace Obtanix.Sid.Descriptors
 
                 if (node.Name.Equals("Event"))
                 {
-                    // Attributes are snapshotted as each Event is read, so an Attribute placed
-                    // after the last Event is still counted by the check below but is left out of
+                    // Attributes are snapshotted as each Event is read and again after the loop,
+                    // so an Attribute placed after the last Event is also included in
                     // _attributes.
                     _attributes = attributes.ToArray();
                     eventNodes.Add(new EventDescriptor(node));
@@ -1034,6 +1034,7 @@ namespace Obtanix.Sid.Descriptors
             }
 
             _eventDescriptors = eventNodes.ToArray();
+            _attributes = attributes.ToArray();
 
             // Files without a Commands element but with a command handle get legacy commands. A
             // per-event Reset is added only when a selector exists, and Reset All is always added.
@@ -1228,6 +1229,10 @@ namespace Obtanix.Sid.Descriptors
         /// </summary>
         private void InsertPredefinedAttributes()
         {
+            if (_attributes == null)
+            {
+                _attributes = new AttributeDescriptor[0];
+            }
             var attributes = new List<AttributeDescriptor>(_attributes);
             InsertIdColumn(attributes);
             // The Event column is added only when events carry more constants than the declared
