@@ -129,7 +129,8 @@ namespace Obtanix.Sid.Descriptors
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Adding 0.0 maps -0.0 to 0.0, which Equals treats as equal.
+            return unchecked((_multiplier + 0.0).GetHashCode() * 31 + (_offset + 0.0).GetHashCode());
         }
 
         /// <summary>
