@@ -135,9 +135,8 @@ namespace Obtanix.Sid.Descriptors
         /// <returns>The object's hashcode.</returns>
         public override int GetHashCode()
         {
-            // The hash comes from object identity while Equals compares sizes. Two equal
-            // descriptors can therefore hash differently and miss each other as hashtable keys.
-            return base.GetHashCode();
+            // The hash comes from the two sizes, the same fields that Equals compares.
+            return (_wholeSize * 397) ^ _fractionSize;
         }
 
         #region Private Methods
