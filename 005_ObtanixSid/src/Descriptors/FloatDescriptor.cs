@@ -124,9 +124,8 @@ namespace Obtanix.Sid.Descriptors
         /// <returns>The object's hashcode.</returns>
         public override int GetHashCode()
         {
-            // The hash is identity-based while Equals compares precision, so equal descriptors may
-            // not share a hash.
-            return base.GetHashCode();
+            // The hash is based on precision, matching Equals.
+            return _precision.GetHashCode();
         }
 
         #region IDataTypeDescriptor members
