@@ -207,7 +207,7 @@ namespace Obtanix.Sid.Descriptors
                     {
                         return false;
                     }
-                    if (!arrayDescriptor.Equals(descriptor._indexArrayDescriptors[i]))
+                    if (!arrayDescriptor.Equals(descriptor._indexArrayDescriptors[i].DataTypeDescriptor))
                     {
                         return false;
                     }
