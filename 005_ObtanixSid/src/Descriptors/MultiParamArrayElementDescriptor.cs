@@ -123,8 +123,8 @@ namespace Obtanix.Sid.Descriptors
         }
 
         /// <summary>
-        /// Throws NullReferenceException when this element has no data type, since the XML
-        /// constructor may leave it null.
+        /// An element with no data type, which the XML constructor may leave null, equals only
+        /// another element with no data type.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -134,7 +134,7 @@ namespace Obtanix.Sid.Descriptors
                 return false;
             }
             return _communicationProperties.Equals(descriptor._communicationProperties)
-                && _dataTypeDescriptor.Equals(descriptor._dataTypeDescriptor)
+                && object.Equals(_dataTypeDescriptor, descriptor._dataTypeDescriptor)
                 && _nonVolatileGroupId.Equals(descriptor._nonVolatileGroupId);
         }
 
