@@ -106,10 +106,15 @@ namespace Obtanix.Utility
 
         public string ReadString(Encoding encoding)
         {
+            return ReadBoundedString(encoding, int.MaxValue);
+        }
+
+        public string ReadBoundedString(Encoding encoding, int byteCount)
+        {
             int unit = encoding.GetByteCount("\0");
             var bytes = new List<byte>();
             var character = new byte[unit];
-            while (_stream.Read(character, 0, unit) == unit)
+            while (byteCount - bytes.Count >= unit && _stream.Read(character, 0, unit) == unit)
             {
                 bool isNull = true;
                 foreach (byte b in character) isNull &= b == 0;

@@ -304,8 +304,11 @@ namespace Obtanix.Sid.Descriptors
         /// </returns>
         public TextValue ReadValueFromStream(DataStream dataStream)
         {
-            // Reading always uses the terminated form, whatever the flag says.
-            return new TextValue(dataStream.ReadString(_encoding));
+            // Terminated strings are read up to the terminator; otherwise the string is read
+            // bounded to ByteCount bytes, matching how it was written.
+            if (_nullTerminateMaxLengthStrings)
+                return new TextValue(dataStream.ReadString(_encoding));
+            return new TextValue(dataStream.ReadBoundedString(_encoding, ByteCount));
         }
 
         /// <summary>
