@@ -258,7 +258,7 @@ namespace Obtanix.Sid.Descriptors
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (Name == null ? 0 : Name.GetHashCode()) ^ _fields.Count;
         }
 
         public TextValue ExtractFieldValue(TextValue value, int fieldIndex)
