@@ -369,7 +369,15 @@ namespace Obtanix.Sid.Descriptors
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			unchecked
+			{
+				var hash = Name != null ? Name.GetHashCode() : 0;
+				hash = (hash * 397) ^ _access.GetHashCode();
+				hash = (hash * 397) ^ ReadSecurityLevel;
+				hash = (hash * 397) ^ WriteSecurityLevel;
+				hash = (hash * 397) ^ (int)_nonVolatileGroupId;
+				return hash;
+			}
 		}
 
 		public ParameterDescriptor[] FieldParameterDescriptors
