@@ -153,9 +153,9 @@ namespace Obtanix.Sid.Descriptors
         /// <returns><see langword="true"/> if the range limits are constrained; otherwise, <see langword="false"/>.</returns>
         public bool IsRangeConstrained(RangeLimitDescriptor minimum, RangeLimitDescriptor maximum)
         {
-            // With a size lacking defaults the default limit is null and calling Equals on it
-            // throws NullReferenceException.
-            return !DefaultMinimumRangeLimit().Equals(minimum) || !DefaultMaximumRangeLimit().Equals(maximum);
+            // With a size lacking defaults the default limit is null, so the static Equals
+            // is used to compare it.
+            return !Equals(DefaultMinimumRangeLimit(), minimum) || !Equals(DefaultMaximumRangeLimit(), maximum);
         }
 
         /// <summary>
