@@ -121,13 +121,13 @@ namespace Obtanix.Sid.Descriptors
         {
             const string baseTimeSpanPattern = @"^\d{1,10}\s\d{1,10}$";
             // Only invariant-culture text of the form "seconds fraction" is taken as a raw stream
-            // value; e.g. "90 500000" is 90.5 s. The second part is divided by 1,000,000 here,
-            // while CreateValue(string) reads it as milliseconds.
+            // value; e.g. "90 500" is 90.5 s. The second part is read as milliseconds here,
+            // as CreateValue(string) reads it.
             if ((inputValue.CultureInfo == null || inputValue.CultureInfo.Equals(CultureInfo.InvariantCulture)) &&
                 (Regex.IsMatch(inputValue.AsString(), baseTimeSpanPattern)))
             {
                 string[] split = inputValue.AsString().Split(' ');
-                DateTime dateTime = BaseTime.AddSeconds(double.Parse(split[0]) + (double.Parse(split[1]) / 1000000));
+                DateTime dateTime = BaseTime.AddSeconds(double.Parse(split[0]) + (double.Parse(split[1]) / 1000));
                 // Raw values landing in the base year are treated as durations, later ones as
                 // dates; e.g. 90 s is a TimeSpan.
                 if (dateTime.Year == BaseTime.Year)
@@ -265,7 +265,9 @@ namespace Obtanix.Sid.Descriptors
 
         public string Format(TextValue value, string formatString, IFormatProvider provider)
         {
-            return value.AsDateTime().ToString(formatString, provider);
+            IComparable parsed = ToIComparable(value);
+            DateTime dateTime = parsed is TimeSpan ? BaseTime.Add((TimeSpan)parsed) : value.AsDateTime();
+            return dateTime.ToString(formatString, provider);
         }
 
         /// <summary>
