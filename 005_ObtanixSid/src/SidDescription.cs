@@ -73,12 +73,18 @@ namespace Obtanix.Sid
         }
 
         /// <summary>
-        /// Base hash is identity-based, so equal instances can hash differently and will not match
-        /// as keys in hash-based collections.
+        /// Hash combines both fields, so equal instances hash alike and match as keys in
+        /// hash-based collections.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (_sidSpecification == null ? 0 : _sidSpecification.GetHashCode());
+                hash = hash * 31 + (_appDescription == null ? 0 : _appDescription.GetHashCode());
+                return hash;
+            }
         }
     }
 }
