@@ -160,9 +160,7 @@ namespace Obtanix.Sid
         {
             try
             {
-                // Construction errors are only traced, not thrown. When that happens, _xmlReader
-                // stays null and the failure shows up later, on first property access, inside
-                // ParseSidAttributes.
+                // Construction errors are traced and then passed on to the caller.
                 var sidStream = GetSidStream(inStream);
                 _xmlReader = new XmlTextReader(sidStream);
                 _xmlReader.WhitespaceHandling = WhitespaceHandling.None;
@@ -170,6 +168,7 @@ namespace Obtanix.Sid
             catch (Exception e)
             {
                 Trace.WriteLine("Error initializing SID document. " + e.Message);
+                throw;
             }
         }
 
@@ -561,7 +560,10 @@ namespace Obtanix.Sid
         {
             get
             {
-                return SecurityDescriptor.CommandSecurityLevelDescriptors;
+                var securityDescriptor = SecurityDescriptor;
+                return securityDescriptor != null
+                    ? securityDescriptor.CommandSecurityLevelDescriptors
+                    : _commandSecurityLevelDescriptors;
             }
         }
 
@@ -1280,6 +1282,13 @@ namespace Obtanix.Sid
                 // sides have one, or neither does, the values are left as they are.
                 ParameterDescriptor baseParameterDescriptor = 
                     (ParameterDescriptor) _parameterDescriptors[computedDescriptor.ComputedBaseParameterName];
+                if (baseParameterDescriptor == null)
+                {
+                    throw new FormatException(
+                        String.Format(
+                            "Missing base parameter for computed parameter in SID file: {0}.",
+                            computedDescriptor.Name.DisplayName));
+                }
                 if (computedDescriptor.InitialValue == null 
                     || baseParameterDescriptor.InitialValue == null)
                 {
