@@ -89,10 +89,9 @@ namespace Obtanix.Sid
 
         public TextValue(double[] values)
         {
-            // Each double is formatted with the current thread culture, while the stored culture
-            // stays invariant, so a comma-decimal thread culture yields text this value may not
-            // parse back.
-            this._value = Array.ConvertAll(values, v => v.ToString());
+            // Each double is formatted with the invariant culture, matching the stored culture,
+            // so the text parses back regardless of the thread culture.
+            this._value = Array.ConvertAll(values, v => v.ToString(CultureInfo.InvariantCulture));
         }
 
         public static TextValue From<T>(System.Collections.Generic.IEnumerable<T> values, ConvertToString<T> convertToString, CultureInfo cultureInfo)
@@ -306,12 +305,23 @@ namespace Obtanix.Sid
         }
 
         /// <summary>
-        /// Uses reference identity while Equals compares content, so two equal values usually hash
-        /// differently and misbehave as dictionary or set keys.
+        /// Hashes the culture and each element, so values that Equals treats as equal hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = _cultureInfo == null ? 0 : _cultureInfo.GetHashCode();
+                if (_value != null)
+                {
+                    foreach (var element in _value)
+                    {
+                        hash = hash * 31 + (element == null ? 0 : element.GetHashCode());
+                    }
+                }
+
+                return hash;
+            }
         }
 
         /// <summary>
