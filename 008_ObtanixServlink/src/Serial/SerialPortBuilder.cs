@@ -82,7 +82,12 @@ namespace Obtanix.Servlink.Serial
 			// available for use.
 			_synchronizationContext.Post(s =>
 			{
-				_channelCreated(serialStream);
+				var channelCreated = _channelCreated;
+				if (channelCreated == null) {
+					serialStream.Dispose();
+					return;
+				}
+				channelCreated(serialStream);
 			}, null);
 		}
 
