@@ -109,6 +109,7 @@ namespace Obtanix.Servlink.Serial
 		{
 			// A connection that finishes after Dispose is dropped and never stored.
 			if (IsDisposed) {
+				connection?.Dispose();
 				return;		// Already disposed.
 			}
 			try {
