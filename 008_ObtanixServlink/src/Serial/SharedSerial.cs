@@ -134,6 +134,7 @@ namespace Obtanix.Servlink.Serial
             try
             {
                 CloseSession(); // Any existing session is closed prior to opening a new one.
+                _callback = OperationContext.Current.GetCallbackChannel<ISharedSerialCallback>();
 
                 // Server-side coding conventions:
                 // - All backend exceptions can be automatically translated into a faulted channel state by following this 
@@ -183,6 +184,7 @@ namespace Obtanix.Servlink.Serial
             {
                 // Same sequence as OpenSession, but the shared table is keyed by lineName.
                 CloseSession();
+                _callback = OperationContext.Current.GetCallbackChannel<ISharedSerialCallback>();
 
                 try
                 {
