@@ -36,6 +36,10 @@ namespace Obtanix.CanOpen
         private Status _status;
         private readonly DataStream _value;
         private bool _toggleBitSet;
+        /// <summary>
+        /// Position in the value where the segment currently being sent starts.
+        /// </summary>
+        private long _segmentStart;
         public event MessageExchangedFinishedDelegate Finished;
 
 
@@ -178,6 +182,8 @@ namespace Obtanix.CanOpen
             {
                 segmentControl |= ToggleBitMask;
             }
+            // A resend repeats the segment from its first byte.
+            _value.Position = _segmentStart;
             // Bytes still to send; each segment carries at most seven.
             uint byteCount = (uint) (_value.Length - _value.Position);
             uint maxAnnouncedByteCount = 7;
@@ -218,6 +224,7 @@ namespace Obtanix.CanOpen
             }
 
             // The first segment is sent with the toggle bit clear.
+            _segmentStart = _value.Position;
             _toggleBitSet = false;
             _status = Status.PendingSegment;
         }
@@ -245,6 +252,7 @@ namespace Obtanix.CanOpen
             }
 
             // Complete request for a possible next segment (reversing toggle bit in the request).
+            _segmentStart = _value.Position;
             _toggleBitSet = !_toggleBitSet;
             _status = Status.PendingSegment;
         }
