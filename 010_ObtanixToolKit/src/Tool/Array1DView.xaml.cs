@@ -25,8 +25,10 @@ namespace Obtanix.ToolKit.Tool
         /// </summary>
         private void Array1DView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // The view model is cast without a null check, so clearing the data context would
-            // throw here.
+            // When the data context is cleared there is no view model to copy margins from.
+            if (Array1DViewModel == null)
+                return;
+
             _rootGrid.Margin = new Thickness()
             {
                 Left = Array1DViewModel.MarginLeft,
