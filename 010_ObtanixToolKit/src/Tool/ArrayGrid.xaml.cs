@@ -326,7 +326,7 @@ namespace Obtanix.ToolKit.Tool
             // Shift-click extends from the current anchor cell instead of starting a new range.
             if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
             {
-                SelectCellRange(_currentLabel, (Label)e.Source);
+                SelectCellRange(_currentLabel ?? (Label)e.Source, (Label)e.Source);
             }
             else
             {
@@ -355,7 +355,9 @@ namespace Obtanix.ToolKit.Tool
         /// </summary>
         protected override void OnGotFocus(RoutedEventArgs e)
         {
-            if (ArrayGridViewModel.SelectedCellCount == 0)
+            if (ArrayGridViewModel.SelectedCellCount == 0 &&
+                ArrayGridViewModel.RowCount > 0 &&
+                ArrayGridViewModel.ColumnCount > 0)
             {
                 Label firstCell = GetLabel(0, 0);
                 SelectCellRange(firstCell, firstCell);
