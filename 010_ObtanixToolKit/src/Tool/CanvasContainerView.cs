@@ -61,11 +61,15 @@ namespace Obtanix.ToolKit.Tool
         public virtual IEnumerable<FrameworkElement> ChildElements => Children.Cast<FrameworkElement>();
 
         /// <summary>
-        /// Subscribes to the new view model; handlers on a previous view model are not removed
-        /// here.
+        /// Subscribes to the new view model and removes the handlers from a previous view model.
         /// </summary>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is IContainerViewModel oldViewModel)
+            {
+                oldViewModel.ChildAdded -= AddVisualChild;
+                oldViewModel.ChildRemoved -= RemoveVisualChild;
+            }
             _containerViewModel = DataContext as IContainerViewModel;
             if (_containerViewModel != null)
             {
