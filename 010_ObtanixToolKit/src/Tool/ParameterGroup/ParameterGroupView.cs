@@ -112,6 +112,15 @@ namespace Obtanix.ToolKit.Tool.ParameterGroup
 
         internal void RowsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            // A moved row stays in the grid; only the grid rows follow the new order.
+            if (e.Action == NotifyCollectionChangedAction.Move)
+            {
+                foreach (FrameworkElement row in Rows)
+                    SetRow(row, Rows.IndexOf(row));
+                InvalidateMeasure();
+                return;
+            }
+
             if (e.OldItems != null)
             {
                 foreach (FrameworkElement webItem in e.OldItems)
