@@ -22,6 +22,7 @@ namespace Obtanix.ToolKit.Tool
         public StringView()
         {
             InitializeComponent();
+            _inputTextBox.PreviewTextInput += _inputTextBox_PreviewTextInput;
         }
         #endregion Constructor
 
@@ -111,13 +112,15 @@ namespace Obtanix.ToolKit.Tool
                 // that is caught on Enter or focus loss.
                 return;
             }
-            else
+        }
+
+        private void _inputTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
             {
                 // Validate by fake typing
                 var text = _inputTextBox.Text.Remove(_inputTextBox.SelectionStart, _inputTextBox.SelectionLength);
-                // The Key name is used as the typed text, so a digit key yields "D5", not "5", and
-                // Shift is ignored.
-                text = text.Insert(_inputTextBox.SelectionStart, e.Key.ToString());
+                // The composed text is inserted just as the keystroke would insert it.
+                text = text.Insert(_inputTextBox.SelectionStart, e.Text);
 
                 var data = DataContext as StringViewModel;
                 if (data == null || data.Status != Obtanix.DataAccess.ParameterStatus.Good)
