@@ -234,9 +234,13 @@ namespace Obtanix.VxService.Commands
                 {
                     SignalFinished();
                 }
-                else
+                else if (isMoreDataAvailable)
                 {
                     _currentState = _replyDataState;
+                }
+                else
+                {
+                    SignalError("Missing reply data.");
                 }
             }
             else
@@ -272,6 +276,10 @@ namespace Obtanix.VxService.Commands
                     SignalError("Unexpected reply data. " + e.Message);
                 }
                 SignalFinished();
+            }
+            else if (!isMoreDataAvailable)
+            {
+                SignalError("Missing reply data.");
             }
         }
 
