@@ -83,6 +83,32 @@ namespace ObtanixVxService.Tests
             File.Delete(file);
         }
 
+        [Fact]
+        public void StoppingAnApplicationThatIsAlreadyStoppedSendsNoStopCommand()
+        {
+            using (var sync = new ThreadSynchronizer())
+            using (var device = new VxDevice())
+            {
+                Session session = null;
+                var connected = new ManualResetEvent(false);
+                var network = device.OpenNetwork(sync, s =>
+                {
+                    session = s;
+                    VxDevice.Supply(s, User);
+                    s.Connected += (x, reconnected) => connected.Set();
+                }, id => { });
+                Assert.True(connected.WaitOne(5000));
+
+                var finished = new ManualResetEvent(false);
+                string failure = null;
+                sync.Run(() => new Obtanix.VxService.Operations.StopOperation(session.Connection, sync).BeginExecute(() => finished.Set(), f => failure = f));
+                // The stopped state is polled again during the 5 s wait before the stop finishes.
+                Assert.True(finished.WaitOne(10000), failure);
+                Assert.DoesNotContain("5", device.RequestsSoFar());
+                sync.Run(() => network.Dispose());
+            }
+        }
+
         private sealed class ServiceProvider : IUpdateLoaderFactoryServiceProvider
         {
             public INetwork Network;

@@ -670,9 +670,14 @@ namespace Obtanix.VxService.Operations
         }
         private void Cleanup()
         {
-            // The start wait timer is not disposed here. The poller is disposed before Stop can be
+            // The start wait timer is disposed here as well. The poller is disposed before Stop can be
             // called again, so a second SignalFinished or SignalError would throw on the null
             // poller.
+            if (_startWaitTimer != null)
+            {
+                _startWaitTimer.Dispose();
+                _startWaitTimer = null;
+            }
             _statusPoller.Dispose();
             _statusPoller = null;
             _connection = null;
@@ -804,7 +809,7 @@ namespace Obtanix.VxService.Operations
                 _stopWaitTimer.SynchronizingObject = _synchronizingObject;
                 _stopWaitTimer.Start();
             }
-            else if (_stopAppCommand == null)
+            else if (applicationState != GetAppStatus.State.Stopped && _stopAppCommand == null)
             {
                 _statusPoller.Stop();
                 _stopAppCommand = new StopApp(StopAppReply);
