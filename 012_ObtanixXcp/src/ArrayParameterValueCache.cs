@@ -243,8 +243,9 @@ namespace Obtanix.Xcp
 
         void ReadOperationFinished(XcpOperation readOperation)
         {
-            // Null means this read was aborted or superseded, so its reply is ignored.
-            if(_readOperation == null)
+            // Null or a different pending read means this read was aborted or superseded, so its
+            // reply is ignored.
+            if(_readOperation == null || !ReferenceEquals(readOperation, _readOperation))
                 return;
             ReadArray operation = _readOperation;
             _readOperation = null;
