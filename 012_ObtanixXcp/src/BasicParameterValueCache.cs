@@ -59,8 +59,8 @@ namespace Obtanix.Xcp
 
         void ReadValueFinished(XcpOperation readOperation)
         {
-            // Null means the read was aborted, so the late reply is dropped.
-            if(_readOperation == null)
+            // Null or a different pending read means this read was aborted, so the late reply is dropped.
+            if(_readOperation == null || !ReferenceEquals(readOperation, _readOperation))
                 return;
             // The value is taken before the field is cleared, because the reply lives on the
             // operation.
