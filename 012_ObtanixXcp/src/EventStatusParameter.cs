@@ -162,6 +162,8 @@ namespace Obtanix.Xcp
 
         void EventsUpdated(XcpOperation readOperation)
         {
+            if(_readOperation == null)
+                return;
             // With no listeners the reply is discarded and the list stays empty.
             if(!HasStatusChangedListeners)
             {
@@ -183,6 +185,7 @@ namespace Obtanix.Xcp
             else
             {
                 Trace.WriteLine(GetType() + " " + Descriptor.Name + " ReadArray failed.", "XCP");
+                IsInitialRead = true;
                 _readOperation = null;
                 Values.Clear();
             }
