@@ -78,10 +78,10 @@ namespace Obtanix.Xcp.Operation
         }
 
         /// <summary>
-        /// A timeout starts the seed over from FirstPart, but bytes already copied into the stream
-        /// are kept.
+        /// A timeout starts the seed over from FirstPart, and bytes already copied into the stream
+        /// are discarded.
         /// </summary>
-        protected override void ContinueAfterTimeOut() { BeginExecute(); }
+        protected override void ContinueAfterTimeOut() { _seed = null; BeginExecute(); }
 
         private void VerifyCurrentStateIs(State expectedState)
         {
