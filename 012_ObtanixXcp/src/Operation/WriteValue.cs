@@ -244,8 +244,8 @@ namespace Obtanix.Xcp.Operation
                 return;
             }
             // The address is advanced by the bytes sent so far in this chunk. The value is
-            // cumulative and is added onto the running address each time.
-            _currentDownloadAddress += (uint)(_currentWriteData.Length - _currentWriteLength);
+            // cumulative and is added onto the start address each time.
+            _currentDownloadAddress = _address + (uint)(_currentWriteData.Length - _currentWriteLength);
             var downloadNext = new DownloadNext(GetNextData(), _remainingDataLength, _currentDownloadAddress, ApplicationProtocolConfiguration);
             _remainingDataLength = _currentWriteLength;
             Send(downloadNext, _remainingDataLength <= 0);
@@ -294,6 +294,8 @@ namespace Obtanix.Xcp.Operation
         protected override void ContinueAfterTimeOut()
         {
             _currentWriteArrayIndex = 0;
+            _currentWriteData = _writeArrays[_currentWriteArrayIndex];
+            _currentWriteLength = _currentWriteData.Length;
             SendFirstCommand();
         }
 
