@@ -28,6 +28,7 @@ namespace Obtanix.Xcp.Operation
         private ISynchronizeInvoke _synchObject;
         private Command.Command _executingCommand;
         private bool _resynching;
+        private bool _aborted;
         private int _remainingRetriesCount = RetryLimit;
 
         protected abstract bool CanExecute { get; }
@@ -93,7 +94,7 @@ namespace Obtanix.Xcp.Operation
                 if (_resynching)
                 {
                     _resynching = false;
-                    ContinueAfterTimeOut();
+                    ResumeAfterTimeOut();
                     return;
                 }
                 CommandFinished(_executingCommand);
@@ -140,6 +141,7 @@ namespace Obtanix.Xcp.Operation
             // Clearing the callback means a later SignalFinished does not notify the owner, but
             // the execution-finished callback still runs.
             _finished = null;
+            _aborted = true;
             if (_busyErrorTimer.Enabled)
                 _busyErrorTimer.Stop();
         }
@@ -228,7 +230,7 @@ namespace Obtanix.Xcp.Operation
                     if (_resynching)
                     {
                         _resynching = false;
-                        ContinueAfterTimeOut();
+                        ResumeAfterTimeOut();
                     }
                     else
                         CommandFinished(_executingCommand);
@@ -306,7 +308,7 @@ namespace Obtanix.Xcp.Operation
                 // When the timed-out command was itself a SYNCH, the step restarts directly
                 // instead of sending another SYNCH.
                 if (_executingCommand.IsSynchronizing)
-                    ContinueAfterTimeOut();
+                    ResumeAfterTimeOut();
                 else
                 {
                     // A SYNCH brings the device back into step. Its reply is then routed to
@@ -316,6 +318,18 @@ namespace Obtanix.Xcp.Operation
                 }
             }
 
+        }
+
+        /// <summary>
+        /// Once the device is back in step after a timeout, an aborted operation ends instead of
+        /// starting its step over, so nothing more is sent for it.
+        /// </summary>
+        private void ResumeAfterTimeOut()
+        {
+            if (_aborted)
+                SignalFinished(false);
+            else
+                ContinueAfterTimeOut();
         }
 
         /// <summary>
