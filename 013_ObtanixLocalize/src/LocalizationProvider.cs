@@ -103,6 +103,12 @@ namespace Obtanix.Localize
         /// </summary>
         public static void UpdateResourceSet() 
         {
+            if (_resourceSet != null)
+            {
+                _resourceSet.Close();
+                _resourceSet = null;
+            }
+
             if (_currentCulture == null || _currentCulture.Equals(_defaultLocale))
             {
                 _resourceSet = null;
