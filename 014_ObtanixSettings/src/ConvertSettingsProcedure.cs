@@ -150,13 +150,16 @@ namespace Obtanix.Settings
         }
 
         /// <summary>
-        /// Unlike SignalFailed, this calls the failure callback even after a failure was already
-        /// reported, and throws if it was null.
+        /// Unlike SignalFailed, this does not clear the failure callback, and it does nothing if
+        /// the callback was already cleared.
         /// </summary>
         public void Cancel(string reason)
         {
             _currentState = State.ConversionCancelledOrFailed;
-            _conversionFailed(reason);
+            if (_conversionFailed != null)
+            {
+                _conversionFailed(reason);
+            }
         }
 
         private void ConvertSettings()
