@@ -21,6 +21,7 @@ namespace Obtanix.Settings
     {
         // This lock object is used to suspend the conversion thread until the setting value editor has been closed
         private readonly object _editSettingsWaitObject = new object();
+        private bool _editSettingsDone = false;
         private ISettingsEditor _settingsEditor = null;
         private readonly ISidDocument _targetSidDocument;
         private readonly SettingsFile _sourceSettings;
@@ -137,6 +138,10 @@ namespace Obtanix.Settings
             // Resolve descriptors before showing the editor, so an unknown name or a setting
             // missing from the target fails on the worker thread and the editor never opens.
             IList<IParameterDescriptor> descriptors = GetTargetDescriptors(settingsNames);
+            lock (_editSettingsWaitObject)
+            {
+                _editSettingsDone = false;
+            }
 
             // Invoke blocks until the editor has been started on the UI thread. If EditSettings
             // were called from the UI thread itself, the Wait below would block that thread and
@@ -145,13 +150,15 @@ namespace Obtanix.Settings
                                            _settingsEditor.EditSettings(TargetSettings, descriptors, EditSettingsFinished)),
                                  null);
 
-            // Pulse is not remembered. If the editor calls EditSettingsFinished before this thread
-            // reaches Wait, for example because it finishes synchronously, the signal is lost and
-            // this thread waits forever.
+            // Pulse is not remembered, so completion is also recorded in a flag. If the editor
+            // calls EditSettingsFinished before this thread reaches Wait, the flag is already set.
             lock (_editSettingsWaitObject)
             {
                 // Wait pending setting change editing has finished
-                Monitor.Wait(_editSettingsWaitObject);
+                while (!_editSettingsDone)
+                {
+                    Monitor.Wait(_editSettingsWaitObject);
+                }
             }
         }
 
@@ -331,6 +338,7 @@ namespace Obtanix.Settings
             lock (_editSettingsWaitObject)
             {
                 // signal the thread waiting on editing done to continue
+                _editSettingsDone = true;
                 Monitor.Pulse(_editSettingsWaitObject);
             }
         }
@@ -341,17 +349,19 @@ namespace Obtanix.Settings
             // the finished callback always sees the flag already updated.
             UpdateTargetSettingsPartialFlag();
             
-            if (_conversionFinished != null)
+            Action<SettingsFile> conversionFinished = _conversionFinished;
+            if (conversionFinished != null)
             {
-                _synchronizer.BeginInvoke((Action) (() => _conversionFinished.Invoke(TargetSettings)), null);
+                _synchronizer.BeginInvoke((Action) (() => conversionFinished.Invoke(TargetSettings)), null);
             }
         }
 
         protected void SignalConversionFailed(Exception e)
         {
-            if (_conversionFailed != null)
+            Action<string> conversionFailed = _conversionFailed;
+            if (conversionFailed != null)
             {
-                _synchronizer.BeginInvoke((Action) (() => _conversionFailed.Invoke(e.ToString())), null);
+                _synchronizer.BeginInvoke((Action) (() => conversionFailed.Invoke(e.ToString())), null);
             }
         }
 
