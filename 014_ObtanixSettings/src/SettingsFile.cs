@@ -251,7 +251,14 @@ namespace Obtanix.Settings
     {
       get
       {
+        var header = _header;
+
         ReadHeader();
+
+        if (!string.IsNullOrEmpty(header.SidSpecification))
+        {
+          _header = header;
+        }
 
         return _version;
       }
@@ -418,7 +425,12 @@ namespace Obtanix.Settings
 
       // Create the derived setting
 
-      IParameter param = null;
+      IParameter param = (IParameter) _settingParams[derivedDescriptor.Name];
+
+      if (param != null)
+      {
+        return (param);
+      }
 
       if (derivedDescriptor.IsBitField)
       {
@@ -431,7 +443,7 @@ namespace Obtanix.Settings
 
       // Add to Settings
 
-      this._settingParams.Add(derivedDescriptor.Name, param);
+      AddSetting(derivedDescriptor, param);
 
       return (param);
     }
