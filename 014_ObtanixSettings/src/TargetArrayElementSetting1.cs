@@ -29,9 +29,8 @@ namespace Obtanix.Settings
             }
             set
             {
-                // Uses plain ToString, which follows the current culture, unlike SetValue and
-                // TargetBasicSetting1, which format with the invariant culture.
-                _setting.WriteValues(_index, new Sid.TextValue[] { _setting.Descriptor.DataTypeDescriptor.CreateValue(value.ToString()) }, null, null);
+                // Formats with the invariant culture, like SetValue and TargetBasicSetting1.
+                _setting.WriteValues(_index, new Sid.TextValue[] { DataTypeDescriptor.CreateValue(value.ToString(CultureInfo.InvariantCulture)) }, null, null);
             }
         }
 
