@@ -123,8 +123,8 @@ namespace ObdaFen.Protocols.Dbc
                 else if (Regex.IsMatch(text, BA_REGEX_FORMAT_NONE_STRING, RegexOptions.Singleline))
                 {
                     // Split contents
-                    contents = Regex.Split(text, BA_REGEX_FORMAT_NONE_STRING).Where(str => !String.IsNullOrWhiteSpace(str)).ToArray();
-                    // The filter removes the empty pieces before and after the match, so the name
+                    contents = Regex.Match(text, BA_REGEX_FORMAT_NONE_STRING, RegexOptions.Singleline).Groups.Cast<Group>().Skip(1).Select(g => g.Value).ToArray();
+                    // The empty pieces before and after the match are not kept, so the name
                     // is at index 0 here and in every branch below.
                     name = contents[0];
                     // Attempt to find the definition reference
@@ -157,14 +157,14 @@ namespace ObdaFen.Protocols.Dbc
                 else if (Regex.IsMatch(text, BA_REGEX_FORMAT_NODE_STRING, RegexOptions.Singleline))
                 {
                     // Split contents
-                    contents = Regex.Split(text, BA_REGEX_FORMAT_NODE_STRING).Where(str => !String.IsNullOrWhiteSpace(str)).ToArray();
-                    name = contents[1];
+                    contents = Regex.Match(text, BA_REGEX_FORMAT_NODE_STRING, RegexOptions.Singleline).Groups.Cast<Group>().Skip(1).Select(g => g.Value).ToArray();
+                    name = contents[0];
                     // Acquire the defintion reference
                     definition = database.AttributeDefinitions.FirstOrDefault(def => def.Name == name && def.AttributionAssociation == AttributeAssociation.Node);
                     // Find the matching node
                     node = database.Nodes.FirstOrDefault(nd => nd.Name == name);
                     // Create attribute
-                    attribute = new DbcAttribute(name, definition, contents[2], AttributeAssociation.Node, node);
+                    attribute = new DbcAttribute(name, definition, contents[1], AttributeAssociation.Node, node);
                     // Attach attribute to node...
                     if (node != null)
                         node.AddAttribute(attribute);
@@ -173,7 +173,7 @@ namespace ObdaFen.Protocols.Dbc
                 else if (Regex.IsMatch(text, BA_REGEX_FORMAT_SPECIFIC_NODE_STRING, RegexOptions.Singleline))
                 {
                     // Split contents
-                    contents = Regex.Split(text, BA_REGEX_FORMAT_SPECIFIC_NODE_STRING).Where(str => !String.IsNullOrWhiteSpace(str)).ToArray();
+                    contents = Regex.Match(text, BA_REGEX_FORMAT_SPECIFIC_NODE_STRING, RegexOptions.Singleline).Groups.Cast<Group>().Skip(1).Select(g => g.Value).ToArray();
                     // BA_ "X" BU_ ECU1 "abc"; gives ["X", "ECU1", "abc"]. This pattern is tried
                     // after NODE_INT, so a node attribute is read as a string only when its value
                     // is quoted.
@@ -249,7 +249,7 @@ namespace ObdaFen.Protocols.Dbc
                 {
                     // BA_ "X" SG_ 1024 Speed "abc"; gives ["X", "1024", "Speed", "abc"]. The value
                     // stays a string, even when its text is numeric.
-                    contents = Regex.Split(text, BA_REGEX_FORMAT_SIGNAL_STRING).Where(str => !String.IsNullOrWhiteSpace(str)).ToArray();
+                    contents = Regex.Match(text, BA_REGEX_FORMAT_SIGNAL_STRING, RegexOptions.Singleline).Groups.Cast<Group>().Skip(1).Select(g => g.Value).ToArray();
                     // Grab values
                     name = contents[0];
                     // Get identifier, erase Extended CAN bit...
