@@ -60,5 +60,31 @@ BA_ ""SPN"" SG_ 2364540158 EngineSpeed 190;
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void LoadsDefinitionsWithNegativeValues()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, "engine.dbc");
+            File.WriteAllText(path, DBC + @"BA_DEF_ BO_ ""GenMsgOffset"" INT -100 100;
+BA_DEF_DEF_ ""GenMsgOffset"" -5;
+");
+            var database = new DbcDatabase();
+            try
+            {
+                database.LoadFile(path);
+
+                DbcAttributeDefinition offset = database.AttributeDefinitions.Single(d => d.Name == "GenMsgOffset");
+                Assert.Equal(new[] { -100, 100 }, (int[])offset.Value);
+                Assert.Equal(-5, offset.DefaultValue);
+                Assert.Equal(190, database["EEC1"]["EngineSpeed"].GetAttribute("SPN").ValueAsInt);
+            }
+            finally
+            {
+                database.Clear();
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 
 namespace ObdaFen.Protocols.Dbc
@@ -39,7 +40,7 @@ namespace ObdaFen.Protocols.Dbc
         /// <summary>
         /// Regular expression pattern for parsing a BA_DEF_ INT attribute definition entry.
         /// </summary>
-        public const string BA_DEF_REGEX_FORMAT_INT = @"BA_DEF_ (.*?) ""(.*)"" INT ([0-9]+) ([0-9]+);";
+        public const string BA_DEF_REGEX_FORMAT_INT = @"BA_DEF_ (.*?) ""(.*)"" INT (-?[0-9]+) (-?[0-9]+);";
 
         /// <summary>
         /// Regular expression pattern for parsing a BA_DEF_ STRING attribute definition entry.
@@ -54,7 +55,7 @@ namespace ObdaFen.Protocols.Dbc
         /// <summary>
         /// Regular expression pattern for parsing a BA_DEF_DEF_ INT attribute definition entry.
         /// </summary>
-        public const string BA_DEF_DEF_REGEX_FORMAT_INT = @"BA_DEF_DEF_[\s]*""(.*)""[\s]*([0-9]+);";
+        public const string BA_DEF_DEF_REGEX_FORMAT_INT = @"BA_DEF_DEF_[\s]*""(.*)""[\s]*(-?[0-9]+(?:\.[0-9]+)?);";
 
         /// <summary>
         /// Regular expression pattern for parsing a BA_DEF_DEF_ STRING or ENUM attribute definition entry.
@@ -117,8 +118,7 @@ namespace ObdaFen.Protocols.Dbc
                 splitStrings = Regex.Split(text, BA_DEF_REGEX_FORMAT_INT);
                 association = splitStrings[1].AttributeAssociationFromString();
 
-                // Only unsigned digits match. A definition with a negative bound falls through to
-                // the other patterns and ends in FormatException. Bounds past the int range throw
+                // Signed whole numbers match. Bounds past the int range throw
                 // OverflowException.
                 int minimum = int.Parse(splitStrings[3]);
                 int maximum = int.Parse(splitStrings[4]);
@@ -173,7 +173,7 @@ namespace ObdaFen.Protocols.Dbc
                 splitStrings = Regex.Split(text, BA_DEF_DEF_REGEX_FORMAT_INT);
                 // Example: BA_DEF_DEF_ "CycleTime" 100; gives (CycleTime, 100) with the value
                 // boxed as int.
-                return new KeyValuePair<string, object>(splitStrings[1], int.Parse(splitStrings[2]));
+                return new KeyValuePair<string, object>(splitStrings[1], splitStrings[2].Contains(".") ? (object)double.Parse(splitStrings[2], CultureInfo.InvariantCulture) : int.Parse(splitStrings[2]));
             }
             else if (Regex.IsMatch(text, BA_DEF_DEF_REGEX_FORMAT_STRING_OR_ENUM, RegexOptions.Singleline))
             {
