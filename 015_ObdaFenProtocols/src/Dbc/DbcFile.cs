@@ -22,6 +22,8 @@ namespace ObdaFen.Protocols.Dbc
             this.mWatcher = new FileSystemWatcher(Path.GetDirectoryName(fileName), "*.dbc");
             this.mWatcher.Changed += OnWatcherChanged;
             this.mWatcher.Renamed += OnWatcherRenamed;
+            this.mWatcher.Deleted += OnWatcherChanged;
+            this.mWatcher.EnableRaisingEvents = true;
         }
 
         private void OnWatcherChanged(object sender, FileSystemEventArgs e)
