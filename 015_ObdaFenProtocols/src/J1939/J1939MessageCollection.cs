@@ -106,7 +106,7 @@ namespace ObdaFen.Protocols.J1939
 			{
 				mAllMessages.Add(message.Identifier.Identifier, message);
 				message.StatusChanged += OnMessageStatusChanged;
-				mDispatcher.Invoke(() => { CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add)); });
+				mDispatcher.Invoke(() => { CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, message)); });
 				return true;
 			}
 			return false;
@@ -139,7 +139,7 @@ namespace ObdaFen.Protocols.J1939
 				{
 					message.StatusChanged -= OnMessageStatusChanged;
 					mOnlineMessages.Remove(message);
-					mDispatcher.Invoke(() => { CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove)); });
+					mDispatcher.Invoke(() => { CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, message)); });
 					return true;
 				}
 			}
