@@ -242,6 +242,7 @@ namespace ObdaFen.Protocols.ToolKit
                 }
 
                 // Get the rest of the properties.
+                var advanced = false;
                 do
                 {
                     // Get element properties.
@@ -263,10 +264,12 @@ namespace ObdaFen.Protocols.ToolKit
                             // Units, InitialValue and Description are taken as inner XML, so any
                             // child markup is kept as text instead of being rejected.
                             units = reader.ReadInnerXml();
+                            advanced = true;
                         }
                         else if (reader.Name == "InitialValue")
                         {
                             initialValue = reader.ReadInnerXml();
+                            advanced = true;
                         }
                         else if (reader.Name == "Security")
                         {
@@ -298,6 +301,7 @@ namespace ObdaFen.Protocols.ToolKit
                         else if (reader.Name == "Description")
                         {
                             description = reader.ReadInnerXml();
+                            advanced = true;
                         }
                         else if (reader.Name == "Expression")
                         {
@@ -308,6 +312,7 @@ namespace ObdaFen.Protocols.ToolKit
                                 // offset"; anything else fails the item.
                                 throw new XmlException(String.Format("Invalid expression value of DataItem '{0}'.", nameAttribut));
                             }
+                            advanced = true;
                         }
                         else if (reader.Name == "Minimum")
                         {
@@ -339,7 +344,7 @@ namespace ObdaFen.Protocols.ToolKit
                             addressAttribute, communicationProperties, readSecurity, writeSecurity, expression, initialValue, minimum, maximum, units, description);
                     }
                 }
-                while (reader.Read());
+                while (advanced ? !(advanced = false) : reader.Read());
             }
 
             // Didn't hit the case where could create object and never parse unknown.
