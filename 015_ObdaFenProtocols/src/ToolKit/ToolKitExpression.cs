@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using ObdaFen.Common.Interfaces;
@@ -16,11 +17,11 @@ namespace ObdaFen.Protocols.ToolKit
         /// end anchor the name may contain spaces: "Engine Speed 0.1 -40" gives reference "Engine
         /// Speed", gain 0.1 and offset -40.
         /// </summary>
-        private const string EXPRESSION_REFERENCE_GAIN_OFFSET_REGEX = @"^([A-za-z\d\._\s]+)\s([-+]?[0-9]*\.?[0-9]+([eE][-+]?[0-9]+)?)\s([-+]?[0-9]*\.?[0-9]+([eE][-+]?[0-9]+)?)$";
+        private const string EXPRESSION_REFERENCE_GAIN_OFFSET_REGEX = @"^([A-za-z\d\._\s]+)\s([-+]?[0-9]*\.?[0-9]+(?:[eE][-+]?[0-9]+)?)\s([-+]?[0-9]*\.?[0-9]+(?:[eE][-+]?[0-9]+)?)$";
         /// <summary>
         /// Plain form: exactly two numbers, e.g. "2.5 10" gives gain 2.5 and offset 10.
         /// </summary>
-        private const string EXPRESSION_GAIN_OFFSET_REGEX = @"^([-+]?[0-9]*\.?[0-9]+([eE][-+]?[0-9]+)?)\s([-+]?[0-9]*\.?[0-9]+([eE][-+]?[0-9]+)?)$";
+        private const string EXPRESSION_GAIN_OFFSET_REGEX = @"^([-+]?[0-9]*\.?[0-9]+(?:[eE][-+]?[0-9]+)?)\s([-+]?[0-9]*\.?[0-9]+(?:[eE][-+]?[0-9]+)?)$";
 
         #endregion
 
@@ -45,7 +46,7 @@ namespace ObdaFen.Protocols.ToolKit
                 double gain;
                 double offset;
                 // When this check fails, the plain form is not tried; false is returned below.
-                if (itemArray.Length == 3 && !string.IsNullOrEmpty(itemArray[0]) && double.TryParse(itemArray[1], out gain) && double.TryParse(itemArray[2], out offset))
+                if (itemArray.Length == 3 && !string.IsNullOrEmpty(itemArray[0]) && double.TryParse(itemArray[1], NumberStyles.Float, CultureInfo.InvariantCulture, out gain) && double.TryParse(itemArray[2], NumberStyles.Float, CultureInfo.InvariantCulture, out offset))
                 {
                     // Parsing never sets an exponent; it is always null here.
                     expression = new ToolKitExpression(gain, offset, null, itemArray[0]);
@@ -61,7 +62,7 @@ namespace ObdaFen.Protocols.ToolKit
                 // Verify expression content.
                 double gain;
                 double offset;
-                if (itemArray.Length == 2 && double.TryParse(itemArray[0], out gain) && double.TryParse(itemArray[1], out offset))
+                if (itemArray.Length == 2 && double.TryParse(itemArray[0], NumberStyles.Float, CultureInfo.InvariantCulture, out gain) && double.TryParse(itemArray[1], NumberStyles.Float, CultureInfo.InvariantCulture, out offset))
                 {
                     expression = new ToolKitExpression(gain, offset);
                     return true;
