@@ -85,7 +85,18 @@ namespace ObdaFen.Protocols.Xcp
                         if (tsk.Status == TaskStatus.RanToCompletion && tsk.Result != null
                             && this.AutoSerialize)
                         {
-                            Serialize(tsk.Result, progress);
+                            try
+                            {
+                                Serialize(tsk.Result, progress);
+                            }
+                            catch (UnauthorizedAccessException)
+                            {
+                                // The serialized copy is optional; the parsed database is still returned.
+                            }
+                            catch (System.IO.IOException)
+                            {
+                                // The serialized copy is optional; the parsed database is still returned.
+                            }
                         }
 
                         return tsk.Result;
