@@ -482,10 +482,9 @@ namespace ObdaFen.Protocols.Xcp
                 if (IsEndASAP2Keyword(ref value, ASAP2_KEYWORDS.AXIS_PTS) || (GetASAP2Keyword(ref value, out ASAP2_KEYWORDS keyword) && keyword != ASAP2_KEYWORDS.AXIS_PTS))
                 {
                     // Check if value contains 10 tokens
-                    string[] tokens = RemoveBeginTagAndKeywordFromBeginning(ASAP2_KEYWORDS.AXIS_PTS, sb.ToString()).Split(ASAPDatabaseHelper.NEWLINE_AND_TAB_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
-                    // The header is split on NEWLINE_AND_TAB_DELIMITERS, not with the quote-aware
-                    // whitespace split used for CHARACTERISTIC. The field boundaries therefore
-                    // depend on those delimiters alone. Ten fields are required, in this order:
+                    string[] tokens = SplitDelimitersIgnoreBetweenQuotes(RemoveBeginTagAndKeywordFromBeginning(ASAP2_KEYWORDS.AXIS_PTS, sb.ToString()), ASAPDatabaseHelper.WHITESPACE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
+                    // The header is split with the same quote-aware whitespace split used for
+                    // CHARACTERISTIC, so quoted text stays one token. Ten fields are required, in this order:
                     // name, long identifier, address, input quantity, record layout, max
                     // difference, conversion, max axis points, lower limit, upper limit.
                     if (tokens == null || tokens.Length != 10)
