@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Linq;
 using System.Threading;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using ObdaFen.Core.XCP;
@@ -122,12 +123,12 @@ namespace ObdaFen.Protocols.Xcp
                         vals = value.Split(WHITESPACE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
                         if (vals == null ||
                             vals.Length != 7 ||
-                            !float.TryParse(vals[1], out float a) ||
-                            !float.TryParse(vals[2], out float b) ||
-                            !float.TryParse(vals[3], out float c) ||
-                            !float.TryParse(vals[4], out float d) ||
-                            !float.TryParse(vals[5], out float e) ||
-                            !float.TryParse(vals[6], out float f))
+                            !float.TryParse(vals[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float a) ||
+                            !float.TryParse(vals[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float b) ||
+                            !float.TryParse(vals[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float c) ||
+                            !float.TryParse(vals[4], NumberStyles.Float, CultureInfo.InvariantCulture, out float d) ||
+                            !float.TryParse(vals[5], NumberStyles.Float, CultureInfo.InvariantCulture, out float e) ||
+                            !float.TryParse(vals[6], NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
                             throw new XCPException("Invalid COEFFS in COMPU_METHOD!", ASAP2_KEYWORDS.COEFFS, "ParseCompuMethod");
                         // The six coefficients are kept in file order, a through f.
                         compu.Coefficients = new Coefficients(a, b, c, d, e, f);
@@ -528,7 +529,7 @@ namespace ObdaFen.Protocols.Xcp
                     vals = str.Split(NEWLINE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
 
                     // Parse and Check func
-                    if (vals == null || vals.Length != 2)
+                    if (vals == null || vals.Length == 0)
                         throw new XCPException("Invalid FORMULA!", ASAP2_KEYWORDS.FORMULA, "ParseFormula");
                     func = vals[0].Replace("\"", String.Empty).Trim();
                     if (string.IsNullOrWhiteSpace(func))
