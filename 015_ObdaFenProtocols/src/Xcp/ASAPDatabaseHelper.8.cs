@@ -167,8 +167,13 @@ namespace ObdaFen.Protocols.Xcp
                             {
                                 CheckCancellation(cancellationToken);
 
-                                // If PREDEFINED has no end keyword, this inner loop does not check
-                                // EndOfStream and keeps reading at the end of the stream.
+                                // If PREDEFINED has no end keyword, reaching the end of the stream
+                                // throws.
+                                if (reader.EndOfStream)
+                                {
+                                    throw new XCPException("Invalid DAQ_LIST!", A2ML_KEYWORDS.DAQ_LIST, "ParseDAQList");
+                                }
+
                                 value = reader.ReadLine();
                                 ClearComments(ref value);
                             }
