@@ -496,10 +496,10 @@ namespace ObdaFen.Protocols.Xcp
                 {
                     //gather MEMORY_LAYOUT definition
                     items = sb.ToString().Split(NEWLINE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
-                    // Each value must be on its own line. Nine non-empty header lines are
+                    // Each value must be on its own line. Eight non-empty header lines are
                     // required: the first holds the program type, then address, size and five
                     // offsets.
-                    if (items == null || items.Length != 9)
+                    if (items == null || items.Length != 8)
                         throw new XCPException("Invalid memory layout!", ASAP2_KEYWORDS.MEMORY_LAYOUT, "ParseMemoryLayout");
 
                     // Removing the begin tag and keyword leaves only the program type name on the
