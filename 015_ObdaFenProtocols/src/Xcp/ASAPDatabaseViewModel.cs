@@ -107,7 +107,10 @@ namespace ObdaFen.Protocols.Xcp
       settings.Write("AutoLoad", AutoLoad);
       settings.Write("FileName", FileName);
       settings.Write("FilePath", FilePath);
-      settings.Write("SelectedDevice", SelectedDevice.GetSettings());
+      if (SelectedDevice != null)
+      {
+        settings.Write("SelectedDevice", SelectedDevice.GetSettings());
+      }
       return settings;
     }
 
