@@ -267,11 +267,12 @@ using ObdaFen.Core.XCP;
 
         /// <summary>
         /// Picks the delegate pair for the current conversion type and type code. For a non-scalar
-        /// shape with a numeric conversion, this leaves whatever handlers were set before, which
-        /// may be null.
+        /// shape with a numeric conversion, this leaves both handlers null.
         /// </summary>
         private void SetConversionHandlers()
         {
+            this.mConvertFromMemory = null;
+            this.mConvertToMemory = null;
             switch (this.mConversionType)
             {
                 case CONVERSION_TYPE.NONE:
