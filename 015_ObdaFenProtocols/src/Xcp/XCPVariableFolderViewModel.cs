@@ -133,8 +133,15 @@ namespace ObdaFen.Protocols.Xcp
         private static bool RegularExpressionFilter(string value, string pattern)
         {
             // The whole pattern is used as a case-insensitive regular expression. A malformed
-            // pattern makes Regex.IsMatch throw ArgumentException.
-            return Regex.IsMatch(value, pattern, RegexOptions.IgnoreCase);
+            // pattern matches nothing.
+            try
+            {
+                return Regex.IsMatch(value, pattern, RegexOptions.IgnoreCase);
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
         }
 
         private static bool SimpleStringComparisonFilter(string value, string pattern)
