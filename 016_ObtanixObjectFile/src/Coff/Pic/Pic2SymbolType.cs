@@ -60,8 +60,8 @@ namespace Obtanix.ObjectFile.Coff.Pic
             }
         }
         /// <summary>
-        /// T_SLONG and T_USLONG are 24-bit, so they take 3 bytes. T_DOUBLE falls to the default of
-        /// 2.
+        /// T_SLONG and T_USLONG are 24-bit, so they take 3 bytes. T_DOUBLE takes 4 bytes, as it is
+        /// read.
         /// </summary>
         public override int WidthInBytes {
             get {
@@ -86,6 +86,7 @@ namespace Obtanix.ObjectFile.Coff.Pic
                     case T_LONG:
                     case T_LNGDBL:
                     case T_FLOAT:
+                    case T_DOUBLE:
                     case T_ULONG:
                         width = 4;
                         break;
@@ -154,8 +155,9 @@ namespace Obtanix.ObjectFile.Coff.Pic
             switch (BasicType)
             {
                 case T_CHAR:
+                    return Convert.ToString(unchecked((sbyte)stream.ReadInteger8()));
                 case T_UCHAR:
-                    // Casting to byte gives 0 to 255 even for T_CHAR.
+                    // Casting to byte gives 0 to 255.
                     return Convert.ToString((byte)stream.ReadInteger8());
                 case T_SHORT:
                 case T_INT:
