@@ -52,7 +52,7 @@ namespace Obtanix.ObjectFile.Coff.Pic
             }
         }
         /// <summary>
-        /// T_DOUBLE is supported but falls to the default width of 2 bytes.
+        /// T_DOUBLE is supported and, like T_FLOAT, is 4 bytes wide.
         /// </summary>
         public override int WidthInBytes {
             get {
@@ -72,6 +72,7 @@ namespace Obtanix.ObjectFile.Coff.Pic
                         break;
                     case T_LONG:
                     case T_FLOAT:
+                    case T_DOUBLE:
                     case T_ULONG:
                         width = 4;
                         break;
