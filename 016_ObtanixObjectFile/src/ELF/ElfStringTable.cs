@@ -20,6 +20,14 @@ namespace Obtanix.ObjectFile.ELF
 
         public String StringAt(UInt32 index)
         {
+            String s;
+            if (_strings.TryGetValue(index, out s))
+                return s;
+            foreach (var entry in _strings)
+            {
+                if (index > entry.Key && index - entry.Key <= entry.Value.Length)
+                    return entry.Value.Substring((int) (index - entry.Key));
+            }
             return _strings[index];
         }
     }
