@@ -29,6 +29,11 @@ namespace Obtanix.ObjectFile.ELF
         {
             if (_stringTable.ContainsKey(ptr))
                 return _stringTable[ptr];
+            foreach (var entry in _stringTable)
+            {
+                if (entry.Value != null && entry.Key < ptr && ptr <= entry.Key + entry.Value.Length)
+                    return entry.Value.Substring((Int32)(ptr - entry.Key));
+            }
             return null;
         }
     }
