@@ -60,7 +60,8 @@ namespace LECMAuxKnockRTCDC.Help
         {
             if (mHelpProcess != null && !mHelpProcess.HasExited)
             {
-                // Close releases this process's handle but does not end the help viewer itself.
+                // Kill ends the help viewer itself and Close releases this process's handle.
+                mHelpProcess.Kill();
                 mHelpProcess.Close();
             }
             mHelpProcess = null;
