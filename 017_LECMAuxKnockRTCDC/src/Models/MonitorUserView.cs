@@ -28,7 +28,7 @@ namespace LECMAuxKnockRTCDC.Models
                 userView.CreatedBy = userSettings.ReadString("CreatedBy");
             if (userSettings.Exists("IsReadOnly"))
                 userView.IsReadOnly = userSettings.ReadBoolean("IsReadOnly");
-            // Keeps the loaded settings, so a later SaveToFile writes into them.
+            // Keeps the loaded settings for Restore.
             userView.mSettings = userSettings;
             return userView;
         }
@@ -92,6 +92,7 @@ namespace LECMAuxKnockRTCDC.Models
             chartDataContexts[1] = viewModel.Chart2DataContext;
             chartDataContexts[2] = viewModel.Chart3DataContext;
             chartDataContexts[3] = viewModel.Chart4DataContext;
+            mSettings = new UserSettings();
             mSettings.Write<string>("Name", this.Name);
             mSettings.Write<string>("CreatedBy", this.CreatedBy);
             mSettings.Write<MonitorWindowLayout>("WindowLayout", viewModel.WindowLayout);
