@@ -147,9 +147,9 @@ namespace ObdaFen.Core.Analysis.Frequency
 				x = ZeroStuff(x, L);
 
 				// Truncate to power of 2 if needed
-				if ((L % 2) != 0) {
-					// Only odd L is truncated to a power of two; the recursive FFT halves N each
-					// level and needs a power-of-two length.
+				if (!IsPowerOfTwo(x.Length)) {
+					// Any length that is not a power of two is truncated to one; the recursive FFT
+					// halves N each level and needs a power-of-two length.
 					if (algorithm != FourierAlgorithm.DFT)
 						x = Truncate(x, (int)Math.Pow(2.0, PreviousPowerOfTwo(x.Length)));
 				}
@@ -334,13 +334,13 @@ namespace ObdaFen.Core.Analysis.Frequency
 				start = freqValues.Count / 2;
 				end = freqValues.Count + (freqValues.Count / 2);
 			} else {
-				start = (freqValues.Count / 2);
-				end = freqValues.Count + (freqValues.Count / 2);
+				start = (freqValues.Count / 2) + 1;
+				end = freqValues.Count + start;
 			}
 
 			// Frequencies are relabelled from minus the middle bin's frequency upward with the
 			// original bin spacing; at least two points are needed for the step.
-			double quarter = freqValues[start].X, step = freqValues[1].X - freqValues[0].X;
+			double quarter = freqValues[freqValues.Count - start].X, step = freqValues[1].X - freqValues[0].X;
 			double index = -quarter;
 
 			// The index wraps modulo the count, so the upper half comes first, then the lower
@@ -448,8 +448,8 @@ namespace ObdaFen.Core.Analysis.Frequency
 			List<KeyValuePair<double, Complex>> result = new List<KeyValuePair<double, Complex>>(H);
 
 			Complex WH, XH;
-			// Bin spacing divides by H+1, e.g. fsample 100 and H 4 give 20 per bin.
-			double delta = (fsample / (H + 1));
+			// Bin spacing divides by H, e.g. fsample 100 and H 4 give 25 per bin.
+			double delta = (fsample / H);
 
 			for (int k = 0; k < H; ++k) {
 				XH = Complex.ZERO;
@@ -483,9 +483,9 @@ namespace ObdaFen.Core.Analysis.Frequency
 			List<KeyValuePair<double, Complex>> result = new List<KeyValuePair<double, Complex>>(N);
 
 			Complex[] fft = FFT(Complex.ToComplex(x), N);
-			// Spacing uses N+1, matching the DFT path, e.g. fsample 1000 and N 1024 give about
-			// 0.976.
-			double delta = fsample / (N + 1);
+			// Spacing uses N, matching the DFT path, e.g. fsample 1000 and N 1024 give about
+			// 0.977.
+			double delta = fsample / N;
 
 			int i = 0;
 			foreach (Complex fftValue in fft) {
