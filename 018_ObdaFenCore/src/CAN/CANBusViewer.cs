@@ -167,10 +167,10 @@ namespace ObdaFen.Core.CAN
                     // Must be set before the task starts, otherwise the loop condition fails and
                     // the task ends at once.
                     mIsOnline = true;
+                    // Reset before start so the next GoOnBus waits until this loop has ended.
+                    mResetEvent.Reset();
                     //start the CAN message monitor
                     Task.Factory.StartNew(this.ReceiveProcessing, TaskCreationOptions.LongRunning);
-                    // Reset after start so the next GoOnBus waits until this loop has ended.
-                    mResetEvent.Reset();
                     // Sampling follows the EnableStatistics setting chosen while offline.
                     mStatisticsTimer.Enabled = mEnableStatistics;
                     return true;
@@ -232,7 +232,7 @@ namespace ObdaFen.Core.CAN
                         {
                             //start the timestamp calculation unit later
                             lastTimestamp = 0;
-                            mLastMessageTimestamps.Add(msg.Identifier, lastTimestamp);
+                            mLastMessageTimestamps.Add(msg.Identifier, msg.Time);
                             msg.DeltaTime = lastTimestamp;
                         }
                         else
