@@ -29,7 +29,7 @@ namespace ObdaFen.Core.Tests
             var connection = new CANConnection();
             Assert.Empty(connection.Channels);
             Assert.False(connection.IsConnected);
-            Assert.Throws<InvalidOperationException>(() => connection.OpenChannel("Kvaser Leaf 0", 250000));
+            Assert.False(connection.OpenChannel("Kvaser Leaf 0", 250000));
 
             var requests = new J1939RequestManager();
             requests.SourceAddress = 0x80;

@@ -555,9 +555,9 @@ namespace ObdaFen.Core.CAN
         {
             if (!string.IsNullOrEmpty(channelName))
             {
-                // First throws InvalidOperationException when no channel has that name. Only a
-                // null or empty name returns false.
-                CANChannel channel = mCANChannels.First(chan => chan.Name == channelName);
+                // FirstOrDefault yields null when no channel has that name, and the overload
+                // called below then returns false.
+                CANChannel channel = mCANChannels.FirstOrDefault(chan => chan.Name == channelName);
                 return OpenChannel(channel, baudRate, noInitAccess);
             }
             return false;
