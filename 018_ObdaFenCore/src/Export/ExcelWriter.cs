@@ -74,9 +74,9 @@ namespace ObdaFen.Core.Export
             mExcelApp = new XL.Application();
             if (mExcelApp == null)
                 throw new InvalidOperationException("Unable to instantiate excel application!");
-            // The existence check is passed as readOnly, not as existingWorkbook, so this call
-            // always creates a new workbook from the single-sheet template.
-            GetExcelWorkbook(path, false, File.Exists(path));
+            // An existing file is opened so its sheets are kept; otherwise a new workbook is
+            // created from the single-sheet template.
+            GetExcelWorkbook(path, File.Exists(path));
 
             if (mWorkbook == null)
                 throw new InvalidOperationException(string.Format("Unable to {0} Excel workbook!", File.Exists(path) ? "open" : "create"));
@@ -110,8 +110,10 @@ namespace ObdaFen.Core.Export
             if (values != null)
             {
                 int count = 0;
-                // With the default row of 0 the header goes to "A0", which is not a valid cell
-                // reference, so callers must pass a row of 1 or more.
+                // A row below 1 is not a valid cell reference, so the default row of 0 starts at
+                // StartRow instead.
+                if (row < 1)
+                    row = mStartRow;
                 string c1 = col, c2 = GetNextColumn(col), cell1 = string.Format("{0}{1}",c1, row), cell2 = string.Format("{0}{1}", c2, row);
 
                 //write the header if one has been provided
@@ -148,6 +150,8 @@ namespace ObdaFen.Core.Export
             if (values != null)
             {
                 int count = 0;
+                if (row < 1)
+                    row = mStartRow;
                 string c1 = col, c2 = GetNextColumn(col), cell1 = string.Format("{0}{1}", c1, row), cell2 = string.Format("{0}{1}", c2, row);
 
                 //write the header if one has been provided
