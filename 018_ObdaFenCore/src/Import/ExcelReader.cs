@@ -80,7 +80,7 @@ namespace ObdaFen.Core.Import
 						r = cell.Remove(0, cell.IndexOf(ch));
 						column = cell.Remove(cell.IndexOf(ch), cell.Length - cell.IndexOf(ch)).ToUpper();
 
-						if (column.All(a => Char.IsLetter(a)) && int.TryParse(r, out row))
+						if (column.Length > 0 && column.All(a => Char.IsLetter(a)) && int.TryParse(r, out row))
 						{
 							return true;
 						}
@@ -98,17 +98,17 @@ namespace ObdaFen.Core.Import
 		{
 			if(Split(cell, out string c, out int r))
 			{
-				// Only the last letter is stepped. When it passes 'Z', every letter becomes 'A'
-				// and one more is added, so "Z5" gives "AA5" and "AZ5" gives "AAA5".
+				// The last letter is stepped. When it passes 'Z', it becomes 'A' and the letters
+				// before it are stepped in turn, so "Z5" gives "AA5" and "AZ5" gives "BA5".
 				char cn = (char)((int)c.Last() + 1);
 
 				if(cn > 'Z')
 				{
-					next = "A";
+					next = "AA";
 
-					for(int A = 0; A < c.Length; A++)
+					if (c.Length > 1 && GetNextColumn(c.Substring(0, c.Length - 1) + r, out string head) && Split(head, out string hc, out int hr))
 					{
-						next += "A";
+						next = hc + "A";
 					}
 
 					next += r.ToString();
@@ -138,16 +138,17 @@ namespace ObdaFen.Core.Import
 				}
 				else
 				{
-					// Only the last letter steps back. When it drops below 'A', the result is one
-					// letter shorter, all 'A's followed by 'Z', so "AA3" gives "Z3".
+					// The last letter steps back. When it drops below 'A', it becomes 'Z' and the
+					// letters before it step back in turn, so "AA3" gives "Z3" and "BA3" gives "AZ3".
 					char cp = (char)((int)c.Last() - 1);
 
 					if(cp < 'A')
 					{
 						previous = "";
-						for (int A = 0; A < c.Length - 1; A++)
+						string head = c.Substring(0, c.Length - 1);
+						if (head != "A" && GetPreviousColumn(head + r, out string prev) && Split(prev, out string pc, out int pr))
 						{
-							previous += "A";
+							previous = pc;
 						}
 
 						previous += 'Z' + r.ToString();
@@ -227,9 +228,8 @@ namespace ObdaFen.Core.Import
 			if (Split(from, out string fc, out int fr) &&
 					 Split(to, out string tc, out int tr))
 			{
-				// Only the last letter of each column is compared, so the column length does not
-				// affect the result.
-				return fc.Last().CompareTo(tc.Last());
+				// Columns are compared by their position, so a shorter column comes first.
+				return ColumnToNumber(from).CompareTo(ColumnToNumber(to));
 			}
 
 			return 0;
@@ -500,6 +500,7 @@ namespace ObdaFen.Core.Import
 			{
 				Marshal.FinalReleaseComObject(mWorksheet.Cells);
 				Marshal.FinalReleaseComObject(mWorksheet);
+				mWorksheet = null;
 			}
 		}
 
