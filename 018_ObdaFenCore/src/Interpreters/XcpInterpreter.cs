@@ -40,17 +40,18 @@ namespace ObdaFen.Core.Interpreters
         /// </summary>
         private XCP_COMMANDS? mLastCommand;
         private List<int> mDaqListIdentifiers;
+        private readonly object mLock = new object();
         #endregion //Members
 
         #region Properties
         public int Count
         {
-            get { return mNetworkMessages.Count; }
+            get { lock (mLock) return mNetworkMessages.Count; }
         }
 
         public bool HasMessages
         {
-            get { return mNetworkMessages.Count > 0; }
+            get { lock (mLock) return mNetworkMessages.Count > 0; }
         }
         #endregion //Properties
 
@@ -95,6 +96,7 @@ namespace ObdaFen.Core.Interpreters
 
         public void Interpret(NetworkMessage message)
         {
+            lock (mLock)
             if (message != null)
             {
                 if (message.Identifier == mCommandIdentifier)
@@ -139,7 +141,7 @@ namespace ObdaFen.Core.Interpreters
 
         public XcpNetworkMessage GetMessageAt(int index)
         {
-            return mNetworkMessages[index];
+            lock (mLock) return mNetworkMessages[index];
         }
 
         /// <summary>
@@ -147,7 +149,7 @@ namespace ObdaFen.Core.Interpreters
         /// </summary>
         public IEnumerable<XcpNetworkMessage> GetRange(int start, int stop)
         {
-            return mNetworkMessages.GetRange(start, (stop - start + 1));
+            lock (mLock) return mNetworkMessages.GetRange(start, (stop - start + 1));
         }
 
         /// <summary>
@@ -157,6 +159,8 @@ namespace ObdaFen.Core.Interpreters
         /// </summary>
         public IEnumerable<XcpNetworkMessage> GetRange(DateTime from, DateTime to)
         {
+            lock (mLock)
+            {
             int start = -1;
             for (int i = 0; i < mNetworkMessages.Count; i++)
             {
@@ -177,20 +181,24 @@ namespace ObdaFen.Core.Interpreters
             }
 
             return null;
+            }
         }
 
         public void Clear()
         {
+            lock (mLock)
+            {
             mNetworkMessages.Clear();
             // Releases the list's capacity as well as its contents.
             mNetworkMessages.TrimExcess();
+            }
         }
         #endregion //Methods
 
         #region IEnumerable Implementation
         public IEnumerator<XcpNetworkMessage> GetEnumerator()
         {
-            return mNetworkMessages.GetEnumerator();
+            lock (mLock) return new List<XcpNetworkMessage>(mNetworkMessages).GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
