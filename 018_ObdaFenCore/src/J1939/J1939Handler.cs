@@ -28,6 +28,7 @@ namespace ObdaFen.Core.J1939
 
     private bool                 mIsOnline;
     private bool                 mRequestCancel;
+    private readonly object      mConnectLock = new object();
     private Dispatcher           mDispatcher;
 
     private String               mChannelName;
@@ -162,7 +163,15 @@ namespace ObdaFen.Core.J1939
         mNoInitAccess = noInitAccess;
         mWaitEvent.Reset();
         Task.Factory.StartNew(ProcessData, TaskCreationOptions.LongRunning);
-        if(mWaitEvent.Wait(timeout) && mIsOnline == true)
+        if(mWaitEvent.Wait(timeout) == false)
+        {
+          lock(mConnectLock)
+          {
+            // The open is still in progress; the reader stops as soon as it is opened.
+            if(mWaitEvent.IsSet == false) mRequestCancel = true;
+          }
+        }
+        if(mIsOnline == true)
         {
           if(Address != null)
           {
@@ -268,9 +277,13 @@ namespace ObdaFen.Core.J1939
           mWaitEvent.Set();
           return;
         }
-        mIsOnline = true;
-        mRequestCancel = false;
-        mWaitEvent.Set();
+        lock(mConnectLock)
+        {
+          if(mRequestCancel == true) return;
+          mIsOnline = true;
+          mRequestCancel = false;
+          mWaitEvent.Set();
+        }
 
         // The cancel flag is checked only after a read times out or returns an error frame, and
         // then after a further 500 ms pause.
@@ -310,13 +323,16 @@ namespace ObdaFen.Core.J1939
       {
         // Clears both flags so Connect can be called again, whether this ends by cancel, failed
         // open or exception.
-        mIsOnline      = false;
-        mRequestCancel = false;
-        if(mCANConnection.IsConnected == true)
+        lock(mConnectLock)
         {
-          mCANConnection.CloseConnection();
+          mIsOnline      = false;
+          mRequestCancel = false;
+          if(mCANConnection.IsConnected == true)
+          {
+            mCANConnection.CloseConnection();
+          }
+          mWaitEvent.Set();
         }
-        mWaitEvent.Set();
       }
     }
     /// <summary>
