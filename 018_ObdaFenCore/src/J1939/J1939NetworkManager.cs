@@ -170,9 +170,9 @@ namespace ObdaFen.Core.J1939
                   //if not claimed, simply ignore
                   if(HasClaimedAddress == true)
                   {
-                    // A requester at the null address cannot receive a directed reply, so both of
-                    // these cases answer to global.
-                    if(identifier.SourceAddress == NULL_ADDRESS && identifier.DestinationAddress == GLOBAL_ADDRESS)
+                    // A global request, or a requester at the null address (which cannot receive a
+                    // directed reply), is answered to global.
+                    if(identifier.DestinationAddress == GLOBAL_ADDRESS)
                     {
 
                       //Someone is asking for global addresses, send ours
