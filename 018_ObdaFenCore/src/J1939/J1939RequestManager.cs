@@ -72,17 +72,36 @@ namespace ObdaFen.Core.J1939
 
         #region Properties
         /// <summary>
-        /// mItems is rebuilt from this collection only when it raises CollectionChanged.
+        /// mItems is rebuilt from this collection when it is set and whenever it raises
+        /// CollectionChanged.
         /// </summary>
         public ObservableCollection<J1939RequestMessageItem> RequestMessageItems
         {
             get { return mRequestMessageItems; }
             set
             {
+                if (mRequestMessageItems != null)
+                {
+                    mRequestMessageItems.CollectionChanged -= OnRequestMessageItemsCollectionChanged;
+                    foreach (J1939RequestMessageItem item in mRequestMessageItems)
+                        item.IsEnabledChanged -= OnJ1939RequestMessageItemIsEnabledChanged;
+                }
+
                 mRequestMessageItems = value;
 
                 if (value != null)
+                {
                     mRequestMessageItems.CollectionChanged += OnRequestMessageItemsCollectionChanged;
+                    foreach (J1939RequestMessageItem item in mRequestMessageItems)
+                        item.IsEnabledChanged += OnJ1939RequestMessageItemIsEnabledChanged;
+                }
+
+                lock (mSyncRoot)
+                {
+                    mItems = value != null ? value.ToList() : new List<J1939RequestMessageItem>();
+                }
+
+                UpdateTimerState();
 
                 UpdateProperty("RequestMessageItems");
                 UpdateProperty("Count");
@@ -233,6 +252,8 @@ namespace ObdaFen.Core.J1939
                                         {
                                             case REQUEST_TO_SEND_CONTROL_BYTE:
                                                 {
+                                                    if (j1939Id.DestinationAddress != mSourceAddress)
+                                                        break;
                                                     int key = j1939Id.Identifier & 0xFFFF;
                                                     RTSCTSMessageItem rtsctsItem;
                                                     if (!mRTSCTSItems.TryGetValue(key, out rtsctsItem))
@@ -410,6 +431,8 @@ namespace ObdaFen.Core.J1939
             }
             else if (Monitor.TryEnter(mSyncRoot))
             {
+                try
+                {
                 foreach (J1939RequestMessageItem reqItem in mItems)
                 {
                     // Each tick counts the item down by the interval. When a request falls due it
@@ -434,9 +457,13 @@ namespace ObdaFen.Core.J1939
                     // Lowers the tick to the fastest rate among all items, with a 100 ms floor:
                     // rates 500 and 250 give 250, and a rate of 40 gives 100.
                     if (reqItem.RequestRate < mTransmitTimer.Interval)
-                        mTransmitTimer.Interval = Math.Max(100, mRequestMessageItems.Min((requestItem) => { return requestItem.RequestRate; }));
+                        mTransmitTimer.Interval = Math.Max(100, mItems.Min((requestItem) => { return requestItem.RequestRate; }));
                 }
-                Monitor.Exit(mSyncRoot);
+                }
+                finally
+                {
+                    Monitor.Exit(mSyncRoot);
+                }
             }
         }
 
