@@ -273,7 +273,7 @@ namespace ObdaFen.Core.Messages
 		{
             if (this.Count > count)
             {
-                mValues.RemoveRange(count - 1, this.Count - count);
+                mValues.RemoveRange(count, this.Count - count);
                 this.UpdateAllProperties();
             }
 		}
@@ -290,7 +290,7 @@ namespace ObdaFen.Core.Messages
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.FullName.GetHashCode();
         }
 
         public override String ToString()
