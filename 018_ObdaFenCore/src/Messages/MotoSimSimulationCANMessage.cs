@@ -103,14 +103,14 @@ namespace ObdaFen.Core.Messages
                 //Wrap the index pointer around when we hit the end of the Array
                 mValuePointer = (mValuePointer + 1) % Count;
 
-                // In StopAtEnd mode a wrap shows up as the new pointer being lower than the old
+                // In StopAtEnd mode a wrap shows up as the new pointer being not higher than the old
                 // one. For example, with Count 3 and index 2 the pointer becomes 0, which is less
                 // than 2. The pointer is then held at 2 and the message is disabled, but the last
                 // value is still returned.
                 switch (mSimulationMode)
                 {
                     case SimulationMode.StopAtEnd:
-                        if (mValuePointer < index)
+                        if (mValuePointer <= index)
                         {
                             mValuePointer = index;
                             IsEnabled = false;
@@ -139,7 +139,7 @@ namespace ObdaFen.Core.Messages
                 switch (mSimulationMode)
                 {
                     case SimulationMode.StopAtEnd:
-                        if (mValuePointer < index)
+                        if (mValuePointer <= index)
                         {
                             mValuePointer = index;
                             IsEnabled = false;
