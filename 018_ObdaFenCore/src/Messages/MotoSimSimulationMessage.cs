@@ -117,7 +117,7 @@ namespace ObdaFen.Core.Messages
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return mName == null ? 0 : mName.GetHashCode();
         }
 
         public override string ToString()
