@@ -35,19 +35,19 @@ namespace ObdaFen.Core.Network
         /// <summary>
         /// Number of messages in the queue.
         /// </summary>
-        public int Count { get { return mNetworkMessages.Count; } }
+        public int Count { get { lock (mNetworkMessages) { return mNetworkMessages.Count; } } }
 
         /// <summary>
         /// True if messages exist in the queue.
         /// </summary>
-        public bool HasMessages { get { return mNetworkMessages.Count > 0; } }
+        public bool HasMessages { get { lock (mNetworkMessages) { return mNetworkMessages.Count > 0; } } }
 
         /// <summary>
         /// Gets a NetworkMessage at a specific index in the queue
         /// </summary>
         /// <param name="index">The index in which to get the NetworkMessage</param>
         /// <returns>A NetworkMessage at the index in the queue</returns>
-        public NetworkMessage this[int index] { get { return mNetworkMessages[index]; } }
+        public NetworkMessage this[int index] { get { lock (mNetworkMessages) { return mNetworkMessages[index]; } } }
 
         /// <summary>
         /// Enables and Disables the aggregation of new NetworkMessages
@@ -197,7 +197,8 @@ namespace ObdaFen.Core.Network
 
         private void RxProcessing()
         {
-            while (mCancellationTokenSource.IsCancellationRequested == false)
+            CancellationTokenSource cancellationTokenSource = mCancellationTokenSource;
+            while (cancellationTokenSource.IsCancellationRequested == false)
             {
                 CANMessage msg;
                 // The 500 ms wait limits how long the loop takes to notice cancellation. Frames
@@ -206,13 +207,16 @@ namespace ObdaFen.Core.Network
                 if (mCANConnection.ReadWait(out msg, 500) == true)
                 {
                     // Attempt to aggregate this message into a list of messages.
-                    if (msg.IsErrorFrame == false &&
-                        mIsEnabled == true &&
-                        mNetworkMessages.Count < mMaxDepth.GetValueOrDefault(int.MaxValue))
+                    lock (mNetworkMessages)
                     {
-                        // msg.Time is added as milliseconds to ConnectionTime.
-                        DateTime timestamp = mConnectionTime.AddMilliseconds(msg.Time);
-                        mNetworkMessages.Add(new NetworkMessage(msg, timestamp, msg.Identifier, NetworkMessageDirection.RX));
+                        if (msg.IsErrorFrame == false &&
+                            mIsEnabled == true &&
+                            mNetworkMessages.Count < mMaxDepth.GetValueOrDefault(int.MaxValue))
+                        {
+                            // msg.Time is added as milliseconds to ConnectionTime.
+                            DateTime timestamp = mConnectionTime.AddMilliseconds(msg.Time);
+                            mNetworkMessages.Add(new NetworkMessage(msg, timestamp, msg.Identifier, NetworkMessageDirection.RX));
+                        }
                     }
                 }
             }
@@ -308,9 +312,12 @@ namespace ObdaFen.Core.Network
         /// </summary>
         public void Clear()
         {
-            mNetworkMessages.Clear();
-            // TrimExcess also releases the list's buffer after a large capture.
-            mNetworkMessages.TrimExcess();
+            lock (mNetworkMessages)
+            {
+                mNetworkMessages.Clear();
+                // TrimExcess also releases the list's buffer after a large capture.
+                mNetworkMessages.TrimExcess();
+            }
         }
 
 
@@ -320,9 +327,12 @@ namespace ObdaFen.Core.Network
 
         public IEnumerator<NetworkMessage> GetEnumerator()
         {
-            // This is the list's own enumerator, which throws InvalidOperationException if a
-            // message is added while enumerating.
-            return mNetworkMessages.GetEnumerator();
+            // This enumerates a copy of the list taken at the time of the call, so messages
+            // added while enumerating are not included.
+            lock (mNetworkMessages)
+            {
+                return new List<NetworkMessage>(mNetworkMessages).GetEnumerator();
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator()
