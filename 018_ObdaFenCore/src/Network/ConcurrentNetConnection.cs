@@ -151,9 +151,11 @@ namespace ObdaFen.Core.Network
                         mMessageFramer.Reset();
                     }
 
-                    // Blocks until data arrives. A graceful close by the peer returns 0, and the
-                    // loop then checks Connected again.
+                    // Blocks until data arrives. A graceful close by the peer returns 0, which
+                    // ends the loop.
                     var bytesRead = mSocket.Receive(mRxBuffer);
+                    if (bytesRead == 0)
+                        break;
                     mNumberOfReceivedBytes += bytesRead;
 
                     // Bytes from a read that completes after Disconnect was requested are dropped.
