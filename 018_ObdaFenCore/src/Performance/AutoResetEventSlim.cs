@@ -29,8 +29,10 @@ namespace ObdaFen.Core.Performance
 
         public bool WaitOne(int millisecondsTimeout)
         {
-            // This overload does not reset, so the event stays signalled after a successful wait.
-            return base.Wait(millisecondsTimeout);
+            // Resets after the wait, so the next waiter blocks until Set is called again.
+            var result = base.Wait(millisecondsTimeout);
+            Reset();
+            return result;
         }
 
         public bool WaitOne()
