@@ -271,7 +271,10 @@ namespace ObdaFen.Core.Serial
 				//This handles cases where the buffer may be corrupted somehow
 				//-> Easily recoverable by checking each byte, doing a removerange
 				//	 on the buffer messes things up. Will throw exceptions
-				if (elementsChecked < 16 && elementsChecked > 0)
+				if (elementsChecked < 16 && elementsChecked > 0
+					&& !(pids.Contains(buffer[0])
+						&& (buffer.Count < 3
+							|| ((0x03 & buffer[1]) < 3 && buffer.Count < (1 << (0x03 & buffer[1])) + 4))))
 				{
 					buffer.RemoveAt(0);
 				}
