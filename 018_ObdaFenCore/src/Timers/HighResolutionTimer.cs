@@ -72,7 +72,15 @@ namespace ObdaFen.Core.Timers
                     // reset each time the timer starts.
                     if (!mSuppress)
                     {
-                        TickEvent(this);
+                        try
+                        {
+                            TickEvent(this);
+                        }
+                        catch (Exception ex)
+                        {
+                            // A failing handler is reported and the timer keeps ticking.
+                            Trace.TraceError("HighResolutionTimer tick handler failed: {0}", ex);
+                        }
                     }
                     else
                     {
