@@ -87,12 +87,12 @@ namespace ObdaFen.Core.Utility
             mWasClosed = false;
         }
         /// <summary>
-        /// Does nothing if Close or Dispose already ran, because the writer is then reported
-        /// unavailable.
+        /// Leaves the writer untouched, because its underlying stream may already have been
+        /// finalized; it only marks the writer unavailable.
         /// </summary>
         ~Debug()
         {
-            Dispose();
+            mWasClosed = true;
         }
         #endregion
 
