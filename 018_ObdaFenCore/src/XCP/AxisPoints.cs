@@ -461,8 +461,8 @@ namespace ObdaFen.Core.XCP {
 		/// <summary>
 		/// Clamps the physical value first, then encodes it to bytes in this entry's byte order.
 		/// Formula and table conversions return false with a null result. The rational handler is
-		/// used for all other types, including NONE, and needs function values from a resolved
-		/// record layout.
+		/// used for all other types, including NONE, and needs function values or an increasing
+		/// axis from a resolved record layout.
 		/// </summary>
 		public bool ConvertBack(double value, out byte[] result)
 		{
@@ -483,9 +483,9 @@ namespace ObdaFen.Core.XCP {
 					result = null;
 					return false;
 				default:
-					// Encodes with the function-values data type, not the axis data type taken
-					// from the record layout.
-					if (mRationalFunctionConvertBackHandler != null && mFunctionValues.HasValue && mRationalFunctionConvertBackHandler.Invoke(mRationalFunction, mFunctionValues.Value.Datatype, value, out result, IsLittleEndian))
+					// Encodes with the function-values data type when present, otherwise with the
+					// axis data type taken from the record layout.
+					if (mRationalFunctionConvertBackHandler != null && (mFunctionValues.HasValue || mCanConvertBack) && mRationalFunctionConvertBackHandler.Invoke(mRationalFunction, mFunctionValues.HasValue ? mFunctionValues.Value.Datatype : mDataType, value, out result, IsLittleEndian))
 						return true;
 					else
 					{
