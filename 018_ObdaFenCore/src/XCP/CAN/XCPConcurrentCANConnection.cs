@@ -41,6 +41,7 @@ namespace ObdaFen.Core.XCP.CAN
         BackgroundWorker mRXWorker = null;
         ConcurrentQueue<XCPDAQMessageData> mDAQQueue;
         bool mResumeDAQQueue;
+        bool mRestartRXOnCompleted;
         private long mBaseTime;
         private int mBaudrate;
         AutoResetEvent mDAQMessageAvailableEvent;
@@ -207,6 +208,7 @@ namespace ObdaFen.Core.XCP.CAN
             mRXWorker = new BackgroundWorker();
             this.mRXWorker.DoWork += new DoWorkEventHandler(this.RXWorkerDoWork);
             this.mRXWorker.WorkerSupportsCancellation = true;
+            this.mRXWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.RXWorkerCompleted);
             mResumeDAQQueue = false;
             this.mBaseTime = 0;
             this.mBaudrate = Canlib.canBITRATE_250K;
@@ -305,6 +307,16 @@ namespace ObdaFen.Core.XCP.CAN
                         }
                     }
                 }
+            }
+        }
+
+        // Starts the reader again once the previous run has ended, if a restart was requested.
+        private void RXWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (mRestartRXOnCompleted)
+            {
+                mRestartRXOnCompleted = false;
+                ReceiveRXMessages(true);
             }
         }
 
@@ -594,8 +606,10 @@ namespace ObdaFen.Core.XCP.CAN
             
             if (channel == null)
                 return;
+            bool wasReceiving = false;
             if (channel.ConnectionStatus)
             {
+                wasReceiving = mRXWorker.IsBusy && !mRXWorker.CancellationPending;
                 if (!GoOffBus(channel))
                     return;
             }
@@ -633,6 +647,15 @@ namespace ObdaFen.Core.XCP.CAN
                 mBaudrate = baudRate;
             if (!channel.ConnectionStatus) // attempt to get back on bus if not already
                 GoOnBus(channel);
+            if (wasReceiving && channel.ConnectionStatus)
+            {
+                mRestartRXOnCompleted = true;
+                if (!mRXWorker.IsBusy)
+                {
+                    mRestartRXOnCompleted = false;
+                    ReceiveRXMessages(true);
+                }
+            }
         }
 
         //  Replaces current filter bits with the new mask.
