@@ -1068,11 +1068,11 @@ namespace ObdaFen.Core.XCP.CAN
                     break;
             }
 
-            // Each remaining flag is one bit of the properties byte. Bit 7 is also read below as
-            // the bitwise-STIM flag, so it feeds both that flag and the overload switch above.
+            // Each remaining flag is one bit of the properties byte; bit 3 is read below as
+            // the bitwise-STIM flag.
             mIsPIDOffSupported = (daqProperties & 0x20) > 0;
             mIsTimestampSupported = (daqProperties & 0x10) > 0;
-            mIsBitwiseStimSupported = (daqProperties & 0x80) > 0;
+            mIsBitwiseStimSupported = (daqProperties & 0x08) > 0;
             mIsResumeModeSupported = (daqProperties & 0x04) > 0;
             mIsPrescalarSupported = (daqProperties & 0x02) > 0;
             // Bit 0 alone picks the configuration type: 1 becomes DAQ_CONFIG_TYPE value 1, and 0
@@ -1284,16 +1284,14 @@ namespace ObdaFen.Core.XCP.CAN
 
             mMaxDAQODTEntryGranularity = maxDAQODT;
             mMaxSTIMODTEntryGranularity = maxSTIMODT;
-            mIsTimestampFixed = (timestampMode & 0x80) > 0;
+            mIsTimestampFixed = (timestampMode & 0x08) > 0;
             // The low three bits give the timestamp size in bytes, 0 to 7, e.g. mode 0x34 gives
             // size 4.
             mTimestampSize = timestampMode & 0x07;
             // Because of the TryParse behaviour noted above, this fallback is replaced whenever
             // the parse runs.
             mTimestampResolution = TIMESTAMP_RESOLUTION.UNIT_1S;
-            // The high nibble is parsed as the unit, e.g. mode 0x34 gives unit value 3. Bit 7 is
-            // part of this nibble and is also the fixed flag above, so a fixed timestamp pushes
-            // the unit value to 8 or more.
+            // The high nibble is parsed as the unit, e.g. mode 0x34 gives unit value 3.
             Enum.TryParse(((timestampMode & 0xF0) >> 4).ToString(), out mTimestampResolution);
 
             mTimestampTicks = timestampTicks;
