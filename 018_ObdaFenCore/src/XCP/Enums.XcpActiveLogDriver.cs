@@ -18,7 +18,7 @@ namespace ObdaFen.Core.XCP
     {
         DAQ = 0,
 
-        STIM = EVENT_CHANNEL_DIRECTION.STIM,
+        STIM = (int)EVENT_CHANNEL_DIRECTION.STIM,
     }
 
     /// <summary>
