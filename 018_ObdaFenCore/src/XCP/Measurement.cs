@@ -545,6 +545,7 @@ namespace ObdaFen.Core.XCP
             //If the conversion is null use raw data as convertion
             if (coefficients.IsEmptyConversion) {
                 mConversionType = CONVERSION_TYPE.NONE;
+                return;
             }
             
             //Optimize the conversion
