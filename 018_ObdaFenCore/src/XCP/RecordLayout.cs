@@ -301,7 +301,7 @@ namespace ObdaFen.Core.XCP
         private Reserved? mReserved;
 
         /// <summary>
-        /// Starts with every optional element absent and the alignments at 1, 2, 4, 4 and 4 bytes
+        /// Starts with every optional element absent and the alignments at 1, 2, 4, 4 and 8 bytes
         /// for byte, word, long, 32-bit float and 64-bit float; a parser is expected to overwrite
         /// only what the entry states.
         /// </summary>
@@ -365,9 +365,9 @@ namespace ObdaFen.Core.XCP
 
             this.mAlignmentFloat32 = 4;
 
-            // The 64-bit float alignment defaults to 4, not 8, the same as the 32-bit float; a
-            // layout that needs 8 has to set it explicitly.
-            this.mAlignmentFloat64 = 4;
+            // The 64-bit float alignment defaults to 8, not 4 like the 32-bit float; a layout
+            // that needs another value has to set it explicitly.
+            this.mAlignmentFloat64 = 8;
 
             this.mReserved = null;
         }
