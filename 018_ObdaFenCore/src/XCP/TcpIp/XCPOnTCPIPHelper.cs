@@ -110,10 +110,10 @@ namespace ObdaFen.Core.XCP.TcpIp
                                                                         int txRatePrescalar, int daqListPriority, bool isLittleEndian)
     {
       // Prescaler and priority keep only their low byte, so values above 255 wrap.
-      return new XCPTcpIpMessage(counter, new byte[] { 0xE0, mode.Mode, (byte)((daqListNumber & 0xFF00) >> 8), 
-                                                                                  (byte)(daqListNumber & 0x00FF),
-                                                                                  (byte)((eventChannelNumber & 0xFF00) >> 8), 
-                                                                                  (byte)(eventChannelNumber & 0x00FF), 
+      return new XCPTcpIpMessage(counter, new byte[] { 0xE0, mode.Mode, (byte)(isLittleEndian ? (daqListNumber & 0x00FF) : ((daqListNumber & 0xFF00) >> 8)), 
+                                                                                  (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0x00FF)),
+                                                                                  (byte)(isLittleEndian ? (eventChannelNumber & 0x00FF) : ((eventChannelNumber & 0xFF00) >> 8)), 
+                                                                                  (byte)(isLittleEndian ? ((eventChannelNumber & 0xFF00) >> 8) : (eventChannelNumber & 0x00FF)), 
                                                                                   (byte)(txRatePrescalar), 
                                                                                   (byte)(daqListPriority)
       });
