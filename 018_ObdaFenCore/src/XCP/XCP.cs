@@ -227,12 +227,22 @@ namespace ObdaFen.Core.XCP
 
         public string Information { get; private set; }
 
+        /// <summary>
+        /// The slave's CONNECT response when the event reports a connection.
+        /// </summary>
+        public XCPConnectionResponseData Response { get; private set; }
+
         public XCPConnectionEventArgs(string information = null)
         {
             Timestamp = DateTime.Now;
             // Information is never null; a missing value becomes an empty string so consumers can
             // use it without a null check.
             Information = information ?? string.Empty;
+        }
+
+        public XCPConnectionEventArgs(XCPConnectionResponseData response) : this()
+        {
+            Response = response;
         }
     }
 

@@ -281,6 +281,7 @@ namespace ObdaFen.Core.XCP
                     {
                         // Every active message whose packet identifier matches receives the
                         // payload. Several measurements can share one packet.
+                        lock (mActiveLogMessages)
                         foreach (XCPOnCANLogMessage msg in mActiveLogMessages)
                         {
                             if (msg.DAQPayload.PID == daq.PID)
@@ -326,9 +327,10 @@ namespace ObdaFen.Core.XCP
                 //Log all messages collected during queue flush
                 foreach (var daqData in daqs)
                 {
+                    lock (mActiveLogMessages)
                     foreach (XCPOnCANLogMessage msg in mActiveLogMessages)
                     {
-                        if (msg.DAQPayload.ODT == daqData.PID)
+                        if (msg.DAQPayload.PID == daqData.PID)
                         {
                             switch (mTimeStampMode)
                             {
@@ -1035,9 +1037,12 @@ namespace ObdaFen.Core.XCP
         {
             ushort ret = 0;
             List<ushort> usedNumbers = new List<ushort>();
-            foreach (var eventChannel in ActiveASAPDevice.XCPCommon.DAQ.Events)
+            if (ActiveASAPDevice.XCPCommon.DAQ.Events != null)
             {
-                usedNumbers.Add(eventChannel.ChannelNumber);
+                foreach (var eventChannel in ActiveASAPDevice.XCPCommon.DAQ.Events)
+                {
+                    usedNumbers.Add(eventChannel.ChannelNumber);
+                }
             }
             if (usedNumbers.Count > 0)
             {
@@ -1122,7 +1127,7 @@ namespace ObdaFen.Core.XCP
         private void InvokeConnected(XCPConnectionResponseData response)
         {
             if (Connected != null)
-                Connected(this, null);
+                Connected(this, new XCPConnectionEventArgs(response));
         }
 
         private void InvokeStatus(XCPStatusResponseData response)
@@ -2776,7 +2781,7 @@ namespace ObdaFen.Core.XCP
                         // polls them instead of DAQ packets feeding them.
                         if (!XCPExtensions.Contains(mActiveLogMessages, message1) && !IsOnDemandDAQList(daq))
                         {
-                            mActiveLogMessages.Add(message1);
+                            lock (mActiveLogMessages) mActiveLogMessages.Add(message1);
                         }
 
                         daq.AddLogMessage(message1);
@@ -2796,7 +2801,7 @@ namespace ObdaFen.Core.XCP
                         {
                             if (!XCPExtensions.Contains(mActiveLogMessages, message2) && !IsOnDemandDAQList(daq))
                             {
-                                mActiveLogMessages.Add(message2);
+                                lock (mActiveLogMessages) mActiveLogMessages.Add(message2);
                             }
 
                             daq.AddLogMessage(message2);
@@ -2812,7 +2817,7 @@ namespace ObdaFen.Core.XCP
         private void SortActiveLogMessageList()
         {
             // The active list is kept ordered by ODT number after every addition.
-            mActiveLogMessages.Sort((msg1, msg2) => msg1.DAQPayload.ODT.CompareTo(msg2.DAQPayload.ODT));
+            lock (mActiveLogMessages) mActiveLogMessages.Sort((msg1, msg2) => msg1.DAQPayload.ODT.CompareTo(msg2.DAQPayload.ODT));
         }
 
         public void AddToOnDemandDAQList(string name, int addressOffset = 0)
@@ -2829,7 +2834,7 @@ namespace ObdaFen.Core.XCP
             XCPOnCANLogMessage logMessage;
             if (TryGetLogMessage(name, out logMessage, addressOffset))
             {
-                mActiveLogMessages.Remove(logMessage);
+                lock (mActiveLogMessages) mActiveLogMessages.Remove(logMessage);
                 foreach (var dynamicDAQList in mDynamicDAQLists)
                 {
                     dynamicDAQList.RemoveLogMessage(logMessage);
@@ -2841,7 +2846,7 @@ namespace ObdaFen.Core.XCP
             XCPOnCANVectorLogMessage logVectorMessage;
             if (TryGetVectorLogMessage(name, out logVectorMessage, addressOffset))
             {
-                mActiveLogMessages.Remove(logVectorMessage);
+                lock (mActiveLogMessages) mActiveLogMessages.Remove(logVectorMessage);
                 foreach (var dynamicDAQList in mDynamicDAQLists)
                 {
                     dynamicDAQList.RemoveLogMessage(logVectorMessage);
@@ -2958,6 +2963,12 @@ namespace ObdaFen.Core.XCP
         /// </summary>
         public void Dispose()
         {
+            mOnDemandLogTimer.Stop();
+            var disposableTimer = mOnDemandLogTimer as IDisposable;
+            if (disposableTimer != null)
+            {
+                disposableTimer.Dispose();
+            }
             StopDAQWorker();
             StopCommandsWorker();
             Disconnect(500, null);
