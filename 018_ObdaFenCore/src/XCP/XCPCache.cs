@@ -99,8 +99,8 @@ namespace ObdaFen.Core.XCP
             }
             else if (mDriver.ActiveASAPDevice.Measurements.TryGetValue(name, out measurement))
             {
-                // If the name is already cached as another variable type, Add throws on the
-                // duplicate key.
+                // If the name is already cached as another variable type, that entry is
+                // replaced.
                 UpdateCache(measurement);
                 
                 return true;
@@ -141,15 +141,14 @@ namespace ObdaFen.Core.XCP
         /// </summary>
         void UpdateCache(IXCPVariable variable)
         {
-            if (this.Count < CacheSize)
+            if (this.ContainsKey(variable.Name) || this.Count < CacheSize)
             {
-                this.Add(variable.Name, variable);
+                this[variable.Name] = variable;
             }
             else
             {
                 this.Remove(this.Keys.First());
-                // Add throws if the name is already present, so callers only pass names that
-                // missed the cache.
+                // The name is not present in this branch, so Add does not see a duplicate key.
                 this.Add(variable.Name, variable);
             }
         }
