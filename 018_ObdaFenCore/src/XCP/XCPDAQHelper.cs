@@ -154,7 +154,7 @@ namespace ObdaFen.Core.XCP
                         refreshRate = 3600000;
                         return true;
                     case 10: // 1 d
-                        refreshRate = 3600000;
+                        refreshRate = 86400000;
                         return true;
                 }
             }
