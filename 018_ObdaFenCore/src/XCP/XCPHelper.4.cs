@@ -450,9 +450,9 @@ namespace ObdaFen.Core.XCP
                     content = stringBuilder.ToString().Replace("/begin", string.Empty).Replace("/end", string.Empty).Trim();
                     XCPHelper.RemoveKeyword(ASAP2_KEYWORDS.FORMULA, ref content);
                     parts = content.Split(XCPHelper.NEWLINE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
-                    // Exactly two lines must remain: the quoted expression, and the closing line
-                    // that takes the other keyword's place.
-                    if (parts == null || parts.Length != 2)
+                    // Exactly one line must remain: the quoted expression; the closing line is not
+                    // gathered into the header.
+                    if (parts == null || parts.Length != 1)
                     {
                         throw new XCPException("Invalid FORMULA!", ASAP2_KEYWORDS.FORMULA, "ParseFormula");
                     }
