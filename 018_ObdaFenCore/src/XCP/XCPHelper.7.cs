@@ -684,33 +684,33 @@ namespace ObdaFen.Core.XCP
                         throw new XCPException("Invalid XCP protocol version in PROTOCOL_LAYER!",
                             A2ML_KEYWORDS.PROTOCOL_LAYER, "ParseProtocolLayer");
 
-                    // The timeouts go through uint.TryParse rather than the hex-or-decimal helper,
-                    // so a hex timeout such as 0x1F4 is rejected while 500 is accepted.
-                    if (!uint.TryParse(split[1].Trim(), out T1))
+                    // The timeouts go through the hex-or-decimal helper, so a hex timeout such as
+                    // 0x1F4 is accepted as well as 500.
+                    if (!TryParseUIntHexDec(split[1].Trim(), out T1))
                         throw new XCPException("Invalid XCP Timeout1 in PROTOCOL_LAYER!",
                             A2ML_KEYWORDS.PROTOCOL_LAYER, "ParseProtocolLayer");
 
-                    if (!uint.TryParse(split[2].Trim(), out T2))
+                    if (!TryParseUIntHexDec(split[2].Trim(), out T2))
                         throw new XCPException("Invalid XCP Timeout2 in PROTOCOL_LAYER!",
                             A2ML_KEYWORDS.PROTOCOL_LAYER, "ParseProtocolLayer");
 
-                    if (!uint.TryParse(split[3].Trim(), out T3))
+                    if (!TryParseUIntHexDec(split[3].Trim(), out T3))
                         throw new XCPException("Invalid XCP Timeout3 in PROTOCOL_LAYER!",
                             A2ML_KEYWORDS.PROTOCOL_LAYER, "ParseProtocolLayer");
 
-                    if (!uint.TryParse(split[4].Trim(), out T4))
+                    if (!TryParseUIntHexDec(split[4].Trim(), out T4))
                         throw new XCPException("Invalid XCP Timeout4 in PROTOCOL_LAYER!",
                             A2ML_KEYWORDS.PROTOCOL_LAYER, "ParseProtocolLayer");
 
-                    if (!uint.TryParse(split[5].Trim(), out T5))
+                    if (!TryParseUIntHexDec(split[5].Trim(), out T5))
                         throw new XCPException("Invalid XCP Timeout5 in PROTOCOL_LAYER!",
                             A2ML_KEYWORDS.PROTOCOL_LAYER, "ParseProtocolLayer");
 
-                    if (!uint.TryParse(split[6].Trim(), out T6))
+                    if (!TryParseUIntHexDec(split[6].Trim(), out T6))
                         throw new XCPException("Invalid XCP Timeout6 in PROTOCOL_LAYER!",
                             A2ML_KEYWORDS.PROTOCOL_LAYER, "ParseProtocolLayer");
 
-                    if (!uint.TryParse(split[7].Trim(), out T7))
+                    if (!TryParseUIntHexDec(split[7].Trim(), out T7))
                         throw new XCPException("Invalid XCP Timeout7 in PROTOCOL_LAYER!",
                             A2ML_KEYWORDS.PROTOCOL_LAYER, "ParseProtocolLayer");
 
