@@ -579,7 +579,7 @@ namespace ObdaFen.Core.XCP
 
 			// Lines are joined with newlines, and each header value is then expected on its own
 			// line.
-			var sb = new StringBuilder(value);
+			var sb = new StringBuilder(value + Environment.NewLine);
 
 			do
 			{
@@ -592,11 +592,11 @@ namespace ObdaFen.Core.XCP
 				if (IsEndASAP2Keyword(ref value, ASAP2_KEYWORDS.MEMORY_LAYOUT) ||
 					(GetASAP2Keyword(ref value, out keyword) && keyword != ASAP2_KEYWORDS.MEMORY_LAYOUT))
 				{
-					// Exactly nine lines are required. Line 0 holds the program type after the tag
+					// Exactly eight lines are required. Line 0 holds the program type after the tag
 					// and keyword, followed by the address, the size and five offsets.
 					words = sb.ToString().Split(NEWLINE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
 
-					if (words == null || words.Length != 9)
+					if (words == null || words.Length != 8)
 						throw new XCPException("Invalid memory layout!", ASAP2_KEYWORDS.MEMORY_LAYOUT, @"ParseMemoryLayout");
 
 					// Only the tag and keyword are removed, so the program type must be the sole
