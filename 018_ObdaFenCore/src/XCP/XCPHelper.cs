@@ -113,15 +113,26 @@ namespace ObdaFen.Core.XCP
                 || value.Contains(COMMENT_SINGLE_TAG))
             {
                 //block comments
-                while (value.Contains(COMMENT_BLOCK_START_TAG) && value.Contains(COMMENT_BLOCK_END_TAG))
-                    value = value.Remove(value.IndexOf(COMMENT_BLOCK_START_TAG), value.IndexOf(COMMENT_BLOCK_END_TAG) - value.IndexOf(COMMENT_BLOCK_START_TAG) + COMMENT_BLOCK_END_TAG.Length);
+                while (value.Contains(COMMENT_BLOCK_START_TAG) && value.IndexOf(COMMENT_BLOCK_END_TAG, value.IndexOf(COMMENT_BLOCK_START_TAG)) >= 0)
+                    value = value.Remove(value.IndexOf(COMMENT_BLOCK_START_TAG), value.IndexOf(COMMENT_BLOCK_END_TAG, value.IndexOf(COMMENT_BLOCK_START_TAG)) - value.IndexOf(COMMENT_BLOCK_START_TAG) + COMMENT_BLOCK_END_TAG.Length);
 
                 //single comment
                 if (value.Trim().StartsWith(COMMENT_SINGLE_TAG))
                     value = String.Empty;
-                else if (value.Contains(COMMENT_SINGLE_TAG))
-                    value = value.Substring(0, value.IndexOf(COMMENT_SINGLE_TAG));
+                else if (IndexOfOutsideQuotes(value, COMMENT_SINGLE_TAG) >= 0)
+                    value = value.Substring(0, IndexOfOutsideQuotes(value, COMMENT_SINGLE_TAG));
             }
+        }
+
+        private static Int32 IndexOfOutsideQuotes(String value, String tag)
+        {
+            bool quote = false;
+            for (int i = 0; i < value.Length; i++)
+            {
+                if (value[i] == '"' && (i == 0 || value[i - 1] != '\\')) quote = !quote;
+                else if (!quote && String.CompareOrdinal(value, i, tag, 0, tag.Length) == 0) return i;
+            }
+            return -1;
         }
 
         public static void RemoveKeyword(ASAP2_KEYWORDS keyword, ref String value)
@@ -142,7 +153,7 @@ namespace ObdaFen.Core.XCP
             // exactly one space between the tag and the keyword.
             if (value.TrimStart().StartsWith(beginTag))
             {
-                return value.Substring(beginTag.Length, value.Length - beginTag.Length);
+                return value.TrimStart().Substring(beginTag.Length);
             }
             return value;
         }
