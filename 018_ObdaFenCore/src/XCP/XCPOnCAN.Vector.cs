@@ -579,6 +579,7 @@ namespace ObdaFen.Core.XCP
                     new XCPDataPacket(DataPackets.First(), packet.Data);
                 if (combinedPackage.ByteCount == NumberOfDataElements)
                 {
+                    DataPackets.Clear();
                     double result;
                     if (InterpretBytes(combinedPackage.Data, 0, out result, false))
                     {
