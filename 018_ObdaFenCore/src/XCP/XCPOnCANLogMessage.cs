@@ -656,6 +656,7 @@ namespace ObdaFen.Core.XCP
                         {
                             AddValue(dataPacket.Timestamp, newValue);
                         }
+                        DataPackets.Clear();
                     }
                     else if (dataPacket.ByteCount > NumberOfDataElements)
                     {
