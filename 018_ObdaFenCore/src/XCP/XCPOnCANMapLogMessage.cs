@@ -170,8 +170,8 @@ namespace ObdaFen.Core.XCP
                     updateY = true;
                 }
 
-                if ((mZVisibleData.GetLength(0) != xLength) || (mZVisibleData.GetLength(1) != yLength)) {
-                    mZVisibleData = new double[xLength, yLength];
+                if ((mZVisibleData.GetLength(0) != yLength) || (mZVisibleData.GetLength(1) != xLength)) {
+                    mZVisibleData = new double[yLength, xLength];
                 }
 
                 if (updateX) {
