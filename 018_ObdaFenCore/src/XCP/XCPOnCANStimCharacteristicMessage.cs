@@ -359,7 +359,7 @@ namespace ObdaFen.Core.XCP
 
         public byte[] GetCurrentMessageOrDefault()
         {
-            if (mValuePointer < Count)
+            if (mValuePointer < mCANMessages.Count)
             {
                 return mCANMessages[mValuePointer];
             }
@@ -410,7 +410,7 @@ namespace ObdaFen.Core.XCP
         /// </summary>
         public byte[] GetNextMessageOrDefault()
         {
-            if (mValuePointer < Count)
+            if (mValuePointer < mCANMessages.Count)
             {
                 var val = mValuePointer;
 
