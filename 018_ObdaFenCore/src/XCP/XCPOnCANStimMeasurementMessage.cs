@@ -286,6 +286,10 @@ namespace ObdaFen.Core.XCP
             {
                 m1DVector.Clear();
                 m1DVector.AddRange(Saturate(values.ToList()));
+                if (mValuePointer >= Count)
+                {
+                    mValuePointer = 0;
+                }
                 Update();
             }
         }
@@ -302,7 +306,7 @@ namespace ObdaFen.Core.XCP
 
         public byte[] GetCurrentMessageOrDefault()
         {
-            if (mValuePointer < Count)
+            if (mValuePointer < mCANMessages.Count)
             {
                 return mCANMessages[mValuePointer];
             }
@@ -348,7 +352,7 @@ namespace ObdaFen.Core.XCP
         /// </summary>
         public byte[] GetNextMessageOrDefault()
         {
-            if (mValuePointer < Count)
+            if (mValuePointer < mCANMessages.Count)
             {
                 int lastValuePointer = mValuePointer;
                 mValuePointer = (mValuePointer + 1) % Count;
