@@ -710,6 +710,7 @@ namespace ObdaFen.Core.XCP
                         AddValue(pending.Timestamp,
                             value);
                     }
+                    DataPackets.Clear();
                 }
                 else if (pending.ByteCount > NumberOfDataElements)
                 {
