@@ -565,9 +565,12 @@ namespace ObdaFen.Core.XCP
                 byte keySize = 255;
                 byte[] key2 = new byte[keySize];
 
-                // The password is encoded with the DLL-reported encoding. MaxPasswordSize is not
-                // applied in this method.
-                var result = getKeyFun(securityLevel, mPasswordEncoding.GetBytes(password), xcpPrivilege, (byte)seed.Length, seed, ref keySize, key2);
+                // The password is encoded with the DLL-reported encoding and sent as a zero-padded
+                // buffer of MaxPasswordSize bytes; longer encodings are cut to that size.
+                byte[] passwordBytes = mPasswordEncoding.GetBytes(password);
+                byte[] passwordBuffer = new byte[mMaxPasswordSize];
+                Buffer.BlockCopy(passwordBytes, 0, passwordBuffer, 0, Math.Min(passwordBytes.Length, mMaxPasswordSize));
+                var result = getKeyFun(securityLevel, passwordBuffer, xcpPrivilege, (byte)seed.Length, seed, ref keySize, key2);
 
                 if (result == KeyFromSeedStatus.Success)
                 {
