@@ -586,7 +586,7 @@ namespace ObdaFen.Core.XCP {
                 // The dequeue is bounded at 1000 ms, so a cancel is noticed within about a second
                 // even with no DAQ traffic.
                 if (mNetConnection.TryDequeueDaqMessage(out rxMessage, 1000) && rxMessage.IsDAQPacket(out pid)) {
-                    foreach (XCPOnTcpIpLogMessage message in mActiveLogMessages) {
+                    foreach (XCPOnTcpIpLogMessage message in GetActiveLogMessagesSnapshot()) {
                         if (message.DAQPayload.PID == pid) {
                             switch (mTimeStampMode) {
                                 case MotoSimTimeStampMode.SYSTEM:
@@ -616,7 +616,7 @@ namespace ObdaFen.Core.XCP {
             while (mNetConnection.DaqMessageCount > 0) {
                 Int32 pid;
                 if (mNetConnection.TryDequeueDaqMessage(out rxMessage, 1000) && rxMessage.IsDAQPacket(out pid)) {
-                    foreach (XCPOnTcpIpLogMessage message in mActiveLogMessages) {
+                    foreach (XCPOnTcpIpLogMessage message in GetActiveLogMessagesSnapshot()) {
                         if (message.DAQPayload.PID == pid) {
                             switch (mTimeStampMode) {
                                 case MotoSimTimeStampMode.SYSTEM:
@@ -768,8 +768,10 @@ namespace ObdaFen.Core.XCP {
                         // Messages in the on-demand list are polled with ShortUpload, so they are
                         // kept out of mActiveLogMessages, which DaqProcessing matches against DAQ
                         // packet PIDs. The Contains check prevents duplicates.
-                        if (!XCPExtensions.Contains(mActiveLogMessages, newMessage) && !IsOnDemandDAQList(daqList)) {
-                            mActiveLogMessages.Add(newMessage);
+                        lock (mActiveLogMessages) {
+                            if (!XCPExtensions.Contains(mActiveLogMessages, newMessage) && !IsOnDemandDAQList(daqList)) {
+                                mActiveLogMessages.Add(newMessage);
+                            }
                         }
                         daqList.AddLogMessage(newMessage);
                         // This keeps active messages in ascending ODT order after every add.
@@ -784,11 +786,19 @@ namespace ObdaFen.Core.XCP {
         }
 
         private void SortActiveLogMessageList() {
-            mActiveLogMessages.Sort((msg1, msg2) => {
-                DAQPayloadData ld = msg1.DAQPayload;
+            lock (mActiveLogMessages) {
+                mActiveLogMessages.Sort((msg1, msg2) => {
+                    DAQPayloadData ld = msg1.DAQPayload;
 
-                return ld.ODT.CompareTo(msg2.DAQPayload.ODT);
-            });
+                    return ld.ODT.CompareTo(msg2.DAQPayload.ODT);
+                });
+            }
+        }
+
+        private XCPMessage[] GetActiveLogMessagesSnapshot() {
+            lock (mActiveLogMessages) {
+                return mActiveLogMessages.ToArray();
+            }
         }
 
         public void AddToOnDemandDAQList(String name, Int32 addressOffset = 0) {
@@ -800,7 +810,9 @@ namespace ObdaFen.Core.XCP {
             // Only names that resolve to a measurement can be removed. The message is taken out of
             // every list, not just the one it was added to.
             if (TryGetLogMessage(name, out message, addressOffset)) {
-                mActiveLogMessages.Remove(message);
+                lock (mActiveLogMessages) {
+                    mActiveLogMessages.Remove(message);
+                }
                 foreach (DynamicDAQList daqList in mDynamicDAQLists) {
                     daqList.RemoveLogMessage(message);
                 }
