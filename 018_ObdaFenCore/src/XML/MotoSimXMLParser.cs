@@ -4,6 +4,7 @@ using System.Xml;
 using System.IO;
 using System;
 using ObdaFen.Common.Enumerations;
+using System.Globalization;
 
 namespace ObdaFen.Core.XML
 {
@@ -85,8 +86,7 @@ namespace ObdaFen.Core.XML
 
 				// Setting XmlResolver to null stops external entities and DTDs from being fetched
 				// while the file is read.
-				XmlTextReader reader = new XmlTextReader(xmlFilePath);
-				reader.XmlResolver = null;
+				using (XmlTextReader reader = new XmlTextReader(xmlFilePath) { XmlResolver = null })
 				while (reader.Read())
 				{
 					if (reader.NodeType == XmlNodeType.Element)
@@ -138,7 +138,7 @@ namespace ObdaFen.Core.XML
 										// when Name is missing.
 										simMsg = new MotoSimSimulationCANMessage(intVal, displayName, 5);
 										if (reader.MoveToAttribute("Default") 
-											&& Double.TryParse(reader.GetAttribute("Default"), out doubleVal))
+											&& Double.TryParse(reader.GetAttribute("Default"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal))
 										{
 											simMsg.Default = doubleVal;
 										}
