@@ -120,6 +120,7 @@ namespace Obtanix.Servlink.Parameter
             // When disconnected nothing is written and writeFinished is never called.
             if (!_session.IsConnected)
                 return;
+            AbortWriteRequest();
             // The handler is stored after the operation is created, so if WriteArrayOperation
             // finishes synchronously inside its constructor, the old handler would be the one
             // notified.
@@ -154,11 +155,11 @@ namespace Obtanix.Servlink.Parameter
             _writeOperation = null;
             if (succeeded)
             {
-                if (Changed != null)
-                    Changed();
                 // Only the written range is updated, e.g. begin 2 with 3 values overwrites slots
                 // 2..4.
                 SetValues((int)beginIndex, values);
+                if (Changed != null)
+                    Changed();
                 IndicateValueUpdated();
             }
             else
