@@ -171,6 +171,34 @@ namespace Obtanix.Servlink.Tests
         }
 
         [Fact]
+        public void AStructureIsReadThroughItsHandle()
+        {
+            _device.Replies[35] = request => new byte[] { 0, 9, 0x04, 0xB0, 0xFB };
+            var sid = new SidDocument(new MemoryStream(System.Text.Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
+                "<ServiceInterfaceDefinition xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"Sid22.xsd\" " +
+                "Specification=\"Engine\" Identifier=\"APP1\" ApplicationDescription=\"Test application\">" +
+                "<Structure Name=\"PidType\"><Field Name=\"Gain\"><Integer Size=\"8\" IsSigned=\"false\"/></Field><Field Name=\"Limit\"><Integer Size=\"16\" IsSigned=\"false\"/></Field>" +
+                "<Field Name=\"Trim\"><Integer Size=\"8\" IsSigned=\"true\"/></Field></Structure>" +
+                "<StructureItem Name=\"Pid\" Structure=\"PidType\" Access=\"ReadWrite\"><CommunicationProperties><Servlink Handle=\"7\"/></CommunicationProperties><InitialValue>0 0 0</InitialValue></StructureItem>" +
+                "</ServiceInterfaceDefinition>")));
+            var connected = new ManualResetEventSlim();
+            _session = _context.Run(() =>
+            {
+                var session = new Session(true, _device);
+                session.SidRequested += s => session.SidDocument = sid;
+                session.Connected += (s, reconnected) => connected.Set();
+                return session;
+            });
+            Assert.True(connected.Wait(5000));
+            var network = new ServlinkSerialNetwork(SharedSerialClient.Create(null, TimeSpan.FromSeconds(1)), "COM9", new PropertiesStore(), null);
+            StructureParameter pid = _context.Run(() => network.ParameterDocumentCache.GetParameterDocument(_session,
+                new DesignedDeviceApplication(new DeviceName("Engine"), sid)).GetStructureParameter(new ParameterName("Pid")));
+
+            OnSessionThread<IUpdateValue>(updated => { pid.ValueUpdated += updated; pid.UpdateValue(UpdateGroup.DefaultPriority); });
+            Assert.Equal("9 1200 -5", pid.TextValue.ToString());
+        }
+
+        [Fact]
         public void NoTelephoneNetworksAreOfferedWithoutAModem()
         {
             Assert.Empty(TelephoneNetwork.CreateNetworks(new PropertiesStore(), null, null));

@@ -85,7 +85,7 @@ namespace Obtanix.Servlink.Request
 
         /// <summary>
         /// A parse error resets the result code to NoResult, so DidSucceed becomes false, and the
-        /// callback still runs. An aborted request has a null callback, so this call then throws.
+        /// callback still runs. An aborted request has a null callback, so no callback runs.
         /// </summary>
         public void ReadReplyFrom(DataStream inStream)
         {
@@ -104,7 +104,10 @@ namespace Obtanix.Servlink.Request
                 Trace.WriteLine("Error reading request reply: "+e.Message+". Reply result code = "+_resultCode, "Servlink");
                 _resultCode = NoResult;
             }
-            _finished(this);
+            FinishedDelegate finished = _finished;
+            if (finished != null)
+                finished(this);
+            _finished = null;
         }
 
         /// <summary>
