@@ -226,7 +226,10 @@ namespace Obtanix.ToolKit.Alignment
 		{
 			// Vertical part first, e.g. "BottomRight"; Create turns "Center..." back into
 			// "Middle...".
-			return _verticalAlignment + _horizontalAlignment.ToString();
+			// Stretch has no ContentAlignment counterpart and is written as Center.
+			VerticalAlignment vert = VerticalAlignment.Stretch == _verticalAlignment ? VerticalAlignment.Center : _verticalAlignment;
+			HorizontalAlignment horz = HorizontalAlignment.Stretch == _horizontalAlignment ? HorizontalAlignment.Center : _horizontalAlignment;
+			return vert + horz.ToString();
 		}
 		#endregion
 	}
