@@ -63,6 +63,7 @@ namespace Obtanix.ToolKit
                 // second Restore finds nothing.
                 if (_backupFile.Exists)
                 {
+                    File.Delete(_originalFile.FullName);
                     _backupFile.MoveTo(_originalFile.FullName);
                 }
             }
