@@ -40,6 +40,24 @@ namespace Obtanix.ToolKit.BufferedEditing
 		/// </summary>
 		public void Dispose()
 		{
+			if (null != _network)
+			{
+				foreach (Device device in _network.Devices)
+				{
+					device.Disposed -= DeviceDisposed;
+					device.ParameterDocumentAvailable -= ParameterDocumentAvailable;
+					device.ParameterDocumentUnavailable -= ParameterDocumentUnavailable;
+					device.SecurityLevelChanged -= DeviceSecurityLevelChanged;
+				}
+			}
+
+			foreach (ParameterDocument valueStore in _valueStores.Values)
+			{
+				valueStore.Changed -= ValueStoreChanged;
+				valueStore.Dispose();
+			}
+			_valueStores.Clear();
+
 			if (null != _parameterDocumentUserRegistry)
 			{
 				_parameterDocumentUserRegistry.ClearListeners();
