@@ -1,7 +1,7 @@
 namespace Obtanix.ToolKit.ColorRepresentations
 {
     /// <summary>
-    /// Each component is clamped on every write: X to [0, 0.9505], Y to [0, 1], Z to [0, 1.089].
+    /// Each component is clamped on every write through the constructor or a property: X to [0, 0.9505], Y to [0, 1], Z to [0, 1.089].
     /// For example, X = 1.2 is stored as 0.9505, and -0.1 as 0.
     /// </summary>
     public struct CIEXYZ
@@ -71,6 +71,15 @@ namespace Obtanix.ToolKit.ColorRepresentations
 
         public static readonly CIEXYZ D65 = new CIEXYZ(0.9505, 1.0000, 1.0890);
 
-        public static readonly CIEXYZ D50 = new CIEXYZ(0.96422, 1.0000, 0.82521);
+        public static readonly CIEXYZ D50 = Unclamped(0.96422, 1.0000, 0.82521);
+
+        private static CIEXYZ Unclamped(double x, double y, double z)
+        {
+            CIEXYZ c = new CIEXYZ();
+            c.x = x;
+            c.y = y;
+            c.z = z;
+            return c;
+        }
     }
 }
