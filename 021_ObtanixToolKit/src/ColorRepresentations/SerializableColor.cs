@@ -126,7 +126,9 @@ namespace Obtanix.ToolKit.ColorRepresentations
         /// </summary>
         public SerializableColor(SerializableColor otherColor)
             : this(otherColor._argbColor)
-        { }
+        {
+            _knownColor = otherColor._knownColor;
+        }
 
         /// <summary>
         /// Initializes a new instance of SerializableColor
@@ -204,7 +206,7 @@ namespace Obtanix.ToolKit.ColorRepresentations
             // Convert.ToByte rounds to the even value 128.
             if (saturation == 0)
             {
-                this._argbColor = CalculateArgbValue(255,
+                this._argbColor = CalculateArgbValue(alpha,
                     Convert.ToByte(Double.Parse(String.Format("{0:0.00}", (lightness*255)))),
                     Convert.ToByte(Double.Parse(String.Format("{0:0.00}", (lightness*255)))),
                     Convert.ToByte(Double.Parse(String.Format("{0:0.00}", (lightness*255)))));
@@ -247,7 +249,7 @@ namespace Obtanix.ToolKit.ColorRepresentations
 
             // Formatting to two decimals and parsing back rounds once. Format and parse both use
             // the current culture, so the round trip matches.
-            this._argbColor = CalculateArgbValue(255,
+            this._argbColor = CalculateArgbValue(alpha,
                 Convert.ToByte(Double.Parse(String.Format("{0:0.00}", (t[0]*255)))),
                 Convert.ToByte(Double.Parse(String.Format("{0:0.00}", (t[1]*255)))),
                 Convert.ToByte(Double.Parse(String.Format("{0:0.00}", (t[2]*255)))));
@@ -385,7 +387,7 @@ namespace Obtanix.ToolKit.ColorRepresentations
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _argbColor.GetHashCode() ^ _knownColor.GetHashCode();
         }
 
         #endregion
