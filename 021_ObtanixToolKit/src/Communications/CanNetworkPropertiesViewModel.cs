@@ -78,9 +78,8 @@ namespace Obtanix.ToolKit.Communications
 
         public bool ArePropertiesValid
         {
-            // ProtocolViewModel is dereferenced directly, so this needs a selected protocol that
-            // has a view model.
-            get { return _networkProperties.AreValid && ProtocolViewModel.ArePropertiesValid; }
+            // Without a protocol view model only the network properties are checked.
+            get { var viewModel = ProtocolViewModel; return _networkProperties.AreValid && (viewModel == null || viewModel.ArePropertiesValid); }
         }
 
         #endregion
