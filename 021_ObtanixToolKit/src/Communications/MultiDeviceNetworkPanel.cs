@@ -170,7 +170,7 @@ namespace Obtanix.ToolKit.Communications
         {
             try
             {
-                return (int) uint.Parse(_portTextBox.Text, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite, CultureInfo.CurrentCulture);
+                return (int) ushort.Parse(_portTextBox.Text, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite, CultureInfo.CurrentCulture);
             }
             catch
             {
@@ -259,7 +259,8 @@ namespace Obtanix.ToolKit.Communications
         {
             // Host text is compared with case-sensitive string equality, so the same host typed in
             // another case counts as new.
-            return _networkProperties.LastUsedDeviceIdsForSelectedProtocol.Any(deviceId => deviceId.Host == _newDeviceTextBox.Text && deviceId.Port == Convert.ToInt32(_portTextBox.Text));
+            var portNumber = GetPortNumber();
+            return _networkProperties.LastUsedDeviceIdsForSelectedProtocol.Any(deviceId => deviceId.Host == _newDeviceTextBox.Text && deviceId.Port == portNumber);
         }
 
         private void _listView_PropertyChanged()
