@@ -171,6 +171,20 @@ namespace Obtanix.ToolKit.Communications
         #region Private:
         private void Networks_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.OldItems != null)
+            {
+                foreach (INetwork network in e.OldItems)
+                {
+                    network.StatusChanged -= Network_NetworkStatusChanged;
+                }
+            }
+            // NetworkCollection raises only Reset, which carries no items, so every network is
+            // attached again; removing first keeps one handler per network.
+            foreach (INetwork network in Networks)
+            {
+                network.StatusChanged -= Network_NetworkStatusChanged;
+                network.StatusChanged += Network_NetworkStatusChanged;
+            }
             SignalPropertyChanged(() => Networks);
             // After the collection changes, the network with the same name is selected again, or
             // the first one if none matches. This requires a current selection.
