@@ -42,10 +42,23 @@ namespace Obtanix.ToolKit.Communications
 
 		public void SetNetworkProperties(INetwork network, bool loadingApplication)
 		{
+			if (_networkProperties != null)
+			{
+				_networkProperties.NetworkPropertyChanged -= OnNetworkPropertyChanged;
+			}
 			_networkProperties = (NetworkProperties)network.Properties;
-			_networkProperties.NetworkPropertyChanged += NetworkPropertyChanged;
+			_networkProperties.NetworkPropertyChanged += OnNetworkPropertyChanged;
 			SignalPropertyChanged(() => LastUsedPhoneNumbers);
 			SignalPropertyChanged(() => PhoneNumber);
+		}
+
+		private void OnNetworkPropertyChanged()
+		{
+			var handler = NetworkPropertyChanged;
+			if (handler != null)
+			{
+				handler();
+			}
 		}
 
 		/// <summary>
