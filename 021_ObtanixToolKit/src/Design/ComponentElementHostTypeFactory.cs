@@ -302,6 +302,11 @@ namespace Obtanix.ToolKit.Design
             il.Emit(OpCodes.Call, typeof(ElementHost).GetMethod(disposeMethodName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.FlattenHierarchy, null, new Type[] { typeof(bool) }, null));
             il.Emit(OpCodes.Nop);
 
+            System.Reflection.Emit.Label viewModelIsNullLabel = il.DefineLabel();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Ldfld, viewModelFieldBuilder);
+            il.Emit(OpCodes.Brfalse_S, viewModelIsNullLabel);
+
             il.Emit(OpCodes.Ldarg_0);
             il.Emit(OpCodes.Ldfld, viewModelFieldBuilder);
             // GetMethod by name alone throws AmbiguousMatchException if the view model type has
@@ -312,6 +317,7 @@ namespace Obtanix.ToolKit.Design
             il.Emit(OpCodes.Ldnull);
             il.Emit(OpCodes.Stfld, viewModelFieldBuilder);
 
+            il.MarkLabel(viewModelIsNullLabel);
             il.Emit(OpCodes.Ret);
         }
 
