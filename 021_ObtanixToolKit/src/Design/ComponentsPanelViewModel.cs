@@ -238,8 +238,8 @@ namespace Obtanix.ToolKit.Design
 
         private void DeviceApplications_ToolDeviceRemoved(DesignedDeviceApplication deviceApp)
         {
-            // Devices must still contain at least one entry here, or indexing throws.
-            if (deviceApp.Equals(SelectedDevice))
+            // The selection moves to the first remaining device, if there is one.
+            if (deviceApp.Equals(SelectedDevice) && Devices.Count > 0)
             {
                 SelectedDevice = Devices[0];
             }
