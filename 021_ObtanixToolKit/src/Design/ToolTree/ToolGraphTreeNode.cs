@@ -309,7 +309,7 @@ namespace Obtanix.ToolKit.Design.ToolTree
 
             foreach( var graphNode in orderedChildren )
             {
-                var treeNode = (ToolGraphTreeNode)ChildNodes.FirstOrDefault(toolGraphTreeNode => ((ToolGraphTreeNode)toolGraphTreeNode).GraphNode == graphNode);
+                var treeNode = (ToolGraphTreeNode)ChildNodes.FirstOrDefault(toolGraphTreeNode => toolGraphTreeNode is ToolGraphTreeNode && ((ToolGraphTreeNode)toolGraphTreeNode).GraphNode == graphNode);
 
                 if( treeNode != null )
                 {
