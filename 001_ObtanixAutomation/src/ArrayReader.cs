@@ -35,7 +35,11 @@ namespace Obtanix.Automation
             IArrayParameter param = parameterDocument.GetArrayParameter(new ParameterName(parameterName));
             if (param == null) { errorMsgs.Add(parameterName, "Array parameter cannot be found or is not a supported type."); return; }
 
-            parameters.Add(param.Name, param);
+            // A name requested twice is added once.
+            if (!parameters.ContainsKey(param.Name))
+            {
+                parameters.Add(param.Name, param);
+            }
         }
 
         protected override SettingsSaver GetSettingsSaver(IDictionary parameters, IParameterDocument parameterDocument, IApplicationProtocolFactory applicationProtocolFactory)

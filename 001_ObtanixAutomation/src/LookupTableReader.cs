@@ -34,7 +34,11 @@ namespace Obtanix.Automation
             LookupTableParameter param = parameterDocument.GetTableParameter(new ParameterName(parameterName));
             if (param == null) { errorMsgs.Add(parameterName, "Lookup table parameter cannot be found or is not a supported type."); return; }
             
-            parameters.Add(param.Name, param);
+            // A name requested twice is added once.
+            if (!parameters.ContainsKey(param.Name))
+            {
+                parameters.Add(param.Name, param);
+            }
         }
 
         protected override SettingsSaver GetSettingsSaver(IDictionary parameters, IParameterDocument parameterDocument, IApplicationProtocolFactory applicationProtocolFactory)

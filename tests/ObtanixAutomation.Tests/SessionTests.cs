@@ -68,6 +68,8 @@ namespace ObtanixAutomation.Tests
                 Assert.Equal("1234", values[0].ToString());
                 Assert.Equal("0", values[1].ToString());
                 Assert.Equal("617", values[2].ToString());
+                // A computed value before its base value, and a name asked twice, are each read.
+                Assert.Equal(new[] { "617", "1234", "617" }, session.ReadValues(new[] { "SpeedHalf", "Speed", "SpeedHalf" }).Select(v => v.ToString()));
                 Assert.Equal(string.Empty, session.WriteValues(new[] { "SpeedHalf" }, new[] { "600" })[0]);
                 Assert.Equal(1200, BitConverter.ToInt16(_device.Slave.Memory, 256));
                 Assert.Equal("600", session.ReadValues(new[] { "SpeedHalf" })[0].ToString());
@@ -98,8 +100,10 @@ namespace ObtanixAutomation.Tests
             using (Session session = _network.CreateXcpTcpSession("127.0.0.1", _device.Port, _sidFolder))
             {
                 Assert.Equal("1, 2, 3", session.ReadArrays(new[] { "Trim" })[0].ToString());
+                Assert.Equal(new[] { "1, 2, 3", "1, 2, 3" }, session.ReadArrays(new[] { "Trim", "Trim" }).Select(v => v.ToString()));
                 LookupTableValue table = session.ReadLookupTables(new[] { "Curve" })[0];
                 Assert.Equal("10, 20, 30, 7, 8, 9", table.ToString());
+                Assert.Equal(new[] { table.ToString(), table.ToString() }, session.ReadLookupTables(new[] { "Curve", "Curve" }).Select(v => v.ToString()));
 
                 Assert.Equal(string.Empty, session.WriteArrays(new[] { "Trim" }, new[] { new[] { "4", "5", "6" } })[0]);
                 var changed = new LookupTableValue(DateTime.Now, null, new[] { new IConvertible[] { 11, 21, 31 } }, new IConvertible[] { 70, 80, 90 });
