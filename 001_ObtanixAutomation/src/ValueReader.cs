@@ -73,12 +73,12 @@ namespace Obtanix.Automation
                 addParameter(parameterName, _parameters, parameterDocument, _errorMsgs);
             }
 
-            // When no name resolves to a parameter, valuesRead fires right away. Construction
-            // still goes on, so the saver is built and the first SaveNextSetting call is made as
-            // well.
+            // When no name resolves to a parameter, valuesRead fires right away and construction
+            // stops there.
             if (_parameters.Count == 0)
             {
                 _valuesRead();
+                return;
             }
 
             // The subclass picks the saver that matches its value kind. Pointing its File at the
@@ -86,8 +86,8 @@ namespace Obtanix.Automation
             _valueSaver = GetSettingsSaver(_parameters, parameterDocument, applicationProtocolFactory);
             _valueSaver.File = _valueStore;
 
-            // The connection check comes after the saver is built and after the possible early
-            // valuesRead call. A disconnected session therefore throws only at this point.
+            // The connection check comes after the saver is built, so a disconnected session
+            // throws only at this point.
             if (!_session.IsConnected)
             {
                 throw new InvalidOperationException("Device is not connected.");

@@ -38,6 +38,8 @@ namespace Obtanix.Automation
 
         private readonly Action _valuesWritten;
 
+        private bool _valuesSignalled;
+
         internal const string UnknowParameterNameFlag = "Unknown";
 
         internal ValueWriter(string[] parameterNames,
@@ -152,6 +154,10 @@ namespace Obtanix.Automation
         private void ValueWritten(WriteSettingResult result,
             ParameterName parameterName)
         {
+            if (_valuesSignalled)
+            {
+                return;
+            }
             string errorMsg = string.Empty;
             string refinedParameterName = parameterName.EscapedName;
             if (result == WriteSettingResult.Failure)
@@ -199,6 +205,7 @@ namespace Obtanix.Automation
             // Unsubscribed before completion is reported so that later reconnects do not touch a
             // finished batch.
             session.Reconnecting -= Reconnecting;
+            _valuesSignalled = true;
             _valuesWritten();
         }
     }
