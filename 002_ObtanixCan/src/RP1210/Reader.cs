@@ -178,7 +178,8 @@ namespace Obtanix.Can.RP1210
                         }
                         id = BitConverter.ToInt16(can11BitTemp, 0);
                     }
-                    // Eight data bytes are always copied, whatever the frame length.
+                    // The data is what the read returned past the identifier, at most eight bytes.
+                    Array.Resize(ref data, Math.Max(0, Math.Min(data.Length, status - 5 - (isExtended ? 4 : 2))));
                     Array.Copy(message, 5 + (isExtended ? 4 : 2), data, 0, data.Length);
 
                     _receiveFrames.Add(new ReceivedFrameInfo(new CanIdentifier(isExtended, (UInt32)id), data, DateTime.Now));
