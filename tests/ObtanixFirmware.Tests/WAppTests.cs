@@ -44,6 +44,13 @@ namespace Obtanix.Firmware.Tests
 
                 Assert.Equal(new[] { "prepare 2000 2004", "softboot 100 3", "start softboot", "write 2000 41-42 2", "write 2002 43-00 2", "finish" }, loader.Calls);
                 Assert.Throws<InvalidOperationException>(() => firmware.PrepareFinished());
+                // A second load starts again from the first block.
+                loader.Calls.Clear();
+                firmware.Load(loader);
+                firmware.PrepareFinished();
+                firmware.WriteFinished();
+                firmware.SoftbootStarted();
+                Assert.Equal("write 2000 41-42 2", loader.Calls[3]);
             }
             finally { File.Delete(path); }
         }
