@@ -112,6 +112,11 @@ namespace ObtanixSettings.Tests
             Assert.Equal("1 9 3", read.GetTableParameter(new ParameterName("Curve")).OutputArray.TextValue.ToString());
             Assert.Equal("1 2 3", read.GetArrayParameter(new ParameterName("Axis")).TextValue.ToString());
             Assert.Equal("7 8 9", read.GetArrayParameter(new ParameterName("Trim")).TextValue.ToString());
+
+            // Asking the version of a file being edited keeps its edited notes.
+            read.Notes = "tuned";
+            Assert.Equal(SettingsFile.CurrentFileFormatVersion, read.Version);
+            Assert.Equal("tuned", read.Notes);
         }
 
         [Fact]
