@@ -408,6 +408,11 @@ namespace ObdaFen.Common.IO
                 stream.Write(BitConverter.GetBytes((UInt32)characters.Length), 0, 4);
                 stream.Write(nameLengthData, 0, nameLengthData.Length);
             }
+            else
+            {
+                stream.Write(GetMatFileDataTypeBytes(MatFileDataTypes.miInt8), 0, 4);
+                stream.Write(BitConverter.GetBytes((UInt32)0), 0, 4);
+            }
         }
 
         /// <summary>
@@ -419,7 +424,7 @@ namespace ObdaFen.Common.IO
 
             if (string.IsNullOrEmpty(Name))
             {
-                nameLength = 0;
+                nameLength = 8; // tag only, with a length of zero
                 nameBytes = 0;
             }
             else

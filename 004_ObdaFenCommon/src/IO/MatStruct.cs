@@ -149,6 +149,11 @@ namespace ObdaFen.Common.IO
                 stream.Write(BitConverter.GetBytes((UInt32)name.Length), 0, 4);
                 stream.Write(newArray, 0, newArray.Length);
             }
+            else
+            {
+                stream.Write(GetMatFileDataTypeBytes(MatFileDataTypes.miInt8), 0, 4);
+                stream.Write(BitConverter.GetBytes((UInt32)0), 0, 4);
+            }
         }
 
         /// <summary>
@@ -161,7 +166,7 @@ namespace ObdaFen.Common.IO
 
             if (String.IsNullOrEmpty(this.Name))
             {
-                nameBytesSize = 0;
+                nameBytesSize = 8; // tag only, with a length of zero
                 nameDataSectionSize = 0;
             }
             else
