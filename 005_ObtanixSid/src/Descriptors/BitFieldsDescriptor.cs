@@ -67,7 +67,12 @@ namespace Obtanix.Sid.Descriptors
 			_bitFieldDescriptors = new List<BitFieldDescriptor>();
 			foreach (XmlNode node in fieldNodes)
 			{
-				// Every child node is parsed as a field, in document order. That order is the
+				if (node.NodeType != XmlNodeType.Element)
+				{
+					continue;
+				}
+
+				// Every child element is parsed as a field, in document order. That order is the
 				// element order GetValue relies on.
 				_bitFieldDescriptors.Add(new BitFieldDescriptor(node, enumerationDescriptors, isSigned));
 			}
