@@ -141,7 +141,7 @@ namespace Obtanix.Sid.Descriptors
 
         public override Int32 GetHashCode()
         {
-            return base.GetHashCode();
+            return Size;
         }
 
         public static IDataTypeDescriptor BuildDescriptor(byte servlinkTypeId)

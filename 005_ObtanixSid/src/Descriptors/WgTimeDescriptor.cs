@@ -340,12 +340,11 @@ namespace Obtanix.Sid.Descriptors
         }
 
         /// <summary>
-        /// Equality uses the type but hashing stays reference-based, so equal descriptors can hash
-        /// differently.
+        /// The hash uses the type, as Equals does.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _type.GetHashCode();
         }
 
         /// <summary>
