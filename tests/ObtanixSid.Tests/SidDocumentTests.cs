@@ -170,5 +170,48 @@ namespace Obtanix.Sid.Tests
 
             Assert.AreEqual(new[] { "changed Level: DataType" }, callback.Events);
         }
+
+        [Test]
+        public void BitVectorFieldsAreReadAndPackedIntoTheirOwnBits()
+        {
+            var sid = new SidDocument(AsStream(Sid(
+                "<Enumeration Name=\"Modes\"><Element Name=\"Reverse\" Value=\"-1\"/><Element Name=\"Stop\" Value=\"0\"/><Element Name=\"Forward\" Value=\"1\"/></Enumeration>" +
+                "<DataItem Name=\"Drive\" Handle=\"4\" Access=\"ReadWrite\"><BitVector Size=\"16\" IsSigned=\"false\"><!-- drive bits -->" +
+                "<Field Name=\"Mode\" Position=\"0\" Size=\"2\" IsSigned=\"true\" Enumeration=\"Modes\"/><Field Name=\"Run\" Position=\"2\" Size=\"1\"/>" +
+                "<Field Name=\"OverRun\" Position=\"3\" Size=\"1\"/></BitVector><InitialValue>3</InitialValue></DataItem>")));
+            Func<string, ParameterDescriptor> field = name => (ParameterDescriptor)sid.ParameterDescriptors[new ParameterName("Drive-" + name)];
+            var drive = (BitFieldsDescriptor)((ParameterDescriptor)sid.ParameterDescriptors[new ParameterName("Drive")]).DataTypeDescriptor;
+
+            Assert.AreEqual("Reverse", field("Mode").InitialValue.AsString());
+            var values = new Dictionary<ParameterDescriptor, TextValue>
+            {
+                { field("OverRun"), new TextValue("True") }, { field("Run"), new TextValue("False") }, { field("Mode"), new TextValue("Reverse") }
+            };
+            Assert.AreEqual("11", drive.CreateValue(values, new TextValue("0")).AsString());
+        }
+
+        [Test]
+        public void AFullLengthStringIsReadWithoutTheValueAfterIt()
+        {
+            var sid = new SidDocument(AsStream(Sid(DataItem("Code", 5, "ReadWrite", "<String MaximumSize=\"4\" Encoding=\"ASCII\"/>"))
+                .Replace("ApplicationDescription=", "NullTerminateMaxLengthStrings=\"false\" ApplicationDescription=")));
+            var code = ((ParameterDescriptor)sid.ParameterDescriptors[new ParameterName("Code")]).DataTypeDescriptor;
+            var stream = new Obtanix.Utility.MemoryDataStream();
+            code.WriteValueToStream(new TextValue("ABCD"), stream);
+            code.WriteValueToStream(new TextValue("EF"), stream);
+            stream.Position = 0;
+
+            Assert.AreEqual("ABCD", code.ReadValueFromStream(stream).AsString());
+            Assert.AreEqual("EF", code.ReadValueFromStream(stream).AsString());
+        }
+
+        [Test]
+        public void ARawWgTimeValueCountsMilliseconds()
+        {
+            var wgTime = new WgTimeDescriptor(WgTimeDescriptor.WgTimeType.TimeSpan);
+
+            Assert.AreEqual(90.5, wgTime.ConvertToPrimitive(new TextValue("90 500")));
+            Assert.AreEqual(0, wgTime.Compare(new TextValue("90 500"), wgTime.CreateValue("90 500")));
+        }
     }
 }
