@@ -136,6 +136,31 @@ namespace LECMAuxKnockRTCDC.Tests
             Assert.Equal(new[] { "CA50" }, other.CombustionMetricsTrendChartViewModels[1].SelectedMetrics);
         }
 
+        [Fact]
+        public void ViewSavedAgainByNameRestoresTheChartsOfItsLastSave()
+        {
+            var cache = new AppCacheManagerViewModel(true);
+            var monitor = new MonitorViewModel(new LECMAuxCANConnectionViewModel(), cache);
+            monitor.SelectChart1Command.Execute(monitor.CylinderKnockMetricLineChartViewModels[0]);
+            monitor.SaveCurrentViewCommand.Execute("Mine");
+            monitor.SelectChart1Command.Execute(null);
+            monitor.SaveCurrentViewCommand.Execute("Mine");
+            var overview = new OverviewViewModel(new LECMAuxCANConnectionViewModel(), cache);
+            overview.SelectChart2Command.Execute(overview.CombustionMetricsTrendChartViewModels[1]);
+            overview.SaveCurrentViewCommand.Execute("Mine");
+            overview.SelectChart2Command.Execute(null);
+            overview.SaveCurrentViewCommand.Execute("Mine");
+
+            var restarted = new AppCacheManagerViewModel(true);
+            var otherMonitor = new MonitorViewModel(new LECMAuxCANConnectionViewModel(), restarted);
+            otherMonitor.SetViewCommand.Execute(restarted.MonitorUserViews.Single(x => x.Name == "Mine"));
+            var otherOverview = new OverviewViewModel(new LECMAuxCANConnectionViewModel(), restarted);
+            otherOverview.SetViewCommand.Execute(restarted.OverviewUserViews.Single(x => x.Name == "Mine"));
+
+            Assert.Null(otherMonitor.Chart1DataContext);
+            Assert.Null(otherOverview.Chart2DataContext);
+        }
+
         /// <summary>The control's memory through the bound variable's own converter, as the upload reads it.</summary>
         private static void Upload(LECMAuxPlatform.Core.Interfaces.IDataItem item, byte[] memory)
         {

@@ -30,8 +30,7 @@ namespace LECMAuxKnockRTCDC.Models
                 userView.CreatedBy = userSettings.ReadString("CreatedBy");
             if (userSettings.Exists("IsReadOnly"))
                 userView.IsReadOnly = userSettings.ReadBoolean("IsReadOnly");
-            // Keeps the loaded settings, so a later SaveToFile writes into them rather than into
-            // an empty set.
+            // Keeps the loaded settings for Restore.
             userView.mSettings = userSettings;
             return userView;
         }
@@ -106,6 +105,7 @@ namespace LECMAuxKnockRTCDC.Models
             chartDataContexts[1] = viewModel.Chart2DataContext;
             chartDataContexts[2] = viewModel.Chart3DataContext;
             chartDataContexts[3] = viewModel.Chart4DataContext;
+            mSettings = new UserSettings();
             mSettings.Write<string>("Name", this.Name);
             mSettings.Write<string>("CreatedBy", this.CreatedBy);
             mSettings.Write("IsReadOnly", this.IsReadOnly);
