@@ -136,6 +136,8 @@ namespace Obtanix.CanOpen
         {
             if (!FinishReadCommon(readOperation))
             {
+                // The count is already taken, so the next poll reads the array again.
+                IsInitialRead = true;
                 return;
             }
             IsInitialRead = false;

@@ -215,6 +215,8 @@ namespace Obtanix.Servlink.Parameter
       {
         Trace.WriteLine( GetType() + " " + Descriptor.Name + " ReadArray failed. Result code: " + _readRequest.ResultCode, "Servlink" );
 
+        IsInitialRead = true;
+
         AbortReadRequest();
 
         Values.Clear();
