@@ -148,6 +148,10 @@ namespace ObdaFen.Core.XCP
                             while (!IsEndA2MLKeyword(ref value, A2ML_KEYWORDS.PREDEFINED))
                             {
                                 CheckCancellation(ref worker);
+                                if (reader.EndOfStream)
+                                {
+                                    throw new XCPException("Invalid DAQ_LIST!", A2ML_KEYWORDS.DAQ_LIST, "ParseDAQList");
+                                }
                                 value = reader.ReadLine();
                                 ClearComments(ref value);
                             }
