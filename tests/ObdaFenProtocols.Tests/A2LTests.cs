@@ -193,6 +193,35 @@ namespace ObdaFenProtocols.Tests
         }
 
         [Fact]
+        public void AxisPointsOnOneLineAndFormulaMethodsAreLoaded()
+        {
+            string a2l = A2L.Replace("  /end MODULE", @"    /begin MOD_PAR ""params""
+    /end MOD_PAR
+    /begin COMPU_METHOD
+      CM_TWICE
+      ""twice""
+      FORM
+      ""%6.2""
+      """"
+      /begin FORMULA
+        ""X1*2""
+      /end FORMULA
+    /end COMPU_METHOD
+    /begin RECORD_LAYOUT
+      RL_AXIS
+      AXIS_PTS_X 1 UWORD INDEX_INCR DIRECT
+    /end RECORD_LAYOUT
+    /begin AXIS_PTS SpeedAxis ""speed axis"" 0x4100 EngineSpeed RL_AXIS 0 CM_RPM 4 0 8000
+    /end AXIS_PTS
+  /end MODULE");
+
+            ASAPDevice device = Load(a2l);
+
+            Assert.Equal("X1*2", device.ComputeMethods["CM_TWICE"].Formula.Value.Function);
+            Assert.Equal(0x4100, device.AxisPoints["SpeedAxis"].ECUAddress);
+        }
+
+        [Fact]
         public void CoefficientsConvertRawToPhysical()
         {
             var coefficients = new Coefficients(0, 2, 1, 0, 0, 1);
