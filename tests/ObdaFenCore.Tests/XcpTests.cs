@@ -210,6 +210,9 @@ namespace ObdaFen.Core.Tests
                 Assert.Equal(new byte[] { 0xE1, 0xFF, 2, 0, 0x78, 0x56, 0x34, 0x12 }, XCPOnCANHelper.GetWriteDAQMessage(0xFF, 2, 0, 0x12345678, true));
                 Assert.Equal(new byte[] { 0xE1, 0xFF, 2, 0, 0x12, 0x34, 0x56, 0x78 }, XCPOnCANHelper.GetWriteDAQMessage(0xFF, 2, 0, 0x12345678, false));
                 Assert.Equal(new byte[] { 0xE1, 0xFF, 2, 0, 0x78, 0x56, 0x34, 0x12 }, XCPOnTcpIpHelper.GetWriteDAQMessage(0, 0xFF, 2, 0, 0x12345678, true).Data);
+                // DAQ list and event channel numbers go in the device's byte order as well.
+                Assert.Equal(new byte[] { 0xE0, 0, 1, 0, 2, 0, 1, 0 }, XCPOnTcpIpHelper.GetSetDAQListModeMessage(0, default(ObdaFen.Protocols.Xcp.DAQListMode), 1, 2, 1, 0, true).Data);
+                Assert.Equal(new byte[] { 0xDE, 1, 1, 0 }, XCPOnCANHelper.GetStartStopDAQListMessage(StartStopDAQListMode.Start, 1, true));
 
                 // An unknown command is answered with an error packet and not taken as success.
                 Assert.Equal(XCPResult.ERROR, XCPOnCANHelper.ValidateClearDAQListResponse(

@@ -162,9 +162,9 @@ namespace ObdaFen.Core.XCP.CAN
         /// <returns>The pay load for a clear daq list configuration command</returns>
         public static byte[] GetClearDAQListConfigurationMessage(int daqListNumber, bool isLittleEndian)
         {
-            // The list number is always written high byte first into bytes 2 and 3. 0x0102 becomes
-            // 0x01, 0x02, and bits above 16 are dropped.
-            return new byte[] { 0xE3, 0x00, (byte)((daqListNumber & 0xFF00) >> 8), (byte)(daqListNumber & 0xFF) };
+            // The list number is written into bytes 2 and 3 in the device's byte order. 0x0102
+            // becomes 0x01, 0x02, or 0x02, 0x01 on a little-endian device; bits above 16 are dropped.
+            return new byte[] { 0xE3, 0x00, (byte)(isLittleEndian ? (daqListNumber & 0xFF) : ((daqListNumber & 0xFF00) >> 8)), (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0xFF)) };
         }
 
         /// <summary>
@@ -181,8 +181,8 @@ namespace ObdaFen.Core.XCP.CAN
             // wrap.
             return new byte[] { 0xE2, 
                                 0x00,
-                                (byte)((daqListNumber & 0xFF00) >> 8),
-                                (byte)(daqListNumber & 0xFF),
+                                (byte)(isLittleEndian ? (daqListNumber & 0xFF) : ((daqListNumber & 0xFF00) >> 8)),
+                                (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0xFF)),
                                 (byte)(odtNumber & 0xFF),
                                 (byte)(odtEntryNumber & 0xFF)};
         }
@@ -235,10 +235,10 @@ namespace ObdaFen.Core.XCP.CAN
             // DAQListMode.Mode.
             return new byte[] { 0xE0, 
                                 mode.Mode,
-                                (byte)((daqListNumber & 0xFF00) >> 8),
-                                (byte)(daqListNumber & 0xFF),
-                                (byte)((eventChannelNumber & 0xFF00) >> 8),
-                                (byte)(eventChannelNumber & 0xFF),
+                                (byte)(isLittleEndian ? (daqListNumber & 0xFF) : ((daqListNumber & 0xFF00) >> 8)),
+                                (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0xFF)),
+                                (byte)(isLittleEndian ? (eventChannelNumber & 0xFF) : ((eventChannelNumber & 0xFF00) >> 8)),
+                                (byte)(isLittleEndian ? ((eventChannelNumber & 0xFF00) >> 8) : (eventChannelNumber & 0xFF)),
                                 (byte)txRatePrescalar,
                                 (byte)daqListPriority};
         }
@@ -251,7 +251,7 @@ namespace ObdaFen.Core.XCP.CAN
         /// <returns>The pay load for a get daq list mode</returns>
         public static byte[] GetGetDAQListModeMessage(int daqListNumber, bool isLittleEndian)
         {
-            return new byte[] { 0xDF, 0x00, (byte)((daqListNumber & 0xFF00) >> 8), (byte)(daqListNumber & 0xFF) };
+            return new byte[] { 0xDF, 0x00, (byte)(isLittleEndian ? (daqListNumber & 0xFF) : ((daqListNumber & 0xFF00) >> 8)), (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0xFF)) };
         }
 
         /// <summary>
@@ -266,8 +266,8 @@ namespace ObdaFen.Core.XCP.CAN
             // The mode goes into byte 1 through int, so it must fit into a single byte.
             return new byte[] { 0xDE, 
                                 (byte)(int)mode,
-                                (byte)((daqListNumber & 0xFF00) >> 8),
-                                (byte)(daqListNumber & 0xFF)};
+                                (byte)(isLittleEndian ? (daqListNumber & 0xFF) : ((daqListNumber & 0xFF00) >> 8)),
+                                (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0xFF))};
         }
 
         /// <summary>

@@ -100,10 +100,9 @@ namespace ObdaFen.Core.XCP.TcpIp
 
     public static XCPTcpIpMessage GetClearDAQListConfigurationMessage(int counter, int daqListNumber, bool isLittleEndian)
     {
-      // The list number is always written high byte first; isLittleEndian does not change the
-      // layout.
-      return new XCPTcpIpMessage(counter, new byte[] { 0xE3, 0x00, (byte)((daqListNumber & 0xFF00) >> 8), 
-                                                                    (byte)(daqListNumber & 0x00FF)});
+      // The list number is written in the device's byte order.
+      return new XCPTcpIpMessage(counter, new byte[] { 0xE3, 0x00, (byte)(isLittleEndian ? (daqListNumber & 0x00FF) : ((daqListNumber & 0xFF00) >> 8)), 
+                                                                    (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0x00FF))});
     }
 
     public static XCPTcpIpMessage GetSetDAQListModeMessage(int counter, DAQListMode mode, int daqListNumber, int eventChannelNumber, 
@@ -121,13 +120,13 @@ namespace ObdaFen.Core.XCP.TcpIp
 
     public static XCPTcpIpMessage GetGetDAQListModeMessage(int counter, int daqListNumber, bool isLittleEndian)
     {
-      return new XCPTcpIpMessage(counter, new byte[] { 0xDF, 0x00, (byte)((daqListNumber & 0xFF00) >> 8), (byte)(daqListNumber & 0x00FF) });
+      return new XCPTcpIpMessage(counter, new byte[] { 0xDF, 0x00, (byte)(isLittleEndian ? (daqListNumber & 0x00FF) : ((daqListNumber & 0xFF00) >> 8)), (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0x00FF)) });
     }
 
     public static XCPTcpIpMessage GetSetDAQPointerMessage(int counter, int daqListNumber, int odtNumber, int odtEntryNumber, bool isLittleEndian)
     {
       // ODT and entry numbers are cut to one byte each, so values above 255 wrap.
-      return new XCPTcpIpMessage(counter, new byte[] { 0xE2, 0x00, (byte)((daqListNumber & 0xFF00) >> 8), (byte)(daqListNumber & 0x00FF), 
+      return new XCPTcpIpMessage(counter, new byte[] { 0xE2, 0x00, (byte)(isLittleEndian ? (daqListNumber & 0x00FF) : ((daqListNumber & 0xFF00) >> 8)), (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0x00FF)), 
                                                                              (byte)(odtNumber & 0x00FF), (byte)(odtEntryNumber & 0x00FF) });
     }
 
@@ -140,7 +139,7 @@ namespace ObdaFen.Core.XCP.TcpIp
 
     public static XCPTcpIpMessage GetStartStopDAQListMessage(int counter, StartStopDAQListMode mode, int daqListNumber, bool isLittleEndian)
     {
-      return new XCPTcpIpMessage(counter, new byte[] { 0xDE, (byte) mode, (byte)((daqListNumber & 0xFF00) >> 8), (byte)(daqListNumber & 0x00FF) });
+      return new XCPTcpIpMessage(counter, new byte[] { 0xDE, (byte) mode, (byte)(isLittleEndian ? (daqListNumber & 0x00FF) : ((daqListNumber & 0xFF00) >> 8)), (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0x00FF)) });
     }
 
     public static XCPTcpIpMessage GetStartStopDAQListSynchMessage(int counter, StartStopDAQListSynchMode mode)
