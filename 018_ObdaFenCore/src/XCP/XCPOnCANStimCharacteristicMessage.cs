@@ -335,6 +335,10 @@ namespace ObdaFen.Core.XCP
             {
                 m1DVector.Clear();
                 m1DVector.AddRange(Saturate(values.ToList()));
+                if (mValuePointer >= Count)
+                {
+                    mValuePointer = 0;
+                }
 
                 Update();
             }
