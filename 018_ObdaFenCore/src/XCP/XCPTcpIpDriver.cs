@@ -888,11 +888,10 @@ namespace ObdaFen.Core.XCP {
         }
 
         public Boolean Connect(IPAddress address, Int32 port, EventHandler<XCPConnectionEventArgs> onSuccessfulConnection, XCP_CONNECTION_MODE mode = XCP_CONNECTION_MODE.NORMAL, Int32 timeout = 3000) {
-            // The callback runs only on a successful connect, on the calling thread, with null
-            // event args.
+            // The callback runs only on a successful connect, on the calling thread.
             Boolean result = Connect(address, port, mode, timeout);
             if (result && onSuccessfulConnection != null) {
-                onSuccessfulConnection(this, null);
+                onSuccessfulConnection(this, new XCPConnectionEventArgs(mResponseData.ConnectionResponse));
             }
             return result;
         }
