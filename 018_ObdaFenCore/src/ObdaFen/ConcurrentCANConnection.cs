@@ -88,6 +88,11 @@ namespace ObdaFen
         /// </summary>
         private BackgroundWorker mRXWorker;
         /// <summary>
+        /// Set when SetBaudRate stopped a running RX worker; reception starts again once that run
+        /// has ended.
+        /// </summary>
+        private bool mRestartRXOnCompleted;
+        /// <summary>
         /// Concurrent FIFO queue data structure unlimited size
         /// containing CAN messages
         /// </summary>
@@ -273,6 +278,7 @@ namespace ObdaFen
             mRXWorker = new BackgroundWorker();
             mRXWorker.DoWork += RXWorkerQueryPollingDoWork;
             mRXWorker.WorkerSupportsCancellation = true;
+            mRXWorker.RunWorkerCompleted += RXWorkerCompleted;
             mApplyFiltering = false;
             // MAX_CAN_TRIGGERS sets only the initial capacity. It does not limit how many triggers
             // can be registered.
@@ -658,6 +664,18 @@ namespace ObdaFen
                 mCANTriggerIdentifiers.Clear();
                 if (CANTrigger != null)
                     CANTrigger = null;
+            }
+        }
+
+        /// <summary>
+        /// Starts the RX worker again once its previous run has ended, if a restart was requested.
+        /// </summary>
+        private void RXWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (mRestartRXOnCompleted)
+            {
+                mRestartRXOnCompleted = false;
+                ReceiveRXMessages(true);
             }
         }
 
@@ -1270,8 +1288,11 @@ namespace ObdaFen
             // If you pass channel 0 and open using canOPEN_AS_ANY_TYPE, you can set the baudrate to  
             // -1..-8 (see Bit Rates) but when querying with canIOCTL_GET_BUS_PARAMS, it will always 
             // return -1.
+            bool wasReceiving = false;
             if (channel.ConnectionStatus)
             {
+                wasReceiving = mRXWorker.IsBusy && !mRXWorker.CancellationPending;
+
                 // turn off bus to fetch parameters
                 if (!GoOffBus(channel))
                     return;
@@ -1362,6 +1383,17 @@ namespace ObdaFen
             if (!channel.ConnectionStatus)
             {
                 GoOnBus(channel);
+            }
+
+            // Reception that GoOffBus stopped starts again once the channel is back on the bus.
+            if (wasReceiving && channel.ConnectionStatus)
+            {
+                mRestartRXOnCompleted = true;
+                if (!mRXWorker.IsBusy)
+                {
+                    mRestartRXOnCompleted = false;
+                    ReceiveRXMessages(true);
+                }
             }
         }
         /// <summary>
