@@ -159,6 +159,16 @@ namespace ObdaFen.Core.Tests
             Assert.Equal(0x1000, device.Measurements["EngineSpeed"].ECUAddress);
             Assert.Equal(5555, device.XCPOnTcpIp.Port);
             Assert.True(device.Measurements["EngineSpeed"].CanConvert);
+
+            // A hex timeout, a FORMULA, and an AXIS_PTS header on one line with "//" in its text all load.
+            Assert.Equal(2000u, device.XCPCommon.ProtocolLayer.T1);
+            Assert.Equal("sqrt(X1)", device.ComputeMethods["CM_Root"].Formula.Expression);
+            var axis = device.AxisPoints["SpeedAxis"];
+            Assert.Equal("speed axis, see http://example.com", axis.LongIdentifier);
+            // Axis points without function values write back in their axis data type.
+            byte[] raw;
+            Assert.True(axis.ConvertBack(6000, out raw));
+            Assert.Equal(new byte[] { 0xB8, 0x0B }, raw);
         }
 
         private static byte[] Exchange(ConcurrentNetConnection connection, XCPTcpIpMessage command)
