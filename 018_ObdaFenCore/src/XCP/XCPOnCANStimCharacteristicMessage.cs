@@ -375,7 +375,7 @@ namespace ObdaFen.Core.XCP
 
         /// <summary>
         /// Returns the entry at the pointer, then advances with wraparound. In StopAtEnd a wrap
-        /// shows as the new index being smaller than the old one. The pointer then stays on the
+        /// shows as the new index being not larger than the old one. The pointer then stays on the
         /// last entry and stimulation is disabled. With Count 3 this returns entries 0, 1, 2, then
         /// keeps returning 2.
         /// </summary>
@@ -392,7 +392,7 @@ namespace ObdaFen.Core.XCP
                     case Core.Messages.SimulationMode.Restart:
                         break;
                     case Core.Messages.SimulationMode.StopAtEnd:
-                        if (mValuePointer < val)
+                        if (mValuePointer <= val)
                         {
                             mValuePointer = val;
                             IsEnabled = false;
@@ -425,7 +425,7 @@ namespace ObdaFen.Core.XCP
                     case Core.Messages.SimulationMode.Restart:
                         break;
                     case Core.Messages.SimulationMode.StopAtEnd:
-                        if (mValuePointer < val)
+                        if (mValuePointer <= val)
                         {
                             mValuePointer = val;
                             IsEnabled = false;

@@ -330,7 +330,7 @@ namespace ObdaFen.Core.XCP
                 {
                     case SimulationMode.StopAtEnd:
                         {
-                            if (mValuePointer < lastValuePointer)
+                            if (mValuePointer <= lastValuePointer)
                             {
                                 mValuePointer = lastValuePointer;
                                 IsEnabled = false;
@@ -361,7 +361,7 @@ namespace ObdaFen.Core.XCP
                 {
                     case SimulationMode.StopAtEnd:
                         {
-                            if (mValuePointer < lastValuePointer)
+                            if (mValuePointer <= lastValuePointer)
                             {
                                 mValuePointer = lastValuePointer;
                                 IsEnabled = false;
