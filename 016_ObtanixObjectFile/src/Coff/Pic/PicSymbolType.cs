@@ -130,13 +130,14 @@ namespace Obtanix.ObjectFile.Coff.Pic
 		}
 
         /// <summary>
-        /// T_CHAR is read as an unsigned byte. Floats come back as their raw 32-bit pattern.
+        /// Floats come back as their raw 32-bit pattern.
         /// </summary>
         public override string ReadValue(CoffFileInputStream stream)
         {
             switch (BasicType)
             {
                 case T_CHAR:
+                    return Convert.ToString(unchecked((sbyte)stream.ReadInteger8()));
                 case T_UCHAR:
                     return Convert.ToString((byte)stream.ReadInteger8());
                 case T_SHORT:
