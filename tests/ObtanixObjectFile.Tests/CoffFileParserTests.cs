@@ -10,7 +10,7 @@ namespace ObtanixObjectFile.Tests
     {
         private const int Text = 1, Data = 2;
         private const int C_EXT = 2, C_STAT = 3, C_MOS = 8, C_STRTAG = 10, C_ENTAG = 15, C_MOE = 16, C_EOS = 102, C_FILE = 103;
-        private const int T_INT = 4, T_STRUCT = 8, T_ENUM = 10, T_MOE = 11, T_UCHAR = 12;
+        private const int T_CHAR = 2, T_INT = 4, T_STRUCT = 8, T_ENUM = 10, T_MOE = 11, T_UCHAR = 12;
 
         private readonly string _path = Path.GetTempFileName();
 
@@ -119,6 +119,15 @@ namespace ObtanixObjectFile.Tests
                 "item pump..c.level @20 SignedInteger16 = ",
                 "array label @22 UnsignedInteger8 [3] = 79,75,0"
             }, calls);
+        }
+
+        [Fact]
+        public void Pic2SignedCharsAreReadAsNegativeNumbers()
+        {
+            var coff = new Coff(true).Symbol("trim", 0x20, Data, T_CHAR | 3 << 5, C_EXT, Dimension(2));
+            var calls = Parse(coff.Build(4672, 0x20, new Image(false).U8(0xFF, 5), new Image(false)));
+
+            Assert.Equal(new[] { "array trim @20 SignedInteger8 [2] = -1,5" }, calls);
         }
 
         [Fact]
