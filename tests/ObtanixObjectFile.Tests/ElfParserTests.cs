@@ -27,7 +27,9 @@ namespace ObtanixObjectFile.Tests
 
         // A big-endian ELF executable: header, section headers, then .shstrtab, .debug_str, .data,
         // .debug_abbrev and .debug_info, the last one written last so that it can be cut short.
-        private static byte[] ElfFile()
+        // With tailMerged, as linkers write them, the name of .data and of the variable "name" point
+        // into the tail of a longer string.
+        private static byte[] ElfFile(bool tailMerged = false)
         {
             var abbrev = new Image(true)
                 .Add(Abbreviation(1, CompileUnit, true, AtName, String))
@@ -62,19 +64,21 @@ namespace ObtanixObjectFile.Tests
                 .U8(3).U32(0).U32(19).U8(1).Add(Address(0x1000))
                 .U8(3).U32(6).U32(34).U8(1).Add(Address(0x1004))
                 .U8(3).U32(11).U32(54).U8(1).Add(Address(0x1008))
-                .U8(3).U32(18).U32(80).U8(1).Add(Address(0x1010))
+                .U8(3).U32(tailMerged ? 27 : 18).U32(80).U8(1).Add(Address(0x1010))
                 .U8(11).Str("main")
                     .U8(10).Str("hits").U32(19).Add(Address(0x1014))
                     .U8(0)
                 .U8(0);
             var info = new Image(true).U32(7 + entries.Length).U16(2).U32(0).U8(4).Add(entries);
             var debugStr = new Image(true).Str("speed").Str("mode").Str("origin").Str("name");
+            if (tailMerged) debugStr.Str("filename");
             var data = new Image(true).U32(1500).U8(1, 0, 0, 0).U32(-5).U32(7).U8('a', 'b', 'c', 0).U32(3);
             var names = new Image(true).U8(0).Str(".shstrtab").Str(".debug_str").Str(".data").Str(".debug_abbrev").Str(".debug_info");
 
             const int headerSize = 52, sectionCount = 6;
             var sections = new[] { names, debugStr, data, abbrev, info };
             var nameOffsets = new[] { 1, 11, 22, 28, 42 };
+            if (tailMerged) { names.Str(".rel.data"); nameOffsets[2] = 58; }
             var header = new Image(true).U8(0x7F, 'E', 'L', 'F', 1, 2, 1).Pad(16)
                 .U16(2).U16(20).U32(1).U32(0).U32(0).U32(headerSize).U32(0).U16(headerSize).U16(0).U16(0)
                 .U16(40).U16(sectionCount).U16(1);
@@ -116,6 +120,12 @@ namespace ObtanixObjectFile.Tests
                 "item name[3] @1013 UnsignedInteger8 = 0",
                 "item main..c.hits @1014 SignedInteger32 = 3"
             }, Parse(ElfFile()));
+        }
+
+        [Fact]
+        public void NamesPointingIntoTheTailOfAStringAreFound()
+        {
+            Assert.Equal(Parse(ElfFile()), Parse(ElfFile(true)));
         }
 
         // Builds a SID from a project holding one data item (with a Servlink handle) and the object file, as 001's BuildSid does.
