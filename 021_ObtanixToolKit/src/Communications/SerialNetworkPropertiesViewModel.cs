@@ -43,13 +43,23 @@ namespace Obtanix.ToolKit.Communications
 
         public void SetNetworkProperties(INetwork network, bool loadingApplication)
         {
+            if (_networkProperties != null)
+            {
+                _networkProperties.NetworkPropertyChanged -= OnNetworkPropertyChanged;
+            }
             _networkProperties = (ServlinkSerialNetwork.NetworkProperties)network.Properties;
-            // This attaches the handlers subscribed to NetworkPropertyChanged at the moment of the
-            // call. Handlers added later are not reached through it, and each call attaches the
-            // current ones again.
-            _networkProperties.NetworkPropertyChanged += NetworkPropertyChanged;
+            _networkProperties.NetworkPropertyChanged += OnNetworkPropertyChanged;
 
             SignalPropertyChanged(() => SelectedBaudRateMode);
+        }
+
+        private void OnNetworkPropertyChanged()
+        {
+            var handler = NetworkPropertyChanged;
+            if (handler != null)
+            {
+                handler();
+            }
         }
 
         #endregion
