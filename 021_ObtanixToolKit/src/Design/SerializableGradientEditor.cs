@@ -82,12 +82,12 @@ namespace Obtanix.ToolKit.Design
                };
 
                // Only the first object's type is tested. When it is a Node, every selected object
-               // is cast to Node.
+               // that is a Node gets the preview.
                if (selectedObjects[0] is Node)
                {
                   foreach (var obj in selectedObjects)
                   {
-                     ((Node)obj).StartPreviewPropertyChanged();
+                     (obj as Node)?.StartPreviewPropertyChanged();
                   }
                }
 
@@ -103,7 +103,7 @@ namespace Obtanix.ToolKit.Design
                {
                   foreach (var obj in selectedObjects)
                   {
-                     ((Node)obj).EndPreviewPropertyChanged();
+                     (obj as Node)?.EndPreviewPropertyChanged();
                   }
                }
             }
