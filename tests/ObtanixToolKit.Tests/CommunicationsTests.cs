@@ -54,6 +54,21 @@ namespace Obtanix.ToolKit.Tests
         }
 
         [Fact]
+        public void CanSettingsWithXcpSelectedAreValidOnceADeviceIsChosen()
+        {
+            var network = new CanNetwork(new ChannelBuilder(), new Store(), null, new ICanApplicationProtocolFactory[0]);
+            var viewModel = new CanNetworkPropertiesViewModel();
+            viewModel.SetNetworkProperties(network, false);
+
+            var xcp = (XcpProtocolProperties)viewModel.Protocols[1];
+            viewModel.SelectedProtocol = xcp;
+            Assert.False(viewModel.ArePropertiesValid);
+
+            xcp.LastConnectedDeviceIdentifiers = new[] { new XcpProtocolProperties.DeviceIdentifier(new CanIdentifier(false, 0x100), new CanIdentifier(false, 0x101), "ECU") };
+            Assert.True(viewModel.ArePropertiesValid);
+        }
+
+        [Fact]
         public void ACanNetworkOpensItsChannelForTheSelectedProtocolUntilDisconnected()
         {
             var builder = new ChannelBuilder();
