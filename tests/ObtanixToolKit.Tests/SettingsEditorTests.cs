@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Obtanix.DataAccess;
 using Obtanix.Settings;
@@ -32,6 +33,30 @@ namespace Obtanix.ToolKit.Tests
 
             engine.IsSelected = true;
             Assert.Same(engine, selected);
+        }
+
+        // A failed save of a settings file leaves the half-written file in place; the backup taken before
+        // the save must replace it.
+        [Fact]
+        public void RestoringABackupPutsTheSavedFileBack()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "saved");
+                var backup = new BackupFile(path);
+                Assert.True(backup.Backup());
+                File.WriteAllText(path, "half written");
+
+                backup.Restore();
+                Assert.Equal("saved", File.ReadAllText(path));
+                Assert.False(File.Exists(path + ".backup"));
+            }
+            finally
+            {
+                File.Delete(path);
+                File.Delete(path + ".backup");
+            }
         }
     }
 }
