@@ -22,7 +22,6 @@ namespace Obtanix.ToolKit.Tool
         public StringView()
         {
             InitializeComponent();
-            _inputTextBox.PreviewTextInput += _inputTextBox_PreviewTextInput;
         }
         #endregion Constructor
 
@@ -106,32 +105,26 @@ namespace Obtanix.ToolKit.Tool
                 // replaces it.
                 _inputTextBox.SelectAll();
             }
-            else if (e.Key == Key.Back)
-            {
-                // Backspace is never checked, so deleting can produce text the model would refuse;
-                // that is caught on Enter or focus loss.
-                return;
-            }
         }
 
         private void _inputTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
+            // Backspace raises no text input, so deleting is never checked here and can produce text
+            // the model would refuse; that is caught on Enter or focus loss.
+            // Validate by fake typing
+            var text = _inputTextBox.Text.Remove(_inputTextBox.SelectionStart, _inputTextBox.SelectionLength);
+            // The composed text is inserted just as the keystroke would insert it.
+            text = text.Insert(_inputTextBox.SelectionStart, e.Text);
+
+            var data = DataContext as StringViewModel;
+            if (data == null || data.Status != Obtanix.DataAccess.ParameterStatus.Good)
+                return;
+
+            // Marking the key handled stops it reaching the text box, so the character is
+            // never inserted.
+            if (!data.CanCommitValue(text))
             {
-                // Validate by fake typing
-                var text = _inputTextBox.Text.Remove(_inputTextBox.SelectionStart, _inputTextBox.SelectionLength);
-                // The composed text is inserted just as the keystroke would insert it.
-                text = text.Insert(_inputTextBox.SelectionStart, e.Text);
-
-                var data = DataContext as StringViewModel;
-                if (data == null || data.Status != Obtanix.DataAccess.ParameterStatus.Good)
-                    return;
-
-                // Marking the key handled stops it reaching the text box, so the character is
-                // never inserted.
-                if (!data.CanCommitValue(text))
-                {
-                    e.Handled = true;
-                }
+                e.Handled = true;
             }
         }
         #endregion Event Handlers
