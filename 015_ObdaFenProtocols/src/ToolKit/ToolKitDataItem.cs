@@ -242,9 +242,12 @@ namespace ObdaFen.Protocols.ToolKit
                 }
 
                 // Get the rest of the properties.
-                var advanced = false;
+                bool advanced;
                 do
                 {
+                    // ReadInnerXml already moves the reader past the element it reads, so the
+                    // loop then goes on without another Read.
+                    advanced = false;
                     // Get element properties.
                     if (reader.NodeType == XmlNodeType.Element)
                     {
@@ -344,7 +347,7 @@ namespace ObdaFen.Protocols.ToolKit
                             addressAttribute, communicationProperties, readSecurity, writeSecurity, expression, initialValue, minimum, maximum, units, description);
                     }
                 }
-                while (advanced ? !(advanced = false) : reader.Read());
+                while (advanced || reader.Read());
             }
 
             // Didn't hit the case where could create object and never parse unknown.
