@@ -145,10 +145,9 @@ namespace ObdaFen.Common.Analysis {
             } else { 
                 // L − 1 zeros follow each sample, so 100 samples with L = 3 become 300.
                 x = ZeroStuff(x, L);
-                // With an FFT and either an odd L or a stuffed length that is not a power of two,
-                // the stuffed length is cut to a power of two below it: 300 becomes 256. An exact
-                // power of two with an even L is kept.
-                if(algorithm != FourierAlgorithm.DFT && (L%2 != 0 || !IsPowerOfTwo(x.Length))) 
+                // With an FFT, a stuffed length that is not a power of two (always so for an odd L)
+                // is cut to a power of two below it: 300 becomes 256. An exact power of two is kept.
+                if(algorithm != FourierAlgorithm.DFT && !IsPowerOfTwo(x.Length)) 
                     x = Truncate(x, (int)Math.Pow(2, PreviousPowerOfTwo(x.Length))); 
                 switch(algorithm) {
                     // The smoothing factor is 0.5/L (0.25 for L = 2), and the sampling frequency
