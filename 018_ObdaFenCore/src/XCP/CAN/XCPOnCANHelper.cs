@@ -164,7 +164,10 @@ namespace ObdaFen.Core.XCP.CAN
         {
             // The list number is written into bytes 2 and 3 in the device's byte order. 0x0102
             // becomes 0x01, 0x02, or 0x02, 0x01 on a little-endian device; bits above 16 are dropped.
-            return new byte[] { 0xE3, 0x00, (byte)(isLittleEndian ? (daqListNumber & 0xFF) : ((daqListNumber & 0xFF00) >> 8)), (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0xFF)) };
+            byte[] message = new byte[] { 0xE3, 0x00, (byte)((daqListNumber & 0xFF00) >> 8), (byte)(daqListNumber & 0xFF) };
+            if (isLittleEndian)
+                Array.Reverse(message, 2, 2);
+            return message;
         }
 
         /// <summary>
@@ -179,12 +182,15 @@ namespace ObdaFen.Core.XCP.CAN
         {
             // Only the low byte of the ODT and entry numbers is sent, so values of 256 and above
             // wrap.
-            return new byte[] { 0xE2, 
+            byte[] message = new byte[] { 0xE2, 
                                 0x00,
-                                (byte)(isLittleEndian ? (daqListNumber & 0xFF) : ((daqListNumber & 0xFF00) >> 8)),
-                                (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0xFF)),
+                                (byte)((daqListNumber & 0xFF00) >> 8),
+                                (byte)(daqListNumber & 0xFF),
                                 (byte)(odtNumber & 0xFF),
                                 (byte)(odtEntryNumber & 0xFF)};
+            if (isLittleEndian)
+                Array.Reverse(message, 2, 2);
+            return message;
         }
 
 
@@ -233,14 +239,21 @@ namespace ObdaFen.Core.XCP.CAN
         {
             // The prescaler and priority are truncated to their low byte. The mode byte comes from
             // DAQListMode.Mode.
-            return new byte[] { 0xE0, 
+            // The list and event channel numbers follow in the device's byte order.
+            byte[] message = new byte[] { 0xE0, 
                                 mode.Mode,
-                                (byte)(isLittleEndian ? (daqListNumber & 0xFF) : ((daqListNumber & 0xFF00) >> 8)),
-                                (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0xFF)),
-                                (byte)(isLittleEndian ? (eventChannelNumber & 0xFF) : ((eventChannelNumber & 0xFF00) >> 8)),
-                                (byte)(isLittleEndian ? ((eventChannelNumber & 0xFF00) >> 8) : (eventChannelNumber & 0xFF)),
+                                (byte)((daqListNumber & 0xFF00) >> 8),
+                                (byte)(daqListNumber & 0xFF),
+                                (byte)((eventChannelNumber & 0xFF00) >> 8),
+                                (byte)(eventChannelNumber & 0xFF),
                                 (byte)txRatePrescalar,
                                 (byte)daqListPriority};
+            if (isLittleEndian)
+            {
+                Array.Reverse(message, 2, 2);
+                Array.Reverse(message, 4, 2);
+            }
+            return message;
         }
 
         /// <summary>
@@ -251,7 +264,10 @@ namespace ObdaFen.Core.XCP.CAN
         /// <returns>The pay load for a get daq list mode</returns>
         public static byte[] GetGetDAQListModeMessage(int daqListNumber, bool isLittleEndian)
         {
-            return new byte[] { 0xDF, 0x00, (byte)(isLittleEndian ? (daqListNumber & 0xFF) : ((daqListNumber & 0xFF00) >> 8)), (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0xFF)) };
+            byte[] message = new byte[] { 0xDF, 0x00, (byte)((daqListNumber & 0xFF00) >> 8), (byte)(daqListNumber & 0xFF) };
+            if (isLittleEndian)
+                Array.Reverse(message, 2, 2);
+            return message;
         }
 
         /// <summary>
@@ -264,10 +280,13 @@ namespace ObdaFen.Core.XCP.CAN
         public static byte[] GetStartStopDAQListMessage(StartStopDAQListMode mode, int daqListNumber, bool isLittleEndian)
         {
             // The mode goes into byte 1 through int, so it must fit into a single byte.
-            return new byte[] { 0xDE, 
+            byte[] message = new byte[] { 0xDE, 
                                 (byte)(int)mode,
-                                (byte)(isLittleEndian ? (daqListNumber & 0xFF) : ((daqListNumber & 0xFF00) >> 8)),
-                                (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0xFF))};
+                                (byte)((daqListNumber & 0xFF00) >> 8),
+                                (byte)(daqListNumber & 0xFF)};
+            if (isLittleEndian)
+                Array.Reverse(message, 2, 2);
+            return message;
         }
 
         /// <summary>

@@ -98,36 +98,29 @@ namespace ObdaFen.Core.XCP.TcpIp
       }
     }
 
+    // The DAQ list payloads are the ones XCP on CAN sends: list and event channel numbers in the
+    // device's byte order.
     public static XCPTcpIpMessage GetClearDAQListConfigurationMessage(int counter, int daqListNumber, bool isLittleEndian)
     {
-      // The list number is written in the device's byte order.
-      return new XCPTcpIpMessage(counter, new byte[] { 0xE3, 0x00, (byte)(isLittleEndian ? (daqListNumber & 0x00FF) : ((daqListNumber & 0xFF00) >> 8)), 
-                                                                    (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0x00FF))});
+      return new XCPTcpIpMessage(counter, XCPOnCANHelper.GetClearDAQListConfigurationMessage(daqListNumber, isLittleEndian));
     }
 
     public static XCPTcpIpMessage GetSetDAQListModeMessage(int counter, DAQListMode mode, int daqListNumber, int eventChannelNumber, 
                                                                         int txRatePrescalar, int daqListPriority, bool isLittleEndian)
     {
       // Prescaler and priority keep only their low byte, so values above 255 wrap.
-      return new XCPTcpIpMessage(counter, new byte[] { 0xE0, mode.Mode, (byte)(isLittleEndian ? (daqListNumber & 0x00FF) : ((daqListNumber & 0xFF00) >> 8)), 
-                                                                                  (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0x00FF)),
-                                                                                  (byte)(isLittleEndian ? (eventChannelNumber & 0x00FF) : ((eventChannelNumber & 0xFF00) >> 8)), 
-                                                                                  (byte)(isLittleEndian ? ((eventChannelNumber & 0xFF00) >> 8) : (eventChannelNumber & 0x00FF)), 
-                                                                                  (byte)(txRatePrescalar), 
-                                                                                  (byte)(daqListPriority)
-      });
+      return new XCPTcpIpMessage(counter, XCPOnCANHelper.GetSetDAQListModeMessage(mode, daqListNumber, eventChannelNumber, txRatePrescalar, daqListPriority, isLittleEndian));
     }
 
     public static XCPTcpIpMessage GetGetDAQListModeMessage(int counter, int daqListNumber, bool isLittleEndian)
     {
-      return new XCPTcpIpMessage(counter, new byte[] { 0xDF, 0x00, (byte)(isLittleEndian ? (daqListNumber & 0x00FF) : ((daqListNumber & 0xFF00) >> 8)), (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0x00FF)) });
+      return new XCPTcpIpMessage(counter, XCPOnCANHelper.GetGetDAQListModeMessage(daqListNumber, isLittleEndian));
     }
 
     public static XCPTcpIpMessage GetSetDAQPointerMessage(int counter, int daqListNumber, int odtNumber, int odtEntryNumber, bool isLittleEndian)
     {
       // ODT and entry numbers are cut to one byte each, so values above 255 wrap.
-      return new XCPTcpIpMessage(counter, new byte[] { 0xE2, 0x00, (byte)(isLittleEndian ? (daqListNumber & 0x00FF) : ((daqListNumber & 0xFF00) >> 8)), (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0x00FF)), 
-                                                                             (byte)(odtNumber & 0x00FF), (byte)(odtEntryNumber & 0x00FF) });
+      return new XCPTcpIpMessage(counter, XCPOnCANHelper.GetSetDAQPointerMessage(daqListNumber, odtNumber, odtEntryNumber, isLittleEndian));
     }
 
 
@@ -139,7 +132,7 @@ namespace ObdaFen.Core.XCP.TcpIp
 
     public static XCPTcpIpMessage GetStartStopDAQListMessage(int counter, StartStopDAQListMode mode, int daqListNumber, bool isLittleEndian)
     {
-      return new XCPTcpIpMessage(counter, new byte[] { 0xDE, (byte) mode, (byte)(isLittleEndian ? (daqListNumber & 0x00FF) : ((daqListNumber & 0xFF00) >> 8)), (byte)(isLittleEndian ? ((daqListNumber & 0xFF00) >> 8) : (daqListNumber & 0x00FF)) });
+      return new XCPTcpIpMessage(counter, XCPOnCANHelper.GetStartStopDAQListMessage(mode, daqListNumber, isLittleEndian));
     }
 
     public static XCPTcpIpMessage GetStartStopDAQListSynchMessage(int counter, StartStopDAQListSynchMode mode)
