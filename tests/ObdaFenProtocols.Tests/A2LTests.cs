@@ -213,12 +213,25 @@ namespace ObdaFenProtocols.Tests
     /end RECORD_LAYOUT
     /begin AXIS_PTS SpeedAxis ""speed axis"" 0x4100 EngineSpeed RL_AXIS 0 CM_RPM 4 0 8000
     /end AXIS_PTS
+    /begin AXIS_PTS
+TorqueAxis
+""torque axis""
+0x4200
+EngineSpeed
+RL_AXIS
+0
+CM_RPM
+4
+0
+8000
+    /end AXIS_PTS
   /end MODULE");
 
             ASAPDevice device = Load(a2l);
 
             Assert.Equal("X1*2", device.ComputeMethods["CM_TWICE"].Formula.Value.Function);
             Assert.Equal(0x4100, device.AxisPoints["SpeedAxis"].ECUAddress);
+            Assert.Equal(0x4200, device.AxisPoints["TorqueAxis"].ECUAddress);
         }
 
         [Fact]
