@@ -215,7 +215,7 @@ namespace ObdaFenProtocols.Tests
     /end AXIS_PTS
     /begin AXIS_PTS
 TorqueAxis
-""torque axis""
+""torque // axis""
 0x4200
 EngineSpeed
 RL_AXIS

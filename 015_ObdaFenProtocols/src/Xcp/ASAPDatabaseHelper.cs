@@ -112,24 +112,9 @@ namespace ObdaFen.Protocols.Xcp
 
         internal static void ClearComments(ref string value)
         {
-            if (!string.IsNullOrEmpty(value) && ((value.Contains(COMMENT_BLOCK_START_TAG) && value.Contains(COMMENT_BLOCK_END_TAG))
-                                                    || value.Contains(COMMENT_SINGLE_TAG)))
-            {
-                while (value.Contains(COMMENT_BLOCK_START_TAG) && value.Contains(COMMENT_BLOCK_END_TAG))
-                {
-                    value = value.Remove(value.IndexOf(COMMENT_BLOCK_START_TAG), value.IndexOf(COMMENT_BLOCK_END_TAG) - value.IndexOf(COMMENT_BLOCK_START_TAG) + 2);
-                }
-                // A line whose first non-blank text is "//" becomes empty. Otherwise everything
-                // from the first "//" onward is dropped, so "X 1 // c" becomes "X 1 ".
-                if (value.Trim().StartsWith(COMMENT_SINGLE_TAG))
-                {
-                    value = string.Empty;
-                }
-                else if (value.Contains(COMMENT_SINGLE_TAG))
-                {
-                    value = value.Substring(0, value.IndexOf(COMMENT_SINGLE_TAG));
-                }
-            }
+            // The same comment rules as ObdaFenCore's A2L parser: a "//" inside quotes and a "*/"
+            // before any "/*" are kept, so "X \"a//b\" 1 // c" becomes "X \"a//b\" 1 ".
+            XCPHelper.ClearComments(ref value);
         }
 
         internal static void RemoveKeyword(ASAP2_KEYWORDS keyword, ref string value)

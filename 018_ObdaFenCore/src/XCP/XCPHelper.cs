@@ -112,15 +112,17 @@ namespace ObdaFen.Core.XCP
             if ((value.Contains(COMMENT_BLOCK_START_TAG) && value.Contains(COMMENT_BLOCK_END_TAG))
                 || value.Contains(COMMENT_SINGLE_TAG))
             {
-                //block comments
-                while (value.Contains(COMMENT_BLOCK_START_TAG) && value.IndexOf(COMMENT_BLOCK_END_TAG, value.IndexOf(COMMENT_BLOCK_START_TAG)) >= 0)
-                    value = value.Remove(value.IndexOf(COMMENT_BLOCK_START_TAG), value.IndexOf(COMMENT_BLOCK_END_TAG, value.IndexOf(COMMENT_BLOCK_START_TAG)) - value.IndexOf(COMMENT_BLOCK_START_TAG) + COMMENT_BLOCK_END_TAG.Length);
+                //block comments, each from its start tag to the first end tag after it
+                int start, end;
+                while ((start = value.IndexOf(COMMENT_BLOCK_START_TAG)) >= 0 && (end = value.IndexOf(COMMENT_BLOCK_END_TAG, start)) >= 0)
+                    value = value.Remove(start, end - start + COMMENT_BLOCK_END_TAG.Length);
 
                 //single comment
+                int single = IndexOfOutsideQuotes(value, COMMENT_SINGLE_TAG);
                 if (value.Trim().StartsWith(COMMENT_SINGLE_TAG))
                     value = String.Empty;
-                else if (IndexOfOutsideQuotes(value, COMMENT_SINGLE_TAG) >= 0)
-                    value = value.Substring(0, IndexOfOutsideQuotes(value, COMMENT_SINGLE_TAG));
+                else if (single >= 0)
+                    value = value.Substring(0, single);
             }
         }
 
