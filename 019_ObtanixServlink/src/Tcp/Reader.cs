@@ -56,7 +56,7 @@ namespace Obtanix.Servlink.Tcp
             _input = input;
             // A very long read timeout keeps ReadByte blocking between packets instead of timing
             // out during idle periods.
-            if (_input is not null) _input.ReadTimeout = int.MaxValue;
+            if (_input != null) _input.ReadTimeout = int.MaxValue;
             _startState = StartState;
             _dataSizeHighState = DataSizeHighState;
             _dataSizeLowState = DataSizeLowState;
