@@ -175,14 +175,11 @@ namespace Obtanix.Automation
 
             // An empty entry marks an earlier successful write and may be overwritten; any other
             // existing entry is kept.
-            if (_writeErrorMsgs.ContainsKey(refinedParameterName)
-                && _writeErrorMsgs[refinedParameterName] == string.Empty)
+            string existingMsg;
+            if (!_writeErrorMsgs.TryGetValue(refinedParameterName, out existingMsg)
+                || existingMsg == string.Empty)
             {
                 _writeErrorMsgs[refinedParameterName] = errorMsg;
-            }
-            else if (!_writeErrorMsgs.ContainsKey(refinedParameterName))
-            {
-                _writeErrorMsgs.Add(refinedParameterName, errorMsg);
             }
 
             // WriteNextSetting returns false once nothing is left, which ends the batch.
