@@ -963,10 +963,6 @@ namespace Obtanix.Sid.Descriptors
 
                 if (node.Name.Equals("Event"))
                 {
-                    // Attributes are snapshotted as each Event is read and again after the loop,
-                    // so an Attribute placed after the last Event is also included in
-                    // _attributes.
-                    _attributes = attributes.ToArray();
                     eventNodes.Add(new EventDescriptor(node));
                     continue;
                 }
@@ -1034,6 +1030,7 @@ namespace Obtanix.Sid.Descriptors
             }
 
             _eventDescriptors = eventNodes.ToArray();
+            // Taken after the loop, so an Attribute placed after the last Event is included too.
             _attributes = attributes.ToArray();
 
             // Files without a Commands element but with a command handle get legacy commands. A
