@@ -42,10 +42,10 @@ namespace Obtanix.ToolKit.Gradients
 
 		public override System.Drawing.Brush GetDrawingBrush(Rectangle rectangle)
 		{
-			// Points are scaled by the rectangle size. With start (0.5,0) and a 200x100 rectangle,
-			// pStart is (100,0).
-			PointF pStart = new PointF((float)_startPoint.X * rectangle.Width, (float)_startPoint.Y * rectangle.Height);
-			PointF pEnd = new PointF((float)_endPoint.X * rectangle.Width, (float)_endPoint.Y * rectangle.Height);
+			// Points are scaled by the rectangle size and offset by its location. With start (0.5,0)
+			// and a 200x100 rectangle at the origin, pStart is (100,0).
+			PointF pStart = new PointF(rectangle.X + (float)_startPoint.X * rectangle.Width, rectangle.Y + (float)_startPoint.Y * rectangle.Height);
+			PointF pEnd = new PointF(rectangle.X + (float)_endPoint.X * rectangle.Width, rectangle.Y + (float)_endPoint.Y * rectangle.Height);
 			// When the start lies at or beyond (1,1) and the end is not before it, a single-colour
 			// PrimaryColor brush fills the rectangle.
 			if (_startPoint.X >= 1 && _startPoint.Y >= 1 && _endPoint.X >= _startPoint.X && _endPoint.Y >= _startPoint.Y)
