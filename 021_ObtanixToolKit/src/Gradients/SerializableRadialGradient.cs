@@ -62,8 +62,8 @@ namespace Obtanix.ToolKit.Gradients
 			brush.CenterColor = PrimaryColor.DrawingColor;
 			System.Drawing.Color[] colors = { SecondaryColor.DrawingColor };
 			brush.SurroundColors = colors;
-			// The origin is relative. For example, (0.5,0.5) in an 80x40 rectangle gives (40,20).
-			brush.CenterPoint = new PointF((float)_gradientOrgin.X * rectangle.Width, (float)_gradientOrgin.Y * rectangle.Height);
+			// The origin is relative. For example, (0.5,0.5) in an 80x40 rectangle at (0,0) gives (40,20).
+			brush.CenterPoint = new PointF(rectangle.X + (float)_gradientOrgin.X * rectangle.Width, rectangle.Y + (float)_gradientOrgin.Y * rectangle.Height);
 			return brush;
 		}
 
