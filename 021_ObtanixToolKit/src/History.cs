@@ -144,8 +144,11 @@ namespace Obtanix.ToolKit
         {
             if (HasBackwardHistory)
             {
-                _fullForwardHistory.Push(_currentHistoryItem);
-                _filteredForwardHistory.Push(_currentHistoryItem);
+                if (_currentHistoryItem != null)
+                {
+                    _fullForwardHistory.Push(_currentHistoryItem);
+                    _filteredForwardHistory.Push(_currentHistoryItem);
+                }
                 _currentHistoryItem = _filteredBackHistory.Pop();
                 // Full entries above the target that the filter hid are discarded, not moved. For
                 // example, with full back A,B,X (X hidden, on top) and filtered A,B, going back
