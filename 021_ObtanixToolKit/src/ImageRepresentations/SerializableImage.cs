@@ -18,6 +18,9 @@ namespace Obtanix.ToolKit.ImageRepresentations
         /// </summary>
         Image _image;
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(System.IntPtr hObject);
+
         /// <summary>
         /// Constructor that initializes with a GDI+ image
         /// </summary>
@@ -46,10 +49,21 @@ namespace Obtanix.ToolKit.ImageRepresentations
         {
             get
             {
-                return Imaging.CreateBitmapSourceFromHBitmap(new Bitmap(_image).GetHbitmap(),
-                    System.IntPtr.Zero,
-                    System.Windows.Int32Rect.Empty,
-                    System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(_image.Width, _image.Height)); ;
+                using (Bitmap bitmap = new Bitmap(_image))
+                {
+                    System.IntPtr hBitmap = bitmap.GetHbitmap();
+                    try
+                    {
+                        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
+                            System.IntPtr.Zero,
+                            System.Windows.Int32Rect.Empty,
+                            System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(_image.Width, _image.Height)); ;
+                    }
+                    finally
+                    {
+                        DeleteObject(hBitmap);
+                    }
+                }
             }
         }
 
