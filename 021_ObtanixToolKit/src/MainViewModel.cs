@@ -337,6 +337,7 @@ namespace Obtanix.ToolKit
       {
         if (!CloseToolDocument(true))
         {
+          userInteraction.StopWaiting();
           return;
         }
       }
@@ -1319,7 +1320,8 @@ namespace Obtanix.ToolKit
       if (dialogResult == false)
         return MessageBoxResult.Cancel;
 
-      SaveToolDocument(fileDialog.FileName);
+      if (!SaveToolDocument(fileDialog.FileName))
+        return MessageBoxResult.Cancel;
       SetMainWindowTitle(fileDialog.FileName);
       UpdateToolsMruMenu(fileDialog.FileName);
       return MessageBoxResult.OK;
