@@ -157,7 +157,7 @@ namespace Obtanix.ToolKit
         /// </summary>
         public bool CanApplyChanges()
         {
-            return (SettingsFile != null && _parameterDocument != null && SettingsFile.HasChanged && _parameterDocument.Session.IsConnected);
+            return (SettingsFile != null && _parameterDocument != null && _loadSettingsProcedure == null && SettingsFile.HasChanged && _parameterDocument.Session.IsConnected);
         }
 
         public string CloseButtonText
@@ -198,8 +198,7 @@ namespace Obtanix.ToolKit
             if (!ChangesCanBeApplied)
                 return;
 
-            // Clearing first makes CanApplyChanges false while the write runs.
-            SettingsFile.ClearChanged();
+            // A running write procedure makes CanApplyChanges false while the write runs.
             _loadSettingsProcedure = new LoadSettingsProcedure(SettingsFile, _parameterDocument, _synchronizingObject,
                 LoadSettingsFinished, LoadSettingsFailed, null, null,
                 _offlineEditorButtonDescriptor.ExecuteLockIOAndReset,
@@ -632,7 +631,7 @@ namespace Obtanix.ToolKit
         }
 
         /// <summary>
-        /// The change flag is cleared again after the write, so the written state counts as
+        /// The change flag is cleared after the write, so the written state counts as
         /// unchanged.
         /// </summary>
         private void LoadSettingsFinished()
@@ -652,7 +651,7 @@ namespace Obtanix.ToolKit
         }
 
         /// <summary>
-        /// The change flag, cleared when the write began, is not restored here. If the editor was
+        /// The change flag is kept, so the unwritten edits can be applied again. If the editor was
         /// closing, it closes even though the write failed.
         /// </summary>
         private void LoadSettingsFailed(string reason)
@@ -669,6 +668,7 @@ namespace Obtanix.ToolKit
             {
                 CloseView();
             }
+            CommandManager.InvalidateRequerySuggested();
             SignalPropertyChanged(() => CloseButtonText);
         }
 
