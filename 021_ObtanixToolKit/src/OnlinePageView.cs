@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
 
@@ -9,6 +10,7 @@ namespace Obtanix.ToolKit
         private INetworkProvider _networkProvider;
         private INetwork _network;
         private IParameterPollingGroup _pollingGroup;   // polling group for this document
+        private readonly List<Device> _devices = new List<Device>();
 
         public OnlinePageView()
         {
@@ -86,6 +88,8 @@ namespace Obtanix.ToolKit
         {
             if (_network != null)
                 _network.DeviceCreated -= DeviceCreated;
+            foreach (Device device in _devices.ToArray())
+                DeviceDisposed(device);
 
             _network = network;
             if (_pollingGroup != null)
@@ -107,6 +111,7 @@ namespace Obtanix.ToolKit
 
         private void DeviceCreated(Device device)
         {
+            _devices.Add(device);
             device.Disposed += DeviceDisposed;
             device.ParameterDocumentUnavailable += ParameterDocumentUnavailable;
             device.ParameterDocumentAvailable += ParameterDocumentAvailable;
@@ -114,6 +119,7 @@ namespace Obtanix.ToolKit
 
         private void DeviceDisposed(Device device)
         {
+            _devices.Remove(device);
             device.Disposed -= DeviceDisposed;
             device.ParameterDocumentUnavailable -= ParameterDocumentUnavailable;
             device.ParameterDocumentAvailable -= ParameterDocumentAvailable;
