@@ -60,7 +60,7 @@ namespace Obtanix.ToolKit
 
 				// The list box is reused, so a new pick is detected by comparing with the page
 				// found before the drop-down opened.
-				if (_listBox.SelectedItem != currentPage)
+				if (_listBox.SelectedItem != null && _listBox.SelectedItem != currentPage)
 				{
 					value = ((Page)_listBox.SelectedItem).Guid;
 				}
