@@ -320,6 +320,9 @@ namespace Obtanix.ToolKit
             // is signalled here.
             SignalPropertyChanged("BackwardText");
             SignalPropertyChanged("ForwardText");
+            SignalPropertyChanged("CanNavigateBackwards");
+            SignalPropertyChanged("CanNavigateForwards");
+            SignalPropertyChanged("CanSelectFromAllHistory");
         }
 
         /// <summary>
