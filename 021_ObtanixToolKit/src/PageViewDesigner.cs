@@ -108,9 +108,9 @@ namespace Obtanix.ToolKit
 
 		protected override void OnMouseDragEnd(bool cancel)
 		{
-			// The caller's cancel flag is replaced, so a drop onto a page that cannot parent the
+			// The caller's cancel flag is kept, and a drop onto a page that cannot parent the
 			// selected toolbox item is always cancelled.
-			cancel = !AllowDragDrop();
+			cancel = cancel || !AllowDragDrop();
 			base.OnMouseDragEnd(cancel);
 		}
 
