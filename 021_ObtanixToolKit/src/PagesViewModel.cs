@@ -77,6 +77,16 @@ namespace Obtanix.ToolKit
             LocalizationProvider.LocalizationAddInChanged -= LocalizationAddInChanged;
             // Only the provider-based constructor sets _networkProvider.
             if (_networkProvider != null) _networkProvider.NetworkChanged -= NetworkChanged;
+            ToolDocumentProvider.ToolDocumentOpened -= ToolDocumentOpened;
+            ToolDocumentProvider.ToolDocumentClosed -= ToolDocumentClosed;
+            if (ToolDocument != null) ToolDocument.SharingUpdated -= SharingUpdated;
+
+            if (Pages != null)
+            {
+                Pages.PageAdded -= PageAdded;
+                Pages.PageDeleted -= PageDeleted;
+                Pages.PageMoved -= PageMoved;
+            }
 
             if (Pages != null && Pages is VisiblePageCollection)
             {
