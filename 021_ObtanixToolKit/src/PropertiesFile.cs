@@ -75,19 +75,23 @@ namespace Obtanix.ToolKit
             if (!File.Exists(GetFilePath())) return;
 
             FileStream inFile = new FileStream(GetFilePath(), FileMode.Open, FileAccess.Read);
-
-            Int32 version = GetSerializationFormatVersion(inFile);
-            if (version >= 1)
+            try
             {
-                // V1 put our version information on the outside of the file.
-                Load(new FormattedStream(inFile), version);
+                Int32 version = GetSerializationFormatVersion(inFile);
+                if (version >= 1)
+                {
+                    // V1 put our version information on the outside of the file.
+                    Load(new FormattedStream(inFile), version);
+                }
+                else
+                {
+                    Load(inFile, (Int32)0);
+                }
             }
-            else
+            finally
             {
-                Load(inFile, (Int32)0);
+                inFile.Close();
             }
-
-            inFile.Close();          
         }
 
         private Int32 GetSerializationFormatVersion(Stream stream)
@@ -130,7 +134,6 @@ namespace Obtanix.ToolKit
             {
                 System.Diagnostics.Trace.WriteLine(GetPropertiesType() + " Properties save failed. " + ex.ToString());
                 if (ex.InnerException != null) System.Diagnostics.Trace.WriteLine(ex.InnerException.ToString());
-                _cache = new Hashtable();
             }
             finally
             {
