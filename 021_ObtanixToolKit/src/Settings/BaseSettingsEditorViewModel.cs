@@ -17,6 +17,7 @@ namespace Obtanix.ToolKit.Settings
     {
         private SettingsEditorTitleFactory _titleFactory;
         private BackupFile _backupFile;
+        private bool _saveFailed;
         private string _writeConstraint;
         private readonly ISynchronizeInvoke _synchronizingObject;
         private readonly IServiceProvider _serviceProvider;
@@ -229,6 +230,7 @@ namespace Obtanix.ToolKit.Settings
             if (File.Exists(filePath) && (File.GetAttributes(filePath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
             {
                 UserInteraction.InformUser(string.Empty, string.Format(ReadOnlyWarning, Path.GetFileName(filePath)));
+                _saveFailed = true;
                 return true;
             }
             return false;
@@ -238,6 +240,7 @@ namespace Obtanix.ToolKit.Settings
         {
             // Shows the error, then restores the copy made before the save.
             UserInteraction.DisplayError(string.Empty, string.Format(SaveFailedWarning, SettingsFile.FilePath, failure));
+            _saveFailed = true;
             RestoreBackupFile();
         }
 
@@ -263,14 +266,17 @@ namespace Obtanix.ToolKit.Settings
             var result = UserInteraction.AskUserYesNoCancel("ToolKit",
                 "Do you want to save changes to the settings file?");
 
-            // No closes without saving; Yes saves and closes even if the save fails; Cancel keeps
-            // the window open.
+            // No closes without saving; Yes saves and closes, but stays open if the save fails or
+            // Save As is cancelled; Cancel keeps the window open.
             if (result == UserSelection.No)
                 return;
 
             if (result == UserSelection.Yes)
             {
+                _saveFailed = false;
                 SaveFile(SettingsFile.FilePath);
+                if (_saveFailed || SettingsFile.FilePath == null)
+                    e.Cancel = true;
                 return;
             }
 
