@@ -100,11 +100,13 @@ namespace Obtanix.ToolKit.Settings
 
         // Enabled is set so the control draws normally; editing is blocked separately by ReadOnly
         // inside each factory.
-        _parameter.Enabled = true;
+        if (_parameter != null)
+          _parameter.Enabled = true;
         _container = new Panel();
         // AutoScroll lets tables larger than the dialog column be scrolled.
         _container.AutoScroll = true;
-        _container.Controls.Add(_parameter);
+        if (_parameter != null)
+          _container.Controls.Add(_parameter);
       }
 
       #region ICompositeParameterFactory
@@ -307,7 +309,7 @@ namespace Obtanix.ToolKit.Settings
             }
           }
 
-          // May return null; Initialize then sets Enabled on it and would throw.
+          // May return null; Initialize then leaves the panel empty.
           return parameter;
         }
 
