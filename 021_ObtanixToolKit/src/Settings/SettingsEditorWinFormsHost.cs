@@ -38,20 +38,20 @@ namespace Obtanix.ToolKit.Settings
         }
 
         /// <summary>
-        /// The registered type is List&lt;IParameterDescriptor&gt;, so WPF rejects a value of any
-        /// other IList type, even though the property is declared as IList.
+        /// The registered type is IList&lt;IParameterDescriptor&gt;, so WPF accepts any IList type
+        /// that the property is declared to take.
         /// </summary>
         public static readonly DependencyProperty ParameterDescriptorsProperty =
             DependencyProperty.Register(
                 "ParameterDescriptors",
-                typeof(List<IParameterDescriptor>),
+                typeof(IList<IParameterDescriptor>),
                 typeof(SettingsEditorWinFormsHost),
                 new PropertyMetadata(ParameterDescriptorsPropertyChanged));
 
         /// <summary>
         /// Descriptors and settings file can arrive in either order. Descriptors that arrive first
         /// are held until SettingsFile is set. After that, each new list goes straight to the panel
-        /// and is not stored.
+        /// and is also held for the next settings file.
         /// </summary>
         private static void ParameterDescriptorsPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
@@ -68,6 +68,7 @@ namespace Obtanix.ToolKit.Settings
             }
             else
             {
+                host._descriptors = (IList<IParameterDescriptor>)e.NewValue;
                 // Clear first, otherwise the new rows would be added under the old ones.
                 host.SettingsEditorPanel.Clear();
                 host.SettingsEditorPanel.AddRows((IList<IParameterDescriptor>)e.NewValue);
