@@ -157,6 +157,10 @@ namespace Obtanix.ToolKit.SidSelection
         /// </summary>
         private string[] GetSidFileNames(string directory)
         {
+            if (String.IsNullOrEmpty(directory))
+            {
+                return new string[0];
+            }
             var sidDirectory = new DirectoryInfo(directory);
             var sidFiles = new List<string>();
             if (sidDirectory.Exists)
@@ -506,14 +510,15 @@ namespace Obtanix.ToolKit.SidSelection
         }
 
         /// <summary>
-        /// Caches the read document against its repository file path. With no repository, that path
-        /// is empty.
+        /// Caches the read document against its repository file path. With no repository, the
+        /// document is not cached.
         /// </summary>
         private void SidReadFinished(ISidDocument sidDocument)
         {
-            if (!_sidDocuments.ContainsKey(sidDocument))
+            string sidRepositoryPath = GetSidRepositoryPath(sidDocument.Identifier);
+            if (sidRepositoryPath != String.Empty && !_sidDocuments.ContainsKey(sidDocument))
             {
-                _sidDocuments.Add(sidDocument, new CachedSidFileProperties(GetSidRepositoryPath(sidDocument.Identifier)));
+                _sidDocuments.Add(sidDocument, new CachedSidFileProperties(sidRepositoryPath));
             }
         }
         #endregion
