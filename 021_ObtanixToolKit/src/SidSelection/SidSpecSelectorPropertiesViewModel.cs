@@ -257,7 +257,7 @@ namespace Obtanix.ToolKit.SidSelection {
         private void UpdatePropertiesList(object sender, RunWorkerCompletedEventArgs evt) {
             // A null or non-array result, including one from a failed load, leaves the list empty
             // and nothing is selected.
-            var applicationSidList = evt.Result as SidFileProperties[];
+            var applicationSidList = evt.Error == null ? evt.Result as SidFileProperties[] : null;
             if (applicationSidList != null) {
                 foreach (SidFileProperties properties in applicationSidList) {
                     if (!this.CheckForDuplicateSpecification(properties.Specification)) {
