@@ -588,9 +588,8 @@ namespace Obtanix.ToolKit.Tool
             }
 
             // Parameter units replace the configured units only when they are non-empty and differ
-            // from the configured default text. This assumes UnitsText has been set, since _units
-            // being null would throw here.
-            if (!string.IsNullOrEmpty(_arrayParam.Units) && !_arrayParam.Units.Equals(_units.DefaultText))
+            // from the configured default text, or when no UnitsText has been set.
+            if (!string.IsNullOrEmpty(_arrayParam.Units) && (_units == null || !_arrayParam.Units.Equals(_units.DefaultText)))
             {
                 SetDisplayedUnits(new LocalizedString(_arrayParam.Units));
             }
