@@ -283,7 +283,9 @@ namespace Obtanix.ToolKit.Tool
             if (!_arrayParam.IsValued)
             {
                 ShowIcon(0, "Value Unavailable");
+                bool configuredReadOnly = _readonly;
                 ReadOnly = true;
+                _readonly = configuredReadOnly;
             }
             else
             {
@@ -1395,7 +1397,9 @@ namespace Obtanix.ToolKit.Tool
             {
                 // The key that opened the edit box is replayed into the now-focused text box so it
                 // becomes the first typed character.
-                SendKeys.SendWait(e.KeyChar.ToString());
+                SendKeys.SendWait("+^%~(){}[]".IndexOf(e.KeyChar) >= 0
+                                      ? "{" + e.KeyChar + "}"
+                                      : e.KeyChar.ToString());
             }
         }
 
