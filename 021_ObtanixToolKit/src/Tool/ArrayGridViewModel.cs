@@ -495,7 +495,7 @@ namespace Obtanix.ToolKit.Tool
 
         public void Paste()
         {
-            if (ArrayParameter.IsMonotonicRestricted || ReadOnly)
+            if (ArrayParameter.IsMonotonicRestricted || ReadOnly || _selectedCellRange == null)
                 return;
             string[][] valueTable = null;
             try
@@ -514,6 +514,10 @@ namespace Obtanix.ToolKit.Tool
                 // block is rejected, not clipped.
                 if (!CheckImportedTableSize(valueTable))
                     return;
+            }
+            else
+            {
+                return;
             }
             
             // Every value is validated before any is written, so one bad cell stops the whole
