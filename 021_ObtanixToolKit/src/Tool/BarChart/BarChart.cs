@@ -120,6 +120,11 @@ namespace Obtanix.ToolKit.Tool.BarChart
         // All the reference lines.
         private ObservableCollection<Threshold> _referenceLines = new ObservableCollection<Threshold>();
 
+        // Last known contents of the watched collections, since a Reset does not list the cleared items.
+        private List<Bar> _trackedBars = new List<Bar>();
+        private List<Threshold> _trackedThresholds = new List<Threshold>();
+        private List<Threshold> _trackedReferenceLines = new List<Threshold>();
+
         /// <summary>
         /// Initializes a new instance of the <see cref="BarChart"/> class.
         /// </summary>
@@ -545,6 +550,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
 
                 _bars.CollectionChanged += BarsListChanged;
                 SubscribeToBarChanges();
+                _trackedBars = new List<Bar>(_bars);
 
                 Invalidate();
             }
@@ -581,6 +587,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
 
                 _thresholds.CollectionChanged += ThresholdsListChanged;
                 SubscribeToThresholdChanges(_thresholds);
+                _trackedThresholds = new List<Threshold>(_thresholds);
             }
         }
 
@@ -612,6 +619,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
 
                 _referenceLines.CollectionChanged += ThresholdsListChanged;
                 SubscribeToThresholdChanges(_referenceLines);
+                _trackedReferenceLines = new List<Threshold>(_referenceLines);
             }
         }
         
@@ -869,7 +877,11 @@ namespace Obtanix.ToolKit.Tool.BarChart
                         // is invalidated, which keeps the rest of the control from redrawing on
                         // every tick. CalculateGridRect also recomputes and applies the chart
                         // view's size and location.
-                        Invalidate(CalculateGridRect(CreateGraphics()));
+                        using (var graphics = CreateGraphics())
+                        {
+                            Invalidate(CalculateGridRect(graphics));
+                        }
+
                         return;
                     }
                 }
@@ -884,7 +896,11 @@ namespace Obtanix.ToolKit.Tool.BarChart
                     if (referenceLine.Type.Equals(Threshold.ThresholdType.Parameter) 
                         && referenceLine.IsValued && referenceLine.UpdateContinuously)
                     {
-                        Invalidate(CalculateGridRect(CreateGraphics()));
+                        using (var graphics = CreateGraphics())
+                        {
+                            Invalidate(CalculateGridRect(graphics));
+                        }
+
                         return;
                     }
                 }
@@ -970,7 +986,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
                          Justification = "This is a moderately complex method.")]
         private void BarsListChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.Action == NotifyCollectionChangedAction.Add)
+            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
             {
                 // Only the first added item is handled, so bars must be added one at a time to be
                 // registered and subscribed.
@@ -987,7 +1003,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 }
             }
 
-            if (e.Action == NotifyCollectionChangedAction.Remove)
+            if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace)
             {
                 // As with Add, only the first removed item is unregistered and unsubscribed.
                 var bar = e.OldItems[0] as Bar;
@@ -997,6 +1013,24 @@ namespace Obtanix.ToolKit.Tool.BarChart
                     bar.BarChanged -= BarChanged;
                 }
             }
+
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                foreach (var bar in _trackedBars)
+                {
+                    bar.Unregister(_parameterDocumentRegistrationService);
+                    bar.BarChanged -= BarChanged;
+                }
+
+                foreach (var bar in _bars)
+                {
+                    bar.NumberFormat = _numberFormat;
+                    bar.BarChanged += BarChanged;
+                    bar.Register(_parameterDocumentRegistrationService, _pollingGroupProviderDelegate);
+                }
+            }
+
+            _trackedBars = new List<Bar>(_bars);
 
             Invalidate();
         }
@@ -1011,7 +1045,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
                          Justification = "This is a moderately complex method.")]
         private void ThresholdsListChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.Action == NotifyCollectionChangedAction.Add)
+            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
             {
                 // Only the first item of an Add is processed. Adding several thresholds at once
                 // leaves the rest unsubscribed.
@@ -1023,7 +1057,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 }
             }
 
-            if (e.Action == NotifyCollectionChangedAction.Remove)
+            if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace)
             {
                 // Only the first removed threshold or reference line is detached.
                 var threshold = e.OldItems[0] as Threshold;
@@ -1032,6 +1066,31 @@ namespace Obtanix.ToolKit.Tool.BarChart
                     threshold.ThresholdChanged -= ThresholdChanged;
                     threshold.Unregister(_parameterDocumentRegistrationService);
                 }
+            }
+
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                foreach (var threshold in sender == _thresholds ? _trackedThresholds : _trackedReferenceLines)
+                {
+                    threshold.ThresholdChanged -= ThresholdChanged;
+                    threshold.Unregister(_parameterDocumentRegistrationService);
+                }
+
+                var current = sender == _thresholds ? _thresholds : _referenceLines;
+                SubscribeToThresholdChanges(current);
+                foreach (var threshold in current)
+                {
+                    threshold.Register(_parameterDocumentRegistrationService, _pollingGroupProviderDelegate);
+                }
+            }
+
+            if (sender == _thresholds)
+            {
+                _trackedThresholds = new List<Threshold>(_thresholds);
+            }
+            else
+            {
+                _trackedReferenceLines = new List<Threshold>(_referenceLines);
             }
 
             Invalidate();
