@@ -221,9 +221,12 @@ namespace Obtanix.ToolKit.Tool.BarChart
 				}
 				String label = info.GetString("Bars[" + i + "].Label");
 
-				// Bars read from old files get no descriptor, so CanAddChild only accepts the
-				// first one. Any later bar is rejected because Bars[0].Descriptor is null.
-				AddChild(new Bar(toolParameterName, null, null, label));
+				// Bars read from old files get no descriptor, so they are added without the
+				// units check in CanAddChild.
+				Bar bar = new Bar(toolParameterName, null, null, label);
+				base.AddChild(bar);
+				if (!Bars.Contains(bar))
+					Bars.Add(bar);
 			}
 		}
 
