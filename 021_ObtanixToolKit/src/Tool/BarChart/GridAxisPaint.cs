@@ -202,9 +202,9 @@ namespace Obtanix.ToolKit.Tool.BarChart
       {
         float xStart = rect.Width / 2 - stringSize.Width / 2 + rect.X;
         float yStart;
-        // Unlike the vertical branch, this one has no null check, so both collections must be
-        // non-null for a horizontal chart.
-        if (this._thresholds.Count > 0 || this._referenceLines.Count > 0)
+        // As in the vertical branch, a null collection counts as empty, so either collection may
+        // be null for a horizontal chart.
+        if ((this._thresholds != null && this._thresholds.Count > 0) || (this._referenceLines != null && this._referenceLines.Count > 0))
         {
           yStart = rect.Y + rect.Height - stringSize.Height;
         }
