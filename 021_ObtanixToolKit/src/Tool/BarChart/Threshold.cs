@@ -584,7 +584,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
         /// </summary>
         public void DrawThresholdText(Graphics graphics, ChartOrientation orientation, SerializableColor color, float increment, float x, float y, int width)
         {
-            if (!IsValued)
+            if (!IsValued && !ParameterDoesNotExist && !ParameterReadRestricted)
             {
                 return;
             }
