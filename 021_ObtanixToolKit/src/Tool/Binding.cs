@@ -48,20 +48,25 @@ namespace Obtanix.ToolKit.Tool
             if (e.PropertyName != _propertyName || _notifyingPropertyChanged)
                 return;
 
-            _notifyingPropertyChanged = true;
-
-            object sourceVal = GetPropertyValue(_source);
-            object targetVal = GetPropertyValue(_target);
-
-            // Only update the target if the property has changed.
-            if (!AreEqual(sourceVal, targetVal))
+            try
             {
-                // Unlike the target path, there is no finally here, so if the setter throws the
-                // flag stays true and every later change in both directions is ignored.
-                _target.GetType().GetProperty(_propertyName).SetValue(_target, sourceVal, null);
-            }
+                _notifyingPropertyChanged = true;
 
-            _notifyingPropertyChanged = false;
+                object sourceVal = GetPropertyValue(_source);
+                object targetVal = GetPropertyValue(_target);
+
+                // Only update the target if the property has changed.
+                if (!AreEqual(sourceVal, targetVal))
+                {
+                    // As in the target path, the finally below clears the flag even if the
+                    // setter throws.
+                    _target.GetType().GetProperty(_propertyName).SetValue(_target, sourceVal, null);
+                }
+            }
+            finally
+            {
+                _notifyingPropertyChanged = false;
+            }
         }
 
         private void TargetPropertyChanged(object sender, EventArgs e)
