@@ -201,14 +201,14 @@ namespace Obtanix.ToolKit.Tool
         /// <param name="registrationService">The "ParameterDocumentUserRegistry" containing "IParameterDocument's" that change with the connection.</param>
         public void Unregister(ParameterDocumentUserRegistry registrationService)
         {
-            // Only children that implement IParameterDocumentUser are unregistered here, and each
-            // one must also implement IParameterDocumentUserRegistryUser or the cast throws.
-            foreach (var child in Controls)
+            // Children are unregistered the same way Register found them, directly or through a
+            // hosted WPF view's data context.
+            foreach (Control child in Controls)
             {
-                var registryUser = child as IParameterDocumentUser;
+                var registryUser = GetRegistryUser(child);
                 if (registryUser != null)
                 {
-                    ((IParameterDocumentUserRegistryUser)registryUser).Unregister(_parameterDocumentUserRegistry);
+                    registryUser.Unregister(_parameterDocumentUserRegistry);
                 }
             }
             
@@ -404,11 +404,10 @@ namespace Obtanix.ToolKit.Tool
             {
                 var host = (ElementHost)control;
 
-                // A WPF-hosted control counts as a registry user only through its DataContext. The
-                // host's Child must be a FrameworkElement and its DataContext an IComponent or
-                // null, or these casts throw.
-                var userControl = (System.Windows.FrameworkElement)host.Child;
-                var context = (IComponent)userControl.DataContext;
+                // A WPF-hosted control counts as a registry user only through its DataContext,
+                // and only when the host's Child is a FrameworkElement.
+                var userControl = host.Child as System.Windows.FrameworkElement;
+                var context = userControl?.DataContext;
 
                 if (context is IParameterDocumentUserRegistryUser)
                 {
@@ -594,9 +593,9 @@ namespace Obtanix.ToolKit.Tool
 
         private void ParameterWritten(int numberWritten)
         {
-            // Each written parameter moves the bar forward by the bar's Step, and the
+            // Each written parameter moves the bar forward by one, and the
             // numberWritten argument is ignored.
-            _progressBar.PerformStep();
+            _progressBar.Increment(1);
         }
 
         private void HasBufferedChangesChanged(BufferedEditingViewModel viewModel)
