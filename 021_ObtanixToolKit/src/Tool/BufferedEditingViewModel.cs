@@ -55,6 +55,12 @@ namespace Obtanix.ToolKit.Tool
                 ParameterDocumentUserRegistry.Dispose();
                 ParameterDocumentUserRegistry = null;
             }
+            foreach (ParameterDocument valueStore in _valueStores.Values)
+            {
+                valueStore.Changed -= ValueStoreChanged;
+                valueStore.Dispose();
+            }
+            _valueStores.Clear();
             if (_networkProvider != null)
             {
                 _networkProvider.NetworkChanged -= NetworkChanged;
@@ -62,6 +68,13 @@ namespace Obtanix.ToolKit.Tool
             }
             if (_network != null)
             {
+                foreach (Device device in _network.Devices)
+                {
+                    device.Disposed -= DeviceDisposed;
+                    device.ParameterDocumentAvailable -= ParameterDocumentAvailable;
+                    device.ParameterDocumentUnavailable -= ParameterDocumentUnavailable;
+                    device.SecurityLevelChanged -= DeviceSecurityLevelChanged;
+                }
                 // Passing null detaches the DeviceCreated handler from the current network before
                 // the reference is dropped.
                 NetworkChanged(null);
