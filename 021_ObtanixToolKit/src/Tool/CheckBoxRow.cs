@@ -335,6 +335,7 @@ namespace Obtanix.ToolKit.Tool
                 _iconLabel.Visible = true;
                 _toolTip.SetToolTip(_iconLabel, "The current security level does not allow read access to this value.");
                 _addToTrendMenuItem.Enabled = false;
+                _checkBox.AutoCheck = false;
 
                 _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.RemoveFromPollingGroup(pollingGroup, this);
@@ -346,6 +347,7 @@ namespace Obtanix.ToolKit.Tool
                 _toolTip.SetToolTip(_iconLabel, string.Empty);
                 _addToTrendMenuItem.Enabled = true;
 
+                _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.ValueUpdated += ValueUpdated;
 
                 // Continuous rows join the polling group. Others read the value once.
