@@ -59,8 +59,9 @@ namespace Obtanix.ToolKit.Tool
         public DateTimeRow(ParameterDescriptor paramDescriptor, Obtanix.Localize.LocalizedString identifier, bool updateContinously, bool readOnly)
             : this()
         {
-            // The readOnly argument is not applied here, so ReadOnly stays at its default of true.
+            // The readOnly argument is applied through the ReadOnly property.
             ParameterName = paramDescriptor.Name;
+            ReadOnly = readOnly;
             Identifier = identifier;
             UpdateContinuously = updateContinously;
         }
