@@ -47,8 +47,13 @@ namespace Obtanix.ToolKit.Tool
 
             set
             {
-                // A null value throws here, because value.Value has no value. The parameter's data
+                // A null value is ignored, because there is no time to write. The parameter's data
                 // type must be WgTimeDescriptor.
+                if (!value.HasValue)
+                {
+                    SignalPropertyChanged(() => DateTimeValue);
+                    return;
+                }
                 var writeValue = ((WgTimeDescriptor)Parameter.Descriptor.DataTypeDescriptor).CreateValue(value.Value);
                 // Marks the write as user-initiated before it is sent.
                 IsUserChangingValue = true;
