@@ -478,12 +478,11 @@ namespace Obtanix.ToolKit.Tool
     private ToolLabelDescriptor(ToolLabelDescriptor descriptor)
     {
       _bounds = descriptor._bounds;
-      // Only the text is copied into a new object. The StringFormat, font, alignment and color
-      // references are shared, so changing the copy's trimming or format flags also changes the
-      // original.
+      // The text and the StringFormat are copied into new objects. The font, alignment and color
+      // references are shared.
       _text = new LocalizedString(descriptor._text);
       _textDirection = descriptor._textDirection;
-      _stringFormat = descriptor._stringFormat;
+      _stringFormat = new StringFormat(descriptor._stringFormat);
       _textAlign = descriptor._textAlign;
       _font = descriptor._font;
       _textColor = descriptor._textColor;
