@@ -479,6 +479,7 @@ namespace Obtanix.ToolKit.Tool
 				// ParametersUnavailable restores the configured ones.
 				if (!String.IsNullOrEmpty(_parameter.Descriptor.Units) && !_parameter.Descriptor.Units.Equals(_units.DefaultText))
                     SetDisplayedUnits(new LocalizedString(_parameter.Descriptor.Units));
+				_parameter.ValueUpdated -= ValueUpdated;
 				_parameter.ValueUpdated += ValueUpdated;
 				SetControlEnabled(true);
 				// Without continuous update the value is read once.
@@ -516,6 +517,7 @@ namespace Obtanix.ToolKit.Tool
 		private void SetInErrorState(string error)
 		{
 			_parameter = null;
+			ContextMenu = null;
 			_enumerationComboBox.ReadOnly = true;
 			_valueLabel.Text = "Error";
 			_valueLabel.TextAlign = ContentAlignment.MiddleLeft;
