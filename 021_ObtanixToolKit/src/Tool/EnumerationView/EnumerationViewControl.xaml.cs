@@ -92,9 +92,9 @@ namespace Obtanix.ToolKit.Tool.EnumerationView
                 }
             }
 
-            // The base receives OnKeyDown rather than OnPreviewKeyDown, so non-blocked keys get
-            // the ComboBox key handling here.
-            base.OnKeyDown(e);
+            // Non-blocked keys pass on to the base preview handler, and the ComboBox key
+            // handling runs in the bubbling phase.
+            base.OnPreviewKeyDown(e);
         }
     }
 }
