@@ -87,6 +87,7 @@ namespace Obtanix.ToolKit.Tool.EnumerationView
             _tabIndex = converter.TabIndex;
             _toolParameterName = converter.ToolParameterName;
             _identifierPosition = ToolControlViewModelBase.IdentifierPosition.Left;
+            SubscribeEnumerationChanged();
         }
 
         /// <summary>
@@ -133,6 +134,7 @@ namespace Obtanix.ToolKit.Tool.EnumerationView
                 var descriptor = ctx.RemoveTemporary<ParameterDescriptor>(this, "_parameterDescriptor");
                 _isUnitsSetBySid = !string.IsNullOrEmpty(descriptor.Units);
             }
+            SubscribeEnumerationChanged();
         }
 
         /// <summary>
