@@ -341,9 +341,18 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
             
             foreach (ListViewItem item in _listView.Items)
             {
-                // Swap the values in the appropriate columns.
+                // Shift the values so each column keeps its own text.
                 string temp = item.SubItems[sourceColumnNumber].Text;
-                item.SubItems[sourceColumnNumber].Text = item.SubItems[newListViewIndex].Text;
+                if (sourceColumnNumber < newListViewIndex)
+                {
+                    for (int i = sourceColumnNumber; i < newListViewIndex; i++)
+                        item.SubItems[i].Text = item.SubItems[i + 1].Text;
+                }
+                else
+                {
+                    for (int i = sourceColumnNumber; i > newListViewIndex; i--)
+                        item.SubItems[i].Text = item.SubItems[i - 1].Text;
+                }
                 item.SubItems[newListViewIndex].Text = temp;
             }
         }
@@ -365,11 +374,23 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
 
                 if (_parameter != null && _listView.Enabled)
                 {
-                    TextValue attribute = column.ExtractValue(_parameter, _parameter.Value[item.Index]);
+                    IStructure eventData = FindEventData((int)item.Tag);
+                    TextValue attribute = eventData != null ? column.ExtractValue(_parameter, eventData) : null;
                     item.SubItems[newColumnNumber].Text = attribute != null ? attribute.AsString() : string.Empty;
                 }
             }
         }
+        private IStructure FindEventData(int eventNumber)
+        {
+            foreach (IStructure eventData in _parameter.Value)
+            {
+                int number;
+                if (int.TryParse(eventData.Value[0].ToString(), out number) && number == eventNumber)
+                    return eventData;
+            }
+            return null;
+        }
+
         private int GetHiddenColumnCountUpTo(int stopIndex)
         {
             int hiddenColumnCount = 0;
@@ -539,14 +560,17 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
             foreach (CommandButton commandButton in _commandButtonFlowLayoutPanel.Controls)
                 commandButton.Click -= _commandButton_Click;
             _commandButtonFlowLayoutPanel.Controls.Clear();
-            foreach (KeyValuePair<EventStatusDescriptor.CommandDescriptor, LocalizedString> keyValuePair in this.Commands)
+            if (this.Commands != null)
             {
-                CommandButton commandButton = new CommandButton(keyValuePair.Value.ToString(), keyValuePair.Key);
-                commandButton.Click += _commandButton_Click;
-                // FlowDirection is RightToLeft. Add control inserting control
-                // as a child at first position so the first command appears at the far right.
-                _commandButtonFlowLayoutPanel.Controls.Add(commandButton);
-                _commandButtonFlowLayoutPanel.Controls.SetChildIndex(commandButton, 0);
+                foreach (KeyValuePair<EventStatusDescriptor.CommandDescriptor, LocalizedString> keyValuePair in this.Commands)
+                {
+                    CommandButton commandButton = new CommandButton(keyValuePair.Value.ToString(), keyValuePair.Key);
+                    commandButton.Click += _commandButton_Click;
+                    // FlowDirection is RightToLeft. Add control inserting control
+                    // as a child at first position so the first command appears at the far right.
+                    _commandButtonFlowLayoutPanel.Controls.Add(commandButton);
+                    _commandButtonFlowLayoutPanel.Controls.SetChildIndex(commandButton, 0);
+                }
             }
             UpdateCommandButtonsEnabled();
         }
@@ -828,7 +852,7 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
             {
                 foreach (EventStatusDescriptor.CommandDescriptor commandDescriptor in descriptor.Commands)
                 {
-                    LocalizedString localizedString = Commands.ContainsKey(commandDescriptor) ?
+                    LocalizedString localizedString = Commands != null && Commands.ContainsKey(commandDescriptor) ?
                         Commands[commandDescriptor] : new LocalizedString(commandDescriptor.Name);
                     commands.Add(commandDescriptor, localizedString);
                 }
