@@ -98,7 +98,8 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
 
 			for (int i = 0; i < orderedProperties.Length; i++)
 			{
-				properties[orderedProperties[i]] = newProperties[i];
+				if (newProperties[i] != null)
+					properties[orderedProperties[i]] = newProperties[i];
 			}
 
 			base.PostFilterProperties(properties);
