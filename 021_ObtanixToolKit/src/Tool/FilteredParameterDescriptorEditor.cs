@@ -54,10 +54,11 @@ namespace Obtanix.ToolKit.Tool
             _host.ClientSize = new System.Drawing.Size(200, 250);
             // DropDownControl blocks until CloseDropDown is called or the user dismisses the
             // drop-down, so the selection read below is already settled.
+            _selectedParameterName = null;
             _editorService.DropDownControl(_host);
 
-            // _selectedParameterName is kept across edits on the same editor instance, so a
-            // dismissed drop-down can still return an earlier pick.
+            // _selectedParameterName is cleared before each drop-down opens, so a dismissed
+            // drop-down returns the original value.
             if (_selectedParameterName != null)
             {
                 return _selectedParameterName;
