@@ -539,11 +539,13 @@ namespace Obtanix.ToolKit.Tool
 
             if (!_invokeParameter.IsValued)
             {
-                SetInErrorState("Value Unavailable");
+                SetInaccessibleState("Error", "Value Unavailable", ErrorImageKey);
                 return;
             }
 
             SetNormalState();
+            _button.Click -= _button_Click;
+            _button.Click += _button_Click;
             SetButtonProperties();
             _button.Enabled = IsFunctionReady();
         }
@@ -652,6 +654,7 @@ namespace Obtanix.ToolKit.Tool
             // Removing before adding keeps repeated security changes from stacking Click handlers.
             _button.Click  -= _button_Click;
             _button.Click  += _button_Click;
+            _invokeParameter.ValueUpdated -= ValueUpdated;
             _invokeParameter.ValueUpdated += ValueUpdated;
             _invokeParameter.AddToPollingGroup(pollingGroup, this);
         }
