@@ -245,7 +245,10 @@ namespace Obtanix.ToolKit.Tool
 		{
 			_bounds = descriptor._bounds;
 			_buttonText = new LocalizedString(descriptor._buttonText);
-			_confirmationMessage = new LocalizedFunctionConfirmationMessage(descriptor._confirmationMessage);
+			if (descriptor._confirmationMessage != null)
+			{
+				_confirmationMessage = new LocalizedFunctionConfirmationMessage(descriptor._confirmationMessage);
+			}
 			_textColor = descriptor._textColor;
 			_buttonColor = descriptor._buttonColor;
 			_fontSize = descriptor._fontSize;
@@ -503,7 +506,10 @@ namespace Obtanix.ToolKit.Tool
 		public void AddLocalizationIndicesTo(ICollection<string> indices)
 		{
 			indices.Add(ButtonText.LocalizationIndex);
-			indices.Add(ConfirmationMessage.LocalizationIndex);
+			if (ConfirmationMessage != null)
+			{
+				indices.Add(ConfirmationMessage.LocalizationIndex);
+			}
 		}
 
 		public void AssignLocalizationIndices()
@@ -512,14 +518,20 @@ namespace Obtanix.ToolKit.Tool
 			// bound controls.
 			ButtonText = new LocalizedString(ButtonText.DefaultText,
 				LocalizationProvider.GetLocalizationIndex(_toolFunctionName.ParameterName.AsArray, ButtonText.DefaultText));
-			ConfirmationMessage = new LocalizedFunctionConfirmationMessage(_confirmationMessage,
-				LocalizationProvider.GetLocalizationIndex(_confirmationMessage.Name.AsArray, _confirmationMessage.DefaultText));
+			if (_confirmationMessage != null)
+			{
+				ConfirmationMessage = new LocalizedFunctionConfirmationMessage(_confirmationMessage,
+					LocalizationProvider.GetLocalizationIndex(_confirmationMessage.Name.AsArray, _confirmationMessage.DefaultText));
+			}
 		}
 
 		public void ClearLocalizationIndices()
 		{
 			ButtonText = new LocalizedString(ButtonText.DefaultText);
-			ConfirmationMessage = new LocalizedFunctionConfirmationMessage(_confirmationMessage);
+			if (_confirmationMessage != null)
+			{
+				ConfirmationMessage = new LocalizedFunctionConfirmationMessage(_confirmationMessage);
+			}
 		}
 
 		#endregion ILocalizable Members
