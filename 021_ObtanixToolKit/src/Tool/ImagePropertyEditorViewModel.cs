@@ -157,7 +157,7 @@ namespace Obtanix.ToolKit.Tool
                 // The name is the file name without folder or last extension. For example,
                 // "C:\pics\logo.small.png" becomes "logo.small".
                 string imageName = openFileDialog.FileName.Substring(openFileDialog.FileName.LastIndexOf("\\") + 1);
-                imageName = imageName.Substring(0, imageName.LastIndexOf('.'));
+                imageName = Path.GetFileNameWithoutExtension(imageName);
                
                 // The library may adjust the name. The returned name is the one shown in the list.
                 imageName = this._clonedImageRepository.Add(imageName, bmp);
