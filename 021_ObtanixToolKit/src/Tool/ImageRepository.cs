@@ -157,6 +157,7 @@ namespace Obtanix.ToolKit.Tool
             }
             // A new Bitmap is made from the loaded image, so the Contains identity check on it is
             // false unless the same instance has already been stored.
+            MakeTransparent(image);
             Bitmap bitmap = new Bitmap(image, image.Size);
             if (Contains(bitmap))
             {
@@ -370,8 +371,8 @@ namespace Obtanix.ToolKit.Tool
 
         private void MakeTransparent(Image image)
         {
-            // While the color is still the default, images are left untouched.
-            if (_transparentColor == DefaultTransparentColor) { return; }
+            // While the color is Color.Transparent, images are left untouched.
+            if (_transparentColor == Color.Transparent) { return; }
             if (image is Bitmap)
             {
                 // Only BMP, JPEG and TIFF bitmaps are changed; formats such as PNG and GIF keep
