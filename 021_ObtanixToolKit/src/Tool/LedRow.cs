@@ -414,6 +414,7 @@ namespace Obtanix.ToolKit.Tool
 
         // Subscribes before polling starts or the one-off read is requested, so the update that
         // follows reaches ValueUpdated.
+        _parameter.ValueUpdated -= ValueUpdated;
         _parameter.ValueUpdated += ValueUpdated;
         if (_updateContinuously)
         {
@@ -513,6 +514,7 @@ namespace Obtanix.ToolKit.Tool
 
     private void AddToTrendClicked(object sender, EventArgs e)
     {
+      if (_parameter == null) return;
       var trendService = GetService(typeof(ITrendService)) as ITrendService;
       // Does nothing when no ancestor provides an ITrendService.
       trendService?.Add(_toolParameterName, _parameter.Descriptor, Identifier, new LocalizedString(""), LocalizedEnumeration.NullLocalizedEnumeration);
