@@ -117,12 +117,12 @@ namespace Obtanix.ToolKit.Tool
         }
 
         /// <summary>
-        /// Only writeable boolean parameters are accepted, even though this view only displays the
+        /// Any boolean parameter is accepted, writeable or not, because this view only displays the
         /// value.
         /// </summary>
         protected override bool ParameterIsCompatible(IBasicOrArrayParameter parameter)
         {
-            return (parameter.Descriptor.DataTypeDescriptor is BooleanDescriptor) && (parameter.IsWriteable);
+            return (parameter.Descriptor.DataTypeDescriptor is BooleanDescriptor);
         }
 
         protected override void DescriptorPropertyChanged(PropertyChangedEventArgs e)
