@@ -42,9 +42,9 @@ namespace Obtanix.ToolKit.Tool.LogicManager
 
         /// <summary>
         /// Copy constructor used by DeepCopy. The labels and the parameter name are copied into new
-        /// objects so edits to the copy do not reach the source. The parameter descriptor and the
-        /// enumeration array are shared with the source, so the copy also subscribes to the same
-        /// enumeration instances. Bindings are not copied, and the copy starts with no bound
+        /// objects so edits to the copy do not reach the source. The parameter descriptor is shared
+        /// with the source, and the copy gets its own enumeration array holding the same
+        /// enumeration instances, to which it also subscribes. Bindings are not copied, and the copy starts with no bound
         /// controls.
         /// </summary>
         private LogicManagerControlDescriptor(LogicManagerControlDescriptor descriptor)
@@ -59,7 +59,9 @@ namespace Obtanix.ToolKit.Tool.LogicManager
             _delayOnText = new LocalizedString(descriptor._delayOnText);
             _delayOffUnits = new LocalizedString(descriptor._delayOffUnits);
             _delayOnUnits = new LocalizedString(descriptor._delayOnUnits);
-            _inputEnumerations = descriptor._inputEnumerations;
+            _inputEnumerations = descriptor._inputEnumerations == null
+                                     ? null
+                                     : (LocalizedEnumeration[])descriptor._inputEnumerations.Clone();
 
             SubscribeEnumerationsChanged();
         }
@@ -133,8 +135,8 @@ namespace Obtanix.ToolKit.Tool.LogicManager
         /// Runs after the whole object graph is restored, so the descriptor and enumerations read
         /// above are usable here. A restored array only needs its Changed handlers reattached,
         /// because event subscriptions are not serialized. If both the array and the descriptor are
-        /// null, the array stays null, and the input getters, Dispose and CreateControl then
-        /// receive a null array.
+        /// null, the array stays null: the input getters return null and CreateControl passes a
+        /// null array.
         /// </summary>
         [OnDeserialized]
         private void Deserialized(StreamingContext context)
@@ -179,10 +181,8 @@ namespace Obtanix.ToolKit.Tool.LogicManager
                 keyValuePair.Value.Dispose();
             }
             _bindings.Clear();
-            // Array.ForEach throws on a null array, so this needs _inputEnumerations to be set
-            // before Dispose is called.
-            Array.ForEach(_inputEnumerations, enumeration =>
-                                              UnsubscribeEnumerationChanged(enumeration));
+            // The array stays null for an old document without a parameter descriptor.
+            UnsubscribeEnumerationsChanged();
             base.Dispose();
         }
 
@@ -631,7 +631,7 @@ namespace Obtanix.ToolKit.Tool.LogicManager
         [Description("Localization for the input 1 enumeration.")]
         public LocalizedEnumeration GetInput1Enumeration(Control control)
         {
-            return _inputEnumerations[0];
+            return _inputEnumerations != null ? _inputEnumerations[0] : null;
         }
 
         [Category("Appearance")]
@@ -639,7 +639,7 @@ namespace Obtanix.ToolKit.Tool.LogicManager
         [Description("Localization for the input 2 enumeration.")]
         public LocalizedEnumeration GetInput2Enumeration(Control control)
         {
-            return _inputEnumerations[1];
+            return _inputEnumerations != null ? _inputEnumerations[1] : null;
         }
 
         [Category("Appearance")]
@@ -647,7 +647,7 @@ namespace Obtanix.ToolKit.Tool.LogicManager
         [Description("Localization for the input 3 enumeration.")]
         public LocalizedEnumeration GetInput3Enumeration(Control control)
         {
-            return _inputEnumerations[2];
+            return _inputEnumerations != null ? _inputEnumerations[2] : null;
         }
 
         public override void Specify(ToolGraph.IGraphRenderer formatter)
@@ -698,7 +698,7 @@ namespace Obtanix.ToolKit.Tool.LogicManager
                     UnsubscribeEnumerationChanged(_inputEnumerations[i]);
                 }
 
-                // The array is changed in place and is the same instance held by copies and
+                // The array is changed in place and is the same instance held by bound
                 // controls, so they see the new entries too.
                 _inputEnumerations[i] = LocalizedEnumeration.Get(enumerationDescriptors[i]);
                 SubscribeEnumerationChanged(_inputEnumerations[i]);
