@@ -84,8 +84,8 @@ namespace Obtanix.ToolKit.Tool
             OutputLabel = new LocalizedString(descriptor.OutputArrayDescriptor.Name.DisplayName);
             _toolParameterName = new ToolParameterName(descriptor.Name.EscapedName);
             Rows = ((IArrayDescriptor) descriptor.IndexArrayDescriptors[0].DataTypeDescriptor).Size;
-            UpdateIndexContinuously = descriptor.OutputArrayDescriptor.IsReadOnly;
-            UpdateOutputContinuously = descriptor.IndexArrayDescriptors[0].IsReadOnly;
+            UpdateIndexContinuously = descriptor.IndexArrayDescriptors[0].IsReadOnly;
+            UpdateOutputContinuously = descriptor.OutputArrayDescriptor.IsReadOnly;
         }
 
         #endregion
@@ -315,7 +315,7 @@ namespace Obtanix.ToolKit.Tool
                 // example, an output grid 112 high with 6 rows is moved down 112 / 6 / 2 = 9
                 // pixels. This needs at least two index rows, since the divisor is the output row
                 // count.
-                _outputArrayGrid.Top += _isRangeIndexing ? _outputArrayGrid.Height/_outputArrayGrid.Rows/2 : 0;
+                _outputArrayGrid.Top = _indexArrayGrid.Top + (_isRangeIndexing ? _outputArrayGrid.Height/_outputArrayGrid.Rows/2 : 0);
 
                 // Only Rows changes the desired height. OnLayout restores any other height change
                 // to this value.
@@ -595,9 +595,11 @@ namespace Obtanix.ToolKit.Tool
             }
             else
             {
+                _lookupTableParam.IndexArrays[0].ValueUpdated -= IndexChanged;
                 _lookupTableParam.IndexArrays[0].ValueUpdated += IndexChanged;
                 if (_inputParameter != null)
                 {
+                    _inputParameter.ValueUpdated -= IndexChanged;
                     _inputParameter.ValueUpdated += IndexChanged;
                     _inputParameter.AddToPollingGroup(pollingGroup, this);
                 }
@@ -755,7 +757,7 @@ namespace Obtanix.ToolKit.Tool
             string[] propertyNames = {
                                          "Size","Location","ParameterName","DeviceName",
                                          "IndexLabel","OutputLabel","IndexNumberFormat","OutputNumberFormat",
-                                         "UpdateIndexContinuously","UpdateOutputContinuously","HighlightColor","IndexUnits","OutputUnits",
+                                         "UpdateIndexContinuously","UpdateOutputContinuously","HighlightColor","IndexUnitsText","OutputUnitsText",
                                          "Width","Height","Top","Left"
                                      };
             PropertyDescriptor[] values = new PropertyDescriptor[propertyNames.Length];
