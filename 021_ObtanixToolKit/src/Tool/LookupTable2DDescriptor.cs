@@ -130,7 +130,7 @@ namespace Obtanix.ToolKit.Tool
             _indexNumberFormat = info.Get<NumberFormat>("IndexNumberFormat");
             _outputNumberFormat = info.Get<NumberFormat>("OutputNumberFormat");
             _boundsInitialized = true;
-            if (context.Context == null || dc.Version >= 43)
+            if (dc == null || dc.Version >= 43)
             {
                 _highlightColor = info.Get<SerializableColor>("HighlightColor");
             }
