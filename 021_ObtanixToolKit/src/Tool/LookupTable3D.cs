@@ -791,12 +791,14 @@ namespace Obtanix.ToolKit.Tool
                 // lookup.
                 foreach (var indexArray in _lookupTableParam.IndexArrays)
                 {
+                    indexArray.ValueUpdated -= IndexChanged;
                     indexArray.ValueUpdated += IndexChanged;
                 }
                 foreach (var inputParameter in _inputParameters)
                 {
                     if (inputParameter != null)
                     {
+                        inputParameter.ValueUpdated -= IndexChanged;
                         inputParameter.ValueUpdated += IndexChanged;
                         inputParameter.AddToPollingGroup(pollingGroup, this);
                     }
