@@ -159,7 +159,7 @@ namespace Obtanix.ToolKit.Tool
             // instead of taking the control's own size.
             _boundsInitialized = true;
             // Files older than version 43 store the highlight color as a Color, which is converted to a SerializableColor
-            if (context.Context != null && serializationContext.Version < 43)
+            if (serializationContext != null && serializationContext.Version < 43)
             {
                 Color colorToConvert = info.Get<Color>("HighlightColor");
                 // ToArgb packs alpha, red, green and blue into a signed int, and the cast keeps
