@@ -358,9 +358,9 @@ namespace Obtanix.ToolKit.Tool
             }
             _invokeParameter = paramDocument.FunctionParameter(_toolFunctionName.ParameterName, _functionDescriptor.InvokeParameterDescriptor.Name);
             // Each pulse fires at 90% of the device timeout so the function is re-invoked before
-            // it expires; a 2 second timeout gives a 1800 ms interval. A zero timeout gives 0,
-            // which Timer.Interval rejects.
-            _pulseTimer.Interval = (int) ((_functionDescriptor.TimeoutTime * 1000) * 0.9);
+            // it expires; a 2 second timeout gives a 1800 ms interval. A zero timeout is raised to
+            // 1 ms, the smallest interval Timer.Interval accepts.
+            _pulseTimer.Interval = Math.Max(1, (int) ((_functionDescriptor.TimeoutTime * 1000) * 0.9));
             if (_invokeParameter == null || _invokeParameter.IsHidden)
             {
                 SetInErrorState("The function's invocation parameter is not available from the device's application program.");
