@@ -28,6 +28,7 @@ namespace Obtanix.ToolKit.Tool
             _descriptor = descriptor;
             _userInteraction = userInteraction;
             _synchronizer = synchronizer;
+            _pulseTimer.SynchronizingObject = _synchronizer;
             _pulseTimer.Elapsed += _pulseTimer_Elapsed;
 
             // Rows indexed by state, then columns in order:  User Invoke, User Stop, Timer Elapsed, Value Written.
@@ -239,7 +240,7 @@ namespace Obtanix.ToolKit.Tool
         }
 
         /// <summary>
-        /// A throwing write shows an error, but the caller still sets the next state.
+        /// A throwing write shows an error and is rethrown, so the caller does not set the next state.
         /// </summary>
         private void WriteValue(string value)
         {
@@ -251,6 +252,7 @@ namespace Obtanix.ToolKit.Tool
             {
                 Trace.WriteLine("Error occurred while writing function invoke value for " + Parameter.Name + "\n" + ex);
                 _userInteraction.DisplayError(null, "Another write is pending.");
+                throw;
             }
         }
 
@@ -323,7 +325,7 @@ namespace Obtanix.ToolKit.Tool
         }
 
         /// <summary>
-        /// This runs on a System.Timers thread pool thread, not the UI thread.
+        /// This is raised on the synchronizer's thread through the timer's SynchronizingObject.
         /// </summary>
         private void _pulseTimer_Elapsed(object sender, EventArgs e)
         {
