@@ -67,8 +67,8 @@ namespace Obtanix.ToolKit.Tool
             {
                 // The expression is re-evaluated for its name on every change notice, and the
                 // handler runs only for that one property. A null PropertyName, which means every
-                // property changed, would throw here.
-                if (e.PropertyName.Equals(BindingHelper.Name(expression)))
+                // property changed, is skipped.
+                if (string.Equals(e.PropertyName, BindingHelper.Name(expression)))
                 {
                     handler(objectThatNotifies);
                 }
@@ -92,9 +92,9 @@ namespace Obtanix.ToolKit.Tool
         {
             objectThatNotifies.PropertyChanged += (s, e) =>
             {
-                // A null PropertyName would throw here; the comparison is case-sensitive and
+                // A null PropertyName is skipped; the comparison is case-sensitive and
                 // ordinal.
-                if (e.PropertyName.Equals(propertyName))
+                if (string.Equals(e.PropertyName, propertyName))
                 {
                     handler(objectThatNotifies);
                 }
