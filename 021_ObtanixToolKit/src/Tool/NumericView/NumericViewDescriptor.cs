@@ -111,6 +111,7 @@ namespace Obtanix.ToolKit.Tool.NumericView
       _toolParameterName = converter.ToolParameterName;
       _numberFormat = converter.NumberFormat;
       _identifierPosition = ToolControlViewModelBase.IdentifierPosition.Left;
+      SubscribeEnumerationChanged();
     }
 
     #endregion Converter Constructors
@@ -164,6 +165,7 @@ namespace Obtanix.ToolKit.Tool.NumericView
     private void Deserialized(StreamingContext context)
     {
       DocumentSerializationContext ctx = context.Context as DocumentSerializationContext;
+      SubscribeEnumerationChanged();
       if (ctx != null && ctx.Version < 57)
       {
         ParameterDescriptor descriptor = ctx.RemoveTemporary<ParameterDescriptor>(this, "_parameterDescriptor");
@@ -486,7 +488,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
       }
       set
       {
+        UnsubscribeEnumerationChanged();
         _enumeration = value;
+        SubscribeEnumerationChanged();
         SignalPropertyChanged(nameof(Enumeration));
       }
     }
@@ -590,6 +594,7 @@ namespace Obtanix.ToolKit.Tool.NumericView
     {
       if (_enumeration != null)
       {
+        _enumeration.Changed -= EnumerationChanged;
         _enumeration.Changed += EnumerationChanged;
       }
     }
