@@ -69,6 +69,8 @@ namespace Obtanix.ToolKit.Tool
                 }
                 _deserializedPages = null;
             }
+            _containerNode.ChildAdded -= ChildAdded;
+            _containerNode.ChildAdded += ChildAdded;
         }
 
         /// <summary>
