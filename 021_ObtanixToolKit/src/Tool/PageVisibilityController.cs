@@ -134,11 +134,16 @@ namespace Obtanix.ToolKit.Tool
 
             if (!_parameter.IsReadRestricted)
             {
-                // This handler is added again on each call, and ClearCommunicationsListeners
-                // removes it only once, so repeated security changes can stack handlers.
+                // Any earlier handler and group entry are removed first, so repeated security
+                // changes leave only one of each.
+                _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.ValueUpdated += ValueUpdated;
                 if (_pagesVisibilityConfiguration.UpdateContinuously)
                 {
+                    if (_pollingGroup != null)
+                    {
+                        _pollingGroup.Remove(_parameter, this);
+                    }
                     pollingGroup.Add(_parameter, this);
                     // The group is remembered only in continuous mode, because it is needed only
                     // to remove the parameter later.
