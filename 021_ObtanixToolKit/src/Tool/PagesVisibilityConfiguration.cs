@@ -47,9 +47,9 @@ namespace Obtanix.ToolKit.Tool
             // through AddOrReplacePageVisibilityMap also creates an add operation and raises
             // change notifications during construction.
             AddOrReplacePageVisibilityMap(page, new PageVisibilityMap(_parameterDescriptor));
-            // This is a separate dictionary holding the same map instances, so later adds or
-            // removes on PageVisibilityMappings do not change it.
-            WorkingPageVisibilityMappings = new Dictionary<Guid, PageVisibilityMap>(PageVisibilityMappings);
+            // The working mappings refer to the same dictionary instance, so later adds or
+            // removes on PageVisibilityMappings are seen by it.
+            WorkingPageVisibilityMappings = PageVisibilityMappings;
         }
 
         /// <summary>
@@ -65,9 +65,9 @@ namespace Obtanix.ToolKit.Tool
             UpdateContinuously = info.GetBoolean("UpdateContinuously");
             PageVisibilityMappings = info.Get<Dictionary<Guid, PageVisibilityMap>>("PageVisibilityMappings");
 
-            // Working mappings are not serialized. They are rebuilt from the saved mappings as a
-            // separate dictionary holding the same maps.
-            WorkingPageVisibilityMappings = new Dictionary<Guid, PageVisibilityMap>(PageVisibilityMappings);
+            // Working mappings are not serialized. They refer to the same dictionary instance as
+            // the saved mappings.
+            WorkingPageVisibilityMappings = PageVisibilityMappings;
         }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
