@@ -290,8 +290,14 @@ namespace Obtanix.ToolKit.Tool
             // it and the copy starts.
             if (_bindings.ContainsKey(control))
             {
-                RemoveBindings(control as ParameterGroup.ParameterGroup);
-                copy.AddBindings(control as ParameterGroup.ParameterGroup);
+                var group = control as ParameterGroup.ParameterGroup;
+                RemoveBindings(group);
+                copy._serviceProvider = _serviceProvider;
+                copy._presentationFactory = _presentationFactory;
+                group.Tag = copy;
+                group.Clear();
+                copy.AddRows(group, true);
+                copy.AddBindings(group);
             }
             return copy;
         }
