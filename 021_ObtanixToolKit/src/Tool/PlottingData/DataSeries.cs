@@ -65,7 +65,6 @@ namespace Obtanix.ToolKit.Tool.PlottingData
             {
                 var pointCopy = new DataPoint(point);
                 AddChild(pointCopy);
-                SubscribeToDataPointEvents(pointCopy);
             }
         }
 
@@ -268,8 +267,11 @@ namespace Obtanix.ToolKit.Tool.PlottingData
         /// </summary>
         public override void AddChild(Node child)
         {
+            // The mirror is built before the child joins Children, so a new point is missing from
+            // it and is set up once, by this call or by the nested one that AddParent makes.
+            var dataPoints = DataPoints;
             base.AddChild(child);
-            if (!DataPoints.Contains((DataPoint)child))
+            if (!dataPoints.Contains((DataPoint)child))
             {
                 var dataPoint = (DataPoint)child;
                 dataPoint.ServiceProvider = ServiceProvider;
