@@ -138,6 +138,8 @@ namespace Obtanix.ToolKit.Tool.PlottingData
 
         if (!ParameterIsCompatible(_parameter))
         {
+            _parameter = null;
+
             SetState(ParameterStatus.Incompatible);
 
             return;
