@@ -24,6 +24,7 @@ namespace Obtanix.ToolKit.Tool
 
             // Setup initial drawing
             SetupDrawing();
+            ResizeEventProcessor(this, EventArgs.Empty);
             ReferenceLines = new ObservableCollection<ReferenceLine.ReferenceLine>();
         }
         #endregion
@@ -48,10 +49,10 @@ namespace Obtanix.ToolKit.Tool
         private Point _needleOrigin;
         private Rectangle _gaugeRec;
         private ToolParameterName _toolParameterName = new ToolParameterName(null, Obtanix.Sid.Descriptors.ParameterName.NullParameterName);
-        private SerializableColor _sweepColor;
-        private SerializableColor _needleColor;
-        private SerializableGradient _faceFill;
-        private SerializableColor _foregroundColor;
+        private SerializableColor _sweepColor = SweepDefaultColor;
+        private SerializableColor _needleColor = NeedleDefaultColor;
+        private SerializableGradient _faceFill = GaugeFaceDefaultFill;
+        private SerializableColor _foregroundColor = ForegroundDefaultColor;
         private int _decimalPlaces = 1;
         private bool _isSecurityLocked;
         private IBasicParameter _parameter;
@@ -226,10 +227,10 @@ namespace Obtanix.ToolKit.Tool
             get { return _decimalPlaces; }
             set 
             { 
-                // The stored value is one more than the value assigned, so setting 1 makes
-                // DecimalPlaces read back as 2. That stored count is passed to Math.Round for the
+                // The stored value is the value assigned, so setting 1 makes
+                // DecimalPlaces read back as 1. That stored count is passed to Math.Round for the
                 // tick labels. Math.Round throws if it is outside 0 to 15.
-                _decimalPlaces = value+1; 
+                _decimalPlaces = value; 
                 Invalidate(); 
             }
         }
