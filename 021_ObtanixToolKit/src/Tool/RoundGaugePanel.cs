@@ -39,7 +39,7 @@ namespace Obtanix.ToolKit.Tool
         private LocalizedString _identifier;
         private LocalizedEnumeration _enumeration = LocalizedEnumeration.NullLocalizedEnumeration;
 
-        private bool _showBorder;
+        private bool _showBorder = true;
 
         #endregion
 
@@ -573,6 +573,7 @@ namespace Obtanix.ToolKit.Tool
             _toolTip.SetToolTip(_iconLabel, string.Empty);
             // The handler must be attached before the parameter joins the polling group, so no
             // update arrives unhandled.
+            _parameter.ValueUpdated -= ValueUpdated;
             _parameter.ValueUpdated += ValueUpdated;
             SetControlEnabled(true);
             _parameter.AddToPollingGroup(pollingGroup, this);
