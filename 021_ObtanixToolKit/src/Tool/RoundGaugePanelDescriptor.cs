@@ -183,8 +183,8 @@ namespace Obtanix.ToolKit.Tool
                     else
                     {
                         // Version 27 stored a whole ParameterDescriptor for each line, and only
-                        // its Name is kept. UpdateContinuously is still read below for every
-                        // non-constant line.
+                        // its Name is kept. UpdateContinuously is read below only for version 28
+                        // non-constant lines.
                         if (documentContext != null && documentContext.Version < 28)
                         {
                             // Version 27 used a parameter descriptor to saved the property name
@@ -215,7 +215,10 @@ namespace Obtanix.ToolKit.Tool
                             }
                         }
 
-                        refLine.UpdateContinuously = info.GetBoolean(string.Format("{0}[{1}].{2}", "ReferenceLines", i, "UpdateContinuously"));
+                        if (documentContext.Version >= 28)
+                        {
+                            refLine.UpdateContinuously = info.GetBoolean(string.Format("{0}[{1}].{2}", "ReferenceLines", i, "UpdateContinuously"));
+                        }
                     }
 
                     // Older files stored a System.Drawing.Color. It is converted to
