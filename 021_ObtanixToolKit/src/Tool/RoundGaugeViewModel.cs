@@ -204,7 +204,7 @@ namespace Obtanix.ToolKit.Tool
                 foreach (var referenceLine in _descriptor.ReferenceLines)
                 {
                     var referenceLineViewModel = new ReferenceLineViewModel(referenceLine);
-                    if (!double.IsNaN(referenceLineViewModel.Value) && (!(referenceLineViewModel.Value < MinimumValue) || !(referenceLineViewModel.Value > MaximumValue)))
+                    if (!double.IsNaN(referenceLineViewModel.Value) && (!(referenceLineViewModel.Value < MinimumValue) && !(referenceLineViewModel.Value > MaximumValue)))
                     {
                         // Lines are keyed by value, so of two lines with the same value only the
                         // first is shown.
