@@ -264,7 +264,7 @@ namespace Obtanix.ToolKit.Tool
 					sidFileProperties = new SidFileProperties
 					{
 						Identifier = sidDoc.Identifier,
-						Location = "Sealed Tool : " + _toolDocument.FileName,
+						Location = "Sealed Tool : " + ToolDocument.FileName,
 						Specification = sidDoc.Specification,
 						Description = sidDoc.ApplicationDescription,
 						FileName = sidFileName,
@@ -320,6 +320,7 @@ namespace Obtanix.ToolKit.Tool
 					localStream.Close();
 				}
 				Directory.Delete(tempDirectory, true); // clean up silently.
+				throw;
 			}
 			finally
 			{
