@@ -25,7 +25,7 @@ namespace Obtanix.ToolKit.Tool
       ElementHost elementHost = control as ElementHost;
       // WPF-hosted content is accepted only when its DataContext is one of the listed view models;
       // other hosted elements are refused as children.
-      if ((elementHost != null) && !(control is XYChartViewModel))
+      if ((elementHost != null) && !((elementHost.Child as System.Windows.FrameworkElement)?.DataContext is XYChartViewModel))
       {
         System.Windows.FrameworkElement frameworkElement = elementHost.Child as System.Windows.FrameworkElement;
 
