@@ -369,6 +369,7 @@ namespace Obtanix.ToolKit.Tool
 
             // The handler is removed first so that repeated setup calls do not subscribe it more
             // than once.
+            Parameter.ValueUpdated -= ValueUpdated;
             Parameter.ValueUpdated += ValueUpdated;
 
             if (UpdateContinuously)
@@ -446,6 +447,12 @@ namespace Obtanix.ToolKit.Tool
             Error = ParameterStatusTextImageMap.GetText(Status);
             // Entering an error drops the parameter reference, so later writes and updates do
             // nothing until parameters are available again.
+            if (Parameter != null)
+            {
+                Parameter.ValueUpdated -= ValueUpdated;
+                if (_pollingGroup != null)
+                    Parameter.RemoveFromPollingGroup(_pollingGroup, this);
+            }
             Parameter = null;
             TabStop = false;
         }
