@@ -18,7 +18,7 @@ namespace Obtanix.ToolKit.Tool
 
         private ShowButtons _showButtons;
 
-        private bool _buttonsEnabled;
+        private bool _buttonsEnabled = true;
 
         private bool _fastButtonsVisible;
         private bool _slowButtonsVisible;
@@ -105,6 +105,8 @@ namespace Obtanix.ToolKit.Tool
             }
 
             Bounds = info.Get<Rectangle>("Bounds");
+            Width -= PreferredValueComponentLeftEdge;
+            ShowUpDownButtons = _showButtons;
 			TextAlign = info.Get<HorizontalAlignment>("TextAlign");
 			Anchor = info.Get<AnchorStyles>("Anchor");
 
@@ -157,6 +159,7 @@ namespace Obtanix.ToolKit.Tool
 			_textBox.Size = new Size(90, 20);
 			
 			_textBox.Resize += new EventHandler(_textBox_Resize);
+			_textBox.TextChanged += new EventHandler(_textBox_TextChanged);
 			
 			AutoSize = true;
 			Controls.Add(_textBox);
@@ -265,13 +268,17 @@ namespace Obtanix.ToolKit.Tool
 			get { return this._showButtons; }
 			set 
 			{ 
+				this._originalWidth = this.Width - (this._fastButtonsVisible ? BUTTON_WIDTH : 0) - (this._slowButtonsVisible ? BUTTON_WIDTH : 0);
+				this._originalLeft = this.Left;
+				this._fastButtonsVisible = false;
+				this._slowButtonsVisible = false;
 				this._showButtons = value;
 				
 				this.Width = this._originalWidth;
 				this.Left = this._originalLeft;
 				
 				this._textBox.Width = this._originalWidth;
-				this._textBox.Left = this._originalLeft;
+				this._textBox.Left = 0;
 
 				if (this._showButtons.Equals(ShowButtons.Both))
 				{
