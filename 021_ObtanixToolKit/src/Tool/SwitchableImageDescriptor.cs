@@ -111,7 +111,7 @@ namespace Obtanix.ToolKit.Tool
 
             // Files at version 29 or below have no stored flag, and they default to continuous
             // updating.
-            if (documentContext != null && documentContext.Version > 29)
+            if (documentContext == null || documentContext.Version > 29)
             {
                 _updateContinuously = info.GetBoolean("_updateContinuously");
             }
