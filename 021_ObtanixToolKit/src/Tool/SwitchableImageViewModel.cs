@@ -9,6 +9,7 @@ using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using System.ComponentModel;
+using System.Runtime.InteropServices;
 
 namespace Obtanix.ToolKit.Tool
 {
@@ -38,7 +39,18 @@ namespace Obtanix.ToolKit.Tool
                 // value falls back to ElseImage.
                 Image image = _descriptor.Images.ContainsKey(ParameterValue) ? _descriptor.Images[ParameterValue] : _descriptor.ElseImage;
                 // A new GDI bitmap handle is created on every read of this property.
-                return Imaging.CreateBitmapSourceFromHBitmap(new Bitmap(image).GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(image.Width, image.Height));
+                using (Bitmap bitmap = new Bitmap(image))
+                {
+                    IntPtr hBitmap = bitmap.GetHbitmap();
+                    try
+                    {
+                        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(image.Width, image.Height));
+                    }
+                    finally
+                    {
+                        DeleteObject(hBitmap);
+                    }
+                }
             }
         }
 
@@ -95,6 +107,9 @@ namespace Obtanix.ToolKit.Tool
             // enumeration is given.
             AddToTrend(new LocalizedString(new ToolParameterName(this.DeviceName, this.ParameterName).ToString()), new LocalizedString(string.Empty), LocalizedEnumeration.NullLocalizedEnumeration);
         }
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         private void SignalValueChanged()
         {
