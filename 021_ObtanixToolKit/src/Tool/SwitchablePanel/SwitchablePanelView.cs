@@ -658,15 +658,20 @@ namespace Obtanix.ToolKit.Tool.SwitchablePanel
 
         private void ShowIconPanel(int imageIndex, string toolTip)
         {
-            _iconLabel = new Label();
-            _iconLabel.Name = "_iconLabel";
-            _iconLabel.Size = new System.Drawing.Size(16, 16);
-            // Centres the 16x16 icon only roughly: the width is halved before it is subtracted.
-            // For a 254-wide view, (254 - 8) / 2 = 123.
-            _iconLabel.Left = (Width - _iconLabel.Width / 2) / 2;
-            _iconLabel.Top = (Height - _iconLabel.Height / 2) / 2;
-            _iconLabel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            _iconLabel.ImageList = ComponentImageList.Singleton;
+            // The label is reused only while the icon panel is shown and loaded; otherwise
+            // setting the panel below clears the view, which disposes the old label.
+            if (_iconLabel == null || _iconLabel.IsDisposed || ActivePanel != _iconPanel || !_contentLoaded)
+            {
+                _iconLabel = new Label();
+                _iconLabel.Name = "_iconLabel";
+                _iconLabel.Size = new System.Drawing.Size(16, 16);
+                // Centres the 16x16 icon only roughly: the width is halved before it is subtracted.
+                // For a 254-wide view, (254 - 8) / 2 = 123.
+                _iconLabel.Left = (Width - _iconLabel.Width / 2) / 2;
+                _iconLabel.Top = (Height - _iconLabel.Height / 2) / 2;
+                _iconLabel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+                _iconLabel.ImageList = ComponentImageList.Singleton;
+            }
             _iconLabel.ImageIndex = imageIndex;
             _toolTip.SetToolTip(_iconLabel, toolTip);
             // Setting ActivePanel adds _iconLabel at run time, so the label must be built before
