@@ -16,13 +16,13 @@ namespace Obtanix.ToolKit.Tool
             switch (direction)
             {
                 case ToolLabelDescriptor.TextDir.Left:
-                    return 270;
+                    return 270.0;
                 case ToolLabelDescriptor.TextDir.Right:
-                    return 90;
+                    return 90.0;
                 case ToolLabelDescriptor.TextDir.UpsideDown:
-                    return 180;
+                    return 180.0;
                 default:
-                    return 0;
+                    return 0.0;
             }
         }
 
