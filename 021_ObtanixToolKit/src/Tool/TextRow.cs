@@ -646,6 +646,7 @@ namespace Obtanix.ToolKit.Tool
                 _iconLabel.ImageIndex = -1;
                 _spinEditTextBox.Text = String.Empty;
                 _toolTip.SetToolTip(_iconLabel, String.Empty);
+                _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.ValueUpdated += ValueUpdated;
                 _firstValidValueRecieved = false;
                 // Continuous rows join the shared polling group; other rows read once now and are
@@ -989,7 +990,7 @@ namespace Obtanix.ToolKit.Tool
 
             // Arrow keys only step the value when spin buttons are shown. The fine step is used
             // whenever the small buttons are visible, and the coarse step otherwise.
-            if (this.ShowUpDownButtons.Equals(SpinEditTextBox.ShowButtons.None))
+            if (this.ShowUpDownButtons.Equals(SpinEditTextBox.ShowButtons.None) || _spinEditTextBox.ReadOnly || !_spinEditTextBox.ButtonsEnabled)
             {
                 return; // the user has elected to not show spin buttons, so if key spin feedback is ignored.
             }
@@ -1074,7 +1075,11 @@ namespace Obtanix.ToolKit.Tool
         /// <summary> Performs the actual repositioning of the components in the control. </summary>
         private void SetComponentsLayout()
         {
-            SizeF unitsSize = this.CreateGraphics().MeasureString(_unitsLabel.Text, _unitsLabel.Font); // how to measure the units text
+            SizeF unitsSize;
+            using (Graphics graphics = this.CreateGraphics())
+            {
+                unitsSize = graphics.MeasureString(_unitsLabel.Text, _unitsLabel.Font); // how to measure the units text
+            }
 
             this.SuspendLayout();
 
