@@ -89,6 +89,7 @@ namespace Obtanix.ToolKit.Tool {
             _identifier = _textRowDeserializer.Identifier;
             _units = _textRowDeserializer.Units;
             _enumeration = _textRowDeserializer.Enumeration;
+            SubscribeEnumerationChanged();
             _isReadOnly = _textRowDeserializer.IsReadOnly;
             if (documentContext != null) {
                 documentContext.DeserializationFinished += DeserializationFinished;
@@ -141,6 +142,9 @@ namespace Obtanix.ToolKit.Tool {
             foreach (KeyValuePair<Control, BindingCollection> binding in _bindings) {
                 binding.Key.Disposed -= TextRow_Disposed;
                 binding.Value.Dispose();
+            }
+            if (_bindings.Count > 0) {
+                ExtenderProviderService.Singleton.RemoveExtenderProvider(this);
             }
             _bindings.Clear();
             UnsubscribeEnumerationChanged();
