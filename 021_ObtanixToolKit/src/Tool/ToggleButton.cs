@@ -333,9 +333,8 @@ namespace Obtanix.ToolKit.Tool
                     _checkBox.Image = _toggleButtonViewModel.CurrentImage;
                     break;
                 case "ButtonText":
-                    // Unlike SetInitialValues, this assumes ButtonText is not null once a change
-                    // is signalled.
-                    _checkBox.Text = _toggleButtonViewModel.ButtonText.ToString();
+                    // As in SetInitialValues, a null ButtonText gives an empty caption.
+                    _checkBox.Text = _toggleButtonViewModel.ButtonText == null ? null : _toggleButtonViewModel.ButtonText.ToString();
                     // Alignment depends on whether text is present, so it is recomputed whenever
                     // the text changes.
                     SetImageAlignment();
