@@ -168,8 +168,9 @@ namespace Obtanix.ToolKit.Tool
             }
             else
             {
-                // Each call adds the handler again, so repeated calls without read restriction
-                // subscribe ValueUpdated more than once.
+                // The handler is removed first, so repeated calls without read restriction keep
+                // a single subscription; the polling group adds this user only once.
+                _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.ValueUpdated += ValueUpdated;
                 Enabled = true;
                 _parameter.AddToPollingGroup(pollingGroup, this);
