@@ -300,7 +300,7 @@ namespace Obtanix.ToolKit.Tool
         private void AddToTrendClicked(object sender, EventArgs e)
         {
             ITrendService trendService = (ITrendService)GetService(typeof(ITrendService));
-            if (trendService == null) return;
+            if (trendService == null || _parameter == null) return;
 
             trendService.Add(new ToolParameterName(DeviceName, ParameterName), _parameter.Descriptor, new LocalizedString(ParameterName.DisplayName), new LocalizedString(string.Empty), LocalizedEnumeration.NullLocalizedEnumeration);
         }
