@@ -66,7 +66,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
             {
                 var block = new Block(reader, reader.BaseStream.Position);
 
-                if (block.EndLocation > reader.BaseStream.Length)
+                if (block.EndLocation <= block.Location || block.EndLocation > reader.BaseStream.Length)
                 {
                     return null;
                 }
@@ -312,6 +312,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 
         private Dictionary<int, SeriesPointer> GetAllSeriesLocations(DateTime startTime)
         {
+            ReadHeaderInfo();
             //seek to sample series locations
             _reader.BaseStream.Position = _blockBeginLocation + sizeof(long) + sizeof(long) + sizeof(long);
             long seriesBeginLocation = _reader.ReadInt64();
