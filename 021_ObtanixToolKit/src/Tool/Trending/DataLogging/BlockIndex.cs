@@ -42,6 +42,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         public static BlockIndex Recover(BinaryReader reader, Header header)
         {
             var index = new BlockIndex(reader, header);
+            index._blocks.Clear();
 
             //jump to first block and read it
             reader.BaseStream.Position = 16;
