@@ -205,10 +205,10 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
                 {
                     foreach (List<ParameterValueSample> buffer in _valueBuffers.Values)
                     {
-                        buffer.Capacity = value;
+                        buffer.Capacity = Math.Max(buffer.Capacity, value);
                     }
 
-                    _events.Capacity = value;
+                    _events.Capacity = Math.Max(_events.Capacity, value);
                 }
                 catch (OutOfMemoryException)
                 {
