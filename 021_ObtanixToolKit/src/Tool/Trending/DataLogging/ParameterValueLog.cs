@@ -321,8 +321,8 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 			if (_parameter == null) return;
 
 			// A read-restricted parameter is unsubscribed and removed from polling, and a security
-			// lockout event is logged. Repeated calls with access granted would subscribe the
-			// handler again.
+			// lockout event is logged. Repeated calls with access granted keep a single
+			// subscription of the handler.
 			if (_parameter.IsReadRestricted)
 			{
 				_parameter.ValueUpdated -= ValueUpdated;
@@ -333,6 +333,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 			else
 			{
 				SetState(ParameterValueLogState.Enabled);
+				_parameter.ValueUpdated -= ValueUpdated;
 				_parameter.ValueUpdated += ValueUpdated;
 				_parameter.AddToPollingGroup(pollingGroup, this);
 			}
