@@ -74,6 +74,9 @@ namespace Obtanix.ToolKit.Tool.Trending
                 {
                     plot.PropertyChanged -= PlotChanged;
                 }
+                _updateTimer.Stop();
+                _updateTimer.Tick -= UpdateTimerTicked;
+                _updateTimer.Dispose();
                 _plotView.PlotListChanged -= PlotCollectionChanged;
                 _plotView.Dispose();
             }
