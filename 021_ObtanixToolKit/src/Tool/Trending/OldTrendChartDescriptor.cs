@@ -49,6 +49,8 @@ namespace Obtanix.ToolKit.Tool.Trending
             // application's default identifier.
             AddChild(new Plot(new SerializableColor(Color.Red), new ParameterValueLog(toolParameterName, ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), new LocalizedString(parameterDescriptor.Units), parameterDescriptor, LocalizedEnumeration.NullLocalizedEnumeration)));
             _dataLog = new DataLog();
+            foreach (Plot plot in Plots)
+                _dataLog.Add(plot.ParameterValueLog);
         }
 
         protected OldTrendChartDescriptor(SerializationInfo info, StreamingContext context) : base(info, context)
