@@ -640,10 +640,10 @@ namespace Obtanix.ToolKit.Tool.Trending
             // Default the scale to 1 percent of the maximum-minim value.
             double delta = 0.01 * (_plotCache.MaxValue - _plotCache.MinValue);
 
-            // If the calculated delta was 0 then default it to 1 percent of the max value.
+            // If the calculated delta was 0 then default it to 1 percent of the max value's magnitude.
             if (delta == 0)
             {
-                delta = _plotCache.MaxValue * 0.01;
+                delta = Math.Abs(_plotCache.MaxValue) * 0.01;
             }
 
             float scaleHigh = (float)(_plotCache.MaxValue + delta);
