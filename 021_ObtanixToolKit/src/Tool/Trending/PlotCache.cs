@@ -54,6 +54,8 @@ using static Obtanix.ToolKit.Tool.Trending.DataLogging.ParameterValueLog;
       // when a later sample arrives.
       dataLog.IterateSamples(toolParameterName, _baseTime, timeSpan, sample => AddCompressed(sample));
       ForMinMax(sample => AddPoint(sample));
+      _segmentMax = ParameterValueSample.Invalid;
+      _segmentMin = ParameterValueSample.Invalid;
     }
 
     /// <summary>
@@ -230,8 +232,8 @@ using static Obtanix.ToolKit.Tool.Trending.DataLogging.ParameterValueLog;
     DateTime _breakTime = InvalidTime;
     ParameterValueSample _segmentMax  = ParameterValueSample.Invalid;
     ParameterValueSample _segmentMin = ParameterValueSample.Invalid;
-    double _overallMax;
-    double _overallMin;
+    double _overallMax = double.NaN;
+    double _overallMin = double.NaN;
 
     bool _frozen;
 
