@@ -253,7 +253,7 @@ namespace Obtanix.ToolKit.Tool.Trending
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    base.Items.Add(e.NewItems[0] as Plot);
+                    base.Items.Insert(e.NewStartingIndex, e.NewItems[0] as Plot);
                     (e.NewItems[0] as Plot).PropertyChanged += plot_PropertyChanged;
                     // A newly added plot becomes the selection.
                     SelectedItem = e.NewItems[0] as Plot;
@@ -287,6 +287,22 @@ namespace Obtanix.ToolKit.Tool.Trending
 
                     base.Items.Remove(e.OldItems[0] as Plot);
 
+                    break;
+
+                case NotifyCollectionChangedAction.Replace:
+                    var replacedPlot = e.OldItems[0] as Plot;
+                    if (replacedPlot != null)
+                    {
+                        replacedPlot.PropertyChanged -= plot_PropertyChanged;
+                    }
+
+                    var newPlot = e.NewItems[0] as Plot;
+                    if (newPlot != null)
+                    {
+                        newPlot.PropertyChanged += plot_PropertyChanged;
+                    }
+
+                    base.Items[e.NewStartingIndex] = newPlot;
                     break;
 
                 // Reset and Move rebuild the whole list. Per-plot subscriptions are left as they
