@@ -14,7 +14,7 @@ namespace Obtanix.ToolKit.Tool.Trending
 		private enum TimeUnits { seconds, second, minutes, minute, hours, hour, days, day }
 
 		private const string ExceptionMessage = "Time span must have the form: <number> <units> where <units> is seconds, minutes, hours or days.";
-		private static readonly string NumberFormat = "#" + NumberFormatInfo.CurrentInfo.NumberDecimalSeparator + "##";
+		private static readonly string NumberFormat = "0.##";
 
 		public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
 		{
