@@ -51,8 +51,8 @@ namespace Obtanix.ToolKit.Tool.Trending
             return false;
          }
 
-         // This parse runs outside the try and needs a unit to be selected.
-         TimeUnits units = (TimeUnits)Enum.Parse(typeof(TimeUnits), (string)_timeSpanComboBox.SelectedItem);
+         // This parse runs outside the try; with no unit selected the value is taken as seconds.
+         TimeUnits units = _timeSpanComboBox.SelectedItem == null ? TimeUnits.seconds : (TimeUnits)Enum.Parse(typeof(TimeUnits), (string)_timeSpanComboBox.SelectedItem);
 
          // FromDays and the other conversions throw on NaN or on spans too large for TimeSpan.
          // Exceptions from TimeSpanChanged handlers are also caught here and reported as a value
@@ -113,7 +113,8 @@ namespace Obtanix.ToolKit.Tool.Trending
          }
          else
          {
-            _timeSpanTextBox.Text = _timeSpan.TotalSeconds.ToString(NumberFormat);
+            string secondsText = _timeSpan.TotalSeconds.ToString(NumberFormat);
+            _timeSpanTextBox.Text = secondsText.Length == 0 ? "0" : secondsText;
             _timeSpanComboBox.SelectedItem = Enum.GetName(typeof(TimeUnits), TimeUnits.seconds);
          }
       }
