@@ -24,6 +24,9 @@ namespace Obtanix.ToolKit.Tool.Trending
         // Time span display value
         private string _timeSpanDisplayText;
 
+        // True while RefreshTimeSpanDisplay is writing the display text and units
+        private bool _refreshingDisplay;
+
         // Selected units of time (seconds, minutes, hours or days)
         public static readonly DependencyProperty SelectedTimeSpanUnitsProperty =
             DependencyProperty.Register(
@@ -88,6 +91,7 @@ namespace Obtanix.ToolKit.Tool.Trending
         {
             // Choose display units and display value and selected units accordingly
             var view = (TimeSpanSelectorView)sender;
+            view._refreshingDisplay = true;
             // Days/Hours/Minutes are components, not totals, so 36 h (Days = 1) shows as 1.5 days
             // and 90 min (Hours = 1) as 1.5 hours.
             if (view.TimeSpan.Days > 0)
@@ -110,6 +114,8 @@ namespace Obtanix.ToolKit.Tool.Trending
                 view.TimeSpanDisplayText = view.TimeSpan.TotalSeconds.ToString(NumberFormat);
                 view.SelectedTimeSpanUnits = TimeUnits.seconds;
             }
+            view._refreshingDisplay = false;
+            view.SignalPropertyChanged("TimeSpanDisplayText");
         }
 
         /// <summary>
@@ -121,6 +127,10 @@ namespace Obtanix.ToolKit.Tool.Trending
         {
             // get the instance of the view
             var view = (TimeSpanSelectorView)sender;
+            if (view._refreshingDisplay)
+            {
+                return;
+            }
 
             // get our display text
             string displayText = view.TimeSpanDisplayText;
