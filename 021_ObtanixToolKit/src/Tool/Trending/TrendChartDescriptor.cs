@@ -42,6 +42,7 @@ namespace Obtanix.ToolKit.Tool.Trending
             _dataLog = new DataLog();
             _dataLog.SampleRate = other.SampleRate;
             _legendHeight = other._legendHeight;
+            _plottingStyle = other._plottingStyle;
 
             foreach (Trending.Plot otherPlot in other.Plots)
             {
