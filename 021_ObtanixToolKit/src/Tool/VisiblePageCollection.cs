@@ -19,7 +19,7 @@ namespace Obtanix.ToolKit.Tool
 
         /// <summary>
         /// Visibility is recorded only for pages present at construction. A page added later has no
-        /// entry, so enumerating it or calling GetPage for it throws KeyNotFoundException.
+        /// entry and counts as visible until a controller says otherwise.
         /// </summary>
         private readonly Dictionary<Page, Boolean> _pageVisibilityDictionary = new Dictionary<Page, Boolean>();
 
@@ -64,10 +64,16 @@ namespace Obtanix.ToolKit.Tool
             get { return FullPageCollection.PageCount; }
         }
 
+        private Boolean IsVisible(Page page)
+        {
+            Boolean visible;
+            return !_pageVisibilityDictionary.TryGetValue(page, out visible) || visible;
+        }
+
         public NodeEnumerator<Page> GetEnumerator()
         {
             return new NodeEnumerator<Page>(FullPageCollection.ContainerNode,
-                page => _pageVisibilityDictionary[page]);
+                page => IsVisible(page));
         }
 
         public void InsertNewPageBefore(Page page)
@@ -88,7 +94,7 @@ namespace Obtanix.ToolKit.Tool
         public Page GetPage(Guid pageGuid)
         {
             Page page = FullPageCollection.GetPage(pageGuid);
-            return page != null && _pageVisibilityDictionary[page] ? page : null;
+            return page != null && IsVisible(page) ? page : null;
         }
 
         public void MovePage(Page page, Int32 destinationIndex)
