@@ -113,8 +113,8 @@ namespace Obtanix.ToolKit.Tool
             // The fields must be loaded from the descriptor before SetButtonProperties reads
             // TrueText, the colours and ReverseLogic.
             SetInitialValues();
-            SetButtonProperties();
             InitializeImageList();
+            SetButtonProperties();
         }
 
         /// <summary>
@@ -397,6 +397,8 @@ namespace Obtanix.ToolKit.Tool
                 {
                     _images.Add(TrueImageKey, value);
                 }
+
+                _descriptor.TrueImage = value;
 
                 SetImage();
 
