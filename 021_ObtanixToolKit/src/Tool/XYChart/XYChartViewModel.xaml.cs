@@ -376,11 +376,20 @@ namespace Obtanix.ToolKit.Tool.XYChart
         /// <summary>The delegate use when registering live parameters for polling.</summary>
         private ParameterDocumentUserRegistry.PollingGroupProviderDelegate _pollingGroupProviderDelegate;
 
+        /// <summary>The data series currently registered with the registry service.</summary>
+        private readonly List<DataSeries> _registeredDataSeries = new List<DataSeries>();
+
         /// <summary>Initializes a new instance of the <see cref="XYChartViewModel" /> class.</summary>
         public XYChartViewModel()
         {
             // The designer will not size the chart below 150 by 150 pixels.
             MinimumSize = new System.Drawing.Size(150, 150);
+            _backgroundFill = BackgroundDefaultFill;
+            _borderFill = BorderDefaultFill;
+            _gridBackgroundFill = GridBackgroundDefaultFill;
+            _legendBackgroundFill = LegendBackgroundDefaultFill;
+            LegendPosition = LegendDefaultPosition;
+            BorderThickness = BorderDefaultThickness;
             // Assigning through the property rather than the field attaches
             // DataSeriesCollectionChanged, so the first series added shows the legend.
             Data = new ObservableCollection<DataSeries>();
@@ -1874,12 +1883,21 @@ namespace Obtanix.ToolKit.Tool.XYChart
         /// <param name="e">The event data.</param>
         private void DataSeriesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Only Add and Remove change registrations. Replace, Move and Reset (which
-            // ObservableCollection raises on Clear, with no OldItems) leave every series as
-            // registered or unregistered as it was.
+            // Add, Remove, Replace and Reset change registrations. Reset (which
+            // ObservableCollection raises on Clear, with no OldItems) unregisters every tracked
+            // series no longer in the collection. Move leaves registrations as they were.
             if (e.Action == NotifyCollectionChangedAction.Remove)
             {
                 UnregisterDataSeries(e.OldItems);
+            }
+            else if (e.Action == NotifyCollectionChangedAction.Replace)
+            {
+                UnregisterDataSeries(e.OldItems);
+                RegisterDataSeries(e.NewItems);
+            }
+            else if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                UnregisterDataSeries(_registeredDataSeries.Where(ds => !_dataSeriesCollection.Contains(ds)).ToList());
             }
             else if (e.Action == NotifyCollectionChangedAction.Add)
             {
@@ -1933,6 +1951,7 @@ namespace Obtanix.ToolKit.Tool.XYChart
             foreach (DataSeries ds in dataSeriesCollection)
             {
                 ds.Register(_parameterDocumentRegistrationService, _pollingGroupProviderDelegate);
+                _registeredDataSeries.Add(ds);
             }
         }
 
@@ -1948,6 +1967,7 @@ namespace Obtanix.ToolKit.Tool.XYChart
             foreach (DataSeries ds in dataSeriesCollection)
             {
                 ds.Unregister(_parameterDocumentRegistrationService);
+                _registeredDataSeries.Remove(ds);
             }
         }
         #endregion
