@@ -149,6 +149,11 @@ namespace Obtanix.ToolKit.ToolBars
                 SignalPropertyChanged("CanSaveValues");
             }
 
+            if (e.PropertyName.Equals("IsUndoAvailable"))
+            {
+                SignalPropertyChanged("IsUndoAvailable");
+            }
+
             if (e.PropertyName.Equals("ToolOpen"))
             {
                 SignalPropertyChanged("ToolOpen");
