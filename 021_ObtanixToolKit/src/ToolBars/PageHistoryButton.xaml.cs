@@ -51,8 +51,11 @@ namespace Obtanix.ToolKit.ToolBars
         private static void OnButtonMenuItemsSourcePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var pageHistoryButton = (PageHistoryButton)d;
-            ((ObservableCollection<IButtonMenuItemSource>)e.NewValue).CollectionChanged +=
-                pageHistoryButton.MenuItemsSourceChanged;
+            var newSource = e.NewValue as ObservableCollection<IButtonMenuItemSource>;
+            if (newSource != null)
+            {
+                newSource.CollectionChanged += pageHistoryButton.MenuItemsSourceChanged;
+            }
         }
 
         public static readonly DependencyProperty MenuItemsProperty =
