@@ -109,7 +109,13 @@ namespace Obtanix.ToolKit.ToolGraph
 
 		public void OnDeserialization(object sender)
 		{
-			RegisterChangeEventHandlers();
+			_deviceApplications.ToolDeviceRenamed += ToolDeviceNameChanged;
+			// Without a stored device names list, FixDeviceNames attaches these handlers later.
+			if(_deviceNames != null)
+			{
+				_deviceNames.DeviceNameAdded += _deviceNames_DeviceNameAdded;
+				_deviceNames.DeviceNameRemoved += _deviceNames_DeviceNameRemoved;
+			}
 		}
 
 		public override void Dispose()
@@ -157,7 +163,9 @@ namespace Obtanix.ToolKit.ToolGraph
 
 			// The device list is replaced by a new single-device list that keeps the existing
 			// description under the imported name.
+			_deviceApplications.ToolDeviceRenamed -= ToolDeviceNameChanged;
 			_deviceApplications = new DeviceApplications(new DesignedDeviceApplication(deviceName, _deviceApplications[0].SidDescription));
+			_deviceApplications.ToolDeviceRenamed += ToolDeviceNameChanged;
 			if(Pages.Contains(oldHomePage))
 			{
 				Pages.ReplacePage(oldHomePage, newHomePage);
