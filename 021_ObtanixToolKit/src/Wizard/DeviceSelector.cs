@@ -351,6 +351,12 @@ namespace Obtanix.ToolKit.Wizard
 
         private void InitializeDeviceSelectionView(ISession[] sessions, Action deviceSelected, Action deviceDoubleClicked)
         {
+            foreach (DeviceViewModel deviceViewModel in DeviceViewModels)
+            {
+                deviceViewModel.Dispose();
+            }
+            DeviceViewModels.Clear();
+
             foreach (var session in sessions)
             {
                 DeviceViewModels.Add(new DeviceViewModel(session, deviceSelected, deviceDoubleClicked));
