@@ -364,12 +364,14 @@ namespace Obtanix.ToolKit.Wizard
         }
 
         /// <summary>
-        /// The saved settings file is deleted whatever the state, so a cancelled load leaves no
-        /// partial file behind.
+        /// The saved settings file is deleted unless settings are being restored, so a cancelled
+        /// load leaves no partial file behind.
         /// </summary>
         public void UserCancelled()
         {
-            if (_settingsFile != null && _settingsFile.FilePath != null && File.Exists(_settingsFile.FilePath))
+            if (_currentState != State.WaitForSettingsLoadConnectReply && _currentState != State.WaitForSettingsLoadParameterDocument &&
+                _currentState != State.WaitForSettingsLoadReply &&
+                _settingsFile != null && _settingsFile.FilePath != null && File.Exists(_settingsFile.FilePath))
                 File.Delete(_settingsFile.FilePath);
 
             // States not listed, such as the connect replies and conversion, ignore the cancel
@@ -857,14 +859,13 @@ namespace Obtanix.ToolKit.Wizard
         }
 
         /// <summary>
-        /// This calls _loadFailed directly, without going through SignalFailed, so the state is not
-        /// changed and _loadFailed is not nulled.
+        /// This reports through SignalFailed, so only the first failure is reported.
         /// </summary>
         private void NetworkConnectFailed(string deviceId)
         {
             RemoveNetworkListeners();
             Trace.WriteLine(" Application load falied: Unable to connect to device.");
-            _loadFailed("Unable to connect to device " + deviceId + ". Try again later.");
+            SignalFailed("Unable to connect to device " + deviceId + ". Try again later.");
         }
 
         private void Disconnect()
