@@ -317,6 +317,7 @@ namespace Obtanix.ToolKit.Wizard
         void FirmwareFileInvalid()
         {
             wizardUI.ShowReadyState();
+            nextAction = ApplicationFileNameSelected;
             fileSelectionViewModel.ErrorMessage = "The file selected is not a valid application file.  Choose another file and try again.";
             wizardUI.NextButtonEnabled = true;
             wizardUI.CancelButtonEnabled = true;
@@ -325,7 +326,7 @@ namespace Obtanix.ToolKit.Wizard
         void FirmwareFileIncompatible()
         {
             wizardUI.ShowReadyState();
-            // Unlike FirmwareFileInvalid, this handler sets nextAction again, because it can fire
+            // Like FirmwareFileInvalid, this handler sets nextAction again, because it can fire
             // after ApplicationFileNameSelected has already cleared it.
             nextAction = ApplicationFileNameSelected;
             fileSelectionViewModel.ErrorMessage = "The file selected is not compatible with this device.  Choose another file and try again.";
