@@ -331,10 +331,11 @@ namespace Obtanix.ToolKit.Wizard
                 settingsFile = _conversionResult.SettingsFile;
 
                 // Messages were written at the top of this method. If any exist, the user must
-                // review them, and their Next press continues through the generic path.
+                // review them, and their Next press continues with the completed file.
                 if (_conversionResult.HasWarningsOrErrors)
                 {
                     DisplayConversionMessages();
+                    _nextAction = () => _loadProcedure.ContinueLoadAfterConversion(settingsFile);
                     return;
                 }
             }
