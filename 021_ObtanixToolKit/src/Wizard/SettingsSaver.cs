@@ -127,9 +127,11 @@ namespace Obtanix.ToolKit.Wizard
 
 		private void NotifyConnectionLost()
 		{
-			// Connection events are ignored during device selection; failures in that step arrive
-			// through the SaveFailed callback given to DeviceSelector.
-			if (_currentState != State.WaitForDeviceSelectResponse)
+			// Connection events are ignored during device selection and once the finished step is
+			// shown; failures in device selection arrive through the SaveFailed callback given to
+			// DeviceSelector.
+			if (_currentState != State.WaitForDeviceSelectResponse &&
+				_currentState != State.WaitForUserFinishResponse)
 			{
 				SaveFailed(
 					"Connection with the device was lost.  The device settings were not saved.");
@@ -359,7 +361,7 @@ namespace Obtanix.ToolKit.Wizard
 
 		/// <summary>
 		/// WaitForSaveReply decides whether SaveFailed cancels the procedure;
-		/// WaitForDeviceSelectResponse mutes lost-connection reports.
+		/// WaitForDeviceSelectResponse and WaitForUserFinishResponse mute lost-connection reports.
 		/// </summary>
 		private enum State
 		{
