@@ -25,7 +25,7 @@ namespace Obtanix.ToolKit.WpfUtility
         /// The button backgrounds follow CurrentAlignment. It holds the hovered alignment while the
         /// pointer is over a button, and otherwise the committed selection.
         /// </summary>
-        public static DependencyProperty CurrentAlignmentProperty = DependencyProperty.Register("CurrentColor", typeof(SerializableContentAlignment), typeof(AlignmentPicker), new PropertyMetadata(new SerializableContentAlignment()));
+        public static DependencyProperty CurrentAlignmentProperty = DependencyProperty.Register("CurrentAlignment", typeof(SerializableContentAlignment), typeof(AlignmentPicker), new PropertyMetadata(new SerializableContentAlignment()));
 
         /// <summary>
         /// Raised only after a selection made through the command, with the new value. Setting
@@ -74,6 +74,7 @@ namespace Obtanix.ToolKit.WpfUtility
         {
             AlignmentPicker picker = d as AlignmentPicker;
             SerializableContentAlignment newAlignment = e.NewValue as SerializableContentAlignment;
+            picker._topLeftButton.IsDefault = picker._topCenterButton.IsDefault = picker._topRightButton.IsDefault = picker._centerLeftButton.IsDefault = picker._centerCenterButton.IsDefault = picker._centerRightButton.IsDefault = picker._bottomLeftButton.IsDefault = picker._bottomCenterButton.IsDefault = picker._bottomRightButton.IsDefault = false;
 
             if (newAlignment.VerticalAlignmentWpf == VerticalAlignment.Top)
             {
