@@ -35,7 +35,12 @@ namespace Obtanix.ToolKit.WpfUtility
                 TraceError("The specified property can't be found");
                 return null;
             }
-            DataTemplateKey key = new DataTemplateKey(o.GetValue(item, null).GetType());
+            object value = o.GetValue(item, null);
+            if (value == null)
+            {
+                return null;
+            }
+            DataTemplateKey key = new DataTemplateKey(value.GetType());
             return element.TryFindResource(key) as DataTemplate;
         }
 
