@@ -42,7 +42,7 @@ namespace Obtanix.ToolKit.WpfUtility.CmdBehavior
             // methodInvoker. The event's own parameters follow. For EventHandler this gives
             // [invoker type, object, EventArgs].
             Type[] arguments = new Type[delegateParameters.Length + 1];
-            arguments[0] = methodInvoker.GetType();
+            arguments[0] = methodInvoker == null ? typeof(object) : methodInvoker.GetType();
             for (int lnI = 0; lnI < delegateParameters.Length; lnI++)
                 arguments[lnI + 1] = delegateParameters[lnI].ParameterType;
 
