@@ -9,7 +9,7 @@ namespace Obtanix.ToolKit.WpfUtility.ColorPicker
 {
     public partial class ColorPickerComboBox : UserControl
     {
-        public static readonly DependencyProperty SelectedColorProperty = DependencyProperty.Register("SelectedColor", typeof(Color), typeof(ColorPickerComboBox), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty SelectedColorProperty = DependencyProperty.Register("SelectedColor", typeof(Color), typeof(ColorPickerComboBox), new UIPropertyMetadata(default(Color)));
         /// <summary>
         /// Defaults to black.
         /// </summary>
