@@ -20,8 +20,8 @@ namespace Obtanix.ToolKit.WpfUtility.Commands
         /// </summary>
         private object _target;
         /// <summary>
-        /// Found by walking up from _target when the target is set. It is not looked up again, so
-        /// it stays null if the element was not yet inside a window at that moment.
+        /// Found by walking up from _target when the target is set. If the element was not yet
+        /// inside a window at that moment, it is looked up again when the command runs.
         /// </summary>
         private Window _parentWindow;
 
@@ -86,8 +86,7 @@ namespace Obtanix.ToolKit.WpfUtility.Commands
 
             // The first call keeps its target and returns this instance. Later calls on an
             // instance that already has a target return a fresh adapter bound to the new element.
-            // Only a FrameworkElement target is passed on to it; any other target gives it a null
-            // target.
+            // The new element is passed on to it as its target.
             if (_target == null)
             {
                 _target = targetObject;
@@ -97,7 +96,7 @@ namespace Obtanix.ToolKit.WpfUtility.Commands
             else
             {
                 //We get called twice for some reason, the second time we create a CommandAdapter command for the command executer.
-                return new CloseWindowCommandAdapter(this.CanExecute, this.AllowClose, targetObject as FrameworkElement);
+                return new CloseWindowCommandAdapter(this.CanExecute, this.AllowClose, targetObject);
             }
         }
 
@@ -168,15 +167,25 @@ namespace Obtanix.ToolKit.WpfUtility.Commands
         void ICommand.Execute(object parameter)
         {
             // Inside a modal loop, setting DialogResult closes the window and makes ShowDialog
-            // return true. Otherwise Close is called. In both branches the handler is attached
-            // first, so the AllowClose check runs for this close.
+            // return true. Otherwise, or if the window is not a dialog, Close is called. In both
+            // branches the handler is attached first, so the AllowClose check runs for this close.
+            if (_parentWindow == null)
+                InitializeParentWindow();
+
             if (System.Windows.Interop.ComponentDispatcher.IsThreadModal)
             {
                 // The handler is attached only here and detaches itself. The check therefore
                 // applies only to closes started by this command, not to other ways of closing the
                 // window.
                 _parentWindow.Closing += OnWindowClosing;
-                _parentWindow.DialogResult = true;
+                try
+                {
+                    _parentWindow.DialogResult = true;
+                }
+                catch (InvalidOperationException)
+                {
+                    _parentWindow.Close();
+                }
             }
             else
             {
