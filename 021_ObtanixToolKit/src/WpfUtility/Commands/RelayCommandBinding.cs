@@ -79,7 +79,7 @@ namespace Obtanix.ToolKit.WpfUtility.Commands
         private void OnCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             bool? result =  _canExecute?.Invoke(e.Parameter);
-            e.CanExecute = result.HasValue && result.Value;
+            e.CanExecute = result ?? true;
             // Handled here as well, so an outer binding cannot override the result.
             e.Handled = true;
         }
