@@ -14,13 +14,16 @@ namespace Obtanix.ToolKit.WpfUtility.DataGrids
     {
         public static readonly DependencyProperty MethodNameProperty = DependencyProperty.RegisterAttached("MethodName", typeof(string), typeof(RowDoubleClickHandler), new PropertyMetadata((o, e) =>
             {
-                if (o is DataGrid dataGrid)
+                if (o is DataGrid dataGrid && !(bool)dataGrid.GetValue(HookedProperty))
                 {
-                    // Only DataGrid targets are hooked. The instance stays reachable only through
-                    // the row subscriptions it makes.
+                    // Only DataGrid targets are hooked, and each grid only once. The instance stays
+                    // reachable only through the row subscriptions it makes.
+                    dataGrid.SetValue(HookedProperty, true);
                     new RowDoubleClickHandler(dataGrid);
                 }
         }));
+
+        private static readonly DependencyProperty HookedProperty = DependencyProperty.RegisterAttached("Hooked", typeof(bool), typeof(RowDoubleClickHandler), new PropertyMetadata(false));
 
         public static string GetMethodName(DataGrid dataGrid)
         {
