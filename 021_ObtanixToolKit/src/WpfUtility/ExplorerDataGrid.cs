@@ -198,7 +198,7 @@ namespace Obtanix.ToolKit.WpfUtility
         {
             // Keep the row's own border before it is changed so it can be restored.
             _dragOverRow = TryFindFromPoint<DataGridRow>(e.GetPosition(this));
-            if (_dragOverRow != null)
+            if (_dragOverRow != null && _dragOverRow != _oldDragOverRow)
             {
                 _originalRowBorderBrush = _dragOverRow.BorderBrush;
                 _originalRowBorderThickness = _dragOverRow.BorderThickness;
@@ -316,7 +316,7 @@ namespace Obtanix.ToolKit.WpfUtility
             int step = _dragOverRow.GetIndex() - draggedItemIndex;
             if (step > 0)
             {
-                for (int index = 1; index < step; index++)
+                for (int index = 1, end = step; index < end; index++)
                 {
                     if (SelectedItems.Contains(Items[draggedItemIndex + index]))
                     {
@@ -327,7 +327,7 @@ namespace Obtanix.ToolKit.WpfUtility
             }
             else
             {
-                for (int index = -1; index > step; index--)
+                for (int index = -1, end = step; index > end; index--)
                 {
                     if (SelectedItems.Contains(Items[draggedItemIndex + index]))
                     {
