@@ -52,9 +52,9 @@ namespace Obtanix.ToolKit.WpfUtility
 
             if (e.NewValue as bool? == true)
             {
-                // The element is expected to be a TextBox for SelectAll.
+                // SelectAll applies only when the element is a TextBox.
                 fe.Focus();
-                (fe as TextBox).SelectAll();
+                if (fe is TextBox) ((TextBox)fe).SelectAll();
             }
         }
 
@@ -68,7 +68,7 @@ namespace Obtanix.ToolKit.WpfUtility
                 {
                     fe.IsVisibleChanged -= FrameworkElementIsVisibleChanged;
                     fe.Focus();
-                    (fe as TextBox).SelectAll();
+                    if (fe is TextBox) ((TextBox)fe).SelectAll();
                 }
             }
         }
