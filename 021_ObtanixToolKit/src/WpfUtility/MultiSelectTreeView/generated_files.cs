@@ -105,6 +105,7 @@ namespace Obtanix.ToolKit.WpfUtility.MultiSelectTreeView {
                     var expandedItem = (MultiSelectionTreeViewItem)item;
                     expandedItem.UnselectAllChildren();
                     expandedItem.IsSelected = false;
+                    this.OnSelectionChanges(expandedItem);
                 }
                 else {
                     // Items that are data objects rather than containers are looked up through the
@@ -113,6 +114,7 @@ namespace Obtanix.ToolKit.WpfUtility.MultiSelectTreeView {
                     if (collapsedItem != null) {
                         collapsedItem.UnselectAllChildren();
                         collapsedItem.IsSelected = false;
+                        this.OnSelectionChanges(collapsedItem);
                     }
                 }
             }
@@ -192,10 +194,8 @@ namespace Obtanix.ToolKit.WpfUtility.MultiSelectTreeView {
             }
         }
         private void SelectRange(int lowIndex, int highIndex, ItemsControl parent) {
-            // The upper bound is exclusive, so the item at highIndex is not set here; the clicked
-            // item is already selected by the mouse handler, but when the anchor is the lower one
-            // it is left to its prior state.
-            for (var i = lowIndex; i < highIndex; i++) {
+            // The upper bound is inclusive, so the item at highIndex is set here as well.
+            for (var i = lowIndex; i <= highIndex; i++) {
                 var selectedViewItem = this.VisibleTreeViewItems[i];
                 // Every visible item's Header is cast to ITreeNode; a header of another type
                 // throws here.
@@ -231,12 +231,15 @@ namespace Obtanix.ToolKit.WpfUtility.MultiSelectTreeView {
             base.OnKeyUp(e);
             // Each key release restarts the 200 ms window, so keys typed less than 200 ms apart
             // build one search string; keys absent from the table stop the timer without
-            // restarting it, dropping the pending search until the next mapped key.
+            // restarting it, dropping the pending search and its typed text.
             this._searchTimer.Stop();
             var stringValue = _keyToStringValueDictionary.ContainsKey(e.Key) ? _keyToStringValueDictionary[e.Key] : string.Empty;
             if (!string.IsNullOrEmpty(stringValue)) {
                 this._searchCriteria += stringValue;
                 this._searchTimer.Start();
+            }
+            else {
+                this._searchCriteria = string.Empty;
             }
         }
         private void InitializeSearchTimer() {
@@ -336,12 +339,14 @@ namespace Obtanix.ToolKit.WpfUtility.MultiSelectTreeView {
                     var expandedItem = (MultiSelectionTreeViewItem)item;
                     expandedItem.UnselectAllChildren();
                     expandedItem.IsSelected = false;
+                    this.ParentMultipleSelectionTreeView.OnSelectionChanges(expandedItem);
                 }
                 else {
                     var collapsedItem = this.ItemContainerGenerator.ContainerFromItem(item) as MultiSelectionTreeViewItem;
                     if (collapsedItem != null) {
                         collapsedItem.UnselectAllChildren();
                         collapsedItem.IsSelected = false;
+                        this.ParentMultipleSelectionTreeView.OnSelectionChanges(collapsedItem);
                     }
                 }
             }
