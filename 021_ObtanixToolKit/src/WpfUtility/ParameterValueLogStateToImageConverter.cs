@@ -1,6 +1,7 @@
 namespace Obtanix.ToolKit.WpfUtility
 {
     using System;
+    using System.Runtime.InteropServices;
     using System.Windows;
     using System.Windows.Interop;
     using System.Windows.Media.Imaging;
@@ -9,6 +10,9 @@ namespace Obtanix.ToolKit.WpfUtility
 
     public class ParameterValueLogStateToImageConverter : System.Windows.Data.IValueConverter
     {
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Only an exact ParameterValueLogState is handled. Any other value type yields no
@@ -24,21 +28,37 @@ namespace Obtanix.ToolKit.WpfUtility
                 System.Drawing.Bitmap bmpError = ToolKit.Properties.Resources.Error;
                 // Converts the GDI+ resource bitmap into a WPF BitmapSource. The size options fix
                 // the output to the bitmap's own pixel width and height.
-                return Imaging.CreateBitmapSourceFromHBitmap(
-                                   ToolKit.Properties.Resources.Error.GetHbitmap(),
-                                   IntPtr.Zero,
-                                   Int32Rect.Empty,
-                                   System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(bmpError.Width, bmpError.Height));
+                IntPtr hBitmapError = ToolKit.Properties.Resources.Error.GetHbitmap();
+                try
+                {
+                    return Imaging.CreateBitmapSourceFromHBitmap(
+                                       hBitmapError,
+                                       IntPtr.Zero,
+                                       Int32Rect.Empty,
+                                       System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(bmpError.Width, bmpError.Height));
+                }
+                finally
+                {
+                    DeleteObject(hBitmapError);
+                }
             }
             else if (state == ToolKit.Tool.Trending.DataLogging.ParameterValueLog.ParameterValueLogState.NotAuthorized)
             {
                 // NotAuthorized reuses the lock resource as its icon.
                 System.Drawing.Bitmap bmpNotAuthorized = ToolKit.Properties.Resources.Lock;
-                return Imaging.CreateBitmapSourceFromHBitmap(
-                                   bmpNotAuthorized.GetHbitmap(),
-                                   IntPtr.Zero,
-                                   Int32Rect.Empty,
-                                   System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(bmpNotAuthorized.Width, bmpNotAuthorized.Height));
+                IntPtr hBitmapNotAuthorized = bmpNotAuthorized.GetHbitmap();
+                try
+                {
+                    return Imaging.CreateBitmapSourceFromHBitmap(
+                                       hBitmapNotAuthorized,
+                                       IntPtr.Zero,
+                                       Int32Rect.Empty,
+                                       System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(bmpNotAuthorized.Width, bmpNotAuthorized.Height));
+                }
+                finally
+                {
+                    DeleteObject(hBitmapNotAuthorized);
+                }
             }
 
             // States other than Error and NotAuthorized show no image.
