@@ -45,7 +45,10 @@ namespace Obtanix.ToolKit.WpfUtility.PropertyGridWinFormsHost
         private void PropertyGridWinFormsHost_PropertyValueChanged(object s, PropertyValueChangedEventArgs e)
         {
             //we need to "reselect" the object so the EditorsViewModel can rebuilt the list of ControlModel's
-            SelectedObject = _childPropertyGrid.SelectedObject;
+            var selected = _childPropertyGrid.SelectedObject;
+            if (_childPropertyGrid.SelectedObjects.Length == 1)
+                SelectedObject = null;
+            SelectedObject = selected;
         }
 
         /// <summary>
