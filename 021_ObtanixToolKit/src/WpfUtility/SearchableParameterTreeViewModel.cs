@@ -166,7 +166,7 @@ namespace Obtanix.ToolKit.WpfUtility
     {
       _searchTimer.Stop();
       Application.Current.Dispatcher.BeginInvoke(
-        (Action)(() => Search()));
+        (Action)(() => { if (ParameterTree != null) Search(); }));
     }
   }
 }
