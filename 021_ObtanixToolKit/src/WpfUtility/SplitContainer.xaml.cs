@@ -20,7 +20,7 @@ namespace Obtanix.ToolKit.WpfUtility
     double _panel2MinWidth;
 
     /// <summary>
-    /// Two GridLength strings applied to the heights of rows 0 and 2, e.g. {"2*", "*"}. Fewer than
+    /// Two GridLength strings applied to rows 0 and 2 (vertical) or columns 0 and 2 (horizontal), e.g. {"2*", "*"}. Fewer than
     /// two entries throws IndexOutOfRangeException.
     /// </summary>
     public static readonly DependencyProperty PanelsSizeProperty =
@@ -85,8 +85,16 @@ namespace Obtanix.ToolKit.WpfUtility
       if (container.PanelsSize != null)
       {
         var cnv = new GridLengthConverter();
-        container._grid.RowDefinitions[0].Height = (GridLength)cnv.ConvertFromString(container.PanelsSize[0]);
-        container._grid.RowDefinitions[2].Height = (GridLength)cnv.ConvertFromString(container.PanelsSize[1]);
+        if (container.IsVertical)
+        {
+          container._grid.RowDefinitions[0].Height = (GridLength)cnv.ConvertFromString(container.PanelsSize[0]);
+          container._grid.RowDefinitions[2].Height = (GridLength)cnv.ConvertFromString(container.PanelsSize[1]);
+        }
+        else
+        {
+          container._grid.ColumnDefinitions[0].Width = (GridLength)cnv.ConvertFromString(container.PanelsSize[0]);
+          container._grid.ColumnDefinitions[2].Width = (GridLength)cnv.ConvertFromString(container.PanelsSize[1]);
+        }
       }
     }
 
