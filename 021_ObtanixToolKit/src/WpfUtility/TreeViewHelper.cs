@@ -108,6 +108,12 @@ namespace Obtanix.ToolKit.WpfUtility
         {
           SetSelectedItem(_view, e.NewValue);
         };
+        // The table entry exists only while the view is loaded.
+        _view.Unloaded += (sender, e) => _behaviors.Remove(_view);
+        _view.Loaded += (sender, e) =>
+        {
+          if (!_behaviors.ContainsKey(_view)) _behaviors.Add(_view, this);
+        };
       }
 
       internal void ChangeSelectedItem(object p)
