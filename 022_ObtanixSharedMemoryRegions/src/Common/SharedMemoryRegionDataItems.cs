@@ -440,11 +440,11 @@ namespace Obtanix.SharedMemoryRegions.Common
                     ++offset;
                     ++pageIndex;
                 }
-            }
 
-            mLastUpdatedTicks = Stopwatch.GetTimestamp();
-            UpdateProperty("Value");
-            UpdateProperty("Age");
+                mLastUpdatedTicks = Stopwatch.GetTimestamp();
+                UpdateProperty("Value");
+                UpdateProperty("Age");
+            }
         }
 
         /// <summary />
@@ -481,9 +481,9 @@ namespace Obtanix.SharedMemoryRegions.Common
             if (page.PageNumber < AccessorProperties.MinPage || (page.PageNumber > AccessorProperties.MaxPage))
                 return;
 
-            // Convert.ToSByte checks its range rather than reinterpreting the bits, so a byte
-            // above 127 throws OverflowException.
-            Update(Convert.ToSByte(page[AccessorProperties.PageOffset]));
+            // The byte's bits are reinterpreted as a signed value, so a byte above 127 reads as
+            // negative.
+            Update(unchecked((SByte) page[AccessorProperties.PageOffset]));
         }
 
         /// <summary />
