@@ -164,8 +164,11 @@ namespace Obtanix.ToolKit
         {
             if (HasForwardHistory)
             {
-                _fullBackHistory.Push(_currentHistoryItem);
-                _filteredBackHistory.Push(_currentHistoryItem);
+                if (_currentHistoryItem != null)
+                {
+                    _fullBackHistory.Push(_currentHistoryItem);
+                    _filteredBackHistory.Push(_currentHistoryItem);
+                }
                 _currentHistoryItem = _filteredForwardHistory.Pop();
                 PopToItem(_fullForwardHistory);
                 _isRecentNavigation = true;
