@@ -124,7 +124,7 @@ namespace Obtanix.ToolKit
         private void _assignSidBackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             _progressView.Close();
-            if ((bool)e.Result)
+            if (e.Error != null || (bool)e.Result)
             {
                 _userInteraction.WarnUser(null, "One or more SID files referenced by the tool could not be found. Some editing functions may not be available.\n\n" +
                                                 "Try changing the SID Files search path or reassociate the devices in the tool.");
