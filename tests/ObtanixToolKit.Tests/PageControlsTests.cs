@@ -109,6 +109,18 @@ namespace Obtanix.ToolKit.Tests
             Assert.Equal(typeof(StructureControlDescriptor).ToString(), leaves["Pid"].CreateDefaultToolboxItem(toolDocument, view, services).TypeName);
         }
 
+        // An array control made without a descriptor and never given units text takes its parameter's units.
+        [Fact]
+        public void AnArrayWithoutUnitsTextShowsItsParametersUnits()
+        {
+            ToolKitResources.Install();
+            var sid = Sids.Build("5418-1234", "<DataItem Name=\"Curve\" Handle=\"2\" Access=\"ReadWrite\"><Array Size=\"3\"><Integer Size=\"8\" IsSigned=\"false\"/></Array>" +
+                "<InitialValue>1 2 3</InitialValue><Units>rpm</Units></DataItem>");
+            var array = new Array1D { ParameterName = new ParameterName("Curve") };
+            array.ParametersAvailable(new SettingsFile(sid), NullParameterPollingGroup.Singleton);
+            Assert.Contains(Descendants(array), control => control.Text.EndsWith("(rpm)"));
+        }
+
         [Fact]
         public void AnArrayElementOutsideTheElementsRangeIsRefused()
         {
