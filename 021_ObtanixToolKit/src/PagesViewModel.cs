@@ -34,6 +34,7 @@ namespace Obtanix.ToolKit
         IParameterPollingGroup _pollingGroup;
         INetwork _network;
         INetworkProvider _networkProvider;
+        readonly List<Device> _devices = new List<Device>();
         PageCollection _homePageOnlyPageCollection;
 
         event Action _pageAvailabilityChanged;
@@ -77,6 +78,7 @@ namespace Obtanix.ToolKit
             LocalizationProvider.LocalizationAddInChanged -= LocalizationAddInChanged;
             // Only the provider-based constructor sets _networkProvider.
             if (_networkProvider != null) _networkProvider.NetworkChanged -= NetworkChanged;
+            if (_network != null) NetworkChanged(null);
             ToolDocumentProvider.ToolDocumentOpened -= ToolDocumentOpened;
             ToolDocumentProvider.ToolDocumentClosed -= ToolDocumentClosed;
             if (ToolDocument != null) ToolDocument.SharingUpdated -= SharingUpdated;
@@ -564,6 +566,7 @@ namespace Obtanix.ToolKit
 
         private void DeviceCreated(Device device)
         {
+            _devices.Add(device);
             device.Disposed += DeviceDisposed;
             device.ParameterDocumentUnavailable += ParameterDocumentUnavailable;
             device.ParameterDocumentAvailable += ParameterDocumentAvailable;
@@ -571,6 +574,7 @@ namespace Obtanix.ToolKit
 
         private void DeviceDisposed(Device device)
         {
+            _devices.Remove(device);
             device.Disposed -= DeviceDisposed;
             device.ParameterDocumentUnavailable -= ParameterDocumentUnavailable;
             device.ParameterDocumentAvailable -= ParameterDocumentAvailable;
@@ -947,6 +951,7 @@ namespace Obtanix.ToolKit
         void NetworkChanged(INetwork network)
         {
             if (_network != null) _network.DeviceCreated -= DeviceCreated;
+            foreach (Device device in _devices.ToArray()) DeviceDisposed(device);
             _network = network;
             // The group was created from the old network, so it is dropped. The next available
             // document creates one from the new network.
