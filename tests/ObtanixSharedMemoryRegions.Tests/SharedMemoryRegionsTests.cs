@@ -62,6 +62,25 @@ namespace Obtanix.SharedMemoryRegions.Tests
         }
 
         [Fact]
+        public void AnInt8ItemReadsANegativeByte()
+        {
+            var step = new SharedMemoryRegionInt8DataItem("Step", new SharedMemoryRegionDataItemAccessorProperties(pageNumber: 1, pageOffset: 2));
+            step.Update(Page(2, 1, 0x00, 0x00, 0xFE, 0x00, 0x00, 0x00, 0x00, 0x00));
+            Assert.Equal((sbyte)-2, step.Value);
+        }
+
+        [Fact]
+        public void AByteArrayItemIgnoresPagesOutsideItsRange()
+        {
+            var bytes = new SharedMemoryRegionUInt8ArrayDataItem("Bytes", new SharedMemoryRegionDataItemAccessorProperties(minPage: 3, maxPage: 4), new byte[8]);
+            var changed = 0;
+            bytes.PropertyChanged += (s, e) => ++changed;
+            bytes.Update(Page(2, 5, 1, 2, 3, 4, 5, 6, 7, 8));
+            Assert.Equal(uint.MaxValue, bytes.Age);
+            Assert.Equal(0, changed);
+        }
+
+        [Fact]
         public void AFloat32ArrayItemKeepsItsDefaultForResetAndClone()
         {
             var pressures = new SharedMemoryRegionFloat32ArrayDataItem("Pressures", new SharedMemoryRegionDataItemAccessorProperties(pageNumber: 6), new float[2]);
