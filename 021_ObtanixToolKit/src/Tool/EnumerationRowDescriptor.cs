@@ -95,6 +95,9 @@ namespace Obtanix.ToolKit.Tool
             _enumRowDeserializer.OnDeserialized(context);
             _isUnitsSetBySid = _enumRowDeserializer.IsUnitsSetBySid;
             _enumeration = _enumRowDeserializer.Enumeration;
+            // Only documents up to version 30 are subscribed by the deserializer; this keeps one.
+            UnsubscribeEnumerationChanged();
+            SubscribeEnumerationChanged();
         }
 
         #endregion
