@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Text;
 using Obtanix.DataAccess;
@@ -139,6 +140,39 @@ namespace Obtanix.ToolKit.Tests
             Assert.True(filter(boolean));
             Assert.False(filter(number));
             Assert.False(filter(new EventStatusDescriptor(new List<EventStatusDescriptor.AttributeDescriptor>())));
+        }
+
+        private sealed class Setting : INotifyPropertyChanged
+        {
+            private int _level;
+            public int Level { get { return _level; } set { _level = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Level")); } }
+            public event PropertyChangedEventHandler PropertyChanged;
+        }
+
+        private sealed class Field
+        {
+            private int _level;
+            public bool Refuses;
+            public int Level { get { return _level; } set { if (Refuses) throw new InvalidOperationException(); _level = value; LevelChanged?.Invoke(this, EventArgs.Empty); } }
+            public event EventHandler LevelChanged;
+        }
+
+        [Fact]
+        public void ABindingStillCarriesChangesAfterTheTargetRefusedOne()
+        {
+            var source = new Setting();
+            var target = new Field();
+            using (new Binding("Level", target, source))
+            {
+                target.Refuses = true;
+                Assert.ThrowsAny<Exception>(() => source.Level = 3);
+                target.Refuses = false;
+
+                target.Level = 5;
+                Assert.Equal(5, source.Level);
+                source.Level = 7;
+                Assert.Equal(7, target.Level);
+            }
         }
     }
 }
