@@ -395,7 +395,7 @@ namespace Obtanix.ToolKit.Tool
                 // each output sits between two breakpoints. For example, a height of 148 over 7
                 // rows gives a shift of 148 / 7 / 2 = 10 pixels. Integer division is used
                 // throughout.
-                _outputArrayGrid.Top += _isRangeIndexing ? _outputArrayGrid.Height / _outputArrayGrid.Rows / 2 : 0;
+                _outputArrayGrid.Top = _vertIndexArrayGrid.Top + (_isRangeIndexing ? _outputArrayGrid.Height / _outputArrayGrid.Rows / 2 : 0);
                 _vertIndexArrayLabel.Height = _vertIndexArrayGrid.Height;
                 // The output label stays just below the output grid by moving it by the same
                 // height change.
@@ -424,7 +424,7 @@ namespace Obtanix.ToolKit.Tool
                 _outputArrayGrid.Columns = _isRangeIndexing ? value - 1 : value;
                 // This is the horizontal counterpart of the half-cell shift, so each output column
                 // sits between two column breakpoints.
-                _outputArrayGrid.Left += _isRangeIndexing ? _outputArrayGrid.Width / _outputArrayGrid.Columns / 2 : 0;
+                _outputArrayGrid.Left = _horzIndexArrayGrid.Left + (_isRangeIndexing ? _outputArrayGrid.Width / _outputArrayGrid.Columns / 2 : 0);
                 _horzIndexArrayLabel.Width = _horzIndexArrayGrid.Width;
                 _outputArrayLabel.Width = _outputArrayGrid.Width;
                 // _size.Width has to match the new width, or OnLayout would treat the change as a
