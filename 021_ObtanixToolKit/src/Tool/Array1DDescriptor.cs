@@ -182,7 +182,7 @@ namespace Obtanix.ToolKit.Tool
             // Documents of version 43 or later, and loads with no context, store the colour as a
             // SerializableColor. Older documents store a Color, which is converted through its
             // ARGB value.
-            if (context.Context == null || serializationContext.Version >= 43)
+            if (serializationContext == null || serializationContext.Version >= 43)
             {
                 _highlightColor = info.Get<SerializableColor>("HighlightColor");
             }

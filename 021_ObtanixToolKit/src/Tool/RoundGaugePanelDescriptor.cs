@@ -107,12 +107,11 @@ namespace Obtanix.ToolKit.Tool
         protected RoundGaugePanelDescriptor(SerializationInfo info, StreamingContext context)
             :base(info, context)
         {
-            // documentContext is null when the context is not a DocumentSerializationContext. The
-            // checks below that test context.Context == null first assume any non-null context is
-            // one.
+            // documentContext is null when the context is not a DocumentSerializationContext; the
+            // checks below then read the current format.
             var documentContext = context.Context as DocumentSerializationContext;
 
-            if (context.Context == null || documentContext.Version > 13)
+            if (documentContext == null || documentContext.Version > 13)
             {
                 NumberFormat = info.Get<NumberFormat>("_numberFormat");
             }
@@ -232,7 +231,7 @@ namespace Obtanix.ToolKit.Tool
             #endregion
             // Before version 36 no enumeration was saved, so the null enumeration stands in. Its
             // Changed event is not subscribed here.
-            if (context.Context == null || documentContext.Version >= 36)
+            if (documentContext == null || documentContext.Version >= 36)
             {
                 _enumeration = info.Get<LocalizedEnumeration>("_enumeration");
             }
@@ -243,7 +242,7 @@ namespace Obtanix.ToolKit.Tool
 
             // Before version 43 only needle and sweep colors were saved, as System.Drawing.Color.
             // Face fill, foreground color and border keep their field defaults.
-            if (context.Context == null || documentContext.Version >= 43)
+            if (documentContext == null || documentContext.Version >= 43)
             {
                 _faceFill    = (SerializableGradient)info.GetValue("_roundGauge.FaceFill", typeof(SerializableGradient));
                 _needleColor = (SerializableColor)info.GetValue("_roundGauge.NeedleColor", typeof(SerializableColor));

@@ -63,7 +63,7 @@ namespace Obtanix.ToolKit.Tool.ReferenceLine
             
             // Documents from before version 43 stored a System.Drawing.Color. A null context is
             // treated as the current format.
-            if(context.Context == null || deepCopyContext.Version >= 43)
+            if(deepCopyContext == null || deepCopyContext.Version >= 43)
             {
                 _referenceLineColor = info.Get<SerializableColor>("_referenceLineColor");
             }
