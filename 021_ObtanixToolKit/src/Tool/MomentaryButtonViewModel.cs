@@ -122,8 +122,9 @@ namespace Obtanix.ToolKit.Tool
             }
 
             // The pulse period is 90 % of the device timeout. For example, a timeout of 2 s gives
-            // a period of 1800 ms.
-            _pulseTimer.Interval = (int)(_functionDescriptor.TimeoutTime * 1000 * kTimeoutFactor);
+            // a period of 1800 ms. A period below 1 ms is raised to 1 ms, the smallest the timer
+            // accepts.
+            _pulseTimer.Interval = Math.Max(1, (int)(_functionDescriptor.TimeoutTime * 1000 * kTimeoutFactor));
 
             base.ParametersAvailable(paramDocument, pollingGroup);
         }
