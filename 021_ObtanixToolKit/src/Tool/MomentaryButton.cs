@@ -489,9 +489,10 @@ namespace Obtanix.ToolKit.Tool
             catch (Exception err)
             {
                 System.Diagnostics.Trace.WriteLine("Error occurred while writing function invoke value for " + _invokeParameter.Name + "\n" + err.ToString());
-                // If the write throws, the state is still changed by the caller, and no completion
-                // callback arrives for it.
+                // The write is rethrown, so the caller does not set the next state and DispatchEvent
+                // returns the machine to idle; no completion callback arrives for it.
                 MessageBox.Show(ParentForm, "Another write is pending.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                throw;
             }
         }
 
