@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using Obtanix.DataAccess;
+using Obtanix.Localize;
 using Obtanix.Settings;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
@@ -11,6 +12,7 @@ using Obtanix.ToolKit.Design;
 using Obtanix.ToolKit.Design.ParameterTree;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.Structure;
+using Obtanix.ToolKit.Tool.Trending;
 using Obtanix.Utility;
 using ObtanixSettings.Tests;
 using Xunit;
@@ -53,6 +55,16 @@ namespace Obtanix.ToolKit.Tests
             public IArrayParameter ArrayParameter(ParameterDescriptor descriptor, ISession session, IParameterDocument paramDocument) { return null; }
             public IEventStatusParameter EventStatusParameter(EventStatusDescriptor descriptor, ISession session) { return null; }
             public bool IsCompatibleWithSession(ISession session) { return true; }
+        }
+
+        /// <summary>
+        /// A parent that offers the trend service, as the main view does to the controls of its pages.
+        /// </summary>
+        private sealed class TrendingPanel : Panel, System.IServiceProvider, ITrendService
+        {
+            public readonly List<ParameterDescriptor> Trended = new List<ParameterDescriptor>();
+            public object GetService(System.Type serviceType) { return serviceType == typeof(ITrendService) ? this : null; }
+            public void Add(ToolParameterName toolParameterName, ParameterDescriptor descriptor, LocalizedString label, LocalizedString units, LocalizedEnumeration localizedEnumeration) { Trended.Add(descriptor); }
         }
 
         private static IEnumerable<Control> Descendants(Control control)
@@ -119,6 +131,31 @@ namespace Obtanix.ToolKit.Tests
             var array = new Array1D { ParameterName = new ParameterName("Curve") };
             array.ParametersAvailable(new SettingsFile(sid), NullParameterPollingGroup.Singleton);
             Assert.Contains(Descendants(array), control => control.Text.EndsWith("(rpm)"));
+        }
+
+        [Fact]
+        public void APageAddedToAPageVisibilityConfigurationIsShownOrHiddenByTheParametersValue()
+        {
+            var pump = (ParameterDescriptor)Sid.ParameterDescriptors[new ParameterName("Pump")];
+            Page first = new Page("First"), second = new Page("Second");
+            var configuration = new PagesVisibilityConfiguration(pump, new ToolParameterName(null, pump.Name), first);
+            var hiddenWhenOff = new PageVisibilityMap(pump);
+            hiddenWhenOff.ValueMap["False"] = false;
+            configuration.AddOrReplacePageVisibilityMap(second, hiddenWhenOff);
+            Assert.False(configuration.GetValuedPageVisibilities("False")[second.Guid]);
+            Assert.True(configuration.GetValuedPageVisibilities("True")[second.Guid]);
+        }
+
+        [Fact]
+        public void AnLedRowsAddToTrendBeforeADeviceIsConnectedDoesNothing()
+        {
+            ToolKitResources.Install();
+            var row = new LedRow();
+            var page = new TrendingPanel();
+            page.Controls.Add(row);
+            ContextMenu menu = Descendants(row).Select(control => control.ContextMenu).First(contextMenu => contextMenu != null);
+            menu.MenuItems[0].PerformClick();
+            Assert.Empty(page.Trended);
         }
 
         [Fact]
