@@ -152,6 +152,10 @@ namespace Obtanix.ToolKit.Tool
                 binding.Key.Disposed -= Array1D_Disposed;
                 binding.Value.Dispose();
             }
+            if (_bindings.Count > 0)
+            {
+                ExtenderProviderService.Singleton.RemoveExtenderProvider(this);
+            }
             _bindings.Clear();
             base.Dispose();
         }

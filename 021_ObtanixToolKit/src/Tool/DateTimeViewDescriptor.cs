@@ -130,6 +130,10 @@ namespace Obtanix.ToolKit.Tool
                 keyValuePair.Key.Disposed -= DateTimeRow_Disposed;
                 keyValuePair.Value.Dispose();
             }
+            if (_bindings.Count > 0)
+            {
+                ExtenderProviderService.Singleton.RemoveExtenderProvider(this);
+            }
             _bindings.Clear();
             base.Dispose();
         }

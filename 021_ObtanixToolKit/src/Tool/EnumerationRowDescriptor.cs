@@ -132,6 +132,9 @@ namespace Obtanix.ToolKit.Tool
                 pair.Key.Disposed -= EnumerationRow_Disposed;
                 pair.Value.Dispose();
             }
+            if (_bindings.Count > 0) {
+                ExtenderProviderService.Singleton.RemoveExtenderProvider(this);
+            }
             _bindings.Clear();
             UnsubscribeEnumerationChanged();
             base.Dispose();

@@ -170,6 +170,7 @@ namespace Obtanix.ToolKit.Tool
                 entry.Key.Disposed -= LookupTable2D_Disposed;
                 entry.Value.Dispose();
             }
+            if (_bindings.Count > 0) ExtenderProviderService.Singleton.RemoveExtenderProvider(this);
             _bindings.Clear();
             base.Dispose();
         }

@@ -218,6 +218,8 @@ namespace Obtanix.ToolKit.Tool
                 binding.Value.Dispose();
             }
 
+            if (_bindings.Count > 0)
+                ExtenderProviderService.Singleton.RemoveExtenderProvider(this);
             _bindings.Clear();
             base.Dispose();
         }

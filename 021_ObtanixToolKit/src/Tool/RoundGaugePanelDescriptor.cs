@@ -299,6 +299,10 @@ namespace Obtanix.ToolKit.Tool
                 binding.Key.Disposed -= RoundGaugePanel_Disposed;
                 binding.Value.Dispose();
             }
+            if (_bindings.Count > 0)
+            {
+                ExtenderProviderService.Singleton.RemoveExtenderProvider(this);
+            }
             _bindings.Clear();
 
             UnsubscribeEnumerationChanged();

@@ -195,6 +195,10 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
 				binding.Key.Disposed -= EventStatus_Disposed;
 				binding.Value.Dispose(  );
 			}
+			if ( _bindings.Count > 0 )
+			{
+				ExtenderProviderService.Singleton.RemoveExtenderProvider( this );
+			}
 			_bindings.Clear(  );
 
 			base.Dispose();

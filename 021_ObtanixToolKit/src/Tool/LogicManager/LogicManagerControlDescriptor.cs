@@ -180,6 +180,10 @@ namespace Obtanix.ToolKit.Tool.LogicManager
                 keyValuePair.Key.Disposed -= LogicManager_Disposed;
                 keyValuePair.Value.Dispose();
             }
+            if (_bindings.Count > 0)
+            {
+                ExtenderProviderService.Singleton.RemoveExtenderProvider(this);
+            }
             _bindings.Clear();
             // The array stays null for an old document without a parameter descriptor.
             UnsubscribeEnumerationsChanged();
