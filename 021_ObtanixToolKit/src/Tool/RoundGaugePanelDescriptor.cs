@@ -229,8 +229,7 @@ namespace Obtanix.ToolKit.Tool
                 }
             }
             #endregion
-            // Before version 36 no enumeration was saved, so the null enumeration stands in. Its
-            // Changed event is not subscribed here.
+            // Before version 36 no enumeration was saved, so the null enumeration stands in.
             if (documentContext == null || documentContext.Version >= 36)
             {
                 _enumeration = info.Get<LocalizedEnumeration>("_enumeration");
@@ -239,6 +238,7 @@ namespace Obtanix.ToolKit.Tool
             {
                 _enumeration = LocalizedEnumeration.NullLocalizedEnumeration;
             }
+            SubscribeEnumerationChanged();
 
             // Before version 43 only needle and sweep colors were saved, as System.Drawing.Color.
             // Face fill, foreground color and border keep their field defaults.
