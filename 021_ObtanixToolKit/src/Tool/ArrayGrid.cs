@@ -214,6 +214,7 @@ namespace Obtanix.ToolKit.Tool
             else
             {
                 ShowIcon(-1, string.Empty);
+                _arrayParam.ValueUpdated -= ArrayChanged;
                 _arrayParam.ValueUpdated += ArrayChanged;
                 // With continuous update the parameter is polled. Otherwise one read is requested,
                 // and ArrayChanged repaints when it arrives.

@@ -407,9 +407,9 @@ namespace Obtanix.ToolKit.Tool
                 _iconLabel.ImageIndex = -1;
                 _toolTip.SetToolTip(_iconLabel, string.Empty);
 
-                // The handler is added on every call that allows reads. If this method runs again
-                // for the same parameter without an unsubscribe in between, ValueUpdated is
-                // attached twice and runs once per attachment.
+                // The handler is removed first, so if this method runs again for the same
+                // parameter, ValueUpdated stays attached only once.
+                _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.ValueUpdated += ValueUpdated;
                 SetControlEnabled(true);
                 // Continuous rows are read by the polling group. Other rows get a single

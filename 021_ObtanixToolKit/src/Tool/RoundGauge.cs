@@ -612,8 +612,8 @@ namespace Obtanix.ToolKit.Tool
             if (_parameter == null) return;
 
             // When read access is restricted, the gauge unsubscribes and leaves the polling group.
-            // When it is allowed, the gauge subscribes again. Calling this twice while unlocked
-            // adds the handler twice.
+            // When it is allowed, the gauge subscribes again, only once however often this is
+            // called while unlocked.
             _isSecurityLocked = _parameter.IsReadRestricted;
             if (_isSecurityLocked)
             {
@@ -622,6 +622,7 @@ namespace Obtanix.ToolKit.Tool
             }
             else 
             {
+                _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.ValueUpdated += ValueUpdated;
                 _parameter.AddToPollingGroup(pollingGroup, this);
             }

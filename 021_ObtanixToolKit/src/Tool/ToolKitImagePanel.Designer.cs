@@ -220,6 +220,7 @@ namespace Obtanix.ToolKit.Tool
             {
                 _iconLabel.ImageIndex = -1;
                 _toolTip.SetToolTip(_iconLabel, string.Empty);
+                _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.ValueUpdated += ValueUpdated;
                 SetControlEnabled(true);
                 if (_updateContinuously)

@@ -755,6 +755,7 @@ namespace Obtanix.ToolKit.Tool
             }
 
             SetNormalState();
+            _parameter.ValueUpdated -= ValueUpdated;
             _parameter.ValueUpdated += ValueUpdated;
             // Continuous updates poll through the group. Otherwise a single read is requested.
             if (UpdateContinuously)

@@ -442,8 +442,9 @@ namespace Obtanix.ToolKit.Tool.BarChart
             } 
             else
             {
-                // The handler is added once per call. Repeated calls without a restriction in
-                // between subscribe ValueUpdated more than once.
+                // The handler is removed first, so repeated calls without a restriction in
+                // between subscribe ValueUpdated only once.
+                _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.ValueUpdated += ValueUpdated;
                 _parameter.AddToPollingGroup(pollingGroup, this);
                 _parameterReadRestricted = false;

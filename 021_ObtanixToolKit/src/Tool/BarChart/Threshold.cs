@@ -494,8 +494,9 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 return;
             }
 
-            // If this runs again while the parameter is still readable, the handler is subscribed
-            // a second time.
+            // The handler is removed first, so if this runs again while the parameter is still
+            // readable, it stays subscribed only once.
+            _parameter.ValueUpdated -= ValueUpdated;
             _parameter.ValueUpdated += ValueUpdated;
             if (_updateContinuously)
             {

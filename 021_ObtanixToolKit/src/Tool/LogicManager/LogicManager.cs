@@ -581,9 +581,9 @@ namespace Obtanix.ToolKit.Tool.LogicManager
             else
             {
                 UpdateStatusPresentation( _parameter.IsWriteRestricted ? ParameterStatus.WriteAccessDenied : ParameterStatus.Normal );
-                // The '-=' in the read-restricted branch runs whenever read is denied, so a later
-                // allow subscribes once; repeated allowed calls in a row would add the handler
-                // again.
+                // The handler is removed first, so repeated allowed calls in a row subscribe it
+                // only once.
+                _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.ValueUpdated += ValueUpdated;
                 if( _updateContinuously )
                 {

@@ -192,6 +192,7 @@ namespace Obtanix.ToolKit.Tool.PlottingData
 
          SetState(ParameterStatus.Working);
 
+         _parameter.ValueUpdated -= ValueUpdated;
          _parameter.ValueUpdated += ValueUpdated;
 
          _parameter.AddToPollingGroup(pollingGroup, this);

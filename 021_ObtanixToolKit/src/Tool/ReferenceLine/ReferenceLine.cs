@@ -362,8 +362,9 @@ namespace Obtanix.ToolKit.Tool.ReferenceLine
             }
             else
             {
-                // The handler is added without first being removed, so repeated calls while not
-                // restricted would subscribe it more than once.
+                // The handler is removed first, so repeated calls while not restricted subscribe
+                // it only once.
+                _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.ValueUpdated += ValueUpdated;
                 if(_updateContinuously)
                 {

@@ -349,6 +349,7 @@ namespace Obtanix.ToolKit.Tool.SwitchablePanel
             }
             else
             {
+                _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.ValueUpdated += ValueUpdated;
                 if (_updateContinuously)
                 {
