@@ -254,7 +254,7 @@ namespace Obtanix.ToolKit
 			var elementHost = control as ElementHost;
 			// Hosted WPF content may be parented only when its data context is one of the listed
 			// view models.
-			if (elementHost != null && !(control is XYChartViewModel))
+			if (elementHost != null && !((elementHost.Child as System.Windows.FrameworkElement)?.DataContext is XYChartViewModel))
 			{
 				var xaml = (IComponent)((System.Windows.FrameworkElement)elementHost.Child).DataContext;
 				if (xaml is ToolPropertiesPanelViewModel ||
