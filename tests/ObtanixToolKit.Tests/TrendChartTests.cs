@@ -72,5 +72,26 @@ namespace Obtanix.ToolKit.Tests
                 Assert.DoesNotContain(30.0, samples);
             }
         }
+
+        [Fact]
+        public void TheInMemoryLogsSpanCanBeRaisedAfterMoreStartsAndStopsThanTheNewCapacity()
+        {
+            var dataLog = new DataLog();
+            dataLog.Activate(new ParameterDocumentUserRegistry(), new Bench(new ObtanixSettings.Tests.Device(Sids.Build("Engine", Sids.Integer("Temp", 1, 20)))));
+            DateTime begin = DateTime.Now.AddMinutes(-1);
+            for (int i = 0; i < 200; i++)
+            {
+                dataLog.LoggingEnabled = true;
+                dataLog.LoggingEnabled = false;
+            }
+
+            // 400 events are kept; 30 s at the default 100 ms rate asks for 300 samples a buffer.
+            dataLog.MinimumTimeSpan = TimeSpan.FromSeconds(30);
+
+            Assert.Equal(TimeSpan.FromSeconds(30), dataLog.MinimumTimeSpan);
+            int events = 0;
+            dataLog.IterateEvents(begin, TimeSpan.FromMinutes(2), instance => events++);
+            Assert.Equal(400, events);
+        }
     }
 }
