@@ -93,5 +93,33 @@ namespace Obtanix.ToolKit.Tests
             dataLog.IterateEvents(begin, TimeSpan.FromMinutes(2), instance => events++);
             Assert.Equal(400, events);
         }
+
+        [Fact]
+        public void ARepeatedSecurityLevelChangeLogsEachValueUpdateOnce()
+        {
+            ToolKitResources.Install();
+            var device = new ObtanixSettings.Tests.Device(Sids.Build("Engine", Sids.Integer("Temp", 1, 20)));
+            var temp = new ToolParameterName(null, new ParameterName("Temp"));
+            var network = new Bench(device);
+            var registry = new ParameterDocumentUserRegistry();
+            var dataLog = new DataLog();
+            dataLog.Activate(registry, network);
+            ParameterValueLog log = dataLog.AddParameterValueLog(temp,
+                device.Session.SidDocument.ParameterDescriptors[temp.ParameterName] as ParameterDescriptor, null);
+            var times = new List<DateTime>();
+            log.ValueLogged += sample => times.Add(sample.Time);
+            network.Connect(false, null);
+            registry.ParametersAvailable(device.Document);
+
+            // Read access stays granted while the security level is evaluated again.
+            log.SecurityLevelChanged(NullParameterPollingGroup.Singleton);
+            dataLog.LoggingEnabled = true;
+            device.Cache("Temp").DeviceValue = new TextValue("25");
+            Thread.Sleep(500);
+            dataLog.LoggingEnabled = false;
+
+            Assert.NotEmpty(times);
+            Assert.Equal(times.Count, times.Distinct().Count());
+        }
     }
 }
