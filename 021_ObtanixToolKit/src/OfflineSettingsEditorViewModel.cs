@@ -212,6 +212,7 @@ namespace Obtanix.ToolKit
             _loadSettingsProcedure.Resetting += Resetting;
             _loadSettingsProcedure.ExecutingPostLoadFunction += ExecutingPostLoadFunction;
             _loadSettingsProcedure.Start();
+            SignalPropertyChanged(() => CloseButtonText);
         }
 
         public void ApplyChangesAndClose()
