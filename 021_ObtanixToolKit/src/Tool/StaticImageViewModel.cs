@@ -1,19 +1,15 @@
 using System;
 using System.Drawing;
 using System.Windows;
-using System.Runtime.InteropServices;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
+using Obtanix.ToolKit.ImageRepresentations;
 
 namespace Obtanix.ToolKit.Tool
 {
     public class StaticImageViewModel : ComponentViewModelBase
     {
         private readonly StaticImageDescriptor _descriptor;
-
-        [DllImport("gdi32.dll")]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        private static extern bool DeleteObject(IntPtr hObject);
         
         public StaticImageViewModel(StaticImageDescriptor descriptor, IServiceProvider serviceProvider)
             : base(descriptor, serviceProvider, false)
@@ -27,22 +23,7 @@ namespace Obtanix.ToolKit.Tool
             {
 	            // Rebuilt from the descriptor image on each read, sized to the image's own width
 	            // and height.
-	            if (_descriptor.Image == null)
-	            {
-		            return null;
-	            }
-	            using (var bitmap = new Bitmap(_descriptor.Image))
-	            {
-		            var hBitmap = bitmap.GetHbitmap();
-		            try
-		            {
-			            return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(_descriptor.Image.Width, _descriptor.Image.Height));
-		            }
-		            finally
-		            {
-			            DeleteObject(hBitmap);
-		            }
-	            }
+	            return _descriptor.Image == null ? null : new SerializableImage(_descriptor.Image).AsBitmapSource;
             }
         }
     }

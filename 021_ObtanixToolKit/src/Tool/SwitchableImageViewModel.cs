@@ -9,7 +9,7 @@ using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using System.ComponentModel;
-using System.Runtime.InteropServices;
+using Obtanix.ToolKit.ImageRepresentations;
 
 namespace Obtanix.ToolKit.Tool
 {
@@ -38,19 +38,8 @@ namespace Obtanix.ToolKit.Tool
                 // The parameter value string is matched against the keys exactly; any unmatched
                 // value falls back to ElseImage.
                 Image image = _descriptor.Images.ContainsKey(ParameterValue) ? _descriptor.Images[ParameterValue] : _descriptor.ElseImage;
-                // A new GDI bitmap handle is created on every read of this property.
-                using (Bitmap bitmap = new Bitmap(image))
-                {
-                    IntPtr hBitmap = bitmap.GetHbitmap();
-                    try
-                    {
-                        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(image.Width, image.Height));
-                    }
-                    finally
-                    {
-                        DeleteObject(hBitmap);
-                    }
-                }
+                // A new BitmapSource is built from the image on every read of this property.
+                return new SerializableImage(image).AsBitmapSource;
             }
         }
 
@@ -107,9 +96,6 @@ namespace Obtanix.ToolKit.Tool
             // enumeration is given.
             AddToTrend(new LocalizedString(new ToolParameterName(this.DeviceName, this.ParameterName).ToString()), new LocalizedString(string.Empty), LocalizedEnumeration.NullLocalizedEnumeration);
         }
-
-        [DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
 
         private void SignalValueChanged()
         {

@@ -1,18 +1,15 @@
 namespace Obtanix.ToolKit.WpfUtility
 {
     using System;
-    using System.Runtime.InteropServices;
     using System.Windows;
     using System.Windows.Interop;
     using System.Windows.Media.Imaging;
 
+    using Obtanix.ToolKit.ImageRepresentations;
     using Obtanix.ToolKit.Tool.Trending.DataLogging;
 
     public class ParameterValueLogStateToImageConverter : System.Windows.Data.IValueConverter
     {
-        [DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
-
         public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Only an exact ParameterValueLogState is handled. Any other value type yields no
@@ -28,37 +25,13 @@ namespace Obtanix.ToolKit.WpfUtility
                 System.Drawing.Bitmap bmpError = ToolKit.Properties.Resources.Error;
                 // Converts the GDI+ resource bitmap into a WPF BitmapSource. The size options fix
                 // the output to the bitmap's own pixel width and height.
-                IntPtr hBitmapError = ToolKit.Properties.Resources.Error.GetHbitmap();
-                try
-                {
-                    return Imaging.CreateBitmapSourceFromHBitmap(
-                                       hBitmapError,
-                                       IntPtr.Zero,
-                                       Int32Rect.Empty,
-                                       System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(bmpError.Width, bmpError.Height));
-                }
-                finally
-                {
-                    DeleteObject(hBitmapError);
-                }
+                return new SerializableImage(bmpError).AsBitmapSource;
             }
             else if (state == ToolKit.Tool.Trending.DataLogging.ParameterValueLog.ParameterValueLogState.NotAuthorized)
             {
                 // NotAuthorized reuses the lock resource as its icon.
                 System.Drawing.Bitmap bmpNotAuthorized = ToolKit.Properties.Resources.Lock;
-                IntPtr hBitmapNotAuthorized = bmpNotAuthorized.GetHbitmap();
-                try
-                {
-                    return Imaging.CreateBitmapSourceFromHBitmap(
-                                       hBitmapNotAuthorized,
-                                       IntPtr.Zero,
-                                       Int32Rect.Empty,
-                                       System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(bmpNotAuthorized.Width, bmpNotAuthorized.Height));
-                }
-                finally
-                {
-                    DeleteObject(hBitmapNotAuthorized);
-                }
+                return new SerializableImage(bmpNotAuthorized).AsBitmapSource;
             }
 
             // States other than Error and NotAuthorized show no image.
