@@ -1,4 +1,4 @@
-// Added: the Windows Forms panel hosted by ConnectionPanelAdapter: network selection and a Connect button.
+// The Windows Forms panel hosted by ConnectionPanelAdapter: network selection and a Connect button.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
