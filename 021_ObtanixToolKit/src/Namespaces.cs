@@ -1,4 +1,4 @@
-// Namespaces that the first commit's files import while nothing defines or uses anything in them.
+// Placeholder: empty declarations of namespaces that files import while nothing defines or uses anything in them.
 namespace Obtanix.Utility.Extensions { }
 namespace Obtanix.Utility.Binding { }
 namespace Obtanix.Utility.Collections { }
@@ -73,7 +73,7 @@ namespace Obtanix.Utility.Security { }
 namespace Obtanix.WinFormsUtility { }
 namespace Linq { }
 namespace Obtanix.Sid.EventStatus { }
-// Obtanix.ToolKit.Localize stays undeclared: inside Obtanix.ToolKit it would hide Obtanix.Localize (AlignmentPicker.xaml's unused xmlns to it is dropped).
+// Obtanix.ToolKit.Localize stays undeclared: inside Obtanix.ToolKit it would hide Obtanix.Localize.
 namespace NUnit.Framework { }
-// Obtanix.ToolKit.Resources stays undeclared: it would hide Properties.Resources (its one unused import is dropped).
+// Obtanix.ToolKit.Resources stays undeclared: it would hide Properties.Resources.
 namespace Obtanix.ToolKit.Tool.Validation { }
