@@ -8,8 +8,8 @@ namespace Obtanix.ToolKit
 {
     public class PageHistoryToolStrip : ToolStripEx
     {
-        private readonly ToolStripItem _entireHistoryToolStripButton1;
-        private readonly ToolStripItem _entireHistoryToolStripButton2;
+        private readonly ToolStripItem _backEntireHistoryToolStripButton;
+        private readonly ToolStripItem _forwardEntireHistoryToolStripButton;
         private IContainer components;
         private ToolStripSplitButton _backToolStripSplitButton;
         private ToolStripSplitButton _forwardToolStripSplitButton;
@@ -22,8 +22,8 @@ namespace Obtanix.ToolKit
         public PageHistoryToolStrip()
         {
             InitializeComponent();
-            _entireHistoryToolStripButton1 = new ToolStripMenuItem("&History", Properties.Resources.History, _entireHistoryToolStripButton_onClick);
-            _entireHistoryToolStripButton2 = new ToolStripMenuItem("&History", Properties.Resources.History, _entireHistoryToolStripButton_onClick);
+            _backEntireHistoryToolStripButton = new ToolStripMenuItem("&History", Properties.Resources.History, _entireHistoryToolStripButton_onClick);
+            _forwardEntireHistoryToolStripButton = new ToolStripMenuItem("&History", Properties.Resources.History, _entireHistoryToolStripButton_onClick);
         }
 
         internal string BackwardText
@@ -47,7 +47,7 @@ namespace Obtanix.ToolKit
 
             _backToolStripSplitButton.DropDownItems.Add(new ToolStripSeparator());
 
-            _backToolStripSplitButton.DropDownItems.Add(_entireHistoryToolStripButton1);
+            _backToolStripSplitButton.DropDownItems.Add(_backEntireHistoryToolStripButton);
         }
 
         internal void UpdateForwardPageNames(List<KeyValuePair<Guid, string>> pageNames)
@@ -61,7 +61,7 @@ namespace Obtanix.ToolKit
 
             _forwardToolStripSplitButton.DropDownItems.Add(new ToolStripSeparator());
 
-            _forwardToolStripSplitButton.DropDownItems.Add(_entireHistoryToolStripButton2);
+            _forwardToolStripSplitButton.DropDownItems.Add(_forwardEntireHistoryToolStripButton);
         }
 
         internal void AllowBackwardPageNavigation(bool allowed)
@@ -76,8 +76,8 @@ namespace Obtanix.ToolKit
 
         internal void AllowEntirePageHistoryNavigation(bool allowed)
         {
-            _entireHistoryToolStripButton1.Enabled = allowed;
-            _entireHistoryToolStripButton2.Enabled = allowed;
+            _backEntireHistoryToolStripButton.Enabled = allowed;
+            _forwardEntireHistoryToolStripButton.Enabled = allowed;
         }
 
         private void DropDownButtonClicked(object sender, EventArgs e)
