@@ -63,8 +63,8 @@ namespace Obtanix.ToolKit
         #region Static Functions
         internal static ToolKitSerializationStore Load(Stream stream, IServiceProvider serviceProvider)
         {
-            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter t_Formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            return (ToolKitSerializationStore)t_Formatter.Deserialize(stream);
+            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            return (ToolKitSerializationStore)formatter.Deserialize(stream);
         }
         #endregion
 
