@@ -45,10 +45,10 @@ namespace Obtanix.ToolKit.Gradients
 		/// </summary>
 		protected SerializableGradient(GradientStopCollection gradientStops)
 		{
-			foreach (GradientStop start in gradientStops)
+			foreach (GradientStop gradientStop in gradientStops)
 			{
-				SerializableColor sc = new SerializableColor(start.Color);
-				System.Collections.Generic.KeyValuePair<double, SerializableColor> gs = new System.Collections.Generic.KeyValuePair<double, SerializableColor>(start.Offset, sc);
+				SerializableColor sc = new SerializableColor(gradientStop.Color);
+				System.Collections.Generic.KeyValuePair<double, SerializableColor> gs = new System.Collections.Generic.KeyValuePair<double, SerializableColor>(gradientStop.Offset, sc);
 
 				_gradientStops.Add(gs);
 			}
