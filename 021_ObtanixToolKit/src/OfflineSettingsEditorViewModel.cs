@@ -522,8 +522,7 @@ namespace Obtanix.ToolKit
 
         private IDesignToolsWindowService GetDesignToolsWindowService()
         {
-            IDesignToolsWindowService windowService = (IDesignToolsWindowService)_serviceProvider.GetService(typeof(IDesignToolsWindowService));
-            return windowService;
+            return (IDesignToolsWindowService)_serviceProvider.GetService(typeof(IDesignToolsWindowService));
         }
 
         private void InitializeSessionListeners()

@@ -47,8 +47,7 @@ namespace Obtanix.ToolKit.Design
             try
             {
                var stringValue = (string)value;
-               var ret = new SerializableLineStyle((LineStyle)Enum.Parse(typeof(LineStyle), stringValue, true));
-               return ret;
+               return new SerializableLineStyle((LineStyle)Enum.Parse(typeof(LineStyle), stringValue, true));
             }
             catch (Exception e)
             {
