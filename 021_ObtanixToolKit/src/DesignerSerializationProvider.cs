@@ -163,13 +163,13 @@ namespace Obtanix.ToolKit
                 throw new ArgumentNullException("value");
             }
 
-            var storeS = store as ToolKitSerializationStore;
+            var toolKitStore = store as ToolKitSerializationStore;
             if (!(store is ToolKitSerializationStore))
             {
                 throw new InvalidOperationException("DesignerSerializationProviderUnknownStore");
             }
 
-            storeS.AddObject(value);
+            toolKitStore.AddObject(value);
         }
 
         public override void SerializeAbsolute(SerializationStore store, object value)
@@ -184,13 +184,13 @@ namespace Obtanix.ToolKit
                 throw new ArgumentNullException("value");
             }
 
-            var storeS = store as ToolKitSerializationStore;
+            var toolKitStore = store as ToolKitSerializationStore;
             if (!(store is ToolKitSerializationStore))
             {
                 throw new InvalidOperationException("DesignerSerializationProviderUnknownStore");
             }
 
-            storeS.AddObject(value);
+            toolKitStore.AddObject(value);
         }
 
         public override void SerializeMember(SerializationStore store, object owningObject, System.ComponentModel.MemberDescriptor member)
@@ -210,13 +210,13 @@ namespace Obtanix.ToolKit
                 throw new ArgumentNullException("member");
             }
 
-            var storeS = store as ToolKitSerializationStore;
+            var toolKitStore = store as ToolKitSerializationStore;
             if (!(store is ToolKitSerializationStore))
             {
                 throw new InvalidOperationException("DesignerSerializationProviderUnknownStore");
             }
 
-            storeS.AddMember(owningObject, member, false);
+            toolKitStore.AddMember(owningObject, member, false);
         }
 
         public override void SerializeMemberAbsolute(SerializationStore store, object owningObject, System.ComponentModel.MemberDescriptor member)
@@ -236,13 +236,13 @@ namespace Obtanix.ToolKit
                 throw new ArgumentNullException("member");
             }
 
-            var storeS = store as ToolKitSerializationStore;
+            var toolKitStore = store as ToolKitSerializationStore;
             if (!(store is ToolKitSerializationStore))
             {
                 throw new InvalidOperationException("DesignerSerializationProviderUnknownStore");
             }
 
-            storeS.AddMember(owningObject, member, true);
+            toolKitStore.AddMember(owningObject, member, true);
         }
 
         #endregion
