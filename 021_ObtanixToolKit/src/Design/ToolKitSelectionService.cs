@@ -176,12 +176,12 @@ namespace Obtanix.ToolKit.Design
 
             public override bool Equals(Object obj)
             {
-                GraphNodeSelection ngnSelection = obj as GraphNodeSelection;
-                if (ngnSelection == null)
+                GraphNodeSelection otherSelection = obj as GraphNodeSelection;
+                if (otherSelection == null)
                     return false;
 
                 // Return true if the fields match:
-                return Enumerable.SequenceEqual(this._selectionHierarchy, ngnSelection._selectionHierarchy);
+                return Enumerable.SequenceEqual(this._selectionHierarchy, otherSelection._selectionHierarchy);
             }
 
             public override int GetHashCode()
