@@ -183,19 +183,19 @@ namespace Obtanix.ToolKit.Search
             // on this document, so it must not be null.
             _parameterDocument = parameterDocument;
 
-            _searchUI.Navigate(NavigateToPage);
+            _searchUI.Navigate(NavigateToNode);
             // No pages setter is registered, so UpdatePagesViewModel does nothing for this search.
             _searchUI.StartSearch(StartSearch);
         }
         #endregion
 
         #region Event Handlers
-        private void NavigateToPage(object targetNavigation)
+        private void NavigateToNode(object targetNavigation)
         {
-            GenericSettingsTreeNode navigatePage = targetNavigation as GenericSettingsTreeNode;
+            GenericSettingsTreeNode settingsNode = targetNavigation as GenericSettingsTreeNode;
                         
-            if (navigatePage != null)
-                navigatePage.IsSelected = true;
+            if (settingsNode != null)
+                settingsNode.IsSelected = true;
         }
 
         private void StartSearch(string searchExpression)
@@ -233,10 +233,10 @@ namespace Obtanix.ToolKit.Search
             }
         }
 
-        private void CheckText(string searchExpression, GenericSettingsTreeNode parentNode, IList<IParameterDescriptor> paramDesciptorList)
+        private void CheckText(string searchExpression, GenericSettingsTreeNode node, IList<IParameterDescriptor> paramDesciptorList)
         {
             // A node with no descriptors adds no entry, but the callers still scan its children.
-            if ((paramDesciptorList.Count == 0) || (parentNode == null))
+            if ((paramDesciptorList.Count == 0) || (node == null))
                 return;
 
             List<SearchResultItem> results = new List<SearchResultItem>();
@@ -255,7 +255,7 @@ namespace Obtanix.ToolKit.Search
             }
             // Each node is visited once per search, so each adaptor key is added once.
             if (results.Count > 0)
-                _resultList.Add(new TreeNodeAdaptor(parentNode), results);
+                _resultList.Add(new TreeNodeAdaptor(node), results);
         }
 
         private SearchResultItem CheckText(string searchExpression, string text)
