@@ -273,10 +273,10 @@ namespace Obtanix.ToolKit.Communications
         {
             // Both boxes are parsed before the check so that each invalid box gets its own error
             // mark.
-            CanIdentifier idAdd = GetCanId(_commandIdTextBox);
-            CanIdentifier idResp = GetCanId(_responseIdTextBox);
+            CanIdentifier commandId = GetCanId(_commandIdTextBox);
+            CanIdentifier responseId = GetCanId(_responseIdTextBox);
 
-            if (null == idAdd || null == idResp)
+            if (null == commandId || null == responseId)
             {
                 return;
             }
@@ -291,7 +291,7 @@ namespace Obtanix.ToolKit.Communications
             // are not compared.
             foreach (XcpProtocolProperties.DeviceIdentifier id in _protocolProperties.LastUsedDeviceIdentifiers)
             {
-                if (id.CommandId.Value == idAdd.Value)
+                if (id.CommandId.Value == commandId.Value)
                 {
                     MessageBox.Show(this, "Device identifier is already in the list.",
                         Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -301,7 +301,7 @@ namespace Obtanix.ToolKit.Communications
 
             // The alias defaults to the command id text. The new device goes to the top of the
             // list and is also selected.
-            XcpProtocolProperties.DeviceIdentifier newDev = new XcpProtocolProperties.DeviceIdentifier(idAdd, idResp, idAdd.ToString());
+            XcpProtocolProperties.DeviceIdentifier newDev = new XcpProtocolProperties.DeviceIdentifier(commandId, responseId, commandId.ToString());
             devices.Insert(0, newDev);
             connectedDevices.Add(newDev);
             // The lists are changed only by assigning whole new arrays, never by editing the
