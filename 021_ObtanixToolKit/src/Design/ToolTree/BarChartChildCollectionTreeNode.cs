@@ -50,11 +50,11 @@ namespace Obtanix.ToolKit.Design.ToolTree
             // no index, and children matching no bar end up after the matched ones.
             foreach (Bar graphNode in _barChartDescriptor.Bars)
             {
-                ToolGraphTreeNode deviceTreeNode =
+                ToolGraphTreeNode childTreeNode =
                     (ToolGraphTreeNode)ChildNodes.FirstOrDefault(childNode => ((ToolGraphTreeNode)childNode).GraphNode == graphNode);
-                if (deviceTreeNode != null)
+                if (childTreeNode != null)
                 {
-                    ChildNodes.Move(ChildNodes.IndexOf(deviceTreeNode), newIndex);
+                    ChildNodes.Move(ChildNodes.IndexOf(childTreeNode), newIndex);
                     newIndex++;
                 }
             }

@@ -78,11 +78,11 @@ namespace Obtanix.ToolKit.Design.ToolTree
             foreach (Node graphNode in _eventStatusDescriptor.Children)
             {
                 // Every child is cast to ToolGraphTreeNode, so any other child type throws here.
-                ToolGraphTreeNode deviceTreeNode = (ToolGraphTreeNode)ChildNodes.FirstOrDefault(treeNode => ((ToolGraphTreeNode)treeNode).GraphNode == graphNode);
+                ToolGraphTreeNode childTreeNode = (ToolGraphTreeNode)ChildNodes.FirstOrDefault(treeNode => ((ToolGraphTreeNode)treeNode).GraphNode == graphNode);
 
-                if (deviceTreeNode != null)
+                if (childTreeNode != null)
                 {
-                    ChildNodes.Move(ChildNodes.IndexOf(deviceTreeNode), index);
+                    ChildNodes.Move(ChildNodes.IndexOf(childTreeNode), index);
                     index++;
                 }
             }

@@ -73,7 +73,7 @@ namespace Obtanix.ToolKit.Design.ToolTree
             int index = 0;
             foreach (Tool.ReferenceLine.ReferenceLine graphNode in _roundGaugePanelDescriptor.ReferenceLines)
             {
-                ToolGraphTreeNode childTreeNode = (ToolGraphTreeNode)ChildNodes.FirstOrDefault(deviceTreeNode => ((ToolGraphTreeNode)deviceTreeNode).GraphNode == graphNode);
+                ToolGraphTreeNode childTreeNode = (ToolGraphTreeNode)ChildNodes.FirstOrDefault(treeNode => ((ToolGraphTreeNode)treeNode).GraphNode == graphNode);
                 if (childTreeNode != null)
                 {
                     ChildNodes.Move(ChildNodes.IndexOf(childTreeNode), index);

@@ -105,11 +105,11 @@ namespace Obtanix.ToolKit.Design.ToolTree
 
             foreach (DataSeries graphNode in _xYChartDescriptor.Data)
             {
-                ToolGraphTreeNode deviceTreeNode = (ToolGraphTreeNode)ChildNodes.FirstOrDefault(treeNode => ((ToolGraphTreeNode)treeNode).GraphNode == graphNode);
+                ToolGraphTreeNode childTreeNode = (ToolGraphTreeNode)ChildNodes.FirstOrDefault(treeNode => ((ToolGraphTreeNode)treeNode).GraphNode == graphNode);
 
-                if (deviceTreeNode != null)
+                if (childTreeNode != null)
                 {
-                    ChildNodes.Move(ChildNodes.IndexOf(deviceTreeNode), index);
+                    ChildNodes.Move(ChildNodes.IndexOf(childTreeNode), index);
                     index++;
                 }
             }
