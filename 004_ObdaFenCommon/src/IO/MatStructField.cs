@@ -56,9 +56,9 @@ namespace ObdaFen.Common.IO
         public void WriteFieldName(Stream stream)
         {
             byte[] buffer = new byte[32];
-            byte[] buffer0 = System.Text.Encoding.UTF8.GetBytes(mFieldName);
+            byte[] nameBytes = System.Text.Encoding.UTF8.GetBytes(mFieldName);
 
-            System.Buffer.BlockCopy(buffer0, 0, buffer, 0, Math.Min(buffer0.Length, 31));
+            System.Buffer.BlockCopy(nameBytes, 0, buffer, 0, Math.Min(nameBytes.Length, 31));
             stream.Write(buffer, 0, buffer.Length);
         }
 

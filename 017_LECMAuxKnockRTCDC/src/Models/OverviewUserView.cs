@@ -179,12 +179,12 @@ namespace LECMAuxKnockRTCDC.Models
             }
             if (mSettings.Exists("KnockReferenceWindow"))
             {
-                KnockWindowSelect window2 = mSettings.ReadEnum<KnockWindowSelect>("KnockReferenceWindow");
-                foreach (KnockWindowViewModel knockWindow2 in viewModel.SupportedKnockReferenceWindows)
+                KnockWindowSelect referenceWindow = mSettings.ReadEnum<KnockWindowSelect>("KnockReferenceWindow");
+                foreach (KnockWindowViewModel referenceKnockWindow in viewModel.SupportedKnockReferenceWindows)
                 {
-                    if (knockWindow2.KnockWindow == window2)
+                    if (referenceKnockWindow.KnockWindow == referenceWindow)
                     {
-                        viewModel.KnockReferenceWindow = knockWindow2;
+                        viewModel.KnockReferenceWindow = referenceKnockWindow;
                     }
                 }
             }
