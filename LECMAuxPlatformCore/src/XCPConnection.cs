@@ -220,10 +220,10 @@ namespace LECMAuxPlatform.Core.Models
 
         private byte[] Address(byte command, int count, int extension, int address)
         {
-            byte[] a = BitConverter.GetBytes(address);
+            byte[] addressBytes = BitConverter.GetBytes(address);
             if (!mIsLittleEndian)
-                Array.Reverse(a);
-            return new byte[] { command, (byte)count, 0, (byte)extension, a[0], a[1], a[2], a[3] };
+                Array.Reverse(addressBytes);
+            return new byte[] { command, (byte)count, 0, (byte)extension, addressBytes[0], addressBytes[1], addressBytes[2], addressBytes[3] };
         }
 
         private bool ReadMemory(int address, int extension, int count, out byte[] buffer)

@@ -148,14 +148,14 @@ namespace LECMAuxKnockRTCDC.Models
                 viewModel.SequencerRibbonViewModel.SequenceString = mSettings.ReadString("LoopCylinderSequence");
             if (mSettings.Exists("Cylinder"))
             {
-                int menum = mSettings.ReadInt("Cylinder");
+                int cylinderNumber = mSettings.ReadInt("Cylinder");
                 // A number that matches no valid supported cylinder leaves the current selection
                 // unchanged.
-                if (menum > 0)
+                if (cylinderNumber > 0)
                 {
                     foreach (CylinderViewModel cylinder in viewModel.SupportedCylinders)
                     {
-                        if (cylinder.IsValid && cylinder.Number == menum)
+                        if (cylinder.IsValid && cylinder.Number == cylinderNumber)
                             viewModel.Cylinder = cylinder;
                     }
                 }

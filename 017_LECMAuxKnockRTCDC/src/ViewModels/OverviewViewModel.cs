@@ -2069,9 +2069,9 @@ namespace LECMAuxKnockRTCDC.ViewModels {
                 if (sfd.ShowDialog() == true) {
                     // FilterIndex is 1-based and there is only one filter, so 1 means the .mat
                     // export.
-                    Int32 df = sfd.FilterIndex;
+                    Int32 filterIndex = sfd.FilterIndex;
 
-                    if (df == 1) {
+                    if (filterIndex == 1) {
                         recorder.ExportToMatFile(sfd.FileName, mAux.Model);
                     }
                 }
