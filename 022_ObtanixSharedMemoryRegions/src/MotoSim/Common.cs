@@ -1,4 +1,4 @@
-// The files import this namespace of the product's MotoSim core and use nothing from it.
+// Stand-in for a namespace of the product's MotoSim core: the files import it and use nothing from it.
 namespace Obtanix.MotoSim.Core.Common
 {
 }
