@@ -1,4 +1,4 @@
-// Namespaces that files of this program import and whose types none of them uses; declared so the imports resolve.
+// Stand-in: namespaces that files of this program import and whose types none of them uses; declared so the imports resolve.
 namespace LECMAuxKnockRTCDC.Coms { }
 namespace LECMAuxKnockRTCDC.Globals { }
 namespace LECMAuxKnockRTCDC.Helpers.Commands { }
