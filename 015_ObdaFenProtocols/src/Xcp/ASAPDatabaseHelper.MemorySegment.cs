@@ -88,14 +88,14 @@ namespace ObdaFen.Protocols.Xcp
             if (!IsEndASAP2Keyword(ref value, ASAP2_KEYWORDS.IF_DATA))
                 throw new XCPException("Invalid IF_DATA XCP in MEMORY_SEGMENT!", ASAP2_KEYWORDS.IF_DATA, "ParseIfDataXCPSegment");
 
-            string[] t = SplitDelimitersIgnoreBetweenQuotes(sb.ToString(), WHITESPACE_DELIMITERS);
+            string[] tokens = SplitDelimitersIgnoreBetweenQuotes(sb.ToString(), WHITESPACE_DELIMITERS);
             Segment segment = null;
             int i = 0;
             XCPException Invalid(ASAP2_KEYWORDS block) => new XCPException("Invalid " + block + "!", block, "ParseIfDataXCPSegment");
-            string Take(ASAP2_KEYWORDS block) => ++i < t.Length ? t[i] : throw Invalid(block);
-            for (; i + 1 < t.Length; i++)
+            string Take(ASAP2_KEYWORDS block) => ++i < tokens.Length ? tokens[i] : throw Invalid(block);
+            for (; i + 1 < tokens.Length; i++)
             {
-                if (t[i] != A2L_BEGIN_TAG || !Enum.TryParse(t[++i], out ASAP2_KEYWORDS block))
+                if (tokens[i] != A2L_BEGIN_TAG || !Enum.TryParse(tokens[++i], out ASAP2_KEYWORDS block))
                     continue;
                 switch (block)
                 {
@@ -110,7 +110,7 @@ namespace ObdaFen.Protocols.Xcp
                         if (segment == null || !Enum.TryParse(Take(block), out CHECKSUM type))
                             throw Invalid(block);
                         var checkSum = new CheckSum(type);
-                        while (i + 2 < t.Length && t[i + 1] != A2L_END_TAG)
+                        while (i + 2 < tokens.Length && tokens[i + 1] != A2L_END_TAG)
                         {
                             string key = Take(block), arg = Take(block);
                             if (key == ASAP2_KEYWORDS.MAX_BLOCK_SIZE.ToString())
