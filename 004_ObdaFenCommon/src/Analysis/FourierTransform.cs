@@ -404,7 +404,7 @@ namespace ObdaFen.Common.Analysis {
         /// <param name="window">The input signal windowing function.</param>
         /// <returns>The DFT of the input signal.</returns>
         private static List<KeyValuePair<double, Complex>> DFT(double[] x, double fsample, FourierWindow window = FourierWindow.Rectangular) {
-            int N = (int)x.Length; 
+            int N = x.Length; 
             var result = new List<KeyValuePair<double, Complex>>(N);
             Complex wN, sum;
             double step = fsample/(double)N;
