@@ -47,7 +47,7 @@ namespace ObdaFen.Common.Extensions
                     }
                     else if (recursive)
                     {
-                        var subObj = VisualTreeHelper.GetChild(obj, i) as DependencyObject;
+                        var subObj = VisualTreeHelper.GetChild(obj, i);
                         var subItems = subObj.GetVisualChildrenOrDefault<T>(recursive);
                         if (subItems != null)
                             items.AddRange(subItems);

@@ -78,7 +78,7 @@ namespace ObdaFen.Common.IO {
           }
         }
         // Only the low 30 bits are kept. For example, 0x40000123 becomes 0x123.
-        identifier &= (int)0x3fffffff;
+        identifier &= 0x3fffffff;
         if(!(identifier < 0)) {
           return true;
         }

@@ -400,7 +400,7 @@ namespace ObdaFen.Common.IO
             {
                 var characters = System.Text.Encoding.UTF8.GetBytes(GetWritableArrayName());
                 UInt32 nameLength = (UInt32)characters.Length;
-                if (nameLength % 8 != 0) nameLength += (UInt32)(8 - (nameLength % 8));
+                if (nameLength % 8 != 0) nameLength += 8 - (nameLength % 8);
                 byte[] nameLengthData = new byte[nameLength];
                 System.Buffer.BlockCopy(characters, 0, nameLengthData, 0, characters.Length);
 
