@@ -258,8 +258,8 @@ namespace ObdaFen.Protocols.Xcp
             //Optional string of XCP_ON_x FLX1/2/3
 
             asapdevice.XCPCommon = new XCPCommon(pl, daq);
-            ((XCPCommon)asapdevice.XCPCommon).Pag = pag;
-            ((XCPCommon)asapdevice.XCPCommon).Pgm = pgm;                    
+            asapdevice.XCPCommon.Pag = pag;
+            asapdevice.XCPCommon.Pgm = pgm;                    
         }
 
         /// <summary>
@@ -355,8 +355,8 @@ namespace ObdaFen.Protocols.Xcp
             //Optional XCP_ON_CAN OR XCP_ON_x
             //Optional string of XCP_ON_x FLX1/2/3
             asapdevice.XCPCommon = new XCPCommon(pl, daq);
-            ((XCPCommon)asapdevice.XCPCommon).Pag = pag;
-            ((XCPCommon)asapdevice.XCPCommon).Pgm = pgm;                                
+            asapdevice.XCPCommon.Pag = pag;
+            asapdevice.XCPCommon.Pgm = pgm;                                
         }
 
         /// <summary>

@@ -476,7 +476,7 @@ namespace ObdaFen.Protocols.Xcp
         {
             // The division is computed at the precision of the double read from the buffer
             // combined with B.
-            return (double)(buffer.ReadFloat64FromBuffer(startIndex, isLittleEndian) / computationMethods.RationalFunction.B);
+            return buffer.ReadFloat64FromBuffer(startIndex, isLittleEndian) / computationMethods.RationalFunction.B;
         }
 
         /// <summary>
@@ -707,7 +707,7 @@ namespace ObdaFen.Protocols.Xcp
         /// <returns>The converted value.</returns>
         internal static IConvertible OffsetOnlyConvertToFloat64ScalarFromMemory(XCPComputationMethods computationMethods, byte[] buffer, int startIndex = 0, bool isLittleEndian = false)
         {
-            return (double)(buffer.ReadFloat64FromBuffer(startIndex, isLittleEndian) - computationMethods.RationalFunction.C);
+            return buffer.ReadFloat64FromBuffer(startIndex, isLittleEndian) - computationMethods.RationalFunction.C;
         }
 
         /// <summary>
@@ -935,7 +935,7 @@ namespace ObdaFen.Protocols.Xcp
         internal static IConvertible GainOffsetOnlyConvertToFloat64ScalarFromMemory(XCPComputationMethods computationMethods, byte[] buffer, int startIndex = 0, bool isLittleEndian = false)
         {
             // This is computed from the double read out of the buffer.
-            return (double)((buffer.ReadFloat64FromBuffer(startIndex, isLittleEndian) - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B);
+            return (buffer.ReadFloat64FromBuffer(startIndex, isLittleEndian) - computationMethods.RationalFunction.C) / computationMethods.RationalFunction.B;
         }
 
         /// <summary>
