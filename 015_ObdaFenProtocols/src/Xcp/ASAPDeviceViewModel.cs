@@ -123,8 +123,7 @@ namespace ObdaFen.Protocols.Xcp
         {
             // Only Name is set, so nothing specific to this device is stored in the returned
             // settings.
-            var uss = new UserSettings { Name = "ASAPDatabaseViewModel" };
-            return uss;
+            return new UserSettings { Name = "ASAPDatabaseViewModel" };
         }
 
 
