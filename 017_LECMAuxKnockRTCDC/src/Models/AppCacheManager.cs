@@ -278,8 +278,7 @@ namespace LECMAuxKnockRTCDC.Models
                 {
                     foreach (string view in databases)
                     {
-                        MonitorUserView mView = MonitorUserView.LoadFromFile(view);
-                        mMonitorUserViews.Add(mView);
+                        mMonitorUserViews.Add(MonitorUserView.LoadFromFile(view));
                     }
                 }
                 catch { }
@@ -301,8 +300,7 @@ namespace LECMAuxKnockRTCDC.Models
                 {
                     foreach (string view in databases)
                     {
-                        OverviewUserView oView = OverviewUserView.LoadFromFile(view);
-                        mOverviewUserViews.Add(oView);
+                        mOverviewUserViews.Add(OverviewUserView.LoadFromFile(view));
                     }
                 }
                 catch { }
