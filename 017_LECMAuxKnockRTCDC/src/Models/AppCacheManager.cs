@@ -230,10 +230,10 @@ namespace LECMAuxKnockRTCDC.Models
         /// </summary>
         private void Refresh()
         {
-            IEnumerable<string> databases = Directory.EnumerateFiles(DatabaseAppCacheDirectory, "*.a2ls", SearchOption.TopDirectoryOnly);
-            if (databases != null && databases.Count() > 0)
+            IEnumerable<string> cacheFiles = Directory.EnumerateFiles(DatabaseAppCacheDirectory, "*.a2ls", SearchOption.TopDirectoryOnly);
+            if (cacheFiles != null && cacheFiles.Count() > 0)
             {
-                CachedDatabaseFile = databases.ElementAt(0);
+                CachedDatabaseFile = cacheFiles.ElementAt(0);
             }
             else
             {
@@ -241,19 +241,19 @@ namespace LECMAuxKnockRTCDC.Models
                 // false.
                 CachedDatabaseFile = null;
             }
-            databases = Directory.EnumerateFiles(SecurityLibraryAppCacheDirectory, "*.dll", SearchOption.TopDirectoryOnly);
-            if (databases != null && databases.Count() > 0)
+            cacheFiles = Directory.EnumerateFiles(SecurityLibraryAppCacheDirectory, "*.dll", SearchOption.TopDirectoryOnly);
+            if (cacheFiles != null && cacheFiles.Count() > 0)
             {
-                CachedSecurityLibraryFile = databases.ElementAt(0);
+                CachedSecurityLibraryFile = cacheFiles.ElementAt(0);
             }
             else
             {
                 CachedSecurityLibraryFile = null;
             }
-            databases = Directory.EnumerateFiles(PressureWaveformsCacheDirectory, "*.xml", SearchOption.TopDirectoryOnly);
-            if (databases != null && databases.Count() > 0)
+            cacheFiles = Directory.EnumerateFiles(PressureWaveformsCacheDirectory, "*.xml", SearchOption.TopDirectoryOnly);
+            if (cacheFiles != null && cacheFiles.Count() > 0)
             {
-                CachedUserPressureWaveformsFile = databases.ElementAt(0);
+                CachedUserPressureWaveformsFile = cacheFiles.ElementAt(0);
             }
             else
             {
@@ -269,14 +269,14 @@ namespace LECMAuxKnockRTCDC.Models
                     mMonitorUserViews.Add(monitorUserView);
                 }
             }
-            databases = Directory.EnumerateFiles(MonitorUserViewsCacheDirectory, "*.xml", SearchOption.TopDirectoryOnly);
-            if (databases != null && databases.Count() > 0)
+            cacheFiles = Directory.EnumerateFiles(MonitorUserViewsCacheDirectory, "*.xml", SearchOption.TopDirectoryOnly);
+            if (cacheFiles != null && cacheFiles.Count() > 0)
             {
                 // The try wraps the whole loop. Loading stops at the first file that throws, and
                 // the views added before it remain.
                 try
                 {
-                    foreach (string view in databases)
+                    foreach (string view in cacheFiles)
                     {
                         mMonitorUserViews.Add(MonitorUserView.LoadFromFile(view));
                     }
@@ -293,12 +293,12 @@ namespace LECMAuxKnockRTCDC.Models
                     mOverviewUserViews.Add(overviewUserView);
                 }
             }
-            databases = Directory.EnumerateFiles(OverviewUserViewsCacheDirectory, "*.xml", SearchOption.TopDirectoryOnly);
-            if (databases != null && databases.Count() > 0)
+            cacheFiles = Directory.EnumerateFiles(OverviewUserViewsCacheDirectory, "*.xml", SearchOption.TopDirectoryOnly);
+            if (cacheFiles != null && cacheFiles.Count() > 0)
             {
                 try
                 {
-                    foreach (string view in databases)
+                    foreach (string view in cacheFiles)
                     {
                         mOverviewUserViews.Add(OverviewUserView.LoadFromFile(view));
                     }
