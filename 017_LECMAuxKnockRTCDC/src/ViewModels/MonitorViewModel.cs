@@ -1122,7 +1122,7 @@ namespace LECMAuxKnockRTCDC.ViewModels
 			// the upper end capped at 20. For example, Data1.Cylinder = 17 and Data8.Cylinder = 24
 			// give cylinders 17 to 20, so four updates per chart. If the capped upper end is below
 			// Data1's cylinder, the loops below run zero times.
-			int cylinder8 = Math.Min(dataInterface.Data8.Cylinder, 20);
+			int cylinder8 = Math.Min(dataInterface.Data8.Cylinder, LECMAuxModel.MAX_CYLINDERS);
 
 			// Update the managers.
 			mKnockMetricStatisticsManager.Update(dataInterface);
