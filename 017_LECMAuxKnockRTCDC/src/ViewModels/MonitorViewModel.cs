@@ -1117,12 +1117,12 @@ namespace LECMAuxKnockRTCDC.ViewModels
 			// only knock interfaces are subscribed to this handler.
 			KnockCylinderIntensityRegionDataInterface dataInterface = (KnockCylinderIntensityRegionDataInterface)sender;
 
-			int cylinder1 = dataInterface.Data1.Cylinder;
+			int firstCylinder = dataInterface.Data1.Cylinder;
 			// The cylinder range runs from Data1's cylinder to Data8's cylinder inclusive, with
 			// the upper end capped at 20. For example, Data1.Cylinder = 17 and Data8.Cylinder = 24
 			// give cylinders 17 to 20, so four updates per chart. If the capped upper end is below
 			// Data1's cylinder, the loops below run zero times.
-			int cylinder8 = Math.Min(dataInterface.Data8.Cylinder, LECMAuxModel.MAX_CYLINDERS);
+			int lastCylinder = Math.Min(dataInterface.Data8.Cylinder, LECMAuxModel.MAX_CYLINDERS);
 
 			// Update the managers.
 			mKnockMetricStatisticsManager.Update(dataInterface);
@@ -1137,7 +1137,7 @@ namespace LECMAuxKnockRTCDC.ViewModels
 				{
 					// Both ends are included, so every cylinder from the first to the capped last
 					// one is updated.
-					for (int cylinder = cylinder1; cylinder <= cylinder8; ++cylinder)
+					for (int cylinder = firstCylinder; cylinder <= lastCylinder; ++cylinder)
 					{
 						viewModel.Update(cylinder);
 					}
@@ -1149,7 +1149,7 @@ namespace LECMAuxKnockRTCDC.ViewModels
 			{
 				if (IsChartContextVisible(viewModel))
 				{
-					for (int cylinder = cylinder1; cylinder <= cylinder8; ++cylinder)
+					for (int cylinder = firstCylinder; cylinder <= lastCylinder; ++cylinder)
 					{
 						viewModel.Update(cylinder);
 					}
@@ -1162,7 +1162,7 @@ namespace LECMAuxKnockRTCDC.ViewModels
 				// Unlike every other chart here, the knock histogram view models are updated
 				// whether or not they are shown in a slot, so they keep accumulating data while
 				// hidden.
-				for (int cylinder = cylinder1; cylinder <= cylinder8; ++cylinder)
+				for (int cylinder = firstCylinder; cylinder <= lastCylinder; ++cylinder)
 				{
 					viewModel.Update(cylinder, mKnockMetricStatisticsManager);
 				}
