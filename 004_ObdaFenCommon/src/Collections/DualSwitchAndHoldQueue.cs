@@ -46,7 +46,7 @@ namespace ObdaFen.Common.Collections
             }
         }
 
-        private Boolean HoldQueue
+        private Boolean IsQueue1OnHold
         {
             get
             {
@@ -108,7 +108,7 @@ namespace ObdaFen.Common.Collections
         /// </summary>
         public Boolean EmptyHoldQueue(out IEnumerable<Tx> xValues, out IEnumerable<Ty> yValues)
         {
-            if (HoldQueue)
+            if (IsQueue1OnHold)
             {
                 xValues = mX1;
                 yValues = mY1;
@@ -127,7 +127,7 @@ namespace ObdaFen.Common.Collections
         /// </summary>
         public void ClearHoldQueue()
         {
-            if (HoldQueue)
+            if (IsQueue1OnHold)
             {
                 mX1.Clear();
                 mY1.Clear();
