@@ -1115,7 +1115,7 @@ namespace LECMAuxKnockRTCDC.ViewModels {
             IDataItem visState = mAux.RTCDCDataInterface.Model.VisualizationState;
             IDataItem resetCounter = mAux.RTCDCDataInterface.Model.ResetCycleCounter;
             IDataItem cylSelect = mAux.RTCDCDataInterface.Model.CylinderSelect;
-            IDataItem combString = mAux.RTCDCDataInterface.Model.CombustionMetricConditonal;
+            IDataItem combCondition = mAux.RTCDCDataInterface.Model.CombustionMetricConditonal;
             IDataItem combValue = mAux.RTCDCDataInterface.Model.CombustionMetricConditonalValue;
             // Snapshot of the selection at request time. The cylinder written during setup is read
             // again from the property, so a change between the two is caught by the comparison
@@ -1136,7 +1136,7 @@ namespace LECMAuxKnockRTCDC.ViewModels {
                 metricConditionValue = RTCDCCombustionMetricConditionalValue;
 
                 // The conditional is written as its Byte value.
-                if (!mAux.Connection.Download(combString.Variable, (Byte)metricCondition, out downloadResult)) {
+                if (!mAux.Connection.Download(combCondition.Variable, (Byte)metricCondition, out downloadResult)) {
                     Thread.Sleep(10);
                     continue;
                 }
@@ -1195,7 +1195,7 @@ namespace LECMAuxKnockRTCDC.ViewModels {
                     metricCondition = RTCDCCombustionMetricConditional;
                     metricConditionValue = RTCDCCombustionMetricConditionalValue;
 
-                    if (!mAux.Connection.Download(combString.Variable, (Byte)metricCondition, out downloadResult)) {
+                    if (!mAux.Connection.Download(combCondition.Variable, (Byte)metricCondition, out downloadResult)) {
                         Thread.Sleep(10);
                         break;
                     }
