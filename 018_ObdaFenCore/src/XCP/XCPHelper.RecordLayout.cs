@@ -57,24 +57,24 @@ namespace ObdaFen.Core.XCP
                 if (IsEndASAP2Keyword(ref value, ASAP2_KEYWORDS.RECORD_LAYOUT) || GetASAP2Keyword(ref value, out var nextKeyword) && nextKeyword != ASAP2_KEYWORDS.RECORD_LAYOUT)
                 {
                     // Create the keyword value for parsing
-                    String value2 = sbRecordLayout.ToString().Replace(A2L_BEGIN_TAG, string.Empty)
+                    String headerText = sbRecordLayout.ToString().Replace(A2L_BEGIN_TAG, string.Empty)
                                                              .Replace(A2L_END_TAG, string.Empty).Trim();
 
                     // Remove the keyword
-                    RemoveKeyword(ASAP2_KEYWORDS.RECORD_LAYOUT, ref value2);
+                    RemoveKeyword(ASAP2_KEYWORDS.RECORD_LAYOUT, ref headerText);
 
                     // Full blow of the description
-                    var values2 = value2.Split(NEWLINE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
+                    var headerLines = headerText.Split(NEWLINE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
                     // After the begin and end tags and the keyword are removed, the header must
                     // reduce to exactly one non-empty line, and that line is the name. A name
                     // split over two lines, or extra text on a second header line, gives a count
                     // other than one and is rejected. A header holding only the keyword gives zero
                     // lines and is rejected too.
-                    if (values2 == null || values2.Length != 1)
+                    if (headerLines == null || headerLines.Length != 1)
                         throw new XCPException("Invalid RECORD_LAYOUT!", ASAP2_KEYWORDS.RECORD_LAYOUT, "ParseRecordLayout");
 
                     // Cleanup the result
-                    String name = values2[0].Replace("\"", string.Empty).Trim();
+                    String name = headerLines[0].Replace("\"", string.Empty).Trim();
                     // Quotes are removed before this test, so a name written as just a pair of
                     // quotes ends up empty here and is rejected.
                     if (String.IsNullOrWhiteSpace(name))
@@ -112,13 +112,13 @@ namespace ObdaFen.Core.XCP
                     break;
 
                 // Read the all data until the next valid keyword
-                var value2 = String.Empty;
+                var settingText = String.Empty;
                 // This consumes the current setting and any continuation lines up to the next
-                // keyword or end tag. The whole text goes into value2, and value moves on to the
+                // keyword or end tag. The whole text goes into settingText, and value moves on to the
                 // line that starts the next setting. nextKeyword was taken from value before this
                 // call, so the branches below act on the setting just read, not the one value now
                 // holds.
-                ReadToNextASAPKeywordOrEndTag(ref value, reader, out value2);
+                ReadToNextASAPKeywordOrEndTag(ref value, reader, out settingText);
 
                 // In every branch below, token 0 is the keyword itself, so fields start at index 1
                 // and each length check counts the keyword. FNC_VALUES needs 5 tokens: keyword,
@@ -128,163 +128,163 @@ namespace ObdaFen.Core.XCP
                 if (nextKeyword == ASAP2_KEYWORDS.FNC_VALUES)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // Enum.TryParse with no ignoreCase argument matches names case-sensitively. It
                     // also accepts a numeric string, so a number in an enum field passes this
                     // check.
-                    if (values2 == null || values2.Length != 5 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype2) || !Enum.TryParse(values2[3].Trim(), out INDEX_MODE indexmode) || !Enum.TryParse(values2[4].Trim(), out ADDRESS_TYPE address))
+                    if (tokens == null || tokens.Length != 5 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype) || !Enum.TryParse(tokens[3].Trim(), out INDEX_MODE indexmode) || !Enum.TryParse(tokens[4].Trim(), out ADDRESS_TYPE address))
                         throw new XCPException("Invalid FNC_VALUES in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.FNC_VALUES, "ParseRecordLayout");
 
                     // If the same keyword appears twice in one layout, each assignment replaces
                     // the last, so the last occurrence wins. This holds for every setting below.
-                    stateRecordLayout.FunctionValues = new FunctionValues(position2, datatype2, indexmode, address);
+                    stateRecordLayout.FunctionValues = new FunctionValues(position, datatype, indexmode, address);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.IDENTIFICATION)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // IDENTIFICATION takes 3 tokens: the keyword, a position and a DATATYPE. Any
                     // other count is rejected.
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype2))
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid IDENTIFICATION in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.IDENTIFICATION, "ParseRecordLayout");
 
                     // Create the actual object
-                    stateRecordLayout.Identification = new Identification(position2, datatype2);
+                    stateRecordLayout.Identification = new Identification(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.AXIS_PTS_X)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // The axis-point settings take 5 tokens. The fourth is parsed as INDEX_ORDER,
                     // not the INDEX_MODE that FNC_VALUES uses, so the two enums are not
                     // interchangeable between these keywords.
-                    if (values2 == null || values2.Length != 5 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype2) || !Enum.TryParse(values2[3].Trim(), out INDEX_ORDER indexorder) || !Enum.TryParse(values2[4].Trim(), out ADDRESS_TYPE address))
+                    if (tokens == null || tokens.Length != 5 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype) || !Enum.TryParse(tokens[3].Trim(), out INDEX_ORDER indexorder) || !Enum.TryParse(tokens[4].Trim(), out ADDRESS_TYPE address))
                         throw new XCPException("Invalid AXIS_PTS_X in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.AXIS_PTS_X, "ParseRecordLayout");
 
                     // Only the X axis is set here. Y and Z have their own keywords and properties,
                     // and each is left untouched unless its keyword appears.
-                    stateRecordLayout.AxisPointsX = new AxisPointsX(position2, datatype2, indexorder, address);
+                    stateRecordLayout.AxisPointsX = new AxisPointsX(position, datatype, indexorder, address);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.AXIS_PTS_Y)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // Same 5-token shape and enum order as AXIS_PTS_X, applied to the Y axis.
-                    if (values2 == null || values2.Length != 5 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype2) || !Enum.TryParse(values2[3].Trim(), out INDEX_ORDER indexorder) || !Enum.TryParse(values2[4].Trim(), out ADDRESS_TYPE address))
+                    if (tokens == null || tokens.Length != 5 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype) || !Enum.TryParse(tokens[3].Trim(), out INDEX_ORDER indexorder) || !Enum.TryParse(tokens[4].Trim(), out ADDRESS_TYPE address))
                         throw new XCPException("Invalid AXIS_PTS_Y in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.AXIS_PTS_Y, "ParseRecordLayout");
 
-                    stateRecordLayout.AxisPointsY = new AxisPointsY(position2, datatype2, indexorder, address);
+                    stateRecordLayout.AxisPointsY = new AxisPointsY(position, datatype, indexorder, address);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.AXIS_PTS_Z)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // Same 5-token shape and enum order as AXIS_PTS_X, applied to the Z axis.
-                    if (values2 == null || values2.Length != 5 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype2) || !Enum.TryParse(values2[3].Trim(), out INDEX_ORDER indexorder) || !Enum.TryParse(values2[4].Trim(), out ADDRESS_TYPE address))
+                    if (tokens == null || tokens.Length != 5 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype) || !Enum.TryParse(tokens[3].Trim(), out INDEX_ORDER indexorder) || !Enum.TryParse(tokens[4].Trim(), out ADDRESS_TYPE address))
                         throw new XCPException("Invalid AXIS_PTS_Z in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.AXIS_PTS_Z, "ParseRecordLayout");
 
-                    stateRecordLayout.AxisPointsZ = new AxisPointsZ(position2, datatype2, indexorder, address);
+                    stateRecordLayout.AxisPointsZ = new AxisPointsZ(position, datatype, indexorder, address);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.AXIS_RESCALE_X)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // The rescale settings take 6 tokens. An integer for the maximum number of
                     // rescale pairs is inserted at index 3, which pushes INDEX_ORDER and
                     // ADDRESS_TYPE to indices 4 and 5. For example, "AXIS_RESCALE_X 3 UBYTE 5
                     // INDEX_INCR DIRECT" has 6 tokens with 5 as the pair count, provided the enum
                     // names match.
-                    if (values2 == null || values2.Length != 6 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype2) || !TryParseIntHexDec(values2[3].Trim(), out var maxnumberrescalepair) || !Enum.TryParse(values2[4].Trim(), out INDEX_ORDER indexorder) || !Enum.TryParse(values2[5].Trim(), out ADDRESS_TYPE address))
+                    if (tokens == null || tokens.Length != 6 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype) || !TryParseIntHexDec(tokens[3].Trim(), out var maxnumberrescalepair) || !Enum.TryParse(tokens[4].Trim(), out INDEX_ORDER indexorder) || !Enum.TryParse(tokens[5].Trim(), out ADDRESS_TYPE address))
                         throw new XCPException("Invalid AXIS_RESCALE_X in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.AXIS_RESCALE_X, "ParseRecordLayout");
 
                     // The pair count is passed through exactly as parsed. No range check is
                     // applied here, so zero or a negative value reaches the constructor as is.
-                    stateRecordLayout.AxisRescalePointsX = new AxisRescalePointsX(position2, datatype2, maxnumberrescalepair, indexorder, address);
+                    stateRecordLayout.AxisRescalePointsX = new AxisRescalePointsX(position, datatype, maxnumberrescalepair, indexorder, address);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.AXIS_RESCALE_Y)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // Same 6-token shape as AXIS_RESCALE_X, for the Y axis.
-                    if (values2 == null || values2.Length != 6 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype2) || !TryParseIntHexDec(values2[3].Trim(), out var maxnumberrescalepair) || !Enum.TryParse(values2[4].Trim(), out INDEX_ORDER indexorder) || !Enum.TryParse(values2[5].Trim(), out ADDRESS_TYPE address))
+                    if (tokens == null || tokens.Length != 6 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype) || !TryParseIntHexDec(tokens[3].Trim(), out var maxnumberrescalepair) || !Enum.TryParse(tokens[4].Trim(), out INDEX_ORDER indexorder) || !Enum.TryParse(tokens[5].Trim(), out ADDRESS_TYPE address))
                         throw new XCPException("Invalid AXIS_RESCALE_Y in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.AXIS_RESCALE_Y, "ParseRecordLayout");
 
-                    stateRecordLayout.AxisRescalePointsY = new AxisRescalePointsY(position2, datatype2, maxnumberrescalepair, indexorder, address);
+                    stateRecordLayout.AxisRescalePointsY = new AxisRescalePointsY(position, datatype, maxnumberrescalepair, indexorder, address);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.AXIS_RESCALE_Z)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // Same 6-token shape as AXIS_RESCALE_X, for the Z axis.
-                    if (values2 == null || values2.Length != 6 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype2) || !TryParseIntHexDec(values2[3].Trim(), out var maxnumberrescalepair) || !Enum.TryParse(values2[4].Trim(), out INDEX_ORDER indexorder) || !Enum.TryParse(values2[5].Trim(), out ADDRESS_TYPE address))
+                    if (tokens == null || tokens.Length != 6 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype) || !TryParseIntHexDec(tokens[3].Trim(), out var maxnumberrescalepair) || !Enum.TryParse(tokens[4].Trim(), out INDEX_ORDER indexorder) || !Enum.TryParse(tokens[5].Trim(), out ADDRESS_TYPE address))
                         throw new XCPException("Invalid AXIS_RESCALE_Z in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.AXIS_RESCALE_Z, "ParseRecordLayout");
 
-                    stateRecordLayout.AxisRescalePointsZ = new AxisRescalePointsZ(position2, datatype2, maxnumberrescalepair, indexorder, address);
+                    stateRecordLayout.AxisRescalePointsZ = new AxisRescalePointsZ(position, datatype, maxnumberrescalepair, indexorder, address);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.NO_AXIS_PTS_X)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // The NO_AXIS_PTS, NO_RESCALE, SRC_ADDR, RIP_ADDR, SHIFT_OP, OFFSET and
                     // DIST_OP settings below all share one 3-token shape: the keyword, a position
                     // parsed as hex or decimal, and a DATATYPE.
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid NO_AXIS_PTS_X in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.NO_AXIS_PTS_X, "ParseRecordLayout");
 
-                    stateRecordLayout.NumberAxisPointsX = new NumberAxisPointsX(position2, datatype);
+                    stateRecordLayout.NumberAxisPointsX = new NumberAxisPointsX(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.NO_AXIS_PTS_Y)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid NO_AXIS_PTS_Y in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.NO_AXIS_PTS_Y, "ParseRecordLayout");
 
-                    stateRecordLayout.NumberAxisPointsY = new NumberAxisPointsY(position2, datatype);
+                    stateRecordLayout.NumberAxisPointsY = new NumberAxisPointsY(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.NO_AXIS_PTS_Z)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid NO_AXIS_PTS_Z in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.NO_AXIS_PTS_Z, "ParseRecordLayout");
 
-                    stateRecordLayout.NumberAxisPointsZ = new NumberAxisPointsZ(position2, datatype);
+                    stateRecordLayout.NumberAxisPointsZ = new NumberAxisPointsZ(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.NO_RESCALE_X)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid NO_RESCALE_X in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.NO_RESCALE_X, "ParseRecordLayout");
 
-                    stateRecordLayout.NumberRescaleX = new NumberRescaleX(position2, datatype);
+                    stateRecordLayout.NumberRescaleX = new NumberRescaleX(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.NO_RESCALE_Y)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid NO_RESCALE_Y in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.NO_RESCALE_Y, "ParseRecordLayout");
 
-                    stateRecordLayout.NumberRescaleY = new NumberRescaleY(position2, datatype);
+                    stateRecordLayout.NumberRescaleY = new NumberRescaleY(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.NO_RESCALE_Z)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid NO_RESCALE_Z in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.NO_RESCALE_Z, "ParseRecordLayout");
 
-                    stateRecordLayout.NumberRescaleZ = new NumberRescaleZ(position2, datatype);
+                    stateRecordLayout.NumberRescaleZ = new NumberRescaleZ(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.FIX_NO_AXIS_PTS_X)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // FIX_NO_AXIS_PTS takes 2 tokens and carries a fixed count of axis points
                     // instead of a position and data type. The count is not range-checked here.
-                    if (values2 == null || values2.Length != 2 || !TryParseIntHexDec(values2[1].Trim(), out var numberofaxispoints))
+                    if (tokens == null || tokens.Length != 2 || !TryParseIntHexDec(tokens[1].Trim(), out var numberofaxispoints))
                         throw new XCPException("Invalid FIX_NO_AXIS_PTS_X in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.FIX_NO_AXIS_PTS_X, "ParseRecordLayout");
 
                     // The count goes straight into the constructor. Any limit on zero or on very
@@ -294,9 +294,9 @@ namespace ObdaFen.Core.XCP
                 else if (nextKeyword == ASAP2_KEYWORDS.FIX_NO_AXIS_PTS_Y)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // Same 2-token shape as FIX_NO_AXIS_PTS_X, for the Y axis.
-                    if (values2 == null || values2.Length != 2 || !TryParseIntHexDec(values2[1].Trim(), out var numberofaxispoints))
+                    if (tokens == null || tokens.Length != 2 || !TryParseIntHexDec(tokens[1].Trim(), out var numberofaxispoints))
                         throw new XCPException("Invalid FIX_NO_AXIS_PTS_Y in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.FIX_NO_AXIS_PTS_Y, "ParseRecordLayout");
 
                     stateRecordLayout.FixNumberAxisPointsY = new FixNumberAxisPointsY(numberofaxispoints);
@@ -304,9 +304,9 @@ namespace ObdaFen.Core.XCP
                 else if (nextKeyword == ASAP2_KEYWORDS.FIX_NO_AXIS_PTS_Z)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // Same 2-token shape as FIX_NO_AXIS_PTS_X, for the Z axis.
-                    if (values2 == null || values2.Length != 2 || !TryParseIntHexDec(values2[1].Trim(), out var numberofaxispoints))
+                    if (tokens == null || tokens.Length != 2 || !TryParseIntHexDec(tokens[1].Trim(), out var numberofaxispoints))
                         throw new XCPException("Invalid FIX_NO_AXIS_PTS_Z in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.FIX_NO_AXIS_PTS_Z, "ParseRecordLayout");
 
                     stateRecordLayout.FixNumberAxisPointsZ = new FixNumberAxisPointsZ(numberofaxispoints);
@@ -314,161 +314,161 @@ namespace ObdaFen.Core.XCP
                 else if (nextKeyword == ASAP2_KEYWORDS.SRC_ADDR_X)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // The source address position is parsed like the other positions, so both hex
                     // and decimal forms are accepted.
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid SRC_ADDR_X in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.SRC_ADDR_X, "ParseRecordLayout");
 
-                    stateRecordLayout.SourceAddressX = new SourceAddressX(position2, datatype);
+                    stateRecordLayout.SourceAddressX = new SourceAddressX(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.SRC_ADDR_Y)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid SRC_ADDR_Y in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.SRC_ADDR_Y, "ParseRecordLayout");
 
-                    stateRecordLayout.SourceAddressY = new SourceAddressY(position2, datatype);
+                    stateRecordLayout.SourceAddressY = new SourceAddressY(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.SRC_ADDR_Z)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid SRC_ADDR_Z in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.SRC_ADDR_Z, "ParseRecordLayout");
 
-                    stateRecordLayout.SourceAddressZ = new SourceAddressZ(position2, datatype);
+                    stateRecordLayout.SourceAddressZ = new SourceAddressZ(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.RIP_ADDR_X)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // The RIP_ADDR settings cover four axes, W, X, Y and Z, while the other
                     // per-axis keywords here stop at Z.
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid RIP_ADDR_X in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.RIP_ADDR_X, "ParseRecordLayout");
 
-                    stateRecordLayout.RIPAddressX = new RIPAddressX(position2, datatype);
+                    stateRecordLayout.RIPAddressX = new RIPAddressX(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.RIP_ADDR_Y)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid RIP_ADDR_Y in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.RIP_ADDR_Y, "ParseRecordLayout");
 
-                    stateRecordLayout.RIPAddressY = new RIPAddressY(position2, datatype);
+                    stateRecordLayout.RIPAddressY = new RIPAddressY(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.RIP_ADDR_Z)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid RIP_ADDR_Z in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.RIP_ADDR_Z, "ParseRecordLayout");
 
-                    stateRecordLayout.RIPAddressZ = new RIPAddressZ(position2, datatype);
+                    stateRecordLayout.RIPAddressZ = new RIPAddressZ(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.RIP_ADDR_W)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // W is the one extra axis that only RIP_ADDR has. It uses the same 3-token
                     // shape as the rest.
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid RIP_ADDR_W in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.RIP_ADDR_W, "ParseRecordLayout");
 
-                    stateRecordLayout.RIPAddressW = new RIPAddressW(position2, datatype);
+                    stateRecordLayout.RIPAddressW = new RIPAddressW(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.SHIFT_OP_X)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid SHIFT_OP_X in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.SHIFT_OP_X, "ParseRecordLayout");
 
-                    stateRecordLayout.ShiftOperationX = new ShiftOperationX(position2, datatype);
+                    stateRecordLayout.ShiftOperationX = new ShiftOperationX(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.SHIFT_OP_Y)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid SHIFT_OP_Y in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.SHIFT_OP_Y, "ParseRecordLayout");
 
-                    stateRecordLayout.ShiftOperationY = new ShiftOperationY(position2, datatype);
+                    stateRecordLayout.ShiftOperationY = new ShiftOperationY(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.SHIFT_OP_Z)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid SHIFT_OP_Z in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.SHIFT_OP_Z, "ParseRecordLayout");
 
-                    stateRecordLayout.ShiftOperationZ = new ShiftOperationZ(position2, datatype);
+                    stateRecordLayout.ShiftOperationZ = new ShiftOperationZ(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.OFFSET_X)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid OFFSET_X in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.OFFSET_X, "ParseRecordLayout");
 
-                    stateRecordLayout.OffsetOperationX = new OffsetOperationX(position2, datatype);
+                    stateRecordLayout.OffsetOperationX = new OffsetOperationX(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.OFFSET_Y)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid OFFSET_Y in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.OFFSET_Y, "ParseRecordLayout");
 
-                    stateRecordLayout.OffsetOperationY = new OffsetOperationY(position2, datatype);
+                    stateRecordLayout.OffsetOperationY = new OffsetOperationY(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.OFFSET_Z)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid OFFSET_Z in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.OFFSET_Z, "ParseRecordLayout");
 
-                    stateRecordLayout.OffsetOperationZ = new OffsetOperationZ(position2, datatype);
+                    stateRecordLayout.OffsetOperationZ = new OffsetOperationZ(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.DIST_OP_X)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid DIST_OP_X in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.DIST_OP_X, "ParseRecordLayout");
 
-                    stateRecordLayout.DistanceOperationX = new DistanceOperationX(position2, datatype);
+                    stateRecordLayout.DistanceOperationX = new DistanceOperationX(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.DIST_OP_Y)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid DIST_OP_Y in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.DIST_OP_Y, "ParseRecordLayout");
 
-                    stateRecordLayout.DistanceOperationY = new DistanceOperationY(position2, datatype);
+                    stateRecordLayout.DistanceOperationY = new DistanceOperationY(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.DIST_OP_Z)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATATYPE datatype))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATATYPE datatype))
                         throw new XCPException("Invalid DIST_OP_Z in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.DIST_OP_Z, "ParseRecordLayout");
 
-                    stateRecordLayout.DistanceOperationZ = new DistanceOperationZ(position2, datatype);
+                    stateRecordLayout.DistanceOperationZ = new DistanceOperationZ(position, datatype);
                 }
                 else if (nextKeyword == ASAP2_KEYWORDS.ALIGNMENT_BYTE)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // The alignment settings take 2 tokens and store the parsed integer directly
                     // on the layout, with no wrapper object. The value is not checked for zero or
                     // for being a power of two.
-                    if (values2 == null || values2.Length != 2 || !TryParseIntHexDec(values2[1].Trim(), out var alignmentbyte))
+                    if (tokens == null || tokens.Length != 2 || !TryParseIntHexDec(tokens[1].Trim(), out var alignmentbyte))
                         throw new XCPException("Invalid ALIGNMENT_BYTE in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.ALIGNMENT_BYTE, "ParseRecordLayout");
 
                     stateRecordLayout.AlignmentByte = alignmentbyte;
@@ -476,8 +476,8 @@ namespace ObdaFen.Core.XCP
                 else if (nextKeyword == ASAP2_KEYWORDS.ALIGNMENT_WORD)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 2 || !TryParseIntHexDec(values2[1].Trim(), out var alignmentword))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 2 || !TryParseIntHexDec(tokens[1].Trim(), out var alignmentword))
                         throw new XCPException("Invalid ALIGNMENT_WORD in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.ALIGNMENT_WORD, "ParseRecordLayout");
 
                     stateRecordLayout.AlignmentWord = alignmentword;
@@ -485,8 +485,8 @@ namespace ObdaFen.Core.XCP
                 else if (nextKeyword == ASAP2_KEYWORDS.ALIGNMENT_LONG)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 2 || !TryParseIntHexDec(values2[1].Trim(), out var alignmentlong))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 2 || !TryParseIntHexDec(tokens[1].Trim(), out var alignmentlong))
                         throw new XCPException("Invalid ALIGNMENT_LONG in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.ALIGNMENT_LONG, "ParseRecordLayout");
 
                     stateRecordLayout.AlignmentLong = alignmentlong;
@@ -494,8 +494,8 @@ namespace ObdaFen.Core.XCP
                 else if (nextKeyword == ASAP2_KEYWORDS.ALIGNMENT_FLOAT32_IEEE)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 2 || !TryParseIntHexDec(values2[1].Trim(), out var alignmentfloat32ieee))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 2 || !TryParseIntHexDec(tokens[1].Trim(), out var alignmentfloat32ieee))
                         throw new XCPException("Invalid ALIGNMENT_FLOAT32_IEEE in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.ALIGNMENT_FLOAT32_IEEE, "ParseRecordLayout");
 
                     stateRecordLayout.AlignmentFloat32IEEE = alignmentfloat32ieee;
@@ -503,8 +503,8 @@ namespace ObdaFen.Core.XCP
                 else if (nextKeyword == ASAP2_KEYWORDS.ALIGNMENT_FLOAT64_IEEE)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (values2 == null || values2.Length != 2 || !TryParseIntHexDec(values2[1].Trim(), out var alignmentfloat64ieee))
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    if (tokens == null || tokens.Length != 2 || !TryParseIntHexDec(tokens[1].Trim(), out var alignmentfloat64ieee))
                         throw new XCPException("Invalid ALIGNMENT_FLOAT64_IEEE in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.ALIGNMENT_FLOAT64_IEEE, "ParseRecordLayout");
 
                     stateRecordLayout.AlignmentFloat64IEEE = alignmentfloat64ieee;
@@ -512,16 +512,16 @@ namespace ObdaFen.Core.XCP
                 else if (nextKeyword == ASAP2_KEYWORDS.RESERVED)
                 {
                     // Check values
-                    String[] values2 = value2.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
+                    String[] tokens = settingText.Split(WHITESPACE_DELIMITERS, System.StringSplitOptions.RemoveEmptyEntries);
                     // RESERVED uses DATASIZE in place of DATATYPE as its second field, so a data
                     // type name that is valid elsewhere can fail here. A layout can only hold one
                     // Reserved value, so a later RESERVED entry replaces an earlier one.
-                    if (values2 == null || values2.Length != 3 || !TryParseIntHexDec(values2[1].Trim(), out var position2) || !Enum.TryParse(values2[2].Trim(), out DATASIZE datasize))
+                    if (tokens == null || tokens.Length != 3 || !TryParseIntHexDec(tokens[1].Trim(), out var position) || !Enum.TryParse(tokens[2].Trim(), out DATASIZE datasize))
                         throw new XCPException("Invalid RESERVED in RECORD_LAYOUT: " + stateRecordLayout.Name, ASAP2_KEYWORDS.RESERVED, "ParseRecordLayout");
 
                     // Only the last RESERVED entry survives, because each one overwrites the
                     // previous value in this property.
-                    stateRecordLayout.Reserved = new Reserved(position2, datasize);
+                    stateRecordLayout.Reserved = new Reserved(position, datasize);
                 }
             }
             while (!reader.EndOfStream);
