@@ -114,13 +114,13 @@ namespace ObdaFen.Core.Export
                 // StartRow instead.
                 if (row < 1)
                     row = mStartRow;
-                string c1 = col, c2 = GetNextColumn(col), cell1 = string.Format("{0}{1}",c1, row), cell2 = string.Format("{0}{1}", c2, row);
+                string timeColumn = col, dataColumn = GetNextColumn(col), timeCell = string.Format("{0}{1}",timeColumn, row), dataCell = string.Format("{0}{1}", dataColumn, row);
 
                 //write the header if one has been provided
                 if (header.HasValue)
                 {
-                    mWorksheet.Range[cell1].Value = header.Value.CompleteTimeHeader;
-                    mWorksheet.Range[cell2].Value = header.Value.CompleteDataHeader;
+                    mWorksheet.Range[timeCell].Value = header.Value.CompleteTimeHeader;
+                    mWorksheet.Range[dataCell].Value = header.Value.CompleteDataHeader;
                     // Data starts on the row under the headings only when headings were written.
                     row++;
                 }
@@ -132,12 +132,12 @@ namespace ObdaFen.Core.Export
                     if (count++ % 100 == 0)
                         ReportProgress(ref worker, (count * 100) / (values.Length), string.Format("Writing {0}/{1}", count, values.Length));
 
-                    cell1 = string.Format("{0}{1}", c1, row);
+                    timeCell = string.Format("{0}{1}", timeColumn, row);
                     // Row advances after building the second cell, so both cells of a pair share
                     // one row.
-                    cell2 = string.Format("{0}{1}", c2, row++);
-                    mWorksheet.Range[cell1].Value = kvp.Key;
-                    mWorksheet.Range[cell2].Value = kvp.Value;
+                    dataCell = string.Format("{0}{1}", dataColumn, row++);
+                    mWorksheet.Range[timeCell].Value = kvp.Key;
+                    mWorksheet.Range[dataCell].Value = kvp.Value;
                 }
             }
         }
@@ -152,13 +152,13 @@ namespace ObdaFen.Core.Export
                 int count = 0;
                 if (row < 1)
                     row = mStartRow;
-                string c1 = col, c2 = GetNextColumn(col), cell1 = string.Format("{0}{1}", c1, row), cell2 = string.Format("{0}{1}", c2, row);
+                string timeColumn = col, dataColumn = GetNextColumn(col), timeCell = string.Format("{0}{1}", timeColumn, row), dataCell = string.Format("{0}{1}", dataColumn, row);
 
                 //write the header if one has been provided
                 if (header.HasValue)
                 {
-                    mWorksheet.Range[cell1].Value = header.Value.CompleteTimeHeader;
-                    mWorksheet.Range[cell2].Value = header.Value.CompleteDataHeader;
+                    mWorksheet.Range[timeCell].Value = header.Value.CompleteTimeHeader;
+                    mWorksheet.Range[dataCell].Value = header.Value.CompleteDataHeader;
                     row++;
                 }
 
@@ -169,10 +169,10 @@ namespace ObdaFen.Core.Export
                     if (count++ % 100 == 0)
                         ReportProgress(ref worker, (count * 100) / (values.Count), string.Format("Writing {0}/{1}", count, values.Count));
 
-                    cell1 = string.Format("{0}{1}", c1, row);
-                    cell2 = string.Format("{0}{1}", c2, row++);
-                    mWorksheet.Range[cell1].Value = kvp.Key;
-                    mWorksheet.Range[cell2].Value = kvp.Value;
+                    timeCell = string.Format("{0}{1}", timeColumn, row);
+                    dataCell = string.Format("{0}{1}", dataColumn, row++);
+                    mWorksheet.Range[timeCell].Value = kvp.Key;
+                    mWorksheet.Range[dataCell].Value = kvp.Value;
                 }
             }
         }
@@ -276,13 +276,13 @@ namespace ObdaFen.Core.Export
             {
                 //iterate through all worksheets and break when a duplicate name is found
                 bool dupeName = false;
-                XL.Worksheet tmpSheet;
+                XL.Worksheet sheet;
                 // The loop stops before the last sheet, which is the sheet just added or the only
                 // sheet, so it never matches its own default name.
                 for (int i = 1; i < mWorkbook.Worksheets.Count; ++i)
                 {
-                    tmpSheet = mWorkbook.Worksheets[i] as XL.Worksheet;
-                    if (tmpSheet != null && tmpSheet.Name.Equals(SheetName))
+                    sheet = mWorkbook.Worksheets[i] as XL.Worksheet;
+                    if (sheet != null && sheet.Name.Equals(SheetName))
                     {
                         dupeName = true;
                         break;
