@@ -510,23 +510,23 @@ namespace ObdaFen.Core.Analysis.Frequency
 				return fft;
 			} else {
 				// Splits into even and odd samples; each half is transformed recursively.
-				Complex[] t00 = new Complex[N / 2], t01 = new Complex[N / 2], t10, t11;
+				Complex[] even = new Complex[N / 2], odd = new Complex[N / 2], evenFft, oddFft;
 
 				for (int i = 0; i < N / 2; ++i) {
-					t00[i] = x[2 * i];
-					t01[i] = x[2 * i + 1];
+					even[i] = x[2 * i];
+					odd[i] = x[2 * i + 1];
 				}
 
-				t10 = FFT(t00, N / 2);
-				t11 = FFT(t01, N / 2);
+				evenFft = FFT(even, N / 2);
+				oddFft = FFT(odd, N / 2);
 
 				// Applies twiddle factor W(N)^i to the odd half before combining.
-				for (int i = 0; i < N / 2; ++i) t11[i] = (W(N) ^ i) * t11[i];
+				for (int i = 0; i < N / 2; ++i) oddFft[i] = (W(N) ^ i) * oddFft[i];
 				for (int i = 0; i < N / 2; ++i) {
-					fft[i] = t10[i] + t11[i];
+					fft[i] = evenFft[i] + oddFft[i];
 					// Butterfly: the second half of the output reuses the same terms with a minus
 					// sign.
-					fft[i + N / 2] = t10[i] - t11[i];
+					fft[i + N / 2] = evenFft[i] - oddFft[i];
 				}
 
 				return fft;
