@@ -2768,10 +2768,10 @@ namespace ObdaFen.Core.XCP
         {
             RemoveActiveLogMessage(name, addressOffset);
 
-            XCPOnCANLogMessage message1;
+            XCPOnCANLogMessage scalarMessage;
             // A scalar message is used unless logAsVector is set. The vector path is taken when
             // logAsVector is set or no scalar message exists.
-            if (TryGetLogMessage(name, out message1, addressOffset) && !logAsVector)
+            if (TryGetLogMessage(name, out scalarMessage, addressOffset) && !logAsVector)
             {
                 foreach (var daq in mDynamicDAQLists)
                 {
@@ -2779,12 +2779,12 @@ namespace ObdaFen.Core.XCP
                     {
                         // Messages on the on-demand list stay out of mActiveLogMessages; the timer
                         // polls them instead of DAQ packets feeding them.
-                        if (!XCPExtensions.Contains(mActiveLogMessages, message1) && !IsOnDemandDAQList(daq))
+                        if (!XCPExtensions.Contains(mActiveLogMessages, scalarMessage) && !IsOnDemandDAQList(daq))
                         {
-                            lock (mActiveLogMessages) mActiveLogMessages.Add(message1);
+                            lock (mActiveLogMessages) mActiveLogMessages.Add(scalarMessage);
                         }
 
-                        daq.AddLogMessage(message1);
+                        daq.AddLogMessage(scalarMessage);
                         SortActiveLogMessageList();
                         break;
                     }
@@ -2792,19 +2792,19 @@ namespace ObdaFen.Core.XCP
             }
             else
             {
-                XCPOnCANVectorLogMessage message2;
-                if (TryGetVectorLogMessage(name, out message2, addressOffset) && logAsVector)
+                XCPOnCANVectorLogMessage vectorMessage;
+                if (TryGetVectorLogMessage(name, out vectorMessage, addressOffset) && logAsVector)
                 {
                     foreach (var daq in mDynamicDAQLists)
                     {
                         if (daq.ListNumber == listNumber)
                         {
-                            if (!XCPExtensions.Contains(mActiveLogMessages, message2) && !IsOnDemandDAQList(daq))
+                            if (!XCPExtensions.Contains(mActiveLogMessages, vectorMessage) && !IsOnDemandDAQList(daq))
                             {
-                                lock (mActiveLogMessages) mActiveLogMessages.Add(message2);
+                                lock (mActiveLogMessages) mActiveLogMessages.Add(vectorMessage);
                             }
 
-                            daq.AddLogMessage(message2);
+                            daq.AddLogMessage(vectorMessage);
                             SortActiveLogMessageList();
                             break;
                         }
