@@ -440,13 +440,13 @@ namespace ObdaFen.Core.XCP
                 // keySize carries the buffer capacity in and the real key length out. The key is
                 // trimmed to that length, so a reported length of 4 yields a 4-byte array.
                 byte keySize = 255;
-                byte[] key2 = new byte[keySize];
-                var result = xcpComputeKeyFromSeedFun((byte)privilege, (byte)seed.Length, seed, ref keySize, key2);
+                byte[] keyBuffer = new byte[keySize];
+                var result = xcpComputeKeyFromSeedFun((byte)privilege, (byte)seed.Length, seed, ref keySize, keyBuffer);
 
                 if (result == KeyFromSeedStatus.Success)
                 {
                     key = new byte[keySize];
-                    Buffer.BlockCopy(key2, 0, key, 0, keySize);
+                    Buffer.BlockCopy(keyBuffer, 0, key, 0, keySize);
 
                     error = null;
                     return true;
@@ -563,19 +563,19 @@ namespace ObdaFen.Core.XCP
 
                 byte xcpPrivilege = (byte)privilege;
                 byte keySize = 255;
-                byte[] key2 = new byte[keySize];
+                byte[] keyBuffer = new byte[keySize];
 
                 // The password is encoded with the DLL-reported encoding and sent as a zero-padded
                 // buffer of MaxPasswordSize bytes; longer encodings are cut to that size.
                 byte[] passwordBytes = mPasswordEncoding.GetBytes(password);
                 byte[] passwordBuffer = new byte[mMaxPasswordSize];
                 Buffer.BlockCopy(passwordBytes, 0, passwordBuffer, 0, Math.Min(passwordBytes.Length, mMaxPasswordSize));
-                var result = getKeyFun(securityLevel, passwordBuffer, xcpPrivilege, (byte)seed.Length, seed, ref keySize, key2);
+                var result = getKeyFun(securityLevel, passwordBuffer, xcpPrivilege, (byte)seed.Length, seed, ref keySize, keyBuffer);
 
                 if (result == KeyFromSeedStatus.Success)
                 {
                     key = new byte[keySize];
-                    Buffer.BlockCopy(key2, 0, key, 0, keySize);
+                    Buffer.BlockCopy(keyBuffer, 0, key, 0, keySize);
 
                     error = null;
                     return true;
