@@ -228,12 +228,12 @@ namespace ObdaFen.Core.XCP
                     }
                     for (int j = 0; j < outTokens.Length; j++)
                     {
-                        float item2;
-                        if (!float.TryParse(outTokens[j].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out item2))
+                        float outItem;
+                        if (!float.TryParse(outTokens[j].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out outItem))
                         {
                             throw new XCPException("Invalid compute table outvals!", ASAP2_KEYWORDS.COMPU_TAB, "ParseCompuTab");
                         }
-                        outValues.Add(item2);
+                        outValues.Add(outItem);
                     }
                     // Both rows must yield at least one number before the table is built.
                     if (inValues.Count <= 0 || outValues.Count <= 0)

@@ -527,10 +527,10 @@ namespace ObdaFen.Core.XCP
 
         public override bool Convert(int value, out string result)
         {
-            KeyValuePair<int, string> result2;
-            if (mCharacteristic.Convert(value, out result2))
+            KeyValuePair<int, string> entry;
+            if (mCharacteristic.Convert(value, out entry))
             {
-                result = result2.Value;
+                result = entry.Value;
                 return true;
             }
             else

@@ -354,10 +354,10 @@ namespace ObdaFen.Core.XCP
                         }
                         break;
                     case Core.Interfaces.ValueDescription.Scalar:
-                        double doubleBuffer1;
-                        if (GetValue(out doubleBuffer1))
+                        double scalarBuffer;
+                        if (GetValue(out scalarBuffer))
                         {
-                            value = doubleBuffer1;
+                            value = scalarBuffer;
                         }
                         break;
                 }
