@@ -49,12 +49,12 @@ namespace ObdaFen.Core.XCP
                     // keyword and its six positional fields are left. For example, "/begin
                     // AXIS_DESCR" followed by six field lines leaves "AXIS_DESCR" plus six lines,
                     // and the keyword is removed next.
-                    string tmp = sb.ToString().Replace(A2L_BEGIN_TAG, string.Empty).Replace(A2L_END_TAG, string.Empty).Trim();
-                    RemoveKeyword(ASAP2_KEYWORDS.AXIS_DESCR, ref tmp);
+                    string headerText = sb.ToString().Replace(A2L_BEGIN_TAG, string.Empty).Replace(A2L_END_TAG, string.Empty).Trim();
+                    RemoveKeyword(ASAP2_KEYWORDS.AXIS_DESCR, ref headerText);
                     // Each positional field must sit on its own line. Two fields placed on one
                     // line give fewer than six entries and the block is rejected. Blank lines are
                     // dropped by RemoveEmptyEntries, so they do not count.
-                    string[] splitted = tmp.Split(NEWLINE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
+                    string[] splitted = headerText.Split(NEWLINE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
                     if (splitted == null || splitted.Length != 6) throw new XCPException("Invalid axis description!", ASAP2_KEYWORDS.AXIS_DESCR, "ParseAxisDescription");
 
                     // attribute of the associated axis: COM_AXIS, RES_AXIS, CURVE_AXIS, STD_AXIS, FIX_AXIS
@@ -262,7 +262,7 @@ namespace ObdaFen.Core.XCP
             // Lines are separate entries because AppendLine was used.
             string[] splitted = sb.ToString().Replace(A2L_BEGIN_TAG, string.Empty).Split(NEWLINE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
             if (splitted == null || splitted.Length == 0) throw new XCPException("Invalid BIT_OPERATION", ASAP2_KEYWORDS.BIT_OPERATION, "ParseBitOperation");
-            int tmp;
+            int shift;
             for (int i = 0; i < splitted.Length; i++)
             {
                 value = splitted[i];
@@ -276,14 +276,14 @@ namespace ObdaFen.Core.XCP
                             // Hex text is also accepted. If the keyword appears again, the later
                             // value wins.
                             RemoveKeyword(ASAP2_KEYWORDS.LEFT_SHIFT, ref value);
-                            if (!TryParseIntHexDec(value.Trim(), out tmp)) throw new XCPException("Invalid LEFT_SHIFT in BIT_OPERATION", ASAP2_KEYWORDS.LEFT_SHIFT, "ParseBitOperation");
-                            bitoperation.LeftShift = tmp;
+                            if (!TryParseIntHexDec(value.Trim(), out shift)) throw new XCPException("Invalid LEFT_SHIFT in BIT_OPERATION", ASAP2_KEYWORDS.LEFT_SHIFT, "ParseBitOperation");
+                            bitoperation.LeftShift = shift;
                             break;
 
                         case ASAP2_KEYWORDS.RIGHT_SHIFT:
                             RemoveKeyword(ASAP2_KEYWORDS.RIGHT_SHIFT, ref value);
-                            if (!TryParseIntHexDec(value.Trim(), out tmp)) throw new XCPException("Invalid RIGHT_SHIFT in BIT_OPERATION", ASAP2_KEYWORDS.RIGHT_SHIFT, "ParseBitOperation");
-                            bitoperation.RightShift = tmp;
+                            if (!TryParseIntHexDec(value.Trim(), out shift)) throw new XCPException("Invalid RIGHT_SHIFT in BIT_OPERATION", ASAP2_KEYWORDS.RIGHT_SHIFT, "ParseBitOperation");
+                            bitoperation.RightShift = shift;
                             break;
 
                         case ASAP2_KEYWORDS.SIGN_EXTEND:
