@@ -12,7 +12,7 @@ namespace ObdaFen.Core.XCP
     {
         protected Measurement mMeasurement;
         private long mNumberOfElementsEnqueuedSinceLastCleared;
-        private int bc;
+        private int mNumberOfDataElements;
 
         public override event System.Action<double, double> PushUpdate;
         public override event System.Action<IEnumerable<double>, IEnumerable<double>> PushEnumerableUpdate;
@@ -136,7 +136,7 @@ namespace ObdaFen.Core.XCP
 
         public override int NumberOfDataElements
         {
-            get { return bc; }
+            get { return mNumberOfDataElements; }
         }
 
         /// <summary>
@@ -246,9 +246,9 @@ namespace ObdaFen.Core.XCP
             mAddressOffset = addressOffset;
             mMeasurement = measurement;
             mDAQList = driver.OnDemandDaqList;
-            // bc must be set before any packet arrives. EnqueueUploadPacket matches byte counts
-            // against it, and EnqueueDAQPacket tests it.
-            this.bc = GetNumberOfDataElements(mMeasurement.Datatype);
+            // mNumberOfDataElements must be set before any packet arrives. EnqueueUploadPacket
+            // matches byte counts against it, and EnqueueDAQPacket tests it.
+            this.mNumberOfDataElements = GetNumberOfDataElements(mMeasurement.Datatype);
             mNumberOfElementsEnqueuedSinceLastCleared = 0;
             Initialize();
         }
@@ -831,7 +831,7 @@ namespace ObdaFen.Core.XCP
             if (mIsEnabled &&
                 payload.Length > DAQPayload.StartByte)
             {
-                if (bc < 8)
+                if (mNumberOfDataElements < 8)
                 {
                     double val;
                     if (InterpretBytes(payload, DAQPayload.StartByte, out val, reverseBytes))
