@@ -142,9 +142,9 @@ namespace ObdaFen.Core.XCP
             get
             {
                 XCPSecurityPrivilege reservedPrivilege;
-                string s;
+                string error;
 
-                return GetDllSupportedPrivileges(out reservedPrivilege, out s) &&
+                return GetDllSupportedPrivileges(out reservedPrivilege, out error) &&
                        ((reservedPrivilege & XCPSecurityPrivilege.Cal) != 0);
             }
         }
@@ -158,9 +158,9 @@ namespace ObdaFen.Core.XCP
             get
             {
                 XCPSecurityPrivilege reservedPrivilege;
-                string s;
+                string error;
 
-                return GetDllSupportedPrivileges(out reservedPrivilege, out s) &&
+                return GetDllSupportedPrivileges(out reservedPrivilege, out error) &&
                        ((reservedPrivilege & XCPSecurityPrivilege.Daq) != 0);
             }
         }
@@ -174,9 +174,9 @@ namespace ObdaFen.Core.XCP
             get
             {
                 XCPSecurityPrivilege reservedPrivilege;
-                string s;
+                string error;
 
-                return GetDllSupportedPrivileges(out reservedPrivilege, out s) &&
+                return GetDllSupportedPrivileges(out reservedPrivilege, out error) &&
                        ((reservedPrivilege & XCPSecurityPrivilege.Pgm) != 0);
             }
         }
@@ -190,9 +190,9 @@ namespace ObdaFen.Core.XCP
             get
             {
                 XCPSecurityPrivilege reservedPrivilege;
-                string s;
+                string error;
 
-                return GetDllSupportedPrivileges(out reservedPrivilege, out s) &&
+                return GetDllSupportedPrivileges(out reservedPrivilege, out error) &&
                        ((reservedPrivilege & XCPSecurityPrivilege.Stim) != 0);
             }
         }
