@@ -47,8 +47,8 @@ namespace ObdaFen.Core.CAN
 
         public static string GetChannelDriverFileVersion(this CANChannel channel)
         {
-            var v = GetData(channel, Canlib.canCHANNELDATA_DRIVER_FILE_VERSION) as int[];
-            return v != null && v.Length == 4 ? string.Format("Major: {0}, Minor: {1}, Build: {2}", v[3], v[2], v[0]) : NOT_AVAILABLE;
+            var version = GetData(channel, Canlib.canCHANNELDATA_DRIVER_FILE_VERSION) as int[];
+            return version != null && version.Length == 4 ? string.Format("Major: {0}, Minor: {1}, Build: {2}", version[3], version[2], version[0]) : NOT_AVAILABLE;
         }
 
         public static string GetCardSerialNumber(this CANChannel channel)

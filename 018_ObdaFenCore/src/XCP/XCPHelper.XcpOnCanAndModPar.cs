@@ -48,9 +48,9 @@ namespace ObdaFen.Core.XCP
 					// Once the begin/end tags and the keyword are removed, exactly one token must
 					// remain. For example, "/begin XCP_ON_CAN 0x0100" leaves "0x0100", which
 					// becomes version 256.
-					var s = sb.ToString().Replace(A2L_BEGIN_TAG, string.Empty).Replace(A2L_END_TAG, string.Empty).Trim();
-					RemoveKeyword(A2ML_KEYWORDS.XCP_ON_CAN, ref s);
-					words = s.Split(WHITESPACE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
+					var headerText = sb.ToString().Replace(A2L_BEGIN_TAG, string.Empty).Replace(A2L_END_TAG, string.Empty).Trim();
+					RemoveKeyword(A2ML_KEYWORDS.XCP_ON_CAN, ref headerText);
+					words = headerText.Split(WHITESPACE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
 					RemoveEmptyEntries(ref words);
 					if (words == null || words.Length != 1)
 						throw new XCPException("Invalid XCP_ON_CAN!", A2ML_KEYWORDS.XCP_ON_CAN, @"ParseXCPOnCAN");
