@@ -788,9 +788,7 @@ namespace ObdaFen.Core.XCP {
         private void SortActiveLogMessageList() {
             lock (mActiveLogMessages) {
                 mActiveLogMessages.Sort((msg1, msg2) => {
-                    DAQPayloadData ld = msg1.DAQPayload;
-
-                    return ld.ODT.CompareTo(msg2.DAQPayload.ODT);
+                    return msg1.DAQPayload.ODT.CompareTo(msg2.DAQPayload.ODT);
                 });
             }
         }
