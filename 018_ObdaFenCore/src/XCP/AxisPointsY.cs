@@ -47,7 +47,7 @@ public struct AxisPointsY: ISerializable {
 	/// in GetObjectData, or reading fails.
 	/// </summary>
 	public AxisPointsY(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 		mIndexOrder = (INDEX_ORDER)info.GetValue("IndexOrder", typeof(INDEX_ORDER));
 		mAddressType = (ADDRESS_TYPE)info.GetValue("AddressType", typeof(ADDRESS_TYPE));

@@ -43,7 +43,7 @@ public struct AxisPointsZ: ISerializable {
 	}
 
 	public AxisPointsZ(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 		mIndexOrder = (INDEX_ORDER)info.GetValue("IndexOrder", typeof(INDEX_ORDER));
 		mAddressType = (ADDRESS_TYPE)info.GetValue("AddressType", typeof(ADDRESS_TYPE));

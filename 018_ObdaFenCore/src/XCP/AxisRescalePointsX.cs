@@ -47,11 +47,11 @@ public struct AxisRescalePointsX: ISerializable {
 	}
 
 	public AxisRescalePointsX(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 		// The pair count is read as a plain Int32. Its key must stay identical to the one written
 		// in GetObjectData, and a missing entry makes deserialization throw.
-		mMaxNumberOfRescalePairs = (int)info.GetInt32("MaxNumberOfRescalePairs");
+		mMaxNumberOfRescalePairs = info.GetInt32("MaxNumberOfRescalePairs");
 		mIndexOrder = (INDEX_ORDER)info.GetValue("IndexOrder", typeof(INDEX_ORDER));
 		mAddressType = (ADDRESS_TYPE)info.GetValue("AddressType", typeof(ADDRESS_TYPE));
 	}

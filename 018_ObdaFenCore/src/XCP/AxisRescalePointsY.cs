@@ -54,9 +54,9 @@ public struct AxisRescalePointsY: ISerializable {
 	/// Reads back the same five keys that GetObjectData writes.
 	/// </summary>
 	public AxisRescalePointsY(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
-		mMaxNumberOfRescalePairs = (int)info.GetInt32("MaxNumberOfRescalePairs");
+		mMaxNumberOfRescalePairs = info.GetInt32("MaxNumberOfRescalePairs");
 		mIndexOrder = (INDEX_ORDER)info.GetValue("IndexOrder", typeof(INDEX_ORDER));
 		mAddressType = (ADDRESS_TYPE)info.GetValue("AddressType", typeof(ADDRESS_TYPE));
 	}

@@ -38,7 +38,7 @@ public struct DistanceOperationX: ISerializable {
 	/// Reads the keys GetObjectData writes, and both must stay identical.
 	/// </summary>
 	public DistanceOperationX(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

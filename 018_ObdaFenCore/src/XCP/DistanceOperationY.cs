@@ -38,7 +38,7 @@ public struct DistanceOperationY: ISerializable {
 	/// Deserialization fails if either key is missing or renamed.
 	/// </summary>
 	public DistanceOperationY(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

@@ -35,7 +35,7 @@ public struct DistanceOperationZ: ISerializable {
 	/// Deserialization fails if either key is missing or renamed.
 	/// </summary>
 	public DistanceOperationZ(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

@@ -31,7 +31,7 @@ public struct FixNumberAxisPointsX: ISerializable {
 	}
 
 	public FixNumberAxisPointsX(SerializationInfo info, StreamingContext context) {
-		mNumberOfAxisPoints = (int)info.GetInt32("NumberOfAxisPoints");
+		mNumberOfAxisPoints = info.GetInt32("NumberOfAxisPoints");
 	}
 
 #endregion

@@ -34,7 +34,7 @@ public struct FixNumberAxisPointsY: ISerializable {
 	/// Throws during deserialization if that key is absent.
 	/// </summary>
 	public FixNumberAxisPointsY(SerializationInfo info, StreamingContext context) {
-		mNumberOfAxisPoints = (int)info.GetInt32("NumberOfAxisPoints");
+		mNumberOfAxisPoints = info.GetInt32("NumberOfAxisPoints");
 	}
 
 #endregion

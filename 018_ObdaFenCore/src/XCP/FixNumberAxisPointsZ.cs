@@ -30,7 +30,7 @@ public struct FixNumberAxisPointsZ: ISerializable {
 	}
 
 	public FixNumberAxisPointsZ(SerializationInfo info, StreamingContext context) {
-		mNumberOfAxisPoints = (int)info.GetInt32("NumberOfAxisPoints");
+		mNumberOfAxisPoints = info.GetInt32("NumberOfAxisPoints");
 	}
 
 #endregion

@@ -38,7 +38,7 @@ public struct NumberAxisPointsX: ISerializable {
 	/// Keys must match GetObjectData exactly.
 	/// </summary>
 	public NumberAxisPointsX(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

@@ -37,7 +37,7 @@ public struct NumberAxisPointsY: ISerializable {
 	/// A missing key makes this constructor throw during deserialization.
 	/// </summary>
 	public NumberAxisPointsY(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

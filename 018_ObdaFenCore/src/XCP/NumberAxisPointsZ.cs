@@ -35,7 +35,7 @@ public struct NumberAxisPointsZ: ISerializable {
 	}
 
 	public NumberAxisPointsZ(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

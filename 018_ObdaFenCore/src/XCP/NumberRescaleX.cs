@@ -38,7 +38,7 @@ public struct NumberRescaleX: ISerializable {
 	/// Reads the keys written by GetObjectData.
 	/// </summary>
 	public NumberRescaleX(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

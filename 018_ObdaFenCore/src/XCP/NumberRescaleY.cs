@@ -34,7 +34,7 @@ public struct NumberRescaleY: ISerializable {
 	}
 
 	public NumberRescaleY(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

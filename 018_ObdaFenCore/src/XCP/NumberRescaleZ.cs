@@ -38,7 +38,7 @@ public struct NumberRescaleZ: ISerializable {
 	/// Keys must match those in GetObjectData.
 	/// </summary>
 	public NumberRescaleZ(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

@@ -38,7 +38,7 @@ public struct OffsetOperationZ: ISerializable {
 	/// Throws if either key is absent.
 	/// </summary>
 	public OffsetOperationZ(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

@@ -38,7 +38,7 @@ public struct RIPAddressW: ISerializable {
 	/// Keys must match those written in GetObjectData.
 	/// </summary>
 	public RIPAddressW(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

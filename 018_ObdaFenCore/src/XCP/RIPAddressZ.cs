@@ -37,7 +37,7 @@ public struct RIPAddressZ: ISerializable {
 	/// Throws during deserialization if either key is absent.
 	/// </summary>
 	public RIPAddressZ(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

@@ -142,8 +142,8 @@ namespace ObdaFen.Core.XCP
             mSegmentNumber = info.GetInt32("SegmentNumber");
             mNumberOfPages = info.GetInt32("NumberOfPages");
             mAddressExtension = info.GetInt32("AddressExtension");
-            mCompressionMethod = (byte)info.GetByte("CompressionMethod");
-            mEncryptionMethod = (byte)info.GetByte("EncryptionMethod");
+            mCompressionMethod = info.GetByte("CompressionMethod");
+            mEncryptionMethod = info.GetByte("EncryptionMethod");
             // Read as a nullable, so a segment saved without a checksum restores as null.
             mCheckSum = (CheckSum?)info.GetValue("CheckSum", typeof(CheckSum?));
             mPages = (List<Page>)info.GetValue("Pages", typeof(List<Page>));

@@ -38,7 +38,7 @@ public struct ShiftOperationX: ISerializable {
 	/// Reads the two keys written by GetObjectData.
 	/// </summary>
 	public ShiftOperationX(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

@@ -37,7 +37,7 @@ public struct ShiftOperationZ: ISerializable {
 	/// Missing keys make this constructor throw.
 	/// </summary>
 	public ShiftOperationZ(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

@@ -38,7 +38,7 @@ public struct SourceAddressX: ISerializable {
 	/// Reads the keys GetObjectData writes, so the two must stay in step.
 	/// </summary>
 	public SourceAddressX(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 

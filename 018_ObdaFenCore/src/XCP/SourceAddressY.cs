@@ -37,7 +37,7 @@ public struct SourceAddressY: ISerializable {
 	/// A missing entry makes deserialization throw rather than fall back to defaults.
 	/// </summary>
 	public SourceAddressY(SerializationInfo info, StreamingContext context) {
-		mPosition = (int)info.GetInt32("Position");
+		mPosition = info.GetInt32("Position");
 		mDatatype = (DATATYPE)info.GetValue("Datatype", typeof(DATATYPE));
 	}
 
