@@ -22,7 +22,7 @@ namespace ObdaFen
 		//Get the result of Stopwatch.ElapsedMilliseconds converted
 		//into seconds
 		public double ElapsedSeconds
-		{ get { return (double)((double)mStopWatch.ElapsedMilliseconds / (double)1000); } }
+		{ get { return (double)mStopWatch.ElapsedMilliseconds / (double)1000; } }
 
 		//Get the result of Stopwatch.ElapsedMilliseconds     
 		public double ElapsedMilliseconds

@@ -173,7 +173,7 @@ namespace ObdaFen.Core.XML
 								// Interval is in milliseconds, turned into whole sends per second
 								// with integer division; for example 300 ms gives 1000/300 = 3,
 								// and intervals above 1000 ms are rejected.
-								totalSendsPerSec = (int)(1000 / intVal);
+								totalSendsPerSec = 1000 / intVal;
 							}
 
 							if (reader.MoveToAttribute("Port"))
@@ -228,14 +228,14 @@ namespace ObdaFen.Core.XML
 								&& Int32.TryParse(reader.GetAttribute("SendCount"), out intVal)
 								&& intVal > 0 && intVal <= 10)
 							{
-								totalSendsPerSec = (int)(intVal);
+								totalSendsPerSec = intVal;
 							}
 
 							if (reader.MoveToAttribute("VectorSize")
 								&& Int32.TryParse(reader.GetAttribute("VectorSize"), out intVal)
 								&& intVal > 0)
 							{
-								vectorSize = (int)(intVal);
+								vectorSize = intVal;
 							}
 
 							if (reader.MoveToAttribute("Port"))

@@ -1762,7 +1762,7 @@ namespace ObdaFen.Core.XCP.CAN
                             result = BitConverter.GetBytes((float)value);
                             return true;
                         default:
-                            result = BitConverter.GetBytes((double)value);
+                            result = BitConverter.GetBytes(value);
                             return true;
                     }
                 }
@@ -1794,7 +1794,7 @@ namespace ObdaFen.Core.XCP.CAN
                             result = BitConverter.GetBytes((float)value).Reverse().ToArray();
                             return true;
                         default:
-                            result = BitConverter.GetBytes((double)value).Reverse().ToArray();
+                            result = BitConverter.GetBytes(value).Reverse().ToArray();
                             return true;
                     }
                 }
