@@ -380,7 +380,7 @@ namespace ObdaFen.Core.XCP
             Measurement m;
             Characteristic c;
 
-            Function temp;
+            Function ancestor;
             string path;
 
             if (function.OutMeasurement != null)
@@ -392,15 +392,15 @@ namespace ObdaFen.Core.XCP
                     if (device.Measurements.TryGetValue(identifier, out m))
                     {
                         // Reached this function in the search
-                        temp = function;
+                        ancestor = function;
 
                         // Begin building path
                         path = function.Name + PATH_DELIMITER + identifier;
 
                         // Prepend the parent functions
-                        while (!string.IsNullOrWhiteSpace(temp.Parent) && device.Functions.TryGetValue(temp.Parent, out temp))
+                        while (!string.IsNullOrWhiteSpace(ancestor.Parent) && device.Functions.TryGetValue(ancestor.Parent, out ancestor))
                         {
-                            path = temp.Name + PATH_DELIMITER + path;
+                            path = ancestor.Name + PATH_DELIMITER + path;
                         }
 
                         // Set the path of the given measurement
@@ -418,15 +418,15 @@ namespace ObdaFen.Core.XCP
                     if (device.Measurements.TryGetValue(identifier, out m))
                     {
                         // Reached this function in the search
-                        temp = function;
+                        ancestor = function;
 
                         // Begin building path
                         path = function.Name + PATH_DELIMITER + identifier;
 
                         // Prepend the parent functions
-                        while (!string.IsNullOrWhiteSpace(temp.Parent) && device.Functions.TryGetValue(temp.Parent, out temp))
+                        while (!string.IsNullOrWhiteSpace(ancestor.Parent) && device.Functions.TryGetValue(ancestor.Parent, out ancestor))
                         {
-                            path = temp.Name + PATH_DELIMITER + path;
+                            path = ancestor.Name + PATH_DELIMITER + path;
                         }
 
                         // Set the path of the given measurement
@@ -444,15 +444,15 @@ namespace ObdaFen.Core.XCP
                     if (device.Measurements.TryGetValue(identifier, out m))
                     {
                         // Reached this function in the search
-                        temp = function;
+                        ancestor = function;
 
                         // Begin building path
                         path = function.Name + PATH_DELIMITER + identifier;
 
                         // Prepend the parent functions
-                        while (!string.IsNullOrWhiteSpace(temp.Parent) && device.Functions.TryGetValue(temp.Parent, out temp))
+                        while (!string.IsNullOrWhiteSpace(ancestor.Parent) && device.Functions.TryGetValue(ancestor.Parent, out ancestor))
                         {
-                            path = temp.Name + PATH_DELIMITER + path;
+                            path = ancestor.Name + PATH_DELIMITER + path;
                         }
 
                         // Set the path of the given measurement
@@ -470,15 +470,15 @@ namespace ObdaFen.Core.XCP
                     if (device.Characteristics.TryGetValue(identifier, out c))
                     {
                         // Reached this function in the search
-                        temp = function;
+                        ancestor = function;
 
                         // Begin building path
                         path = function.Name + PATH_DELIMITER + identifier;
 
                         // Prepend the parent functions
-                        while (!string.IsNullOrWhiteSpace(temp.Parent) && device.Functions.TryGetValue(temp.Parent, out temp))
+                        while (!string.IsNullOrWhiteSpace(ancestor.Parent) && device.Functions.TryGetValue(ancestor.Parent, out ancestor))
                         {
-                            path = temp.Name + PATH_DELIMITER + path;
+                            path = ancestor.Name + PATH_DELIMITER + path;
                         }
 
                         // Set the path of the given characteristic
@@ -496,15 +496,15 @@ namespace ObdaFen.Core.XCP
                     if (device.Characteristics.TryGetValue(identifier, out c))
                     {
                         // Reached this function in the search
-                        temp = function;
+                        ancestor = function;
 
                         // Begin building path
                         path = function.Name + PATH_DELIMITER + identifier;
 
                         // Prepend the parent functions
-                        while (!string.IsNullOrWhiteSpace(temp.Parent) && device.Functions.TryGetValue(temp.Parent, out temp))
+                        while (!string.IsNullOrWhiteSpace(ancestor.Parent) && device.Functions.TryGetValue(ancestor.Parent, out ancestor))
                         {
-                            path = temp.Name + PATH_DELIMITER + path;
+                            path = ancestor.Name + PATH_DELIMITER + path;
                         }
 
                         // Set the path of the given characteristic
