@@ -708,12 +708,12 @@ namespace ObdaFen.Core.XCP
                 // module header and stays in value.
                 if (GetASAP2Keyword(ref value, out key) && key != ASAP2_KEYWORDS.MODULE)
                 {
-                    String temp = builder.ToString().Replace(A2L_BEGIN_TAG, String.Empty).Trim();
-                    RemoveKeyword(ASAP2_KEYWORDS.MODULE, ref temp);
+                    String headerText = builder.ToString().Replace(A2L_BEGIN_TAG, String.Empty).Trim();
+                    RemoveKeyword(ASAP2_KEYWORDS.MODULE, ref headerText);
                     // With "/begin" and MODULE removed, the text must split into exactly two
                     // lines: the name, then the quoted description. Name and description on one
                     // line are rejected.
-                    values = temp.Trim().Split(NEWLINE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
+                    values = headerText.Trim().Split(NEWLINE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
                     if (values == null || values.Length != 2 || String.IsNullOrEmpty(values[0]))
                         throw new XCPException("Invalid MODULE!", ASAP2_KEYWORDS.MODULE, "ParseModule");
                     name = values[0].Trim();
@@ -788,30 +788,30 @@ namespace ObdaFen.Core.XCP
                         throw new XCPException("Invalid measurement resolution!", ASAP2_KEYWORDS.MEASUREMENT, "ParseMeasurement");
 
                     //accuracy
-                    Int64 temp;
+                    Int64 hexValue;
                     // Decimal and float text is tried first, then hex through the long parser.
                     // Example: "0xFF" gives 255.0.
                     if (!Single.TryParse(values[5].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out accuracy))
                     {
-                        if (!TryParseLongHexDec(values[5].Trim(), out temp))
+                        if (!TryParseLongHexDec(values[5].Trim(), out hexValue))
                             throw new XCPException("Invalid measurement accuracy!", ASAP2_KEYWORDS.MEASUREMENT, "ParseMeasurement");
-                        accuracy = temp;
+                        accuracy = hexValue;
                     }
 
                     //lower limit
                     if (!Single.TryParse(values[6].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out lowerlimit))
                     {
-                        if (!TryParseLongHexDec(values[6].Trim(), out temp))
+                        if (!TryParseLongHexDec(values[6].Trim(), out hexValue))
                             throw new XCPException("Invalid measurement lower limit!", ASAP2_KEYWORDS.MEASUREMENT, "ParseMeasurement");
-                        lowerlimit = temp;
+                        lowerlimit = hexValue;
                     }
 
                     //upper limit
                     if (!Single.TryParse(values[7].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out upperlimit))
                     {
-                        if (!TryParseLongHexDec(values[7].Trim(), out temp))
+                        if (!TryParseLongHexDec(values[7].Trim(), out hexValue))
                             throw new XCPException("Invalid measurement upper limit!", ASAP2_KEYWORDS.MEASUREMENT, "ParseMeasurement");
-                        upperlimit = temp;
+                        upperlimit = hexValue;
                     }
 
                     //new measurement basic!
