@@ -760,19 +760,19 @@ namespace ObdaFen.Core.XCP.CAN
                 Canlib.canInitializeLibrary();
                 mStatus = canGetNumberOfChannels(out mNumOfChan);
 
-                object temp;
+                object channelData;
                 string name = "";
                 CANChannel channel = new CANChannel(-1);
                 for (int i = 0; i < mNumOfChan; i++)
                 {
                     channel.Channel = i;
-                    mStatus = canGetChannelData(i, canCHANNELDATA_CHANNEL_NAME, out temp);
-                    name = temp as string;
+                    mStatus = canGetChannelData(i, canCHANNELDATA_CHANNEL_NAME, out channelData);
+                    name = channelData as string;
                     if (name != null)
                         channel.Name = name;
-                    mStatus = canGetChannelData(i, canCHANNELDATA_CARD_TYPE, out temp);
-                    if (temp != null)
-                        channel.SetTransceiverType((UInt32)temp);
+                    mStatus = canGetChannelData(i, canCHANNELDATA_CARD_TYPE, out channelData);
+                    if (channelData != null)
+                        channel.SetTransceiverType((UInt32)channelData);
                     channel.ConnectionStatus = false;
                     mChannels.Add(channel);
                     channel = new CANChannel(-1);
