@@ -24,7 +24,7 @@ namespace ObdaFen.Core.Serial
 			interval = 0;
 
 			//Byte processing variables
-			int dbyte, typeCode;
+			int byteCount, typeCode;
 
 			//Count how many elements have been checked in the buffer so far
 			int elementsChecked = 0;
@@ -33,7 +33,7 @@ namespace ObdaFen.Core.Serial
 			// this list cannot interleave on it.
 			lock (buffer)
 			{
-				int j;
+				int checksum;
 				int i = 0;
 				//Iterate through the entire buffer
 				//-> Missed received messages can potentially contain 
@@ -47,26 +47,26 @@ namespace ObdaFen.Core.Serial
 						pid = buffer[i];
 
 						//Keep track of the checksum as a sum of bytes
-						j = (int)pid;
+						checksum = (int)pid;
 
 						//Second byte contains 4 pieces of info
 						//	1. 8th bit: 1=Signed, 0=Unsigned
 						//	2. 6th-4th bits: Enum indicating datatype
 						//	3. 3rd-2nd bits: Enum indicating precision
 						//  4. 1st-0th bits: Enum indicating whether the data is 1-byte, 2-byte, or 4-byte
-						j += buffer[i + 1];
+						checksum += buffer[i + 1];
 						typeCode = (buffer[i + 1] & 0x70) >> 4;
 						isNegative = Convert.ToBoolean(buffer[i + 1] & 0x80);
 						// The low two bits select the data length as 2^n: 0->1, 1->2, 2->4 bytes,
 						// and 3->8, which reaches the default case and is skipped.
-						dbyte = (int)Math.Pow(2, (0x03 & buffer[i + 1]));
+						byteCount = (int)Math.Pow(2, (0x03 & buffer[i + 1]));
 						precision = (buffer[i + 1] & 0x0C) >> 2;
 
 						//Third byte contains interval info (in tenths of a millisecond)
 						interval = (int)(buffer[i + 2]);
-						j += interval;
+						checksum += interval;
 
-						switch (dbyte)
+						switch (byteCount)
 						{
 							//===================
 							//---One byte cases---
@@ -78,15 +78,15 @@ namespace ObdaFen.Core.Serial
 										&& precision == 0) //Precision value should be 0 for 1-byte datatypes
 									{
 										//Assign data variable
-										data = new byte[dbyte];
+										data = new byte[byteCount];
 										data[0] = buffer[i + 3];
 
 										//Update CRC checksum
-										j += data[0];
-										j += buffer[i + 4];
+										checksum += data[0];
+										checksum += buffer[i + 4];
 
 										//Check if checksum is a multiple of 0x100
-										if (j % 0x100 == 0)
+										if (checksum % 0x100 == 0)
 										{
 											//Assign typeCode value to a datatype value
 											//Should contain 0, 1, 2 for Boolean, UInt8, Int8
@@ -144,17 +144,17 @@ namespace ObdaFen.Core.Serial
 										&& precision == 0) //Precision value should be 0 for 2-byte datatypes
 									{
 										//Assign data variable
-										data = new byte[dbyte];
+										data = new byte[byteCount];
 										data[0] = buffer[i + 3];
 										data[1] = buffer[i + 4];
 
 										//Update CRC checksum
-										j += data[0];
-										j += data[1];
-										j += buffer[i + 5];
+										checksum += data[0];
+										checksum += data[1];
+										checksum += buffer[i + 5];
 
 										//Check if checksum is a multiple of 0x100
-										if (j % 0x100 == 0)
+										if (checksum % 0x100 == 0)
 										{
 											//Assign typeCode value to a datatype value
 											//Should contain 3, 4 for UInt16, Int16, respectively
@@ -199,21 +199,21 @@ namespace ObdaFen.Core.Serial
 									if(i + 7 < buffer.Count)
 									{
 										//Assign data variable
-										data = new byte[dbyte];
+										data = new byte[byteCount];
 										data[0] = buffer[i + 3];
 										data[1] = buffer[i + 4];
 										data[2] = buffer[i + 5];
 										data[3] = buffer[i + 6];
 
 										//Update CRC checksum
-										j += data[0];
-										j += data[1];
-										j += data[2];
-										j += data[3];
-										j += buffer[i + 7];
+										checksum += data[0];
+										checksum += data[1];
+										checksum += data[2];
+										checksum += data[3];
+										checksum += buffer[i + 7];
 
 										//Check if checksum is a multiple of 0x100
-										if (j % 0x100 == 0)
+										if (checksum % 0x100 == 0)
 										{
 											//Assign typeCode value to a datatype value
 											//Should contain 5, 6, or 7 for UInt32, Int32, or Float, respectively
