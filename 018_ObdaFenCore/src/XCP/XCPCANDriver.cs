@@ -1062,12 +1062,12 @@ namespace ObdaFen.Core.XCP
         {
             ushort ret = 0;
             List<ushort> usedNumbers = new List<ushort>();
-            DAQ tempDaq = ActiveASAPDevice.XCPCommon.DAQ;
+            DAQ activeDaq = ActiveASAPDevice.XCPCommon.DAQ;
             if (ActiveASAPDevice.XCPOnCAN.OverridesDAQ)
             {
-                tempDaq = ActiveASAPDevice.XCPOnCAN.Daq;
+                activeDaq = ActiveASAPDevice.XCPOnCAN.Daq;
             }
-            foreach (var daq in tempDaq.DAQLists)
+            foreach (var daq in activeDaq.DAQLists)
             {
                 usedNumbers.Add(daq.ListNumber);
             }
