@@ -737,8 +737,7 @@ namespace ObdaFen.Core.XCP {
             lock (mSyncRoot) {
                 if (!String.IsNullOrWhiteSpace(name)) {
                     Measurement measurement;
-                    KeyValuePair<String, Int32> tmpKey = new KeyValuePair<String, Int32>(name, addressOffset);
-                    if (mTcpIpLogMessages.TryGetValue(tmpKey, out message)) {
+                    if (mTcpIpLogMessages.TryGetValue(new KeyValuePair<String, Int32>(name, addressOffset), out message)) {
                         return true;
                     }
 
