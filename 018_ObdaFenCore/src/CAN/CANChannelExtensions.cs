@@ -29,14 +29,14 @@ namespace ObdaFen.Core.CAN
 
         public static string GetHardwareRevisionNumber(this CANChannel channel)
         {
-            byte[] b = GetLongBytes(channel, Canlib.canCHANNELDATA_CARD_HARDWARE_REV);
-            return b == null ? NOT_AVAILABLE : string.Format("Major: {0}, Minor: {1}", Word(b, 4), Word(b, 6));
+            byte[] revision = GetLongBytes(channel, Canlib.canCHANNELDATA_CARD_HARDWARE_REV);
+            return revision == null ? NOT_AVAILABLE : string.Format("Major: {0}, Minor: {1}", Word(revision, 4), Word(revision, 6));
         }
 
         public static string GetFirmwareRevisionNumber(this CANChannel channel)
         {
-            byte[] b = GetLongBytes(channel, Canlib.canCHANNELDATA_CARD_FIRMWARE_REV);
-            return b == null ? NOT_AVAILABLE : string.Format("Major: {0}, Minor: {1}, Release: {2}, Build: {3}", Word(b, 0), Word(b, 2), Word(b, 4), Word(b, 6));
+            byte[] revision = GetLongBytes(channel, Canlib.canCHANNELDATA_CARD_FIRMWARE_REV);
+            return revision == null ? NOT_AVAILABLE : string.Format("Major: {0}, Minor: {1}, Release: {2}, Build: {3}", Word(revision, 0), Word(revision, 2), Word(revision, 4), Word(revision, 6));
         }
 
         public static string GetChannelPhysicalPosition(this CANChannel channel)
