@@ -71,16 +71,16 @@ namespace ObdaFen.Core.Import
 		{
 			if (!string.IsNullOrWhiteSpace(cell))
 			{
-				string r;
+				string rowText;
 
 				foreach (char ch in cell)
 				{
 					if (Char.IsDigit(ch))
 					{
-						r = cell.Remove(0, cell.IndexOf(ch));
+						rowText = cell.Remove(0, cell.IndexOf(ch));
 						column = cell.Remove(cell.IndexOf(ch), cell.Length - cell.IndexOf(ch)).ToUpper();
 
-						if (column.Length > 0 && column.All(a => Char.IsLetter(a)) && int.TryParse(r, out row))
+						if (column.Length > 0 && column.All(a => Char.IsLetter(a)) && int.TryParse(rowText, out row))
 						{
 							return true;
 						}
@@ -96,27 +96,27 @@ namespace ObdaFen.Core.Import
 
 		public bool GetNextColumn(string cell, out string next)
 		{
-			if(Split(cell, out string c, out int r))
+			if(Split(cell, out string column, out int row))
 			{
 				// The last letter is stepped. When it passes 'Z', it becomes 'A' and the letters
 				// before it are stepped in turn, so "Z5" gives "AA5" and "AZ5" gives "BA5".
-				char cn = (char)((int)c.Last() + 1);
+				char nextLetter = (char)((int)column.Last() + 1);
 
-				if(cn > 'Z')
+				if(nextLetter > 'Z')
 				{
 					next = "AA";
 
-					if (c.Length > 1 && GetNextColumn(c.Substring(0, c.Length - 1) + r, out string head) && Split(head, out string hc, out int hr))
+					if (column.Length > 1 && GetNextColumn(column.Substring(0, column.Length - 1) + row, out string head) && Split(head, out string headColumn, out int headRow))
 					{
-						next = hc + "A";
+						next = headColumn + "A";
 					}
 
-					next += r.ToString();
+					next += row.ToString();
 					return true;
 				}
 				else
 				{
-					next = string.Format("{0}{1}{2}", c.Substring(0, c.Length - 1), cn, r);
+					next = string.Format("{0}{1}{2}", column.Substring(0, column.Length - 1), nextLetter, row);
 					return true;
 				}
 			}
@@ -127,36 +127,36 @@ namespace ObdaFen.Core.Import
 
 		public bool GetPreviousColumn(string cell, out string previous)
 		{
-			if(Split(cell, out string c, out int r))
+			if(Split(cell, out string column, out int row))
 			{
 				// Column A has no predecessor, so the same cell comes back and the result is still
 				// true.
-				if(c == "A")
+				if(column == "A")
 				{
-					previous = string.Format("A{0}", r);
+					previous = string.Format("A{0}", row);
 					return true;
 				}
 				else
 				{
 					// The last letter steps back. When it drops below 'A', it becomes 'Z' and the
 					// letters before it step back in turn, so "AA3" gives "Z3" and "BA3" gives "AZ3".
-					char cp = (char)((int)c.Last() - 1);
+					char previousLetter = (char)((int)column.Last() - 1);
 
-					if(cp < 'A')
+					if(previousLetter < 'A')
 					{
 						previous = "";
-						string head = c.Substring(0, c.Length - 1);
-						if (head != "A" && GetPreviousColumn(head + r, out string prev) && Split(prev, out string pc, out int pr))
+						string head = column.Substring(0, column.Length - 1);
+						if (head != "A" && GetPreviousColumn(head + row, out string prev) && Split(prev, out string prevColumn, out int prevRow))
 						{
-							previous = pc;
+							previous = prevColumn;
 						}
 
-						previous += 'Z' + r.ToString();
+						previous += 'Z' + row.ToString();
 						return true;
 					}
 					else
 					{
-						previous = string.Format("{0}{1}{2}", c.Substring(0, c.Length - 1), cp, r);
+						previous = string.Format("{0}{1}{2}", column.Substring(0, column.Length - 1), previousLetter, row);
 						return true;
 					}
 				}
@@ -168,10 +168,10 @@ namespace ObdaFen.Core.Import
 
 		public bool GetNextRow(string cell, out string next)
 		{
-			if(Split(cell, out string c, out int r))
+			if(Split(cell, out string column, out int row))
 			{
-				r++;
-				next = string.Format("{0}{1}", c, r);
+				row++;
+				next = string.Format("{0}{1}", column, row);
 				return true;
 			}
 
@@ -181,11 +181,11 @@ namespace ObdaFen.Core.Import
 
 		public bool GetPreviousRow(string cell, out string previous)
 		{
-			if(Split(cell, out string c, out int r))
+			if(Split(cell, out string column, out int row))
 			{
 				// Clamps at row 1, so for "B1" the result is "B1" again with true.
-				r = Math.Max(--r, 1);
-				previous = string.Format("{0}{1}", c, r);
+				row = Math.Max(--row, 1);
+				previous = string.Format("{0}{1}", column, row);
 				return true;
 			}
 
@@ -195,17 +195,17 @@ namespace ObdaFen.Core.Import
 
 		public bool IsValidCell(string cell)
 		{
-			return Split(cell, out string c, out int r);
+			return Split(cell, out string column, out int row);
 		}
 
 		public int GetRowCount(string from, string to)
 		{
-			if (Split(from, out string fc, out int fr) &&
-					 Split(to, out string tc, out int tr))
+			if (Split(from, out string fromColumn, out int fromRow) &&
+					 Split(to, out string toColumn, out int toRow))
 			{
 				// Inclusive count, so A3 to A7 gives 5. The result is zero or negative when "to"
 				// lies above "from".
-				return tr - fr + 1;
+				return toRow - fromRow + 1;
 			}
 
 			return 0;
@@ -213,8 +213,8 @@ namespace ObdaFen.Core.Import
 		
 		public int GetColumnCount(string from, string to)
 		{
-			if (Split(from, out string fc, out int fr) &&
-					 Split(to, out string tc, out int tr))
+			if (Split(from, out string fromColumn, out int fromRow) &&
+					 Split(to, out string toColumn, out int toRow))
 			{
 				// The +1 makes the count inclusive, so A1 to C1 gives 3.
 				return ColumnToNumber(to) - ColumnToNumber(from) + 1;
@@ -225,8 +225,8 @@ namespace ObdaFen.Core.Import
 
 		public int CompareColumns(string from, string to)
 		{
-			if (Split(from, out string fc, out int fr) &&
-					 Split(to, out string tc, out int tr))
+			if (Split(from, out string fromColumn, out int fromRow) &&
+					 Split(to, out string toColumn, out int toRow))
 			{
 				// Columns are compared by their position, so a shorter column comes first.
 				return ColumnToNumber(from).CompareTo(ColumnToNumber(to));
@@ -237,10 +237,10 @@ namespace ObdaFen.Core.Import
 
 		public int CompareRows(string from, string to)
 		{
-			if (Split(from, out string fc, out int fr) &&
-					 Split(to, out string tc, out int tr))
+			if (Split(from, out string fromColumn, out int fromRow) &&
+					 Split(to, out string toColumn, out int toRow))
 			{
-				return fr.CompareTo(tr);
+				return fromRow.CompareTo(toRow);
 			}
 
 			return 0;
@@ -250,13 +250,13 @@ namespace ObdaFen.Core.Import
 		{
 			int number = 0;
 
-			if(Split(cell, out string c, out int r))
+			if(Split(cell, out string column, out int row))
 			{
-				for(int i = 0; i < c.Length; i++)
+				for(int i = 0; i < column.Length; i++)
 				{
 					// Base-26 value with A=1, so "AB" gives 1*26+2 = 28. The decrement below makes
 					// it zero-based, so A is 0 and AB is 27.
-					number = number * 26 + (c[i] - 'A' + 1);
+					number = number * 26 + (column[i] - 'A' + 1);
 				}
 
 				number--;
@@ -277,18 +277,18 @@ namespace ObdaFen.Core.Import
 			from = null;
 			to = null;
 
-			if (IsWorkbookOpen && Split(cell, out string cl, out int rw))
+			if (IsWorkbookOpen && Split(cell, out string column, out int row))
 			{
-				AutoSearchState ss = AutoSearchState.SearchStart;
+				AutoSearchState searchState = AutoSearchState.SearchStart;
 
 				// A filled starting cell begins the block at the start cell itself.
 				if (mWorksheet.Range[cell].Value2 != null)
 				{
-					ss = AutoSearchState.SearchEnd;
+					searchState = AutoSearchState.SearchEnd;
 					from = cell;
 				}
 
-				for (int A = 1; A < maxSearch; A++)
+				for (int searched = 1; searched < maxSearch; searched++)
 				{
 					if (worker != null)
 					{
@@ -300,12 +300,12 @@ namespace ObdaFen.Core.Import
 
 					if (GetNextRow(cell, out cell))
 					{
-						switch (ss)
+						switch (searchState)
 						{
 							case AutoSearchState.SearchStart:
 								if (mWorksheet.Range[cell].Value2 != null)
 								{
-									ss = AutoSearchState.SearchEnd;
+									searchState = AutoSearchState.SearchEnd;
 									from = cell;
 								}
 								break;
@@ -323,7 +323,7 @@ namespace ObdaFen.Core.Import
 
 				// Once a block has started, the search keeps going past maxSearch until an empty
 				// cell or a cancellation stops it.
-				if (ss == AutoSearchState.SearchEnd)
+				if (searchState == AutoSearchState.SearchEnd)
 				{
 					do
 					{
@@ -359,17 +359,17 @@ namespace ObdaFen.Core.Import
 			from = null;
 			to = null;
 
-			if (IsWorkbookOpen && Split(cell, out string cl, out int rw))
+			if (IsWorkbookOpen && Split(cell, out string column, out int row))
 			{
-				AutoSearchState ss = AutoSearchState.SearchStart;
+				AutoSearchState searchState = AutoSearchState.SearchStart;
 
 				if (mWorksheet.Range[cell].Value2 != null)
 				{
-					ss = AutoSearchState.SearchEnd;
+					searchState = AutoSearchState.SearchEnd;
 					from = cell;
 				}
 
-				for (int A = 1; A < maxSearch; A++)
+				for (int searched = 1; searched < maxSearch; searched++)
 				{
 					if (worker != null)
 					{
@@ -381,12 +381,12 @@ namespace ObdaFen.Core.Import
 
 					if (GetNextColumn(cell, out cell))
 					{
-						switch (ss)
+						switch (searchState)
 						{
 							case AutoSearchState.SearchStart:
 								if (mWorksheet.Range[cell].Value2 != null)
 								{
-									ss = AutoSearchState.SearchEnd;
+									searchState = AutoSearchState.SearchEnd;
 									from = cell;
 								}
 								break;
@@ -400,7 +400,7 @@ namespace ObdaFen.Core.Import
 					}
 				}
 
-				if (ss == AutoSearchState.SearchEnd)
+				if (searchState == AutoSearchState.SearchEnd)
 				{
 					do
 					{
