@@ -17,7 +17,7 @@ namespace ObdaFen.Core.Utility
         {
             if (obj != null)
             {
-                for (DependencyObject parent = VisualTreeHelper.GetParent(obj) as DependencyObject; parent != null; parent = VisualTreeHelper.GetParent(parent) as DependencyObject)
+                for (DependencyObject parent = VisualTreeHelper.GetParent(obj); parent != null; parent = VisualTreeHelper.GetParent(parent))
                 {
                     if (parent.GetType() == typeof(T))
                     {
@@ -36,7 +36,7 @@ namespace ObdaFen.Core.Utility
         {
             if (obj != null)
             {
-                for (DependencyObject parent = LogicalTreeHelper.GetParent(obj) as DependencyObject; parent != null; parent = LogicalTreeHelper.GetParent(parent) as DependencyObject)
+                for (DependencyObject parent = LogicalTreeHelper.GetParent(obj); parent != null; parent = LogicalTreeHelper.GetParent(parent))
                 {
                     if (parent.GetType() == typeof(T))
                     {
