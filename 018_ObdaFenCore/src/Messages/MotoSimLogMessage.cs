@@ -129,7 +129,7 @@ namespace ObdaFen.Core.Messages
 			this.mMode = (MotoSimLogMessageMode)info.GetValue("Mode", typeof(MotoSimLogMessageMode));
 			// Size is clamped on load, as the Size setter does, so the buffer gets a capacity of
 			// at least 1.
-			this.mSize = Math.Max(info.GetInt32("Size"), 1);
+			this.mSize = Math.Max(info.GetInt32("Size"), MINIMUM_SIZE);
 			this.mBuffer = new HoldBuffer<KeyValuePair<Double, Double>>(this.Size);
 		}
         #endregion
