@@ -68,7 +68,7 @@ namespace ObdaFen.Core.Messages
             {
                 // Values below 1 are raised to 1, for example -5 becomes 1. The base interval
                 // mirrors the reference afterwards.
-                mReference.Interval = Math.Max(1, value);
+                mReference.Interval = Math.Max(MINIMUM_INTERVAL_MS, value);
                 base.Interval = mReference.Interval;
             }
         }

@@ -68,7 +68,7 @@ namespace ObdaFen.Core.Messages
             {
                 // The interval is clamped to at least 1, so 0 or a negative value becomes 1. The
                 // base copy is kept in step with the reference.
-                mReference.Interval = Math.Max(1, value);
+                mReference.Interval = Math.Max(MINIMUM_INTERVAL_MS, value);
                 base.Interval = mReference.Interval;
             }
         }
