@@ -481,7 +481,7 @@ namespace ObdaFen.Core.XCP
             // worker for the same queue.
             mBusyUpdatingVisualization = true;
             mVisualizationQueue.SwitchQueueAndHold();
-            ThreadPool.QueueUserWorkItem(bg);
+            ThreadPool.QueueUserWorkItem(UpdateVisualizationOnAnotherThread);
         }
 
         /// <summary>
@@ -759,7 +759,7 @@ namespace ObdaFen.Core.XCP
         /// Pushes the held points to listeners and repeats until the queue is empty. Then it clears
         /// the busy flag so that the next full set can start a worker.
         /// </summary>
-        private void bg(object state)
+        private void UpdateVisualizationOnAnotherThread(object state)
         {
             IEnumerable<double> xValues = null, yValues = null;
             while (true)
