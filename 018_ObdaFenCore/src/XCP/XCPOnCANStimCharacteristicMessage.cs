@@ -383,7 +383,7 @@ namespace ObdaFen.Core.XCP
         {
             if (mValuePointer < Count)
             {
-                var val = mValuePointer;
+                var lastValuePointer = mValuePointer;
 
                 mValuePointer = (mValuePointer + 1) % Count;
 
@@ -392,15 +392,15 @@ namespace ObdaFen.Core.XCP
                     case Core.Messages.SimulationMode.Restart:
                         break;
                     case Core.Messages.SimulationMode.StopAtEnd:
-                        if (mValuePointer <= val)
+                        if (mValuePointer <= lastValuePointer)
                         {
-                            mValuePointer = val;
+                            mValuePointer = lastValuePointer;
                             IsEnabled = false;
                         }
                         break;
                 }
 
-                return m1DVector[val];
+                return m1DVector[lastValuePointer];
             }
             else
             {
@@ -416,7 +416,7 @@ namespace ObdaFen.Core.XCP
         {
             if (mValuePointer < mCANMessages.Count)
             {
-                var val = mValuePointer;
+                var lastValuePointer = mValuePointer;
 
                 mValuePointer = (mValuePointer + 1) % Count;
 
@@ -425,15 +425,15 @@ namespace ObdaFen.Core.XCP
                     case Core.Messages.SimulationMode.Restart:
                         break;
                     case Core.Messages.SimulationMode.StopAtEnd:
-                        if (mValuePointer <= val)
+                        if (mValuePointer <= lastValuePointer)
                         {
-                            mValuePointer = val;
+                            mValuePointer = lastValuePointer;
                             IsEnabled = false;
                         }
                         break;
                 }
 
-                return mCANMessages[val];
+                return mCANMessages[lastValuePointer];
             }
             else
             {
