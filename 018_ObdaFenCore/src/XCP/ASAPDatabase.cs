@@ -377,8 +377,8 @@ namespace ObdaFen.Core.XCP
         void AddPath(Function function, ref ASAPDevice device)
         {
             // Function Measurements
-            Measurement m;
-            Characteristic c;
+            Measurement measurement;
+            Characteristic characteristic;
 
             Function ancestor;
             string path;
@@ -389,7 +389,7 @@ namespace ObdaFen.Core.XCP
                 foreach (string identifier in function.OutMeasurement.Value.Identifiers)
                 {
                     // Does the ASAPDevice contain the given measurement? True if yes!
-                    if (device.Measurements.TryGetValue(identifier, out m))
+                    if (device.Measurements.TryGetValue(identifier, out measurement))
                     {
                         // Reached this function in the search
                         ancestor = function;
@@ -404,7 +404,7 @@ namespace ObdaFen.Core.XCP
                         }
 
                         // Set the path of the given measurement
-                        m.Path = path.Trim(PATH_DELIMETER_CHAR);
+                        measurement.Path = path.Trim(PATH_DELIMETER_CHAR);
                     }
                 }
             }
@@ -415,7 +415,7 @@ namespace ObdaFen.Core.XCP
                 foreach (string identifier in function.InMeasurement.Value.Identifiers)
                 {
                     // Does the ASAPDevice contain the given measurement? True if yes!
-                    if (device.Measurements.TryGetValue(identifier, out m))
+                    if (device.Measurements.TryGetValue(identifier, out measurement))
                     {
                         // Reached this function in the search
                         ancestor = function;
@@ -430,7 +430,7 @@ namespace ObdaFen.Core.XCP
                         }
 
                         // Set the path of the given measurement
-                        m.Path = path.Trim(PATH_DELIMETER_CHAR);
+                        measurement.Path = path.Trim(PATH_DELIMETER_CHAR);
                     }
                 }
             }
@@ -441,7 +441,7 @@ namespace ObdaFen.Core.XCP
                 foreach (string identifier in function.LocMeasurement.Value.Identifiers)
                 {
                     // Does the ASAPDevice contain the given measurement? True if yes!
-                    if (device.Measurements.TryGetValue(identifier, out m))
+                    if (device.Measurements.TryGetValue(identifier, out measurement))
                     {
                         // Reached this function in the search
                         ancestor = function;
@@ -456,7 +456,7 @@ namespace ObdaFen.Core.XCP
                         }
 
                         // Set the path of the given measurement
-                        m.Path = path.Trim(PATH_DELIMETER_CHAR);
+                        measurement.Path = path.Trim(PATH_DELIMETER_CHAR);
                     }
                 }
             }
@@ -467,7 +467,7 @@ namespace ObdaFen.Core.XCP
                 foreach (string identifier in function.DefCharacteristic.Value.Identifiers)
                 {
                     // Does the ASAPDevice contain the given characteristic? True if yes!
-                    if (device.Characteristics.TryGetValue(identifier, out c))
+                    if (device.Characteristics.TryGetValue(identifier, out characteristic))
                     {
                         // Reached this function in the search
                         ancestor = function;
@@ -482,7 +482,7 @@ namespace ObdaFen.Core.XCP
                         }
 
                         // Set the path of the given characteristic
-                        c.Path = path.Trim(PATH_DELIMETER_CHAR);
+                        characteristic.Path = path.Trim(PATH_DELIMETER_CHAR);
                     }
                 }
             }
@@ -493,7 +493,7 @@ namespace ObdaFen.Core.XCP
                 foreach (string identifier in function.RefCharacteristic.Value.Identifiers)
                 {
                     // Does the ASAPDevice contain the given characteristic? True if yes!
-                    if (device.Characteristics.TryGetValue(identifier, out c))
+                    if (device.Characteristics.TryGetValue(identifier, out characteristic))
                     {
                         // Reached this function in the search
                         ancestor = function;
@@ -508,7 +508,7 @@ namespace ObdaFen.Core.XCP
                         }
 
                         // Set the path of the given characteristic
-                        c.Path = path.Trim(PATH_DELIMETER_CHAR);
+                        characteristic.Path = path.Trim(PATH_DELIMETER_CHAR);
                     }
                 }
             }
