@@ -1,4 +1,4 @@
-// Added: the base of the adapter channels: listeners, unrecoverable errors and disposal.
+// The base of the adapter channels: listeners, unrecoverable errors and disposal.
 using System;
 using System.ComponentModel;
 

@@ -1,4 +1,4 @@
-// Added: an 11-bit standard or 29-bit extended CAN identifier, equal by size and value.
+// An 11-bit standard or 29-bit extended CAN identifier, equal by size and value.
 using System;
 
 namespace Obtanix.Can

@@ -1,4 +1,4 @@
-// Added: a CAN bus interface channel as a network; its sessions come from the protocol (CANopen or XCP) selected in its properties.
+// A CAN bus interface channel as a network; its sessions come from the protocol (CANopen or XCP) selected in its properties.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,4 @@
-// Added: the CANopen protocol settings of a CAN network: how long an SDO waits for its reply.
+// The CANopen protocol settings of a CAN network: how long an SDO waits for its reply.
 using System;
 using Obtanix.DataAccess;
 

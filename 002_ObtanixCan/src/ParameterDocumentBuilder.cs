@@ -1,4 +1,4 @@
-// Added: builds the parameter document of a CAN session with the parameter builder of the network's protocol (as Obtanix.Tcp's builder does).
+// Builds the parameter document of a CAN session with the parameter builder of the network's protocol (as Obtanix.Tcp's builder does).
 using Obtanix.DataAccess;
 using Obtanix.Settings;
 using Obtanix.Sid;

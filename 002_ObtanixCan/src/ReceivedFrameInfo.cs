@@ -1,4 +1,4 @@
-// Added: one data frame read from a CAN channel.
+// One data frame read from a CAN channel.
 using System;
 
 namespace Obtanix.Can

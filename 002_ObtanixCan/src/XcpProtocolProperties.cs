@@ -1,4 +1,4 @@
-// Added: the XCP protocol settings of a CAN network: the devices known by their command and response identifiers.
+// The XCP protocol settings of a CAN network: the devices known by their command and response identifiers.
 using System;
 using Obtanix.DataAccess;
 

@@ -1,4 +1,4 @@
-// Added: RP1210 API return codes (TMC RP1210 standard) that the channel names.
+// RP1210 API return codes (TMC RP1210 standard) that the channel names.
 namespace Obtanix.Can.RP1210
 {
     enum RP1210Error : short

@@ -1,4 +1,4 @@
-// Added: a native library loaded with LoadLibrary; its exports are bound as delegates.
+// A native library loaded with LoadLibrary; its exports are bound as delegates.
 using System;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
