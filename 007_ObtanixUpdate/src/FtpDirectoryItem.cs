@@ -1,4 +1,4 @@
-// Added: a directory of an update on an FTP host: lists, adds and removes what is under it.
+// A directory of an update on an FTP host: lists, adds and removes what is under it.
 using System;
 using System.Collections.ObjectModel;
 using System.IO;

@@ -1,4 +1,4 @@
-// Added: a file of an update on an FTP host; its directory adds and removes it.
+// A file of an update on an FTP host; its directory adds and removes it.
 using System;
 using System.IO;
 using System.Net;

@@ -1,4 +1,4 @@
-// Added: the FTP server that an update's items live on, with the account that logs in to it.
+// The FTP server that an update's items live on, with the account that logs in to it.
 using System;
 using System.IO;
 using System.Net;

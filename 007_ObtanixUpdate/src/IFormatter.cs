@@ -1,4 +1,4 @@
-// Added: receives the items of an update as Item.Render walks them.
+// Receives the items of an update as Item.Render walks them.
 namespace Obtanix.Update
 {
     public interface IFormatter

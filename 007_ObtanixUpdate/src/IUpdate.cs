@@ -1,4 +1,4 @@
-// Added: the update that a wizard loads (firmware or update files); members from the callers.
+// The update that a wizard loads (firmware or update files).
 using System;
 
 namespace Obtanix.Update

@@ -1,4 +1,4 @@
-// Added: what an update does to an item of the device's file system.
+// What an update does to an item of the device's file system.
 namespace Obtanix.Update
 {
     public enum ItemAction

@@ -1,4 +1,4 @@
-// Added: a path of names joined by '/', read from '/' or '\' separated text.
+// A path of names joined by '/', read from '/' or '\' separated text.
 using System;
 using System.Linq;
 

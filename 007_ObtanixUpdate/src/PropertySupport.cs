@@ -1,4 +1,4 @@
-// Added: the property name of a `() => Property` expression, for OnPropertyChanged.
+// The property name of a `() => Property` expression, for OnPropertyChanged.
 using System;
 using System.Linq.Expressions;
 
