@@ -1,4 +1,4 @@
-// Added: namespaces that the CANopen files import and take nothing from.
+// Namespaces that the CANopen files import and take nothing from.
 namespace Obtanix.Can.Sockets
 {
 }

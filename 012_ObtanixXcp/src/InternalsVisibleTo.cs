@@ -1,2 +1,2 @@
-// Added: the tests drive the connection and its operations directly.
+// The tests drive the connection and its operations directly.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ObtanixXcp.Tests")]

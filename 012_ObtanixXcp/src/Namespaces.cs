@@ -1,4 +1,4 @@
-// Added: namespaces that the XCP files import and take nothing from.
+// Namespaces that the XCP files import and take nothing from.
 namespace Obtanix.Utility.Collections
 {
 }

@@ -1,4 +1,4 @@
-// Added: security of an XCP session; GET_STATUS tells whether programming is protected by seed and key.
+// Security of an XCP session; GET_STATUS tells whether programming is protected by seed and key.
 using System;
 using Obtanix.DataAccess.Security;
 using Obtanix.Xcp.Command;

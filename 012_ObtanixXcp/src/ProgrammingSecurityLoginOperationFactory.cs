@@ -1,4 +1,4 @@
-// Added: programming login by seed and key: GET_SEED for the programming resource, the key from the SID's seed and key
+// Programming login by seed and key: GET_SEED for the programming resource, the key from the SID's seed and key
 // library (the ASAM XCP_ComputeKeyFromSeed export), then UNLOCK.
 using System;
 using System.Runtime.InteropServices;

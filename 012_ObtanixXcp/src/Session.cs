@@ -1,4 +1,4 @@
-// Added: one XCP slave session. It opens the transport channel, connects (CONNECT, GET_COMM_MODE_INFO), reads the
+// One XCP slave session. It opens the transport channel, connects (CONNECT, GET_COMM_MODE_INFO), reads the
 // application name (GET_ID ASAM-MC2 file name), finds a SID document and reports Connected. A communication
 // failure reconnects; a different application after a reconnect aborts the session.
 using System;

@@ -1,4 +1,4 @@
-// Added: clears a range of application memory from an address (SET_MTA, PROGRAM_CLEAR absolute).
+// Clears a range of application memory from an address (SET_MTA, PROGRAM_CLEAR absolute).
 using System;
 using Obtanix.Xcp.Command;
 

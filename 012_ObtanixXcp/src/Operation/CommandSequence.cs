@@ -1,4 +1,4 @@
-// Added: runs a fixed list of commands one after another; a timeout starts the list again.
+// Runs a fixed list of commands one after another; a timeout starts the list again.
 using System;
 
 namespace Obtanix.Xcp.Operation

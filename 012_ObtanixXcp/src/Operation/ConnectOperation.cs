@@ -1,4 +1,4 @@
-// Added: CONNECT, then GET_COMM_MODE_INFO when the slave reports the optional communication mode info.
+// CONNECT, then GET_COMM_MODE_INFO when the slave reports the optional communication mode info.
 using System;
 using Obtanix.Xcp.Command;
 

@@ -1,4 +1,4 @@
-// Added: programs one application block from an address: SET_MTA, then blocks of PROGRAM followed by PROGRAM_NEXT
+// Programs one application block from an address: SET_MTA, then blocks of PROGRAM followed by PROGRAM_NEXT
 // packets at the block size and separation time that PROGRAM_START reported. Only the last packet of a block is answered.
 using System;
 using Obtanix.Utility;

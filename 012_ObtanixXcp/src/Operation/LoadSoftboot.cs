@@ -1,4 +1,4 @@
-// Added: downloads the softboot image to its address, as a value write of raw bytes.
+// Downloads the softboot image to its address, as a value write of raw bytes.
 using System;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Utility;

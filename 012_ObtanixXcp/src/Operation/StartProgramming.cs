@@ -1,4 +1,4 @@
-// Added: points the MTA at the loaded softboot and starts programming there (SET_MTA, PROGRAM_START).
+// Points the MTA at the loaded softboot and starts programming there (SET_MTA, PROGRAM_START).
 using System;
 using Obtanix.Xcp.Command;
 

@@ -1,4 +1,4 @@
-// Added: XCP over TCP/IP: one session per device address given; the parameters are those of XCP on CAN.
+// XCP over TCP/IP: one session per device address given; the parameters are those of XCP on CAN.
 using System;
 using System.ComponentModel;
 using Obtanix.DataAccess;

@@ -1,4 +1,4 @@
-// Added: XCP on TCP/IP: each packet goes with the XCP on Ethernet header, a little-endian length and counter
+// XCP on TCP/IP: each packet goes with the XCP on Ethernet header, a little-endian length and counter
 // of two bytes each; received packets are handed on the synchronizing object's thread.
 using System;
 using System.ComponentModel;

@@ -1,4 +1,4 @@
-// Added: opens the TCP connection to one XCP device; a refused or unreachable device is reported as a connect failure.
+// Opens the TCP connection to one XCP device; a refused or unreachable device is reported as a connect failure.
 using System;
 using System.ComponentModel;
 using System.Net.Sockets;
