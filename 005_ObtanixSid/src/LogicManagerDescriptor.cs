@@ -296,23 +296,23 @@ namespace Obtanix.Sid
 			UInt32 firstByte = dataStream.ReadUInt8();
 			// High nibble is the first unary operator, low nibble the first binary one, matching
 			// the write order.
-			UInt32 Op8 = (UInt32) firstByte >> 4;
-			UInt32 Op7 = (uint) firstByte & 15;
-			elements.Add(new TextValue(Op8.ToString()));
-			elements.Add(new TextValue(Op7.ToString()));
+			UInt32 unaryOperator1 = (UInt32) firstByte >> 4;
+			UInt32 binaryOperator1 = (uint) firstByte & 15;
+			elements.Add(new TextValue(unaryOperator1.ToString()));
+			elements.Add(new TextValue(binaryOperator1.ToString()));
 
 
 			// Unary Op 2 & Binary Op 2
 			UInt32 secondByte = dataStream.ReadUInt8();
-			UInt32 Op6 = (UInt32)(secondByte >> 4);
-			UInt32 Op5 = (UInt32)(secondByte & 15);
-			elements.Add(new TextValue(Op6.ToString()));
-			elements.Add(new TextValue(Op5.ToString()));
+			UInt32 unaryOperator2 = (UInt32)(secondByte >> 4);
+			UInt32 binaryOperator2 = (UInt32)(secondByte & 15);
+			elements.Add(new TextValue(unaryOperator2.ToString()));
+			elements.Add(new TextValue(binaryOperator2.ToString()));
 
 			// Unary Op 3
 			UInt32 thirdByte = dataStream.ReadUInt8();
-			UInt32 Op2 = (UInt32)(thirdByte >> 4);
-			elements.Add(new TextValue(Op2.ToString()));
+			UInt32 unaryOperator3 = (UInt32)(thirdByte >> 4);
+			elements.Add(new TextValue(unaryOperator3.ToString()));
 
 			// Padding byte
 			dataStream.ReadUInt8();
