@@ -253,15 +253,15 @@ namespace Obtanix.Sid
 			dataStream.WriteUInt16(delayOffValue);
 
 			// Unary Op 1 & Binary Op 1
-			UInt32 firstByte = (UInt32) ((value[2].AsUInt() << 4) | value[3].AsUInt());
+			UInt32 firstByte = (value[2].AsUInt() << 4) | value[3].AsUInt();
 			dataStream.WriteUInt8((byte) firstByte);
 
 			// Unary Op 2 & Binary Op 2
-			UInt32 secondByte = (UInt32) ((value[4].AsUInt() << 4) | value[5].AsUInt() );
+			UInt32 secondByte = (value[4].AsUInt() << 4) | value[5].AsUInt();
 			dataStream.WriteUInt8((byte) secondByte);
 
 			// Unary Op 3
-			UInt32 thirdByte = (UInt32)(value[6].AsUInt() << 4);
+			UInt32 thirdByte = value[6].AsUInt() << 4;
 			dataStream.WriteUInt8((byte) thirdByte);
 
 			//Padding byte
@@ -296,22 +296,22 @@ namespace Obtanix.Sid
 			UInt32 firstByte = dataStream.ReadUInt8();
 			// High nibble is the first unary operator, low nibble the first binary one, matching
 			// the write order.
-			UInt32 unaryOperator1 = (UInt32) firstByte >> 4;
-			UInt32 binaryOperator1 = (uint) firstByte & 15;
+			UInt32 unaryOperator1 = firstByte >> 4;
+			UInt32 binaryOperator1 = firstByte & 15;
 			elements.Add(new TextValue(unaryOperator1.ToString()));
 			elements.Add(new TextValue(binaryOperator1.ToString()));
 
 
 			// Unary Op 2 & Binary Op 2
 			UInt32 secondByte = dataStream.ReadUInt8();
-			UInt32 unaryOperator2 = (UInt32)(secondByte >> 4);
-			UInt32 binaryOperator2 = (UInt32)(secondByte & 15);
+			UInt32 unaryOperator2 = secondByte >> 4;
+			UInt32 binaryOperator2 = secondByte & 15;
 			elements.Add(new TextValue(unaryOperator2.ToString()));
 			elements.Add(new TextValue(binaryOperator2.ToString()));
 
 			// Unary Op 3
 			UInt32 thirdByte = dataStream.ReadUInt8();
-			UInt32 unaryOperator3 = (UInt32)(thirdByte >> 4);
+			UInt32 unaryOperator3 = thirdByte >> 4;
 			elements.Add(new TextValue(unaryOperator3.ToString()));
 
 			// Padding byte
