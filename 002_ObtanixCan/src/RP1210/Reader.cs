@@ -118,7 +118,7 @@ namespace Obtanix.Can.RP1210
         {
             try
             {
-                int status = _canChannel.Rp1210SendCommand(39/*FLUSH_TX_RX_BUF*/, _clientID, null, 0);
+                int status = _canChannel.Rp1210SendCommand((short)RP1210_Command.FLUSH_TX_RX_BUFFERS, _clientID, null, 0);
                 if (status != 0)
                 {
                     Trace.WriteLine(String.Format("Flush Tx Rx Buffers Command status: {0}", ((RP1210Error)status).ToString()));

@@ -212,9 +212,8 @@ namespace Obtanix.Can.RP1210
 
         public override void ReceiveFilterAllow(uint idPattern, uint mask, bool isExtended)
         {
-            // Whatever the pattern, mask and format arguments, this opens every filter; command
-            // number 3 is passed literally.
-            Int16 result = Rp1210SendCommand(3, _clientID, null, 0);   // Set All Filters States to Pass
+            // Whatever the pattern, mask and format arguments, this opens every filter.
+            Int16 result = Rp1210SendCommand((short)RP1210_Command.SET_ALL_FILTERS_STATES_TO_PASS, _clientID, null, 0);   // Set All Filters States to Pass
             if (result != (int)RP1210Error.ERR_NO_ERROR)
             {
                 Trace.WriteLine(String.Format("Set All Filters States to Pass Command status: {0} {1}", ((RP1210Error)result).ToString(), GetErrorMessage(result)));
