@@ -88,7 +88,7 @@ namespace Obtanix.Can.Kvaser
             object value;
             // The returned status is ignored, and the cast below throws if the driver hands back
             // something other than a boxed long.
-            Canlib.canGetChannelData(channelNumber, 7, out value);
+            Canlib.canGetChannelData(channelNumber, Canlib.canCHANNELDATA_CARD_SERIAL_NO, out value);
             return (long)value;
         }
 
