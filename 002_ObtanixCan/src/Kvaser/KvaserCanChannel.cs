@@ -130,7 +130,7 @@ namespace Obtanix.Can.Kvaser
 
         int SetBaudRate(BaudRateMode baudRate)
         {
-            int timeSeg2, syncSeg, propSeg, samples;
+            int timeSeg2, syncJumpWidth, timeSeg1, samples;
             #region Initial driver code for retrieving bus parameters
 
             int flags = 0;
@@ -139,9 +139,9 @@ namespace Obtanix.Can.Kvaser
             // be reused; just the bit rate is replaced below.
             if (Canlib.canGetBusParams(_handle,     // Handle
                                        out initialBitRate, // Bitrate (bits/s)
-                                       out propSeg,        // tseg1
+                                       out timeSeg1,       // tseg1
                                        out timeSeg2,       // tseg2
-                                       out syncSeg,        // sjw
+                                       out syncJumpWidth,  // sjw
                                        out samples,        // number of sampling points
                                        out flags)          // Not used
             != canStatus.canOK)
@@ -155,9 +155,9 @@ namespace Obtanix.Can.Kvaser
 
             if (Canlib.canSetBusParams(_handle,     // Handle
                                        (int)initialBitRate, // Bitrate (bits/s)
-                                       propSeg,     // tseg1
+                                       timeSeg1,    // tseg1
                                        timeSeg2,     // tseg2
-                                       syncSeg,     // sjw
+                                       syncJumpWidth, // sjw
                                        samples,     // number of sampling points
                                        0)           // Not used
             != canStatus.canOK)
