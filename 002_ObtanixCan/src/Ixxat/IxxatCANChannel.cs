@@ -191,7 +191,7 @@ namespace Obtanix.Can.Ixxat
                               {
                                   FrameType = CanMsgFrameType.Data,
                                   ExtendedFrameFormat = (identifier.Size == CanIdentifier.SizeEnum.Extended),
-                                  Identifier = (uint)identifier.Value,
+                                  Identifier = identifier.Value,
                                   DataLength = (byte)data.Length
                               };
 
