@@ -61,7 +61,7 @@ namespace Obtanix.Xcp.Command
         {
             argStream.ReadUInt8(); // Reserved
 
-            _commModePgm = (byte) argStream.ReadUInt8();
+            _commModePgm = argStream.ReadUInt8();
             MaximumCommandTransferObjectSize = argStream.ReadUInt8();
             MaximumBlockSize = argStream.ReadUInt8();
             // The unit is 100 microseconds; for example, 25 becomes 25 * 10000 / 10 = 25000 ticks,
