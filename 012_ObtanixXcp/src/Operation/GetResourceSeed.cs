@@ -43,7 +43,7 @@ namespace Obtanix.Xcp.Operation
             VerifyCurrentStateIs(State.WaitForGetSeed);
             // Two bytes of each response go to the header and length field, so with a limit of 8 a
             // 10-byte seed arrives as 6 bytes and then 4.
-            var byteCount = Math.Min(_getSeed.RemainingSeedLength, RequestByteCountLimit - 2);
+            var byteCount = Math.Min(_getSeed.RemainingSeedLength, RequestByteCountLimit - GetSeed.MessageStartSize);
             CopySeedData(byteCount);
             // Only the first request uses FirstPart, and every later request uses RemainingPart
             // until the reported remainder fits in this response.

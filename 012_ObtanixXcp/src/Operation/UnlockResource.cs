@@ -59,7 +59,7 @@ namespace Obtanix.Xcp.Operation
         {
             // Two bytes per request go to the header and length field, so a 10-byte key with a
             // limit of 8 is sent as 6 bytes and then 4.
-            var numBytes = Math.Min(_key.Length - _keyPosition, RequestByteCountLimit - 2);
+            var numBytes = Math.Min(_key.Length - _keyPosition, RequestByteCountLimit - Unlock.MessageStartSize);
             var subKey = new byte[numBytes];
             Array.Copy(_key, _keyPosition, subKey, 0, numBytes);
             _keyPosition += numBytes;
