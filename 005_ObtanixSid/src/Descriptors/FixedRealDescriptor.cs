@@ -159,13 +159,13 @@ namespace Obtanix.Sid.Descriptors
             {
                 // Starts at 0.0: zero with scale 1.
                 decimal result = new decimal(0, 0, 0, false, ((byte)(1)));
-                decimal temp = 1;
+                decimal bitWeight = 1;
                 for (int i = 0; i < FractionSize; i++)
                 {
                     // Multiplies by 0.5 each pass, giving a running sum of 0.5 + 0.25 + and so on.
                     // For FractionSize 2 that is 0.5 + 0.25 = 0.75.
-                    temp = temp * new decimal(5, 0, 0, false, ((byte)(1)));
-                    result += temp;
+                    bitWeight = bitWeight * new decimal(5, 0, 0, false, ((byte)(1)));
+                    result += bitWeight;
                 }
 
                 return result;
