@@ -397,7 +397,7 @@ namespace Obtanix.Sid
 			// element parsed later replaces.
 			if (communicationHandleNode != null)
 			{
-				_communicationProperties = new CommunicationProperties((uint) XmlConvert.ToUInt32(communicationHandleNode.Value), null,
+				_communicationProperties = new CommunicationProperties(XmlConvert.ToUInt32(communicationHandleNode.Value), null,
 					null);
 			}
 		}

@@ -205,7 +205,7 @@ namespace Obtanix.Sid.Descriptors
             {
                 int size = 0;
                 // Sum of the field sizes: fields of 2, 4 and 1 bytes give 7.
-                _fields.ForEach(@field => size += (int)@field.DataTypeDescriptor.ByteCount);
+                _fields.ForEach(@field => size += @field.DataTypeDescriptor.ByteCount);
                 return size;
             }
         }
