@@ -435,26 +435,26 @@ namespace Obtanix.Sid.Descriptors
         }
 
 
-        private EnumerationElement GetEnumElement(TextValue tOrN)
+        private EnumerationElement GetEnumElement(TextValue textOrNumber)
         {
-            long tOrNAsLong;
+            long textOrNumberAsLong;
             // The text is parsed with its own culture, so group separators that are valid in that
             // culture are accepted.
-            bool isNumeric = long.TryParse(tOrN.ToString(), NumberStyles.Integer,
-                tOrN.CultureInfo, out tOrNAsLong);
+            bool isNumeric = long.TryParse(textOrNumber.ToString(), NumberStyles.Integer,
+                textOrNumber.CultureInfo, out textOrNumberAsLong);
 
             foreach (EnumerationElement elem in _elements)
             {
                 // A match on name takes precedence over a match on value within each element, but
                 // the first element that matches either way is returned.
-                if (elem.Name.Equals(tOrN.ToString()) || (isNumeric && elem.Value == tOrNAsLong))
+                if (elem.Name.Equals(textOrNumber.ToString()) || (isNumeric && elem.Value == textOrNumberAsLong))
                     return elem;
             }
 
             // allow an integer to represent itself, even if
             // it is not listed in the enumeration
-            if (isNumeric && tOrNAsLong <= Int32.MaxValue && tOrNAsLong >= Int32.MinValue)
-                return new EnumerationElement(tOrN.ToString(), (int)tOrNAsLong);
+            if (isNumeric && textOrNumberAsLong <= Int32.MaxValue && textOrNumberAsLong >= Int32.MinValue)
+                return new EnumerationElement(textOrNumber.ToString(), (int)textOrNumberAsLong);
 
             // Unknown text and out-of-range numbers end here. Callers catch this exception to
             // report that a value cannot be parsed.
