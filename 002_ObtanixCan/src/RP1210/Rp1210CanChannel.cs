@@ -225,28 +225,28 @@ namespace Obtanix.Can.RP1210
             CheckDisposed();
             Int16 result;
             // Channel does not need to be specified for single CAN channel modules.
-            string str;
+            string channelSuffix;
             // Channel 0 means a single-channel module, so no ",Channel=" suffix is added to the
             // connect string.
-            if (_channel == 0) str = "";
-            else str = ",Channel=" + _channel;
+            if (_channel == 0) channelSuffix = "";
+            else channelSuffix = ",Channel=" + _channel;
             // Checks format "5" first, then 1, 3 and 2; the first supported format picks the
             // timing parameters, and with none of them the plain "CAN" protocol string is used.
             if (_CANFormats.Contains("5"))
             {
-                _clientID = Rp1210ClientConnect(IntPtr.Zero, _deviceID, new StringBuilder("CAN:Baud=" + this._baudRate + str), 0, 0, 0);
+                _clientID = Rp1210ClientConnect(IntPtr.Zero, _deviceID, new StringBuilder("CAN:Baud=" + this._baudRate + channelSuffix), 0, 0, 0);
             }
             else if (_CANFormats.Contains("1"))
             {
-                _clientID = Rp1210ClientConnect(IntPtr.Zero, _deviceID, new StringBuilder("CAN:Baud=" + this._baudRate + ",SampleLocation=75,SJW=1,IDSize=B" + str), 0, 0, 0);
+                _clientID = Rp1210ClientConnect(IntPtr.Zero, _deviceID, new StringBuilder("CAN:Baud=" + this._baudRate + ",SampleLocation=75,SJW=1,IDSize=B" + channelSuffix), 0, 0, 0);
             }
             else if (_CANFormats.Contains("3"))
             {
-                _clientID = Rp1210ClientConnect(IntPtr.Zero, _deviceID, new StringBuilder("CAN:Baud=" + this._baudRate + ",TSEG1=12,TSEG2=1,SampleTimes=1,SJW=1,IDSize=B" + str), 0, 0, 0);
+                _clientID = Rp1210ClientConnect(IntPtr.Zero, _deviceID, new StringBuilder("CAN:Baud=" + this._baudRate + ",TSEG1=12,TSEG2=1,SampleTimes=1,SJW=1,IDSize=B" + channelSuffix), 0, 0, 0);
             }
             else if (_CANFormats.Contains("2"))
             {
-                _clientID = Rp1210ClientConnect(IntPtr.Zero, _deviceID, new StringBuilder("CAN:Baud=" + this._baudRate + ",PROP_SEG=1,PHASE_SEG1=4,PHASE_SEG2=2,SJW=1,IDSize=B" + str), 0, 0, 0);
+                _clientID = Rp1210ClientConnect(IntPtr.Zero, _deviceID, new StringBuilder("CAN:Baud=" + this._baudRate + ",PROP_SEG=1,PHASE_SEG1=4,PHASE_SEG2=2,SJW=1,IDSize=B" + channelSuffix), 0, 0, 0);
             }
             else
             {
