@@ -514,8 +514,7 @@ namespace Obtanix.Localize
             {
                 // Uses the reflected property so its display name, category and read-only
                 // attributes apply.
-                PropertyDescriptor pd = TypeDescriptor.GetProperties(this, attributes).Find("ElseLocalizationIndex", false);
-                props.Add(pd);
+                props.Add(TypeDescriptor.GetProperties(this, attributes).Find("ElseLocalizationIndex", false));
             }
 
             foreach (EnumerationDescriptor.EnumerationElement element in _descriptor.Elements)
