@@ -90,8 +90,7 @@ namespace Obtanix.Update
         // This is called to get a safe, typed expression tree from a prop
         protected void OnPropertyChanged<T>(Expression<Func<T>> propertyExpression)
         {
-            string propertyName = PropertySupport.ExtractPropertyName(propertyExpression);
-            OnPropertyChanged(propertyName);
+            OnPropertyChanged(PropertySupport.ExtractPropertyName(propertyExpression));
         }
 
         protected virtual bool SetProperty<T>(ref T storage, T value,
