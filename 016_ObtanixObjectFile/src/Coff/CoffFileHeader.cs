@@ -40,34 +40,34 @@ namespace Obtanix.ObjectFile.Coff
         /// <exception cref="FormatException">
         /// if the header cannot be parsed.
         /// </exception>
-        public CoffFileHeader(CoffFileInputStream in_Renamed)
+        public CoffFileHeader(CoffFileInputStream inStream)
         {
-            versionId = in_Renamed.ReadUnsignedInteger16();
+            versionId = inStream.ReadUnsignedInteger16();
             if (versionId != TI_COFF_1_TYPE && versionId != TI_COFF_2_TYPE && versionId != PIC_COFF_1_TYPE && versionId != PIC_COFF_2_TYPE)
             {
                 throw new System.FormatException();
             }
-            sectionCount = in_Renamed.ReadUnsignedInteger16();
-            createdTime = in_Renamed.ReadInteger32();
-            symbolTableOffset = in_Renamed.ReadInteger32();
+            sectionCount = inStream.ReadUnsignedInteger16();
+            createdTime = inStream.ReadInteger32();
+            symbolTableOffset = inStream.ReadInteger32();
             if (symbolTableOffset < 0)
             {
                 throw new System.FormatException();
             }
-            symbolTableEntryCount = in_Renamed.ReadInteger32();
+            symbolTableEntryCount = inStream.ReadInteger32();
             if (symbolTableEntryCount < 0)
             {
                 throw new System.FormatException();
             }
-            optionalHeaderSize = in_Renamed.ReadUnsignedInteger16();
-            flags = in_Renamed.ReadUnsignedInteger16();
+            optionalHeaderSize = inStream.ReadUnsignedInteger16();
+            flags = inStream.ReadUnsignedInteger16();
             if (versionId == TI_COFF_1_TYPE || versionId == TI_COFF_2_TYPE)
             {
-                targetId = in_Renamed.ReadUnsignedInteger16();
+                targetId = inStream.ReadUnsignedInteger16();
             }
             if (optionalHeaderSize > 0)
             {
-                optionalHeader = new CoffFileOptionalHeader(this, in_Renamed);
+                optionalHeader = new CoffFileOptionalHeader(this, inStream);
             }
             PrintToConsole();
         }

@@ -2,9 +2,9 @@ namespace Obtanix.ObjectFile.Coff
 {
     class CoffFileOptionalHeader
     {
-        public CoffFileOptionalHeader(CoffFileHeader header, CoffFileInputStream in_Renamed)
+        public CoffFileOptionalHeader(CoffFileHeader header, CoffFileInputStream inStream)
         {
-            in_Renamed.SkipBytes(header.OptionalHeaderSize);
+            inStream.SkipBytes(header.OptionalHeaderSize);
         }
     }
 }

@@ -179,15 +179,15 @@ namespace Obtanix.ObjectFile.Coff
 			return name;
 		}
 		
-		private SectionHeader ExtractSection(CoffFileHeader header, CoffFileInputStream in_Renamed)
+		private SectionHeader ExtractSection(CoffFileHeader header, CoffFileInputStream inStream)
 		{
 			byte[] rawName = new byte[8];
 			for (int i = 0; i < 8; i++)
 			{
-				rawName[i] = (byte) in_Renamed.ReadInteger8();
+				rawName[i] = (byte) inStream.ReadInteger8();
 			}
 			string name = ExtractName(rawName);
-			return SectionHeader.Create(header, name, in_Renamed);
+			return SectionHeader.Create(header, name, inStream);
 		}
 		
 		private void  InitializeBuilders()

@@ -22,10 +22,10 @@ namespace Obtanix.ObjectFile.Coff
 		ArrayList _entries = new ArrayList();
 
 	    int _symbolTableEntrySize = 0;
-	    public SymbolTableEntryInputStream(int symbolTableEntrySize, CoffFileInputStream in_Renamed, int symbolTableEntryCount)
+	    public SymbolTableEntryInputStream(int symbolTableEntrySize, CoffFileInputStream inStream, int symbolTableEntryCount)
 		{
 		    _symbolTableEntrySize = symbolTableEntrySize;
-			_in = in_Renamed;
+			_in = inStream;
 			_symbolTableEntryCount = symbolTableEntryCount;
 		}
         // Read a single symbol table entry.
