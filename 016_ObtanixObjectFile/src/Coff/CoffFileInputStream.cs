@@ -42,7 +42,7 @@ namespace Obtanix.ObjectFile.Coff
             int b1 = File.ReadByte();
             int b2 = File.ReadByte();
             int b3 = File.ReadByte();
-            return (int)((b3 << 24) | (b2 << 16) | (b1 << 8) | b0);
+            return (b3 << 24) | (b2 << 16) | (b1 << 8) | b0;
         }
 		
         public int ReadInteger8()
@@ -71,7 +71,7 @@ namespace Obtanix.ObjectFile.Coff
             int b1 = File.ReadByte();
             int b2 = File.ReadByte();
             int b3 = File.ReadByte();
-            return (int)((b3 << 24) | (b2 << 16) | (b1 << 8) | b0);
+            return (b3 << 24) | (b2 << 16) | (b1 << 8) | b0;
         }
 		
         public void Seek(long pos)
