@@ -22,8 +22,8 @@ namespace Obtanix.Sid.Descriptors
         {
             try
             {
-                EnumerationDescriptor eed = new EnumerationDescriptor(enumerationNode, namePrefix);
-                enumerationDescriptors.Add(eed.Name.EscapedName, eed);
+                EnumerationDescriptor enumerationDescriptor = new EnumerationDescriptor(enumerationNode, namePrefix);
+                enumerationDescriptors.Add(enumerationDescriptor.Name.EscapedName, enumerationDescriptor);
             }
             catch (FormatException fe)
             {
@@ -134,13 +134,13 @@ namespace Obtanix.Sid.Descriptors
         /// <param name="dict">the names and values to be converted</param>
         private static IEnumerable<EnumerationElement> ToEnumerable(IDictionary dict)
         {
-            List<EnumerationElement> tuples = new List<EnumerationElement>();
+            List<EnumerationElement> elements = new List<EnumerationElement>();
             foreach (DictionaryEntry kvp in dict)
             {
                 // Every key must be a string and every value a boxed int, or the casts throw.
-                tuples.Add(new EnumerationElement((string)kvp.Key, (int)kvp.Value));
+                elements.Add(new EnumerationElement((string)kvp.Key, (int)kvp.Value));
             }
-            return tuples;
+            return elements;
         }
 
         #region ISerializable Members
