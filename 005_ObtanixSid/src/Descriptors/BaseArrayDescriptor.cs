@@ -76,8 +76,7 @@ namespace Obtanix.Sid.Descriptors
 
                 // With an expression the user-side element type is always a single-precision
                 // float, whatever the device type is.
-                IDataTypeDescriptor descriptor = new FloatDescriptor(FloatDescriptor.PrecisionEnum.Single);
-                return descriptor;
+                return new FloatDescriptor(FloatDescriptor.PrecisionEnum.Single);
             }
         }
 

@@ -151,8 +151,7 @@ namespace Obtanix.Sid.Descriptors
         private uint CreateMask()
         {
             // For example, Size 3 at Position 4 gives 0x70.
-            var mask = (uint) ((1 << Size) - 1) << _position;
-            return mask;
+            return (uint) ((1 << Size) - 1) << _position;
         }
 
         new private static string RegularExpression(NumberFormatInfo numberFormatInfo)
