@@ -94,8 +94,7 @@ namespace Obtanix.Localize
 
         public LocalizedEventStatusConstantString DeepClone() 
         {
-            var clone = new LocalizedEventStatusConstantString(this);
-            return clone;
+            return new LocalizedEventStatusConstantString(this);
         }
 
         public void AddLocalizationIndicesTo(ICollection<string> indices)
