@@ -98,8 +98,7 @@ namespace Obtanix.ObjectFile.Coff
 	    /// </summary>
 	    private static int UnsignedByteToInt(byte value)
 	    {
-	        int result = value & 0xFF;
-	        return result;
+	        return value & 0xFF;
 	    }
 	}
 }
