@@ -894,11 +894,11 @@ namespace Obtanix.Sid.Descriptors
             // parameter's name.
             if (destinationType == typeof(string) && value != null && value.GetType() == typeof(RangeLimitDescriptor))
             {
-                var rld = value as RangeLimitDescriptor;
-                if (rld.ConstantValue == null)
-                    return rld.ParameterName.EscapedName;
+                var rangeLimit = value as RangeLimitDescriptor;
+                if (rangeLimit.ConstantValue == null)
+                    return rangeLimit.ParameterName.EscapedName;
                 else
-                    return rld.ConstantValue.AsString();
+                    return rangeLimit.ConstantValue.AsString();
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }
