@@ -183,7 +183,7 @@ namespace Obtanix.Sid
         /// </returns>
         private Stream GetSidStream(Stream encodedStream)
         {
-            GZipStream gzcs = null;
+            GZipStream gzipStream = null;
             FormattedStream gzipFormatStream = null;
 
             try
@@ -194,11 +194,11 @@ namespace Obtanix.Sid
                 // The GZip wrapper is created before the format is known. When the content is not
                 // GZip it is dropped without being closed, so the underlying stream is not closed
                 // with it.
-                gzcs = new GZipStream(gzipFormatStream, CompressionMode.Decompress);
+                gzipStream = new GZipStream(gzipFormatStream, CompressionMode.Decompress);
 
                 if (gzipFormatStream.FormatType == FormattedContentType.GZip)
                 {
-                    return gzcs;
+                    return gzipStream;
                 }
                 else
                 {
@@ -211,9 +211,9 @@ namespace Obtanix.Sid
             }
             catch (Exception ex)
             {
-                if (gzcs != null)
+                if (gzipStream != null)
                 {
-                    gzcs.Close();
+                    gzipStream.Close();
                 }
 
                 if (gzipFormatStream != null)
