@@ -1,4 +1,4 @@
-// Namespaces that the CANopen files import and take nothing from.
+// Placeholder: an empty namespace that the CANopen files import and take nothing from.
 namespace Obtanix.Can.Sockets
 {
 }

@@ -1,4 +1,4 @@
-// Namespaces that the XCP files import and take nothing from.
+// Placeholder: an empty namespace that the XCP files import and take nothing from.
 namespace Obtanix.Utility.Collections
 {
 }
