@@ -155,8 +155,7 @@ namespace Obtanix.Sid.Descriptors
         {
             if (_isBoolean)
             {
-                BooleanDescriptor booleanDescriptor = new BooleanDescriptor(Size);
-                booleanDescriptor.WriteServlinkTypeIdToStream(dataStream);
+                new BooleanDescriptor(Size).WriteServlinkTypeIdToStream(dataStream);
             }
             else
             {

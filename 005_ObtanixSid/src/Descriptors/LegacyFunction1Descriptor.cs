@@ -71,13 +71,11 @@ namespace Obtanix.Sid.Descriptors
                 }
                 else if (currentChildNode.Name.Equals("ResultDataItem"))
                 {
-                    DataItemParser itemParser = new DataItemParser(schemaVersion, currentChildNode, null, resultDescriptors, null, true);
-                    itemParser.ParseDataItem();
+                    new DataItemParser(schemaVersion, currentChildNode, null, resultDescriptors, null, true).ParseDataItem();
                 }
                 else if (currentChildNode.Name.ToString().Equals("ParameterDataItem"))
                 {
-                    DataItemParser itemParser = new DataItemParser(schemaVersion, currentChildNode, null, this._parameterDescriptors, null, true);
-                    itemParser.ParseDataItem();
+                    new DataItemParser(schemaVersion, currentChildNode, null, this._parameterDescriptors, null, true).ParseDataItem();
                 }
                 else
                 {

@@ -177,8 +177,7 @@ namespace Obtanix.Sid.Descriptors
 
         private void ParseDataType(XmlNode dataTypeNode, int schemaVersion, IDictionary enumerationDescriptors, bool nullTerminateMaxLengthStrings)
         {
-            var parser = new DataTypeParser(schemaVersion, enumerationDescriptors);
-            _dataTypeDescriptor = parser.ParseDataType(dataTypeNode, _expressionDescriptor, nullTerminateMaxLengthStrings);
+            _dataTypeDescriptor = new DataTypeParser(schemaVersion, enumerationDescriptors).ParseDataType(dataTypeNode, _expressionDescriptor, nullTerminateMaxLengthStrings);
             if (_dataTypeDescriptor == null)
             {
                 throw new XmlException(String.Format("Missing required data type element in Structure Field ({0}) in SID file.", Name));
