@@ -124,8 +124,7 @@ namespace Obtanix.ObjectFile.ELF
             inStream.Seek(_sectionHeaderTableOffset);
             for (var i = 0; i < _sectionHeaderCount; ++i)
             {
-                var elfSectionHeader = new ElfSectionHeader(inStream, stringTable);
-                _sectionHeaders.Add(elfSectionHeader);
+                _sectionHeaders.Add(new ElfSectionHeader(inStream, stringTable));
             }
         }
 
