@@ -98,8 +98,8 @@ namespace Obtanix.ObjectFile.Coff
             if (entry.StorageClass.EndOfStruct)
             {
                 var tagIndex = ((AuxTagEntry)entry.AuxillaryEntry).TagIndex;
-                var def = StructureDefinition.Create(_header, _members, tagIndex, _builders);
-                _structInstanceBuilder.AddStructureDefinition(def, listener);
+                var structureDefinition = StructureDefinition.Create(_header, _members, tagIndex, _builders);
+                _structInstanceBuilder.AddStructureDefinition(structureDefinition, listener);
                 // A fresh list is made so the definition just built keeps the old list intact.
                 _members = new ArrayList();
                 return new WaitingForStructTag(_header, _structInstanceBuilder, _builders);
