@@ -55,14 +55,14 @@ namespace Obtanix.ObjectFile.Coff
 			}
 			
 			int tag = ((AuxTagEntry) entry.AuxillaryEntry).TagIndex;
-			EnumDefinition structDef = (EnumDefinition) _enumTags[tag];
-			if (null == structDef)
+			EnumDefinition enumDefinition = (EnumDefinition) _enumTags[tag];
+			if (null == enumDefinition)
 			{
                 _undefinedEnumInstances.Add(entry);
 				return ;
 			}
 			
-            structDef.Build(entry, listener);
+            enumDefinition.Build(entry, listener);
 		}
 		
         public override void BuildStructParam(SymbolTableEntry entry, IObjectFileParserListener listener)
@@ -83,14 +83,14 @@ namespace Obtanix.ObjectFile.Coff
             }
 
             int tag = ((AuxTagEntry) entry.AuxillaryEntry).TagIndex;
-            EnumDefinition structDef = (EnumDefinition)_enumTags[tag];
-            if (null == structDef)
+            EnumDefinition enumDefinition = (EnumDefinition)_enumTags[tag];
+            if (null == enumDefinition)
             {
                 _undefinedEnumInstances.Add(entry);
                 return;
             }
 
-            structDef.Build(entry, listener);
+            enumDefinition.Build(entry, listener);
         }
 	}
 }
