@@ -58,9 +58,9 @@ namespace Obtanix.CanOpen
 
         public IParameterBuilder ParameterBuilder { get { return _parameterBuilder; } }
 
-        public bool IsCompatible(IProtocolProperties _protocolProperties)
+        public bool IsCompatible(IProtocolProperties protocolProperties)
         {
-            return _protocolProperties is CanOpenProtocolProperties;
+            return protocolProperties is CanOpenProtocolProperties;
         }
 
         public IDisposable CreateSaveValuesOperation(IParameterDocument paramDocument, uint[] groupIds, Action saveFinishedDelegate, SaveFailedDelegate saveFailedDelegate, ISession session, ISynchronizeInvoke synchronizeObject)
