@@ -10,10 +10,10 @@ namespace Obtanix.CanOpen
     {
         public static void Dispose(object obj)
         {
-            var d = obj as IDisposable;
-            if (d != null)
+            var disposable = obj as IDisposable;
+            if (disposable != null)
             {
-                d.Dispose();
+                disposable.Dispose();
                 return;
             }
         }
