@@ -621,12 +621,12 @@ namespace Obtanix.CanOpen
         private void SignalConnected()
         {
             // Captured before SetStatus overwrites the Reconnecting status.
-            var isWereReconnected = _status.IsReconnectingStatus;
+            var reconnected = _status.IsReconnectingStatus;
             SetStatus(Status.SessionStatus.Connected);
 
             if (_connected != null)
             {
-                _connected(this, isWereReconnected);
+                _connected(this, reconnected);
             }
         }
 
