@@ -239,18 +239,18 @@ namespace Obtanix.Localize
         {
             PropertyDescriptorCollection props = new PropertyDescriptorCollection(null);
 
-            foreach (var postConstString in ConstantStrings)
-                props.Add(new ElementPropertyDescriptor(postConstString));
+            foreach (var constString in ConstantStrings)
+                props.Add(new ElementPropertyDescriptor(constString));
 
             return props;
         }
 
         public override string ToString()
         {
-            string[] postConstStrings = Array.ConvertAll(ConstantStrings, value => value.ToString());
+            string[] constStrings = Array.ConvertAll(ConstantStrings, value => value.ToString());
             // Sorting makes the text independent of dictionary order.
-            Array.Sort(postConstStrings);
-            StringBuilder fullText = new StringBuilder(String.Join(", ", postConstStrings));
+            Array.Sort(constStrings);
+            StringBuilder fullText = new StringBuilder(String.Join(", ", constStrings));
             return fullText.ToString();
         }
 
