@@ -114,7 +114,7 @@ namespace Obtanix.CanOpen
 
         public void UpdateValue()
         {
-            UpdateValue(250);
+            UpdateValue(UpdateGroup.DefaultPriority);
         }
 
         public void UpdateValue(int priority)

@@ -216,7 +216,7 @@ namespace Obtanix.Xcp
 
         public void UpdateValue()
         {
-            UpdateValue(250);
+            UpdateValue(UpdateGroup.DefaultPriority);
         }
 
         public void UpdateValue(int priority)
