@@ -106,7 +106,7 @@ namespace Obtanix.Xcp
         public void Execute(XcpOperation operation)
         {
             // Default priority 250, the same value the caches use for a plain UpdateValue.
-            Execute(operation, 250);
+            Execute(operation, DataAccess.UpdateGroup.DefaultPriority);
         }
 
         public void Execute(XcpOperation operation, int priority)
