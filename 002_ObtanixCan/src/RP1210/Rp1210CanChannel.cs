@@ -272,11 +272,11 @@ namespace Obtanix.Can.RP1210
             }
             // In Auto mode the identifier shows the detected speed where the driver reports one,
             // and falls back to "Auto" when the query fails.
-            string ActualBaudRate = _baudRate;
+            string actualBaudRate = _baudRate;
             if (_baudRate == "Auto")
             {
-                byte[] actualBaudRate = new byte[17];
-                result = Rp1210SendCommand((short)RP1210_Command.RP1210_GET_PROTOCOL_CONNECTION_SPEED2, _clientID, actualBaudRate, 17);
+                byte[] speedReply = new byte[17];
+                result = Rp1210SendCommand((short)RP1210_Command.RP1210_GET_PROTOCOL_CONNECTION_SPEED2, _clientID, speedReply, 17);
                 if (result != (int)RP1210Error.ERR_NO_ERROR)
                 {
                     Trace.WriteLine(String.Format("Get Protocol Connection Speed status: {0} {1}", ((RP1210Error)result).ToString(), GetErrorMessage(result)));
@@ -285,10 +285,10 @@ namespace Obtanix.Can.RP1210
                 {
                     // The reply is NUL-padded ASCII in a 17-byte buffer, so the trailing zeros are
                     // trimmed.
-                    ActualBaudRate = System.Text.Encoding.ASCII.GetString(actualBaudRate).TrimEnd('\0');
+                    actualBaudRate = System.Text.Encoding.ASCII.GetString(speedReply).TrimEnd('\0');
                 }
             }
-            _uniqueID = UniqueID(_deviceID, _channel, Path.GetFileNameWithoutExtension(_DLL), _clientID, ActualBaudRate);
+            _uniqueID = UniqueID(_deviceID, _channel, Path.GetFileNameWithoutExtension(_DLL), _clientID, actualBaudRate);
 
             if (Rp1210ReadDetailedVersion != null)
             {
