@@ -63,19 +63,19 @@ namespace Obtanix.Can.RP1210
                 string dllSysPath = System.Environment.SystemDirectory;
                 // The INI files are read from the Windows directory and the DLLs from the system
                 // directory.
-                string CommonAppData = System.Environment.GetFolderPath(Environment.SpecialFolder.Windows);
-                string path = CommonAppData + Path.DirectorySeparatorChar + "RP121032.ini";
+                string windowsDirectory = System.Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+                string path = windowsDirectory + Path.DirectorySeparatorChar + "RP121032.ini";
                 if (File.Exists(path))
                 {
                     foreach (string api in IniReadValue("RP1210Support", "APIImplementations", path).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Trim()).ToList())
                     {
-                        string temppath = CommonAppData + Path.DirectorySeparatorChar + api + ".ini";
+                        string apiIniPath = windowsDirectory + Path.DirectorySeparatorChar + api + ".ini";
                         string dll = dllSysPath + Path.DirectorySeparatorChar + api + ".dll";
-                        if (File.Exists(temppath) && File.Exists(dll))
+                        if (File.Exists(apiIniPath) && File.Exists(dll))
                         {
-                            string vendName = IniReadValue("VendorInformation", "Name", temppath).Trim();
-                            List<string> CANFormats = IniReadValue("VendorInformation", "CANFormatsSupported", temppath).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Trim()).ToList();
-                            List<string> Protocols = IniReadValue("VendorInformation", "Protocols", temppath).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Trim()).ToList();
+                            string vendName = IniReadValue("VendorInformation", "Name", apiIniPath).Trim();
+                            List<string> CANFormats = IniReadValue("VendorInformation", "CANFormatsSupported", apiIniPath).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Trim()).ToList();
+                            List<string> Protocols = IniReadValue("VendorInformation", "Protocols", apiIniPath).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Trim()).ToList();
                             HashSet<string> Devices = new HashSet<string>();
                             HashSet<string> BaudRates = new HashSet<string>();
                             foreach (string protocol in Protocols)
@@ -83,16 +83,16 @@ namespace Obtanix.Can.RP1210
                                 // Only protocols whose ProtocolString is exactly "CAN" contribute
                                 // devices and speeds, and a HashSet drops any duplicates across
                                 // protocols.
-                                if (IniReadValue("ProtocolInformation" + protocol, "ProtocolString", temppath) == "CAN")
+                                if (IniReadValue("ProtocolInformation" + protocol, "ProtocolString", apiIniPath) == "CAN")
                                 {
-                                    Devices.UnionWith(IniReadValue("ProtocolInformation" + protocol, "Devices", temppath).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Trim()));
-                                    BaudRates.UnionWith(IniReadValue("ProtocolInformation" + protocol, "ProtocolSpeed", temppath).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Trim()));
+                                    Devices.UnionWith(IniReadValue("ProtocolInformation" + protocol, "Devices", apiIniPath).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Trim()));
+                                    BaudRates.UnionWith(IniReadValue("ProtocolInformation" + protocol, "ProtocolSpeed", apiIniPath).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Trim()));
                                 }
                             }
                             foreach (string deviceID in Devices)
                             {
-                                string multiChannelCount = IniReadValue("DeviceInformation" + deviceID, "MultiCANChannels", temppath).Trim();
-                                string deviceDescription = IniReadValue("DeviceInformation" + deviceID, "DeviceDescription", temppath).Trim();
+                                string multiChannelCount = IniReadValue("DeviceInformation" + deviceID, "MultiCANChannels", apiIniPath).Trim();
+                                string deviceDescription = IniReadValue("DeviceInformation" + deviceID, "DeviceDescription", apiIniPath).Trim();
                                 int numChannel = 0;
                                 // A parsable MultiCANChannels value N gives channels 1..N; N of
                                 // zero or less adds none, and an absent or unparsable value gives
