@@ -1,4 +1,4 @@
-// Added: an update read from its description file: the platform it is for, what to do before and after, and the items to change.
+// An update read from its description file: the platform it is for, what to do before and after, and the items to change.
 namespace Obtanix.VxService
 {
     using System;

@@ -1,4 +1,4 @@
-// Added: a session with a VxWorks service: handshake, account login, then the application status polled until it closes.
+// A session with a VxWorks service: handshake, account login, then the application status polled until it closes.
 namespace Obtanix.VxService
 {
     using System;

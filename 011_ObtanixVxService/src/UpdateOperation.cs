@@ -1,4 +1,4 @@
-// Added: applies an update's items, in their order, to the device's file system below a destination directory.
+// Applies an update's items, in their order, to the device's file system below a destination directory.
 namespace Obtanix.VxService
 {
     using System;

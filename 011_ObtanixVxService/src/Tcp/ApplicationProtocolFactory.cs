@@ -1,4 +1,4 @@
-// Added: the TCP protocol of a VxWorks service (port 667): builds its sessions; it holds no parameters.
+// The TCP protocol of a VxWorks service (port 667): builds its sessions; it holds no parameters.
 namespace Obtanix.VxService.Tcp
 {
     using System;

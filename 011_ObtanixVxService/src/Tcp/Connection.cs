@@ -1,4 +1,4 @@
-// Added: the TCP connection to a VxWorks service; sends one command at a time and hands each reply field to it.
+// The TCP connection to a VxWorks service; sends one command at a time and hands each reply field to it.
 namespace Obtanix.VxService.Tcp
 {
     using System;
