@@ -1,4 +1,4 @@
-// Added: a basic setting whose value differs between two settings files.
+// A basic setting whose value differs between two settings files.
 using System.Globalization;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Formatters;

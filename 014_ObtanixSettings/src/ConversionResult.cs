@@ -1,4 +1,4 @@
-// Added: the outcome of converting a settings file for another SID.
+// The outcome of converting a settings file for another SID.
 using System.Collections.Generic;
 using System.Linq;
 using Obtanix.Sid;

@@ -1,4 +1,4 @@
-// Added: the settings of a device, read into and written from a settings file.
+// The settings of a device, read into and written from a settings file.
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Added: what settings files written by older versions are read through.
+// What settings files written by older versions are read through.
 using System;
 using System.Runtime.Serialization;
 using Obtanix.DataAccess;

@@ -1,4 +1,4 @@
-// Added: loading a settings file into a device.
+// Loading a settings file into a device.
 using System;
 using System.ComponentModel;
 using Obtanix.DataAccess;

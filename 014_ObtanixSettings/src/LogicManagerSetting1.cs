@@ -1,4 +1,4 @@
-// Added: logic manager settings as the structures a version 2 conversion library sees, by LogicFieldEnumerator field name.
+// Logic manager settings as the structures a version 2 conversion library sees, by LogicFieldEnumerator field name.
 using System;
 using System.Globalization;
 using Obtanix.DataAccess;

@@ -1,4 +1,4 @@
-// Added: a namespace the settings files import and take nothing from, and the file name form of a specification.
+// A namespace the settings files import and take nothing from, and the file name form of a specification.
 namespace SystemExtensions
 {
 }

@@ -1,4 +1,4 @@
-// Added: builds the parameters of a settings file, whose values are held in memory (no device).
+// Builds the parameters of a settings file, whose values are held in memory (no device).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,4 @@
-// Added: reading the arrays of one lookup table of a device into a settings file.
+// Reading the arrays of one lookup table of a device into a settings file.
 using System;
 using System.Linq;
 using Obtanix.DataAccess;

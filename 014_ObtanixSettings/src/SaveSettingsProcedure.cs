@@ -1,4 +1,4 @@
-// Added: saving the settings of a device into a settings file.
+// Saving the settings of a device into a settings file.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

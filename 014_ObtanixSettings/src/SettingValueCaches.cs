@@ -1,4 +1,4 @@
-// Added: value holders of settings file parameters (values kept in memory and in the file).
+// Value holders of settings file parameters (values kept in memory and in the file).
 using System;
 using System.Runtime.Serialization;
 using Obtanix.DataAccess;

@@ -1,4 +1,4 @@
-// Added: the differences between two settings files (or a file and its conversion for another SID).
+// The differences between two settings files (or a file and its conversion for another SID).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

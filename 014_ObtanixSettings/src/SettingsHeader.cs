@@ -1,4 +1,4 @@
-// Added: the header written before the settings of a settings file.
+// The header written before the settings of a settings file.
 using System;
 using Obtanix.DataAccess;
 using Obtanix.Sid;

@@ -1,4 +1,4 @@
-// Added: the plug-in interface of settings conversion libraries (<specification>.dll) and the settings access they are given.
+// The plug-in interface of settings conversion libraries (<specification>.dll) and the settings access they are given.
 using System;
 using System.Collections.Generic;
 
