@@ -1,4 +1,4 @@
-// Added: loads SCP firmware into a Servlink device: locks device I/O (Shutdown), enters programming mode for the
+// Loads SCP firmware into a Servlink device: locks device I/O (Shutdown), enters programming mode for the
 // address range, writes each block to program memory, then ends programming mode.
 using System;
 using Obtanix.DataAccess.Security;

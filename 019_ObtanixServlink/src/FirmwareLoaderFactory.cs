@@ -1,4 +1,4 @@
-// Added: builds the Servlink loader of SCP firmware once the device's product identifier is checked (as Obtanix.Xcp.FirmwareLoaderFactory does for XCP).
+// Builds the Servlink loader of SCP firmware once the device's product identifier is checked (as Obtanix.Xcp.FirmwareLoaderFactory does for XCP).
 using System;
 using Obtanix.Firmware;
 using Obtanix.Servlink.Request.Programming;

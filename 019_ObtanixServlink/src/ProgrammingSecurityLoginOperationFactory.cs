@@ -1,4 +1,4 @@
-// Added: programming login of a Servlink device: the caller works the key out from the seed the device sent, and the
+// Programming login of a Servlink device: the caller works the key out from the seed the device sent, and the
 // login sends it with SetSecurityLevel at the programming level.
 using System;
 using Obtanix.DataAccess.Security;

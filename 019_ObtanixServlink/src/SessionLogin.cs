@@ -1,4 +1,4 @@
-// Added: the Servlink session carries the account login (AccountSecurityLogin) for the account security scheme.
+// The Servlink session carries the account login (AccountSecurityLogin) for the account security scheme.
 using System;
 using Obtanix.DataAccess.Security;
 using Obtanix.Servlink.Request;

@@ -1,4 +1,4 @@
-// Added: Servlink over TCP/IP (port 666): one session per device address given, with Servlink's parameters.
+// Servlink over TCP/IP (port 666): one session per device address given, with Servlink's parameters.
 using System;
 using System.ComponentModel;
 using Obtanix.DataAccess;

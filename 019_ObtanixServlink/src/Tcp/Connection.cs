@@ -1,4 +1,4 @@
-// Added: a Servlink connection over TCP/IP: one message exchange at a time, each request in a Packet and its reply
+// A Servlink connection over TCP/IP: one message exchange at a time, each request in a Packet and its reply
 // read by the Reader; a reply that does not come in time fails the connection.
 using System;
 using System.Collections.Generic;

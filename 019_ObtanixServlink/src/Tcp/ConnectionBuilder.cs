@@ -1,4 +1,4 @@
-// Added: opens the TCP connection of a Servlink device: the connect packet gives the buffer sizes, the device's
+// Opens the TCP connection of a Servlink device: the connect packet gives the buffer sizes, the device's
 // connect reply gives its own, which limit the requests and replies.
 using System;
 using System.ComponentModel;
