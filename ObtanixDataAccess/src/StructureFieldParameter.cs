@@ -1,4 +1,4 @@
-// Added: a field of a structure parameter (of a settings file or a device), seen as a basic parameter.
+// A field of a structure parameter (of a settings file or a device), seen as a basic parameter.
 using System;
 using System.Globalization;
 using System.Linq;
