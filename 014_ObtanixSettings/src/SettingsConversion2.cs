@@ -76,12 +76,12 @@ namespace Obtanix.Settings
 		/// </summary>
 		public void AddTargetBasicSetting(string name, IConvertible value)
 		{
-            IParameterDescriptor tmpPDescriptor = GetTargetDescriptor(new ParameterName(name));
-            if (!(tmpPDescriptor is ParameterDescriptor))
+            IParameterDescriptor descriptor = GetTargetDescriptor(new ParameterName(name));
+            if (!(descriptor is ParameterDescriptor))
                 throw new System.Exception(string.Format("ISettingsAccess.AddTargetBasicSetting: " + 
-                    "{0} is not a basic setting", tmpPDescriptor.Name));
+                    "{0} is not a basic setting", descriptor.Name));
 
-            ParameterDescriptor pDescriptor = tmpPDescriptor as ParameterDescriptor;
+            ParameterDescriptor pDescriptor = descriptor as ParameterDescriptor;
 
             // A derived setting needs its base present first. A bit-field base is added by
             // AddBase; otherwise, if the setting is computed, its computed base parameter is
@@ -110,15 +110,15 @@ namespace Obtanix.Settings
 
 		public void AddTargetArraySetting(string name, IEnumerable<IConvertible> values)
 		{
-            IParameterDescriptor tmpPDescriptor = GetTargetDescriptor(new ParameterName(name));
+            IParameterDescriptor descriptor = GetTargetDescriptor(new ParameterName(name));
 
             // Only a plain parameter whose data type is an array passes; a structure or lookup
             // table of the same name is rejected.
-            if (!(tmpPDescriptor is ParameterDescriptor) || !(((ParameterDescriptor)tmpPDescriptor).DataTypeDescriptor is IArrayDescriptor))
+            if (!(descriptor is ParameterDescriptor) || !(((ParameterDescriptor)descriptor).DataTypeDescriptor is IArrayDescriptor))
                 throw new System.Exception(string.Format("ISettingsAccess.AddTargetArraySetting: " +
-                "{0} is not an array", tmpPDescriptor.Name));
+                "{0} is not an array", descriptor.Name));
 
-		    var pDescriptor = tmpPDescriptor as ParameterDescriptor;
+		    var pDescriptor = descriptor as ParameterDescriptor;
 
 		    var arrayParameter = TargetSettings.AddSetting(pDescriptor, null) as IArrayParameter;
 
@@ -159,16 +159,16 @@ namespace Obtanix.Settings
         
 		public void AddTargetStructureSetting(string name, IDictionary<string, IConvertible> fieldValues)
 		{
-		    IParameterDescriptor tmpPDescriptor = GetTargetDescriptor(new ParameterName(name));
-		    if (!(tmpPDescriptor is StructureParameterDescriptor) && !(tmpPDescriptor is LogicManagerDescriptor))
+		    IParameterDescriptor descriptor = GetTargetDescriptor(new ParameterName(name));
+		    if (!(descriptor is StructureParameterDescriptor) && !(descriptor is LogicManagerDescriptor))
             {
                 throw new System.Exception(string.Format("ISettingsAccess.AddTargetStructureSetting: " +
-                "{0} is neither a structure nor a logic manager ", tmpPDescriptor.Name));   
+                "{0} is neither a structure nor a logic manager ", descriptor.Name));   
             }
 
-            if (tmpPDescriptor is StructureParameterDescriptor)
+            if (descriptor is StructureParameterDescriptor)
             {
-                StructureParameterDescriptor pDescriptor = tmpPDescriptor as StructureParameterDescriptor;
+                StructureParameterDescriptor pDescriptor = descriptor as StructureParameterDescriptor;
                 // The number of values must equal the number of fields, but a key that names no
                 // field only fails later, when Field is called for it.
                 if (fieldValues.Count != pDescriptor.DataType.Fields.Count)
@@ -190,15 +190,15 @@ namespace Obtanix.Settings
                 foreach (KeyValuePair<string, IConvertible> pair in fieldValues)
                     new TargetStructureSetting1(structParam, TargetSettings).Field(pair.Key).Value = pair.Value;
             }
-            else if (tmpPDescriptor is LogicManagerDescriptor)
+            else if (descriptor is LogicManagerDescriptor)
             {
-                var lmDescriptor = tmpPDescriptor as LogicManagerDescriptor;
+                var lmDescriptor = descriptor as LogicManagerDescriptor;
                 var lmParam = TargetSettings.AddSetting(lmDescriptor) as LogicManagerParameter;
                 // A logic-block parameter always takes exactly ten field values. Note that the
                 // parameter has already been added before this check runs.
                 if (fieldValues.Count != 10)
                     throw new System.Exception(string.Format("ISettingsAccess.AddTargetStructureSetting: " +
-                    "The fieldValues length for {0} is incorrect", tmpPDescriptor.Name));
+                    "The fieldValues length for {0} is incorrect", descriptor.Name));
 
                 foreach (KeyValuePair<string, IConvertible> pair in fieldValues)
                     new TargetLogicManagerSetting1(lmParam).Field(pair.Key).Value = pair.Value;
@@ -236,12 +236,12 @@ namespace Obtanix.Settings
 
 		public void AddTargetLookupTableSetting(string name, IEnumerable<IConvertible> outputArrayValues, IDictionary<string, IEnumerable<IConvertible>> indexArrayValues)
 		{
-            IParameterDescriptor tmpPDescriptor = GetTargetDescriptor(new ParameterName(name));
-            if (!(tmpPDescriptor is LookupTableDescriptor))
+            IParameterDescriptor descriptor = GetTargetDescriptor(new ParameterName(name));
+            if (!(descriptor is LookupTableDescriptor))
                 throw new System.Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: " +
-                "{0} is not a lookup table", tmpPDescriptor.Name));
+                "{0} is not a lookup table", descriptor.Name));
 
-            LookupTableDescriptor pDescriptor = tmpPDescriptor as LookupTableDescriptor;
+            LookupTableDescriptor pDescriptor = descriptor as LookupTableDescriptor;
 
             LookupTableParameter pParameter = TargetSettings.AddSetting(pDescriptor) as LookupTableParameter;
             TargetLookupTableSetting1 tableSetting = new TargetLookupTableSetting1(pParameter);

@@ -67,9 +67,9 @@ namespace Obtanix.Settings
             {
                 // Formattable values are cast to IFormatDescriptor without a check, so an array
                 // type lacking it throws InvalidCastException.
-                TextValue tmp = val is System.IFormattable ? GetFormattedTextValue((IFormatDescriptor)_setting.Descriptor.DataTypeDescriptor,
+                TextValue textValue = val is System.IFormattable ? GetFormattedTextValue((IFormatDescriptor)_setting.Descriptor.DataTypeDescriptor,
                     (System.IFormattable)val) : new TextValue(val.ToString());
-                textValues.Add(tmp);
+                textValues.Add(textValue);
             }
             // Writes from index 0; callers check that the count equals Size beforehand.
             _setting.WriteValues(0, textValues.ToArray(), null, null);

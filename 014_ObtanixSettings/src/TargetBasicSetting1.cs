@@ -21,10 +21,10 @@ namespace Obtanix.Settings
                 // The invariant culture is used only when both the data type supports formatting
                 // and the value is formattable. Otherwise ToString with the current culture is
                 // used; for example, 1.5 can become "1,5".
-                TextValue tmp = (_setting.Descriptor.DataTypeDescriptor is IFormatDescriptor) && (value is System.IFormattable) ?
+                TextValue textValue = (_setting.Descriptor.DataTypeDescriptor is IFormatDescriptor) && (value is System.IFormattable) ?
                     GetFormattedTextValue(_setting.Descriptor.DataTypeDescriptor as IFormatDescriptor, (System.IFormattable)value) : 
                 _setting.Descriptor.DataTypeDescriptor.CreateValue(value.ToString());
-                _setting.WriteValue(tmp, null, null);
+                _setting.WriteValue(textValue, null, null);
             }
         }
 
