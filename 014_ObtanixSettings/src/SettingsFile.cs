@@ -1168,12 +1168,12 @@ namespace Obtanix.Settings
           {
             LookupTableValue value = lookupTable.Value;
 
-            IArrayParameter[] params2 = new IArrayParameter[value.Arrays.Length];
-            for (int i = 0; i < params2.Length; i++)
+            IArrayParameter[] arrayParameters = new IArrayParameter[value.Arrays.Length];
+            for (int i = 0; i < arrayParameters.Length; i++)
             {
-              params2[i] = ((IArrayParameterClassConverter)(value.Arrays[i])).Parameter;
+              arrayParameters[i] = ((IArrayParameterClassConverter)(value.Arrays[i])).Parameter;
             }
-            lookupTable.Value = new LookupTableValue(params2);
+            lookupTable.Value = new LookupTableValue(arrayParameters);
           }
           else
           {
