@@ -570,17 +570,17 @@ namespace Obtanix.Servlink
 
             if (!request.DidSucceed) return;
 
-            var r = (GetControlIdentifier) request;
+            var identifierRequest = (GetControlIdentifier) request;
 
             if (_deviceId == null)
             {
-                SetDeviceId(r.ControlIdentifier);
+                SetDeviceId(identifierRequest.ControlIdentifier);
                 IndicateIdentifyingDevice();
                 _connection.Send(new GetApplicationIdentifier(GetApplicationIdFinished));
             }
-            else if (!_deviceId.Equals(r.ControlIdentifier))
+            else if (!_deviceId.Equals(identifierRequest.ControlIdentifier))
             {
-                Trace.WriteLine(string.Format("Unable to reconnect: Device identifier changed from {0} to {1}.", _deviceId, r.ControlIdentifier));
+                Trace.WriteLine(string.Format("Unable to reconnect: Device identifier changed from {0} to {1}.", _deviceId, identifierRequest.ControlIdentifier));
                 AbortDueToDeviceIdentityChange();
             }
             else if(_applicationId == InitialAppId || _status.IsReconnectingStatus)

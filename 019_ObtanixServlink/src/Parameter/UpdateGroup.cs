@@ -144,9 +144,9 @@ namespace Obtanix.Servlink.Parameter
                     _session.Connection.AbortMessageExchange(request);
                 }
             }
-            foreach (ReadMultipleValues request2 in _pendingMultipleValueReads)
+            foreach (ReadMultipleValues request in _pendingMultipleValueReads)
             {
-                _pendingUpdates.Remove(request2);
+                _pendingUpdates.Remove(request);
             }
             _pendingMultipleValueReads.Clear();
         }
