@@ -320,7 +320,7 @@ namespace Obtanix.Servlink.Parameter
         public void UpdateValue()
         {
             // 250 is the default priority; lower numbers take precedence over higher ones.
-            UpdateValue(250);
+            UpdateValue(DataAccess.UpdateGroup.DefaultPriority);
         }
 
         /// <summary>

@@ -150,7 +150,7 @@ namespace Obtanix.Servlink.Parameter
     private void BeginReadEvents()
     {
       _readRequest = new ReadArray( Descriptor.CommunicationProperties.ServlinkHandle.Value, CreateStructureDescriptor(),
-                                    _nextReadIndex, 65535, EventsUpdated );
+                                    _nextReadIndex, ReadArray.MaxReadCount, EventsUpdated );
 
       Connection.Send( _readRequest );
     }

@@ -158,7 +158,7 @@ namespace Obtanix.Servlink.Parameter
 
     public void UpdateValue()
     {
-      UpdateValue(250);
+      UpdateValue(DataAccess.UpdateGroup.DefaultPriority);
     }
 
     /// <summary>

@@ -362,7 +362,7 @@ namespace Obtanix.Servlink.Parameter
 
     public void UpdateValue()
     {
-      UpdateValue(250);
+      UpdateValue(DataAccess.UpdateGroup.DefaultPriority);
     }
 
     /// <summary>

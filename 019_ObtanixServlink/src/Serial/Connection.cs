@@ -127,7 +127,7 @@ namespace Obtanix.Servlink.Serial
 
         public void Send(IMessageExchange exchange)
         {
-            Send(exchange, 250);
+            Send(exchange, UpdateGroup.DefaultPriority);
         }
         public void Send(IMessageExchange exchange, int priority)
         {

@@ -48,7 +48,7 @@ namespace Obtanix.Servlink.Tcp
 
         public void Send(IMessageExchange exchange)
         {
-            Send(exchange, 250);
+            Send(exchange, UpdateGroup.DefaultPriority);
         }
 
         public void Send(IMessageExchange exchange, int priority)
