@@ -149,7 +149,7 @@ namespace Obtanix.VxService
 			var applicationProtocolFactories = new ITcpApplicationProtocolFactory[] { new ApplicationProtocolFactory(_synchronizingObject) };
 			_network = new TcpNetwork(new VxServiceNetworkPropertiesStore(applicationProtocolFactories), _synchronizingObject, applicationProtocolFactories);
 			((NetworkProperties)_network.Properties).LastConnectedDeviceIdsForSelectedProtocol =
-				new[] { new NetworkProperties.DeviceIdentifier(host, 667) };
+				new[] { new NetworkProperties.DeviceIdentifier(host, ApplicationProtocolFactory.ServicePort) };
 			_network.SessionCreated += SessionCreated;
 			_network.Connect(false, NetworkConnectFailed);
 		}

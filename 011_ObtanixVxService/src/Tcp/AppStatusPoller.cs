@@ -367,7 +367,7 @@ namespace Obtanix.VxService.Operations
             // Throws if the application network has no last connected device, since element 0 is
             // read directly.
             var defaultHost = ((NetworkProperties)_applicationNetwork.Properties).LastConnectedDeviceIdsForSelectedProtocol[0].Host;
-            ((NetworkProperties)_network.Properties).LastConnectedDeviceIdsForSelectedProtocol = new NetworkProperties.DeviceIdentifier[] { new NetworkProperties.DeviceIdentifier(defaultHost, 667) };
+            ((NetworkProperties)_network.Properties).LastConnectedDeviceIdsForSelectedProtocol = new NetworkProperties.DeviceIdentifier[] { new NetworkProperties.DeviceIdentifier(defaultHost, ApplicationProtocolFactory.ServicePort) };
             _network.SessionCreated += SessionCreated;
             _network.Connect(false, NetworkConnectFailed);
         }
