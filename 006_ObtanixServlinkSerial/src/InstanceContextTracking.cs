@@ -43,11 +43,11 @@ namespace Obtanix.Servlink.Serial
         private void instanceContext_Closed(object sender, EventArgs e)
         {
             // a service instance is closed
-            var i = (InstanceContext)sender;
+            var instanceContext = (InstanceContext)sender;
             // Detaching both handlers stops a closed context from being held by this tracker or
             // counted again.
-            i.Closed -= instanceContext_Closed;
-            i.Opened -= instanceContext_Opened;
+            instanceContext.Closed -= instanceContext_Closed;
+            instanceContext.Opened -= instanceContext_Opened;
             // The counter is not synchronized, so opens and closes on different threads may race
             // on it.
             _openInstCtxtCount--;
