@@ -153,9 +153,9 @@ namespace Obtanix.Servlink.Request.Programming
             // The length is cast to ushort, so an array of 65536 bytes would be announced as
             // length 0; keep buffers below that.
             outStream.WriteUInt16((ushort)_data.Length);
-            foreach (byte t in _data)
+            foreach (byte dataByte in _data)
             {
-                outStream.WriteUInt8(t);
+                outStream.WriteUInt8(dataByte);
             }
         }
 
