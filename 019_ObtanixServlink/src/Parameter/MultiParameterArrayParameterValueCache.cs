@@ -60,7 +60,7 @@ namespace Obtanix.Servlink.Parameter
       _parameters = new IBasicParameter[elementDescriptors.Count];
 
       // move through the descriptors and build up parameters for all the elements
-      int currentI = 0;
+      int elementIndex = 0;
       RangeLimitDescriptor maxLimit = _descriptor.Maximum;
       RangeLimitDescriptor minLimit = _descriptor.Minimum;
       // Elements are named Name[0], Name[1] and so on, by position in the descriptor list.
@@ -76,20 +76,20 @@ namespace Obtanix.Servlink.Parameter
 
         // Reqpesent each element of the array as it's own parameter. This allows us to reuse all the parameter infrastructure for multiparameterarrays 
 
-        ParameterDescriptor elementParamDescriptor = new ParameterDescriptor(_descriptor.Name.EscapedName + "[" + currentI + "]", elementDescriptor.CommunicationProperties, null,
+        ParameterDescriptor elementParamDescriptor = new ParameterDescriptor(_descriptor.Name.EscapedName + "[" + elementIndex + "]", elementDescriptor.CommunicationProperties, null,
                                                               _descriptor.Access, true, elementDescriptor.DataType, _descriptor.ReadSecurityLevel, _descriptor.WriteSecurityLevel,
                                                               null, minLimit, maxLimit, null, null, elementDescriptor.NonVolatileGroupId);
 
-        _parameters[currentI] = paramDocument.Parameter(elementParamDescriptor) as IBasicParameter;
+        _parameters[elementIndex] = paramDocument.Parameter(elementParamDescriptor) as IBasicParameter;
 
-        if (_parameters[currentI] == null)
+        if (_parameters[elementIndex] == null)
         {
           // Each element must already exist in the parameter document; construction fails
           // otherwise.
           throw new Exception("Array element parameter " + elementParamDescriptor.Name + " could not be found.");
         }
 
-        ++currentI;
+        ++elementIndex;
       }
     }
 
