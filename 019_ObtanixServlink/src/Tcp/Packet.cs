@@ -58,13 +58,13 @@ namespace Obtanix.Servlink.Tcp
             // The payload is four bytes: in-buffer size then out-buffer size, each big-endian in
             // two bytes. Example: inBufferSize 1024 gives 0x04, 0x00. Values above 65535 lose
             // their high bits.
-            byte[] reqPort = new byte[4];
-            reqPort[0] = (byte)(inBufferSize >> 8);
-            reqPort[1] = (byte)(inBufferSize & 0xff);
-            reqPort[2] = (byte)(outBufferSize >> 8);
-            reqPort[3] = (byte)(outBufferSize & 0xff);
+            byte[] bufferSizes = new byte[4];
+            bufferSizes[0] = (byte)(inBufferSize >> 8);
+            bufferSizes[1] = (byte)(inBufferSize & 0xff);
+            bufferSizes[2] = (byte)(outBufferSize >> 8);
+            bufferSizes[3] = (byte)(outBufferSize & 0xff);
 
-            return new Packet(TypeId.Connect, reqPort);
+            return new Packet(TypeId.Connect, bufferSizes);
         }
 
         /// <summary>
