@@ -291,12 +291,12 @@ namespace Obtanix.Servlink.Parameter
 
     private StructureDescriptor CreateStructureDescriptor()
     {
-      // The widths are the bit counts passed to IntegerDescriptor: 16 for the fields named
-      // doubleWord and 8 for those named word, nine fields in this order.
-      IntegerDescriptor doubleWord = new IntegerDescriptor(16, false);
-      IntegerDescriptor word = new IntegerDescriptor(8, false);
+      // The widths are the bit counts passed to IntegerDescriptor: nine unsigned fields of 16,
+      // 16, 8, 8, 8, 8, 16, 16 and 16 bits, in this order.
+      IntegerDescriptor unsigned16 = new IntegerDescriptor(16, false);
+      IntegerDescriptor unsigned8 = new IntegerDescriptor(8, false);
 
-      return new StructureDescriptor(new IDataTypeDescriptor[] { doubleWord, doubleWord, word, word, word, word, doubleWord, doubleWord, doubleWord });
+      return new StructureDescriptor(new IDataTypeDescriptor[] { unsigned16, unsigned16, unsigned8, unsigned8, unsigned8, unsigned8, unsigned16, unsigned16, unsigned16 });
     }
 
     /// <summary>
