@@ -168,8 +168,7 @@ namespace Obtanix.Settings
         /// </summary>
         protected IParameter GetOriginalSetting(string settingName)
         {
-            ParameterName nameToFind = new ParameterName(settingName);
-            IParameter setting = SourceSettings.GetIParameter(nameToFind);
+            IParameter setting = SourceSettings.GetIParameter(new ParameterName(settingName));
 
             if (setting == null)
             {
