@@ -160,10 +160,8 @@ namespace Obtanix.Settings
         {
             var target = (LogicManagerParameter)TargetParameter;
             var original = (LogicManagerParameter)OriginalParameter;
-            // Logic manager values are cast to LogicManagerValue, so any other value type throws
-            // InvalidCastException.
-            var originalValue = (LogicManagerValue)original.Value;
-            var targetValue = (LogicManagerValue)target.Value;
+            var originalValue = original.Value;
+            var targetValue = target.Value;
             // Each row pairs original text with target text; delay labels and units come from each
             // side's descriptor.
             var value = new CompositeValueFormatter(original.Value.ToString(), target.Value.ToString());

@@ -173,8 +173,8 @@ namespace Obtanix.Settings {
 				return false;
 			_currentStepAction = Step9_EndLogicManagers;
 			foreach (ILogicManagerParameter parameter in GetIncludeParameters(_logicManagerParameters)) {
-				((IUpdateValue)parameter).SubscribeValueUpdatedNoImmediateCallback(LogicManagerValueUpdated);
-				((IUpdateValue)parameter).UpdateValue(50);
+				parameter.SubscribeValueUpdatedNoImmediateCallback(LogicManagerValueUpdated);
+				parameter.UpdateValue(50);
 				_pendingUpdatesCount++;
 			}
 			return _pendingUpdatesCount != 0 || Step9_EndLogicManagers();
