@@ -80,7 +80,7 @@ namespace Obtanix.Servlink.Parameter
                                                               _descriptor.Access, true, elementDescriptor.DataType, _descriptor.ReadSecurityLevel, _descriptor.WriteSecurityLevel,
                                                               null, minLimit, maxLimit, null, null, elementDescriptor.NonVolatileGroupId);
 
-        _parameters[elementIndex] = paramDocument.Parameter(elementParamDescriptor) as IBasicParameter;
+        _parameters[elementIndex] = paramDocument.Parameter(elementParamDescriptor);
 
         if (_parameters[elementIndex] == null)
         {
@@ -168,7 +168,7 @@ namespace Obtanix.Servlink.Parameter
     {
       get
       {
-        return Array.ConvertAll(_parameters, param => (param as IBasicOrArrayParameter).TextValue);
+        return Array.ConvertAll(_parameters, param => param.TextValue);
       }
     }
 

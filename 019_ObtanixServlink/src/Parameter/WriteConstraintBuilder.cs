@@ -13,7 +13,7 @@ namespace Obtanix.Servlink.Parameter
         {
             if (pd == null)
             {
-                return (IWriteConstraint) NullWriteConstraint.SINGLETON;
+                return NullWriteConstraint.SINGLETON;
             }
             if (pd.DataTypeDescriptor is StringDescriptor)
             {
@@ -23,7 +23,7 @@ namespace Obtanix.Servlink.Parameter
             {
                 return new RangeWriteConstraint(pd, paramDocument);
             }
-            return (IWriteConstraint) NullWriteConstraint.SINGLETON;
+            return NullWriteConstraint.SINGLETON;
         }
     }
 }
