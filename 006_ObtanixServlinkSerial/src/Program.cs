@@ -34,7 +34,7 @@ namespace Obtanix.Servlink.Serial
             // and marshal its close calls onto this thread.
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(_dispatcher));
 
-            // WISC-1762 Something there are multiple Programs that run (v 1.5.36.2)
+            // Something there are multiple Programs that run (v 1.5.36.2)
             // so this runs several times with each instance is being disposed.
             using (var sharedSerialHost = new SharedSerialHost())
             {
@@ -56,7 +56,7 @@ namespace Obtanix.Servlink.Serial
                     Dispatcher.Run();
 
                     // The WPF messageloop has ended - time to close the host cleanly
-                    // WISC-1762 This gets called repeatedly - ok since Close() can be called multiple times.
+                    // This gets called repeatedly - ok since Close() can be called multiple times.
                     sharedSerialHost.Close();
                 }
                 catch (Exception exception)
@@ -104,7 +104,7 @@ namespace Obtanix.Servlink.Serial
             Close();
         }
 
-        // Bug 9622: Shut down the host under these conditions.
+        // Shut down the host under these conditions.
         private void HostFaulted(object sender, EventArgs ea)
         {
             Trace.WriteLine("Host faulted");
