@@ -203,7 +203,7 @@ namespace Obtanix.Servlink.Parameter
 
         return;
       }
-      // (2567) We are polling for Events. The device responds with Error Code: 2 if we read from an empty array. We
+      // We are polling for Events. The device responds with Error Code: 2 if we read from an empty array. We
       // interpret this as no events without logging. The following code says error code 2 means everythings fine.
       else if( _readRequest.ResultCode == 2 )
       {
