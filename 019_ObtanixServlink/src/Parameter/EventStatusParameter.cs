@@ -205,7 +205,7 @@ namespace Obtanix.Servlink.Parameter
       }
       // We are polling for Events. The device responds with Error Code: 2 if we read from an empty array. We
       // interpret this as no events without logging. The following code says error code 2 means everythings fine.
-      else if( _readRequest.ResultCode == 2 )
+      else if( _readRequest.ResultCode == (int)ReadArray.Result.InvalidBeginIndex )
       {
         IsInitialRead = false;
 
