@@ -1,4 +1,4 @@
-// Added: the panel that shows and edits one logic manager value (delays, operators, inputs).
+// The panel that shows and edits one logic manager value (delays, operators, inputs).
 using System;
 using System.Drawing;
 using System.Linq;

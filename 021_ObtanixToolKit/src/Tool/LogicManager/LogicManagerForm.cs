@@ -1,4 +1,4 @@
-// Added: the dialog that edits a logic manager value in a LogicManagerConfigPanel.
+// The dialog that edits a logic manager value in a LogicManagerConfigPanel.
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
