@@ -386,7 +386,7 @@ namespace Obtanix.ToolKit.Tool
             set
             {
                 SuspendLayout();
-                int tmpVertIndexHeight = _vertIndexArrayGrid.Height;
+                int oldVertIndexHeight = _vertIndexArrayGrid.Height;
                 _vertIndexArrayGrid.Rows = value;
                 // With range indexing, N breakpoints bound N - 1 ranges, so 8 index rows give 7
                 // output rows. Without it, each output row lines up with one breakpoint.
@@ -399,10 +399,10 @@ namespace Obtanix.ToolKit.Tool
                 _vertIndexArrayLabel.Height = _vertIndexArrayGrid.Height;
                 // The output label stays just below the output grid by moving it by the same
                 // height change.
-                _outputArrayLabel.Top += _vertIndexArrayGrid.Height - tmpVertIndexHeight;
+                _outputArrayLabel.Top += _vertIndexArrayGrid.Height - oldVertIndexHeight;
                 // The control grows or shrinks by exactly the change in the index grid's height.
                 // _size stores the result because OnLayout forces Height back to _size.Height.
-                _size.Height = Height + (_vertIndexArrayGrid.Height - tmpVertIndexHeight);
+                _size.Height = Height + (_vertIndexArrayGrid.Height - oldVertIndexHeight);
                 Height = _size.Height;
                 ResumeLayout(false);
                 if (RowsChanged != null)
@@ -419,7 +419,7 @@ namespace Obtanix.ToolKit.Tool
             set
             {
                 SuspendLayout();
-                int tmpHorzIndexWidth = _horzIndexArrayGrid.Width;
+                int oldHorzIndexWidth = _horzIndexArrayGrid.Width;
                 _horzIndexArrayGrid.Columns = value;
                 _outputArrayGrid.Columns = _isRangeIndexing ? value - 1 : value;
                 // This is the horizontal counterpart of the half-cell shift, so each output column
@@ -429,7 +429,7 @@ namespace Obtanix.ToolKit.Tool
                 _outputArrayLabel.Width = _outputArrayGrid.Width;
                 // _size.Width has to match the new width, or OnLayout would treat the change as a
                 // user resize.
-                _size.Width = Width + (_horzIndexArrayGrid.Width - tmpHorzIndexWidth);
+                _size.Width = Width + (_horzIndexArrayGrid.Width - oldHorzIndexWidth);
                 Width = _size.Width;
                 ResumeLayout(false);
                 if (ColumnsChanged != null)

@@ -105,13 +105,13 @@ namespace Obtanix.ToolKit.Tool
         /// </summary>
         public override string ToString()
         {
-            string temp = _numberFormatTypeMap[(int)_numFormatType];
+            string format = _numberFormatTypeMap[(int)_numFormatType];
             //if it's not auto, append the decimal places
             if(NumberFormatType != NumberFormats.Auto)
             {
-                temp += _decimalPlaces;
+                format += _decimalPlaces;
             }
-            return temp;
+            return format;
         }
 
         public enum NumberFormats
@@ -165,22 +165,22 @@ namespace Obtanix.ToolKit.Tool
             if (value.GetType() != typeof(string))
                 return base.ConvertFrom(context, culture, value);
             // For example, "Fixed, 3" splits into "Fixed" and " 3", giving Fixed with 3 places.
-            string[] TempSplit = ((string)value).Split(',');
+            string[] parts = ((string)value).Split(',');
 
-            if (TempSplit.Length != 2)
+            if (parts.Length != 2)
                 throw new ArgumentException(value + " is incorrect.  The expected value should be in 'NumberFormatType, DecimalPlaces' format");
 
-            NumberFormat.NumberFormats tempType = NumberFormat.NumberFormats.Auto;
-            string[] temps = Enum.GetNames(typeof(NumberFormat.NumberFormats));
-            Array tempa = Enum.GetValues(typeof(NumberFormat.NumberFormats));
+            NumberFormat.NumberFormats numberFormatType = NumberFormat.NumberFormats.Auto;
+            string[] names = Enum.GetNames(typeof(NumberFormat.NumberFormats));
+            Array values = Enum.GetValues(typeof(NumberFormat.NumberFormats));
 
-            for (int i = 0; i < temps.Length; i++)
-                if (temps[i].Equals(TempSplit[0]))
-                    tempType = (NumberFormat.NumberFormats)tempa.GetValue(i);
+            for (int i = 0; i < names.Length; i++)
+                if (names[i].Equals(parts[0]))
+                    numberFormatType = (NumberFormat.NumberFormats)values.GetValue(i);
 
-            uint decimalPlaces = uint.Parse(TempSplit[1].Trim());
+            uint decimalPlaces = uint.Parse(parts[1].Trim());
 
-            return new NumberFormat(tempType, decimalPlaces);
+            return new NumberFormat(numberFormatType, decimalPlaces);
         }
 
         public override object CreateInstance(ITypeDescriptorContext context, System.Collections.IDictionary propertyValues)

@@ -342,7 +342,7 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
             foreach (ListViewItem item in _listView.Items)
             {
                 // Shift the values so each column keeps its own text.
-                string temp = item.SubItems[sourceColumnNumber].Text;
+                string movedText = item.SubItems[sourceColumnNumber].Text;
                 if (sourceColumnNumber < newListViewIndex)
                 {
                     for (int i = sourceColumnNumber; i < newListViewIndex; i++)
@@ -353,7 +353,7 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
                     for (int i = sourceColumnNumber; i > newListViewIndex; i--)
                         item.SubItems[i].Text = item.SubItems[i - 1].Text;
                 }
-                item.SubItems[newListViewIndex].Text = temp;
+                item.SubItems[newListViewIndex].Text = movedText;
             }
         }
 
@@ -485,9 +485,9 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
                 }
                 else
                 {
-                    int tempImageIndex = column.ImageIndex;
+                    int oldImageIndex = column.ImageIndex;
                     column.ImageIndex = -1;
-                    if (tempImageIndex != -1)
+                    if (oldImageIndex != -1)
                         RefreshColumnImage(column);
                 }
             }
