@@ -105,10 +105,10 @@ namespace Obtanix.ToolKit.Tool
 			// 12 corner arcs sit at x 6 or 82 and y 6 or 22.
 			int x3 = Convert.ToInt32(x2 - (x1 + dimension.Width));
 			int y3 = Convert.ToInt32(y2 - (y1 + dimension.Height));
-			var rect1 = new Rectangle(x1, y1, dimension.Width, dimension.Height);
-			var rect2 = new Rectangle(x3, y1, dimension.Width, dimension.Height);
-			var rect3 = new Rectangle(x1, y3, dimension.Width, dimension.Height);
-			var rect4 = new Rectangle(x3, y3, dimension.Width, dimension.Height);
+			var topLeftCorner = new Rectangle(x1, y1, dimension.Width, dimension.Height);
+			var topRightCorner = new Rectangle(x3, y1, dimension.Width, dimension.Height);
+			var bottomLeftCorner = new Rectangle(x1, y3, dimension.Width, dimension.Height);
+			var bottomRightCorner = new Rectangle(x3, y3, dimension.Width, dimension.Height);
 
 			// For the same 100 x 40 control this gives (6, 12, 88, 16); rectFill then grows 24 up
 			// and 24 down to (6, -12, 88, 64), and both the gradient and the text use it.
@@ -116,13 +116,13 @@ namespace Obtanix.ToolKit.Tool
 			Rectangle rectFill = new Rectangle(rectHollow.Location, rectHollow.Size);
 			rectFill.Inflate(0, 24);
 			var gPath = new GraphicsPath();
-			gPath.AddArc(rect1, 180, angle);
-			gPath.AddArc(rect2, 270, angle);
+			gPath.AddArc(topLeftCorner, 180, angle);
+			gPath.AddArc(topRightCorner, 270, angle);
 
 			gPath.AddRectangle(rectHollow);
 
-			gPath.AddArc(rect3, 90, angle);
-			gPath.AddArc(rect4, 360, angle);
+			gPath.AddArc(bottomLeftCorner, 90, angle);
+			gPath.AddArc(bottomRightCorner, 360, angle);
 			Brush fillBrush = new SolidBrush(_fillColor);
 			if (_gradientFill)
 			{
