@@ -122,11 +122,9 @@ namespace Obtanix.ToolKit.Tool
       // 34 neither branch runs, so the RunButton defaults from the field initializers remain.
       if (serContext != null && serContext.Version >= 34 && serContext.Version < 43)
       {
-        Color tmpColor = info.Get<Color>("_textColor");
-        _textColor = new SerializableColor(tmpColor);
+        _textColor = new SerializableColor(info.Get<Color>("_textColor"));
 
-        tmpColor = info.Get<Color>("_buttonColor");
-        _buttonColor = new SerializableColor(tmpColor);
+        _buttonColor = new SerializableColor(info.Get<Color>("_buttonColor"));
       }
       else if (serContext == null || serContext.Version >= 43)
       {
@@ -540,8 +538,7 @@ namespace Obtanix.ToolKit.Tool
       // color and keep ToolLabel.TextColorDefault.
       if (serContext != null && serContext.Version > 30 && serContext.Version < 43)
       {
-        Color tmpForeColor = info.Get<Color>("ForeColor");
-        _textColor = new SerializableColor(tmpForeColor);
+        _textColor = new SerializableColor(info.Get<Color>("ForeColor"));
       }
       else if (serContext == null || serContext.Version >= 43)
       {

@@ -102,8 +102,7 @@ namespace Obtanix.ToolKit.Tool {
         /// constructor for these two fields are only provisional until then.
         /// </summary>
         private void DeserializationFinished(DocumentSerializationContext serializationContext) {
-            DocumentSerializationContext documentContext = serializationContext;
-            _textRowDeserializer.OnDeserialized(documentContext);
+            _textRowDeserializer.OnDeserialized(serializationContext);
             _maximumPercentageChange = _textRowDeserializer.MaximumPercentageChange;
             _isUnitsSetBySid = _textRowDeserializer.IsUnitsSetBySid;
         }

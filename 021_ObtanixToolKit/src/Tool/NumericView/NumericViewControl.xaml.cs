@@ -32,8 +32,7 @@ namespace Obtanix.ToolKit.Tool.NumericView
             {
                 // Space left of the value group when it sits flush right, e.g. 300 wide minus 180
                 // value minus margins 4+6 gives 110.
-                var left = (int)Math.Ceiling(ActualWidth - _valueGrid.ActualWidth - _valueGrid.Margin.Left - _valueGrid.Margin.Right);
-                return left;
+                return (int)Math.Ceiling(ActualWidth - _valueGrid.ActualWidth - _valueGrid.Margin.Left - _valueGrid.Margin.Right);
             }
         }
 
