@@ -793,7 +793,7 @@ namespace Obtanix.ToolKit.Tool.Trending
             return _parameterValueLog.ParameterName.DisplayName;
         }
 
-        #region // Methods used to get the format text. CQ6789
+        #region // Methods used to get the format text.
 
         /// <summary>
         /// Override of Specify supplies a formatter with data from 
