@@ -284,9 +284,8 @@ namespace Obtanix.ToolKit.Tool
 
         public void Export(IParameterDocument paramDoc, ParameterName hierarchicalName, IExportFormatter formatter, CultureInfo cultureInfo)
         {
-            // Nothing is exported when the parameter is missing, is not a basic parameter, or is
-            // read-restricted.
-            var parameter = paramDoc.Parameter(_toolParameterName.ParameterName) as IBasicParameter;
+            // Nothing is exported when the parameter is missing or read-restricted.
+            var parameter = paramDoc.Parameter(_toolParameterName.ParameterName);
 
             if(parameter != null && !parameter.IsReadRestricted)
             {

@@ -321,10 +321,9 @@ namespace Obtanix.ToolKit.Tool
         }
 
         public void Export(IParameterDocument paramDoc, ParameterName hierarchicalName, IExportFormatter formatter, System.Globalization.CultureInfo cultureInfo) {
-            var parameter = paramDoc.Parameter(_toolParameterName.ParameterName) as IBasicParameter;
-            // Parameters missing from the document, not basic, or read-restricted are left out of
-            // the export. Note that AddSubordinate changes the hierarchical name the caller passed
-            // in.
+            var parameter = paramDoc.Parameter(_toolParameterName.ParameterName);
+            // Parameters missing from the document or read-restricted are left out of the export.
+            // Note that AddSubordinate changes the hierarchical name the caller passed in.
             if (parameter != null && !parameter.IsReadRestricted) {
                 hierarchicalName.AddSubordinate((Identifier).ToString());
                 // The raw value string is mapped through the enumeration so the export shows the

@@ -136,7 +136,7 @@ namespace Obtanix.ToolKit.Tool
             [Editor(typeof(MultilineStringEditor), typeof(System.Drawing.Design.UITypeEditor))]
             public string ButtonText
             {
-                get { return ((LocalizedString)_offlineEditorButton.ButtonText).ToString(); }
+                get { return _offlineEditorButton.ButtonText.ToString(); }
                 // A value set here becomes a new non-localized LocalizedString, which replaces any
                 // localized one.
                 set { _offlineEditorButton.ButtonText = new LocalizedString(value); }
@@ -145,7 +145,7 @@ namespace Obtanix.ToolKit.Tool
             [Editor(typeof(MultilineStringEditor), typeof(System.Drawing.Design.UITypeEditor))]
             public string EditorTitle
             {
-                get { return ((LocalizedString)_offlineEditorButton.EditorTitle).ToString(); }
+                get { return _offlineEditorButton.EditorTitle.ToString(); }
                 set { _offlineEditorButton.EditorTitle = new LocalizedString(value); }
             }
 

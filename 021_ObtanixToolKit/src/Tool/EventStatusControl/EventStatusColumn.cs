@@ -55,14 +55,14 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
         {
             var docContext = (DocumentSerializationContext)context.Context;
 
-            _width = (Int32)info.GetInt32("_width");
-            _visible = (Boolean)info.GetBoolean("_visible");
+            _width = info.GetInt32("_width");
+            _visible = info.GetBoolean("_visible");
             _attributeDescriptor = info.Get<EventStatusDescriptor.AttributeDescriptor>("_attributeDescriptor");
             // Documents of version 30 or lower stored the header as a plain string. A null context
             // is read as the newer LocalizedString format.
             if(docContext != null && docContext.Version <= 30)
             {
-                _headerText = new LocalizedString((String)info.GetString("_headerText"));
+                _headerText = new LocalizedString(info.GetString("_headerText"));
             }
             else
             {

@@ -366,7 +366,7 @@ namespace Obtanix.ToolKit.Tool.LogicManager
 
             if (logicManager != null && !logicManager.IsReadRestricted)
             {
-                LogicManagerValue logicManagerValue = (LogicManagerValue)logicManager.Value;
+                LogicManagerValue logicManagerValue = logicManager.Value;
 
                 // This changes the caller's hierarchicalName object by appending this control's
                 // title.
