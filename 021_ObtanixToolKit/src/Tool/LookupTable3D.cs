@@ -913,7 +913,7 @@ namespace Obtanix.ToolKit.Tool
                         _vertIndexArrayGrid.Width = (int)Math.Ceiling((_outputArrayGrid.Width - SystemInformation.Border3DSize.Width) / (float)Columns) + SystemInformation.Border3DSize.Width;
                         // Both the vertical index column and the output columns are 4 pixels
                         // apart, matching ARRAY_PADDING.
-                        _outputArrayGrid.Left = _vertIndexArrayGrid.Left + _vertIndexArrayGrid.Width + 4;
+                        _outputArrayGrid.Left = _vertIndexArrayGrid.Left + _vertIndexArrayGrid.Width + ARRAY_PADDING;
                         _horzIndexArrayGrid.Left = _outputArrayGrid.Left;
                         _horzIndexArrayLabel.Left = _horzIndexArrayGrid.Left;
                         _outputArrayLabel.Left = _outputArrayGrid.Left;

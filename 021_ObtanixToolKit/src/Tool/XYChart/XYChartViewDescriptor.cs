@@ -115,8 +115,8 @@ namespace Obtanix.ToolKit.Tool.XYChart
             // The intervals are derived after the field defaults are set: (100 - 0) / 10 = 10,
             // giving ten ticks per axis. If a default min or max changes, the default interval
             // changes with it.
-            _horizontalAxisInterval = (_horizontalAxisMax - _horizontalAxisMin) / 10;
-            _verticalAxisInterval = (_verticalAxisMax - _verticalAxisMin) / 10;
+            _horizontalAxisInterval = (_horizontalAxisMax - _horizontalAxisMin) / XYChartViewModel.HorizontalAxisDivisionsDefault;
+            _verticalAxisInterval = (_verticalAxisMax - _verticalAxisMin) / XYChartViewModel.VerticalAxisDivisionsDefault;
         }
 
         /// <summary>

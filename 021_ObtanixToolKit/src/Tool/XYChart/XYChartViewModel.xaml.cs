@@ -1210,7 +1210,7 @@ namespace Obtanix.ToolKit.Tool.XYChart
             // differs from that. For example, with Min 0 and Max 100, an interval of 10 is not
             // written but 12 is. If Max later becomes 50, the same 10 is written, because the
             // default is then 5. The comparison is exact floating-point equality.
-            return !(_horizontalAxisInterval == (_horizontalAxisMax - _horizontalAxisMin) / 10);
+            return !(_horizontalAxisInterval == (_horizontalAxisMax - _horizontalAxisMin) / HorizontalAxisDivisionsDefault);
         }
 
         /// <summary>Gets or sets the color used for the horizontal axis.</summary>
@@ -1464,7 +1464,7 @@ namespace Obtanix.ToolKit.Tool.XYChart
             // As with the horizontal axis, the default is (Max - Min) / 10. With Min 0 and Max
             // 100, only an interval other than 10 is persisted. Changing Min or Max can change
             // whether an unchanged interval is written.
-            return !(_verticalAxisInterval == (_verticalAxisMax - _verticalAxisMin) / 10);
+            return !(_verticalAxisInterval == (_verticalAxisMax - _verticalAxisMin) / VerticalAxisDivisionsDefault);
         }
 
         /// <summary>Gets or sets the color used for the vertical axis.</summary>
@@ -1931,7 +1931,7 @@ namespace Obtanix.ToolKit.Tool.XYChart
             // This matches LegendMinimumWidth. The column, row and orientation are left as they
             // are, so the LegendPosition getter still reports the last chosen side while the
             // legend is collapsed.
-            this.LegendColumnWidth = new GridLength(25);
+            this.LegendColumnWidth = new GridLength(LegendMinimumWidth);
             PropertyChanged.Notify(() => LegendColumnWidth);
         }
 
