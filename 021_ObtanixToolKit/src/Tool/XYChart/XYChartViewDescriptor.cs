@@ -32,18 +32,18 @@ namespace Obtanix.ToolKit.Tool.XYChart
         private Rectangle _bounds = new Rectangle(0, 0, 600, 500);
         private LocalizedString _title = new LocalizedString("Plot Title");
         private SerializableColor _titleColor = XYChartViewModel.TitleDefaultColor;
-        private double _titleSize = 25;
-        private double _axisTitleSize = 25;
+        private double _titleSize = XYChartViewModel.TitleDefaultSize;
+        private double _axisTitleSize = XYChartViewModel.AxisTitlelDefaultSize;
         private SerializableGradient _backgroundFill = XYChartViewModel.BackgroundDefaultFill;
         private SerializableGradient _borderFill = XYChartViewModel.BorderDefaultFill;
-        private double _borderThickness = 10;
+        private double _borderThickness = XYChartViewModel.BorderDefaultThickness;
 
         /// <summary>
         /// No initializer, so the grid border starts at thickness 0 and is not drawn until the user
         /// sets a width.
         /// </summary>
         private double _gridBorderThickness;
-        private double _gridLineThickness = 1;
+        private double _gridLineThickness = XYChartViewModel.GridLineDefaultThickness;
         private SerializableLineStyle _gridBorderStyle = XYChartViewModel.GridBorderStyleDefault;
         private SerializableLineStyle _gridLineStyle = XYChartViewModel.GridLineStyleDefault;
         private SerializableColor _gridBorderColor = XYChartViewModel.GridBorderDefaultColor;
@@ -58,30 +58,30 @@ namespace Obtanix.ToolKit.Tool.XYChart
         /// the default interval from them.
         /// </summary>
         private double _horizontalAxisMin;
-        private double _horizontalAxisMax = 100;
+        private double _horizontalAxisMax = XYChartViewModel.HorizontalAxisMaxDefault;
         private double _horizontalAxisInterval;
         private SerializableColor _horizonalAxisColor = XYChartViewModel.HorizontalAxisDefaultColor;
-        private double _horizonalAxisMarkerLength = 7;
-        private double _horizonalAxisMarkerThickness = 1;
+        private double _horizonalAxisMarkerLength = XYChartViewModel.HorizontalMarkerDefaultLength;
+        private double _horizonalAxisMarkerThickness = XYChartViewModel.HorizontalMarkerDefaultThickness;
         private NumberFormat _horizontalAxisNumberFormat = XYChartViewModel.HorizontalAxisDefaultNumberFormat;
-        private double _horizontalAxisTextSize = 25;
+        private double _horizontalAxisTextSize = XYChartViewModel.HorizontalTextDefaultSize;
         private bool _horizontalAxisShowAxisLine = true;
 
         private double _verticalAxisMin;
-        private double _verticalAxisMax = 100;
+        private double _verticalAxisMax = XYChartViewModel.VerticalAxisMaxDefault;
         private double _verticalAxisInterval;
         private SerializableColor _verticalAxisColor = XYChartViewModel.VerticalAxisDefaultColor;
-        private double _verticalAxisMarkerLength = 7;
-        private double _verticalAxisMarkerThickness = 1;
+        private double _verticalAxisMarkerLength = XYChartViewModel.VerticalMarkerDefaultLength;
+        private double _verticalAxisMarkerThickness = XYChartViewModel.VerticalMarkerDefaultThickness;
         private NumberFormat _verticalAxisNumberFormat = XYChartViewModel.VerticalAxisDefaultNumberFormat;
-        private double _verticalAxisTextSize = 32;
+        private double _verticalAxisTextSize = XYChartViewModel.VerticalTextDefaultSize;
         private bool _verticalAxisShowAxisLine = true;
         
         private LegendPosition _legendPosition;
         private SerializableColor _legendTextColor = XYChartViewModel.LegendTextDefaultColor;
         private SerializableColor _legendBorderColor = XYChartViewModel.LegendBorderDefaultColor;
         private SerializableGradient _legendBackgroundFill = XYChartViewModel.LegendBackgroundDefaultFill;
-        private double _legendTextSize = 10;
+        private double _legendTextSize = XYChartViewModel.LegendTextDefaultSize;
 
         /// <summary>
         /// One binding set per live chart control created in design mode. The control is the key,
