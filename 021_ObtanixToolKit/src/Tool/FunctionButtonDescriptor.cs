@@ -609,19 +609,19 @@ namespace Obtanix.ToolKit.Tool
 
 			public override DesignerActionItemCollection GetSortedActionItems()
 			{
-				var cat = new DesignerActionItemCollection();
+				var actionItems = new DesignerActionItemCollection();
 				// Text that already has a localization index is not offered for direct editing in
 				// the smart-tag panel.
 				if (string.IsNullOrEmpty(_functionButton.ButtonText.LocalizationIndex))
 				{
-					cat.Add(new DesignerActionPropertyItem("ButtonText", "Button Text", "Appearance"));
+					actionItems.Add(new DesignerActionPropertyItem("ButtonText", "Button Text", "Appearance"));
 				}
-				cat.Add(new DesignerActionPropertyItem("ParameterName", "Parameter Name", "Data"));
-				cat.Add(new DesignerActionPropertyItem("FontSize", "Font Size", "Appearance"));
-				cat.Add(new DesignerActionPropertyItem("TextColor", "Text Color", "Appearance"));
-				cat.Add(new DesignerActionPropertyItem("ButtonColor", "Button Color", "Appearance"));
-				cat.Add(new DesignerActionMethodItem(this, "ShareControl", "Sharing..."));
-				return cat;
+				actionItems.Add(new DesignerActionPropertyItem("ParameterName", "Parameter Name", "Data"));
+				actionItems.Add(new DesignerActionPropertyItem("FontSize", "Font Size", "Appearance"));
+				actionItems.Add(new DesignerActionPropertyItem("TextColor", "Text Color", "Appearance"));
+				actionItems.Add(new DesignerActionPropertyItem("ButtonColor", "Button Color", "Appearance"));
+				actionItems.Add(new DesignerActionMethodItem(this, "ShareControl", "Sharing..."));
+				return actionItems;
 			}
 
 			[Editor(typeof(FilteredParameterDescriptorEditor), typeof(UITypeEditor))]

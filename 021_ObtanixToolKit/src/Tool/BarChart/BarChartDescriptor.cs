@@ -185,8 +185,8 @@ namespace Obtanix.ToolKit.Tool.BarChart
 			// --> end: serialization in older format
 			if (toolDocumentContext != null && toolDocumentContext.Version < 43)
 			{
-				Color test = info.Get<Color>("BarColor");
-				_barColor = new SerializableColor((UInt32)test.ToArgb());
+				Color barColor = info.Get<Color>("BarColor");
+				_barColor = new SerializableColor((UInt32)barColor.ToArgb());
 			}
 			else
 			{
@@ -255,19 +255,19 @@ namespace Obtanix.ToolKit.Tool.BarChart
 					// --> end: serialization in older format
 					else
 					{
-					    ToolParameterName pdo = null;
+					    ToolParameterName toolParameterName = null;
 						if (info.CanGetValue("Thresholds[" + i + "].ParameterName", typeof(ToolParameterName)))
 						{
-						    pdo = (ToolParameterName) info.GetValue("Thresholds[" + i + "].ParameterName", typeof (ToolParameterName));
+						    toolParameterName = (ToolParameterName) info.GetValue("Thresholds[" + i + "].ParameterName", typeof (ToolParameterName));
 						}
                         else
 						{
-						    pdo = new ToolParameterName(null, (ParameterName) info.GetValue("Thresholds[" + i + "].ParameterName", typeof (ParameterName)));
+						    toolParameterName = new ToolParameterName(null, (ParameterName) info.GetValue("Thresholds[" + i + "].ParameterName", typeof (ParameterName)));
 						}
-						if (pdo != null)
+						if (toolParameterName != null)
 						{
-							threshold.ParameterName = pdo.ParameterName;
-						    threshold.DeviceName = pdo.DeviceName;
+							threshold.ParameterName = toolParameterName.ParameterName;
+						    threshold.DeviceName = toolParameterName.DeviceName;
 						}
 					}
 					threshold.UpdateContinuously = info.GetBoolean("Thresholds[" + i + "].UpdateContinuously");
@@ -310,19 +310,19 @@ namespace Obtanix.ToolKit.Tool.BarChart
 					// --> end: serialization in older format
 					else
 					{
-					    ToolParameterName pdo = null;
+					    ToolParameterName toolParameterName = null;
 						if (info.CanGetValue("ReferenceLines[" + i + "].ParameterName", typeof(ToolParameterName)))
 						{
-						    pdo = (ToolParameterName) info.GetValue("ReferenceLines[" + i + "].ParameterName", typeof (ToolParameterName));
+						    toolParameterName = (ToolParameterName) info.GetValue("ReferenceLines[" + i + "].ParameterName", typeof (ToolParameterName));
 						}
                         else
 						{
-						    pdo = new ToolParameterName(null, (ParameterName) info.GetValue("ReferenceLines[" + i + "].ParameterName", typeof (ParameterName)));
+						    toolParameterName = new ToolParameterName(null, (ParameterName) info.GetValue("ReferenceLines[" + i + "].ParameterName", typeof (ParameterName)));
 						}
-						if (pdo != null)
+						if (toolParameterName != null)
 						{
-							referenceLine.ParameterName = pdo.ParameterName;
-						    referenceLine.DeviceName = pdo.DeviceName;
+							referenceLine.ParameterName = toolParameterName.ParameterName;
+						    referenceLine.DeviceName = toolParameterName.DeviceName;
 						}
 					}
 					referenceLine.UpdateContinuously = info.GetBoolean("ReferenceLines[" + i + "].UpdateContinuously");

@@ -191,8 +191,8 @@ namespace Obtanix.ToolKit.Tool.NumericView
                 Error = GetOutOfRangeError(value.ToString());
                 return false;
             }
-            TextValue ele = new TextValue(value.ToString(), System.Globalization.CultureInfo.CurrentCulture);
-            if (!((IBasicParameter)(object)Parameter).IsValidValue(ele))
+            TextValue textValue = new TextValue(value.ToString(), System.Globalization.CultureInfo.CurrentCulture);
+            if (!((IBasicParameter)(object)Parameter).IsValidValue(textValue))
             {
                 Error = GetOutOfRangeError(value.ToString());
                 return false;
