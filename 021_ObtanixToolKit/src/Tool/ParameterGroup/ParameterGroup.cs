@@ -296,19 +296,19 @@ namespace Obtanix.ToolKit.Tool.ParameterGroup
         {
             if (Created)
             {
-                int maxWidth = int.MaxValue;
+                int sharedLeftEdge = int.MaxValue;
                 foreach (Control ctrl in Controls)
                 {
                     if (ctrl is IParameterGroupRow)
                     {
-                        maxWidth = Math.Min(maxWidth, ((IParameterGroupRow)ctrl).PreferredValueComponentLeftEdge);
+                        sharedLeftEdge = Math.Min(sharedLeftEdge, ((IParameterGroupRow)ctrl).PreferredValueComponentLeftEdge);
                     }
                 }
                 foreach (Control ctrl in Controls)
                 {
                     if (ctrl is IParameterGroupRow)
                     {
-                        ((IParameterGroupRow)ctrl).ValueComponentLeftEdge = maxWidth;
+                        ((IParameterGroupRow)ctrl).ValueComponentLeftEdge = sharedLeftEdge;
                     }
                 }
             }
