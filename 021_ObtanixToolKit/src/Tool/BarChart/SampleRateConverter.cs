@@ -33,11 +33,11 @@ namespace Obtanix.ToolKit.Tool.BarChart
     /// </summary>
     public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
     {
-      int sampleRateString;
+      int sampleRate;
 
       try 
       { 
-        sampleRateString = (int)base.ConvertFrom(context, culture, value); 
+        sampleRate = (int)base.ConvertFrom(context, culture, value); 
       }
       catch (Exception ex)
       { 
@@ -46,9 +46,9 @@ namespace Obtanix.ToolKit.Tool.BarChart
         throw new Exception("'" + value + "' is not a valid value.", ex); 
       }
 
-      AssertIsValidSampleRate(sampleRateString);
+      AssertIsValidSampleRate(sampleRate);
 
-      return sampleRateString;
+      return sampleRate;
     }
 
     /// <summary>
