@@ -514,11 +514,11 @@ namespace Obtanix.ToolKit.Tool
             // X is taken as radius minus cos, so the angle is measured from the left. With screen
             // Y growing downward, -45 degrees lands lower left and 225 degrees lands lower right,
             // leaving the gap at the bottom.
-            double tempX = radius - (Math.Cos(radians) * radius);
-            double tempY = radius - (Math.Sin(radians) * radius);
+            double offsetX = radius - (Math.Cos(radians) * radius);
+            double offsetY = radius - (Math.Sin(radians) * radius);
 
-            int x = (int)tempX + _gaugeRec.Left + radialOffset;
-            int y = (int)tempY + _gaugeRec.Top + radialOffset;
+            int x = (int)offsetX + _gaugeRec.Left + radialOffset;
+            int y = (int)offsetY + _gaugeRec.Top + radialOffset;
 
             return new Point(x, y);
         }

@@ -207,7 +207,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
         /// </summary>
         private SerializableColor FindCurrentColor(float value)
         {
-            var tempColor = _barColor;
+            var colorToUse = _barColor;
 
             // We really need an interleaved sorted list here.
             // Foreach of the thresholds is sorted with the below 0 values in an ascending order followed by the above 0
@@ -220,10 +220,10 @@ namespace Obtanix.ToolKit.Tool.BarChart
             // checked.
             // The order being used to find the threshold color
             //   1- Foreach below 0 threshold
-            //         Check to see if their value is below the currently level being check if so change the temColor to that threshold's below color and record
+            //         Check to see if their value is below the currently level being check if so change colorToUse to that threshold's below color and record
             //         the trigger level.
             //   2- Foreach above 0 threshold
-            //         Check to see if their value is above the currently level being check if so change the temColor to that threshold's above color and record
+            //         Check to see if their value is above the currently level being check if so change colorToUse to that threshold's above color and record
             //         the trigger level.
             var nextTriggerLevel = _minimumRange;
             foreach (Threshold t in _thresholds)
@@ -232,11 +232,11 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 // bar.
                 if ((t.Value >= _minimumRange) && (t.Value <= _maximumRange))
                 {
-                    tempColor = t.CheckThresholdColor(value, ref nextTriggerLevel, tempColor);
+                    colorToUse = t.CheckThresholdColor(value, ref nextTriggerLevel, colorToUse);
                 }
             }
 
-            return tempColor;
+            return colorToUse;
         }
 
         /// <summary>
@@ -244,7 +244,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
         /// </summary>
         private SerializableColor FindCurrentLineColor(float value)
         {
-            var tempColor = _barColor;
+            var colorToUse = _barColor;
 
             // We really need an interleaved sorted list here.
             // Foreach of the thresholds is sorted with the below 0 values in an ascending order followed by the above 0
@@ -267,11 +267,11 @@ namespace Obtanix.ToolKit.Tool.BarChart
             {
                 if ((t.Value >= _minimumRange) && (t.Value <= _maximumRange))
                 {
-                    tempColor = t.CheckThresholdLineColor(value, ref nextTriggerLevel, tempColor);
+                    colorToUse = t.CheckThresholdLineColor(value, ref nextTriggerLevel, colorToUse);
                 }
             }
 
-            return tempColor;
+            return colorToUse;
         }
 
         public int GetMaxThresholdNameWidth(Graphics graphics)

@@ -178,22 +178,22 @@ namespace Obtanix.ToolKit.Tool.BarChart
       SizeF stringSize = graphics.MeasureString(this._title, SystemFonts.DefaultFont);
       if (orientation.Equals(ChartOrientation.Vertical))
       {
-        float temp;
+        float xStart;
         // With any threshold or reference line, the title moves to the left edge so the lines have
         // room. Otherwise it sits just left of the value labels.
         if ((this._thresholds != null && this._thresholds.Count > 0) || (this._referenceLines != null && this._referenceLines.Count > 0))
         {
-          temp = rect.X;
+          xStart = rect.X;
         }
         else
         {
-          temp = rect.Width - GetMaxGridValueSize(graphics, orientation) + rect.X - TextOffset;
+          xStart = rect.Width - GetMaxGridValueSize(graphics, orientation) + rect.X - TextOffset;
         }
 
         // Moves the origin to the title's bottom-left, then rotates -90 degrees so the text reads
         // bottom to top, centred on the height. ResetTransform afterwards keeps the rotation from
         // reaching later drawing.
-        graphics.TranslateTransform(temp, rect.Height / 2 + stringSize.Width / 2 + rect.Y);
+        graphics.TranslateTransform(xStart, rect.Height / 2 + stringSize.Width / 2 + rect.Y);
         graphics.RotateTransform(-90, MatrixOrder.Prepend);
         graphics.DrawString(this._title, SystemFonts.DefaultFont, this._currentBrush, 0, 0);
         graphics.ResetTransform();
