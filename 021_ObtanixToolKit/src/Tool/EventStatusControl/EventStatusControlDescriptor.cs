@@ -603,10 +603,10 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
 
 		public void SpecificationChanged( DeviceApplications deviceApplications, IUserMessages specificationChangedReport, ISynchronizeInvoke synchronizingObject )
 		{
-			EventStatusDescriptor df = deviceApplications.EventStatusDescriptor( _toolParameterName );
-			if ( df != null && !df.Equals( _descriptor ) )
+			EventStatusDescriptor descriptor = deviceApplications.EventStatusDescriptor( _toolParameterName );
+			if ( descriptor != null && !descriptor.Equals( _descriptor ) )
 			{
-				SetDescriptor( df );
+				SetDescriptor( descriptor );
 			}
 		}
 

@@ -234,9 +234,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
       {
         // The edit operation is built before the null check, so a null value throws before
         // anything changes or is signalled.
-        IEditOperation<LocalizedString> bo = new EditOperation<LocalizedString>(this, "Identifier", _identifier, value);
+        IEditOperation<LocalizedString> editOperation = new EditOperation<LocalizedString>(this, "Identifier", _identifier, value);
         _identifier = value ?? throw new ArgumentNullException();
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
@@ -253,9 +253,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
       {
         // Undo records the whole bounds rectangle, not just the location. This keeps Location and
         // Size edits in one operation type.
-        IEditOperation<Rectangle> bo = new EditBoundsOperation(this, "Location", _bounds, new Rectangle(value, Size));
+        IEditOperation<Rectangle> editOperation = new EditBoundsOperation(this, "Location", _bounds, new Rectangle(value, Size));
         _bounds.Location = value;
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
@@ -270,9 +270,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
       }
       set
       {
-        IEditOperation<Rectangle> bo = new EditBoundsOperation(this, "Size", _bounds, new Rectangle(Location, value));
+        IEditOperation<Rectangle> editOperation = new EditBoundsOperation(this, "Size", _bounds, new Rectangle(Location, value));
         _bounds.Size = value;
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
@@ -284,9 +284,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
       }
       set
       {
-        IEditOperation<bool> bo = new EditOperation<bool>(this, "ReadOnly", _isReadOnly, value);
+        IEditOperation<bool> editOperation = new EditOperation<bool>(this, "ReadOnly", _isReadOnly, value);
         _isReadOnly = value;
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
@@ -316,9 +316,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
           throw new ArgumentException("Invalid parameter name");
         }
         SetParameterDescriptor(paramDescriptor, deviceApplications);
-        IEditOperation<ParameterName> bo = new EditOperation<ParameterName>(this, "ParameterName", _toolParameterName.ParameterName, value);
+        IEditOperation<ParameterName> editOperation = new EditOperation<ParameterName>(this, "ParameterName", _toolParameterName.ParameterName, value);
         _toolParameterName.ParameterName = value;
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
@@ -330,9 +330,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
       }
       set
       {
-        IEditOperation<DeviceName> bo = new EditOperation<DeviceName>(this, "DeviceName", _toolParameterName.DeviceName, value);
+        IEditOperation<DeviceName> editOperation = new EditOperation<DeviceName>(this, "DeviceName", _toolParameterName.DeviceName, value);
         _toolParameterName.DeviceName = value;
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
@@ -359,9 +359,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
           }
         }
 
-        IEditOperation<LocalizedString> bo = new EditOperation<LocalizedString>(this, "Units", _units, value);
+        IEditOperation<LocalizedString> editOperation = new EditOperation<LocalizedString>(this, "Units", _units, value);
         _units = value;
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
@@ -373,9 +373,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
       }
       set
       {
-        IEditOperation<bool> bo = new EditOperation<bool>(this, "UpdateContinuously", _updateContinuously, value);
+        IEditOperation<bool> editOperation = new EditOperation<bool>(this, "UpdateContinuously", _updateContinuously, value);
         _updateContinuously = value;
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
@@ -387,9 +387,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
       }
       set
       {
-        IEditOperation<bool> bo = new EditOperation<bool>(this, "AllowSlowIncrement", _allowSlowIncrement, value);
+        IEditOperation<bool> editOperation = new EditOperation<bool>(this, "AllowSlowIncrement", _allowSlowIncrement, value);
         _allowSlowIncrement = value;
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
@@ -401,9 +401,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
       }
       set
       {
-        IEditOperation<bool> bo = new EditOperation<bool>(this, "AllowFastIncrement", _allowFastIncrement, value);
+        IEditOperation<bool> editOperation = new EditOperation<bool>(this, "AllowFastIncrement", _allowFastIncrement, value);
         _allowFastIncrement = value;
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
@@ -422,9 +422,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
           throw new ArgumentOutOfRangeException($"The value cannot be less then 1 or greater than {_maximumPercentageChange}.");
         }
 
-        IEditOperation<uint> bo = new EditOperation<uint>(this, "FastIncrementPercentage", _fastIncrementPercentage, value);
+        IEditOperation<uint> editOperation = new EditOperation<uint>(this, "FastIncrementPercentage", _fastIncrementPercentage, value);
         _fastIncrementPercentage = value;
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
@@ -443,9 +443,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
           throw new ArgumentOutOfRangeException($"The value cannot be less then 1 or greater than {FastIncrementPercentage}.");
         }
 
-        IEditOperation<uint> bo = new EditOperation<uint>(this, "SlowIncrementPercentage", _slowIncrementPercentage, value);
+        IEditOperation<uint> editOperation = new EditOperation<uint>(this, "SlowIncrementPercentage", _slowIncrementPercentage, value);
         _slowIncrementPercentage = value;
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
@@ -457,9 +457,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
       }
       set
       {
-        IEditOperation<NumberFormat> bo = new EditOperation<NumberFormat>(this, "NumberFormat", _numberFormat, value);
+        IEditOperation<NumberFormat> editOperation = new EditOperation<NumberFormat>(this, "NumberFormat", _numberFormat, value);
         _numberFormat = value;
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
@@ -471,9 +471,9 @@ namespace Obtanix.ToolKit.Tool.NumericView
       }
       set
       {
-        IEditOperation<ToolControlViewModelBase.IdentifierPosition> bo = new EditOperation<ToolControlViewModelBase.IdentifierPosition>(this, "IdentifierPosition", _identifierPosition, value);
+        IEditOperation<ToolControlViewModelBase.IdentifierPosition> editOperation = new EditOperation<ToolControlViewModelBase.IdentifierPosition>(this, "IdentifierPosition", _identifierPosition, value);
         _identifierPosition = value;
-        SignalPropertyChanged(bo);
+        SignalPropertyChanged(editOperation);
       }
     }
 
