@@ -350,7 +350,7 @@ namespace Obtanix.ToolKit.Tool.Trending
 
         [Description( "The time, in milliseconds, between data samples" )]
         [Category( "Data" )]
-        [DefaultValue( 100 )]
+        [DefaultValue( DataLog.DefaultSampleRate )]
         public int SampleRate
         {
             // This property needs SetDataLog to have been called first.
