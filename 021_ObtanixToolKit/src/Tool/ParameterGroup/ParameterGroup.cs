@@ -431,12 +431,12 @@ namespace Obtanix.ToolKit.Tool.ParameterGroup
                               ClientRectangle.Height - Padding.Bottom);
         }
 
-        private void DrawTopSeparator(Graphics graphics, PointF pt1, Pen drawingPen)
+        private void DrawTopSeparator(Graphics graphics, PointF start, Pen drawingPen)
         {
             drawingPen.Color = ControlPaint.ContrastControlDark;
-            graphics.DrawLine(drawingPen, pt1.X, pt1.Y, ClientRectangle.Width - Padding.Left, pt1.Y);
+            graphics.DrawLine(drawingPen, start.X, start.Y, ClientRectangle.Width - Padding.Left, start.Y);
             drawingPen.Color = SystemColors.ControlLightLight;
-            graphics.DrawLine(drawingPen, pt1.X, pt1.Y + 1, ClientRectangle.Width - Padding.Left, pt1.Y + 1);
+            graphics.DrawLine(drawingPen, start.X, start.Y + 1, ClientRectangle.Width - Padding.Left, start.Y + 1);
         }
 
         protected override void OnPaint(PaintEventArgs pe)
