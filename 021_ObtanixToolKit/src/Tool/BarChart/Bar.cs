@@ -629,46 +629,46 @@ namespace Obtanix.ToolKit.Tool.BarChart
             
             if (orientation.Equals(ChartOrientation.Vertical))
             {
-                var p = (zeroGridPoint + (value * increment));
+                var barEnd = (zeroGridPoint + (value * increment));
                 // center the text across the bar
                 x = position + width / 2 - valueTextSize.Width / 2;
                 // The text is pinned near the top when the bar end leaves no room for it above.
                 // When the value is below the visible range, the text is placed just above the
                 // bottom edge with ValueTextPadding of space.
-                if (p > windowRect.Height - valueTextSize.Height)
+                if (barEnd > windowRect.Height - valueTextSize.Height)
                 {
                     y = 0 + valueTextSize.Height / 2;
                 }
-                else if (p < 0)
+                else if (barEnd < 0)
                 {
                     y = windowRect.Height - valueTextSize.Height - ValueTextPadding;
                 }
                 else
                 {
-                    y = windowRect.Height - p - valueTextSize.Height;
+                    y = windowRect.Height - barEnd - valueTextSize.Height;
 
                 }
             }
             else
             {
 
-                var p = zeroGridPoint + (value * increment);
+                var barEnd = zeroGridPoint + (value * increment);
                 // In horizontal mode the text is clamped to the right edge when it would overflow,
                 // to the left edge when the bar end is left of the window, and otherwise starts at
                 // the bar end. It is always centred vertically on the bar.
-                if (p >= windowRect.Width - valueTextSize.Width)
+                if (barEnd >= windowRect.Width - valueTextSize.Width)
                 {
                     x = windowRect.Width - valueTextSize.Width;
                     y = position + width / 2 - valueTextSize.Height / 2;
                 }
-                else if (p < 0)
+                else if (barEnd < 0)
                 {
                     x = 0;
                     y = position + width / 2 - valueTextSize.Height / 2;
                 }
                 else
                 {
-                    x = p;
+                    x = barEnd;
                     y = position + width / 2 - valueTextSize.Height / 2;
 
                 }

@@ -209,10 +209,10 @@ namespace Obtanix.ToolKit.Tool.NumericView
         {
             try
             {
-                TextValue n = new TextValue(value.ToString(), System.Globalization.CultureInfo.CurrentCulture);
-                SetValue((Parameter is INumericParameter) ? ((INumericParameter)Parameter).Format(n, this.NumberFormat.ToString(),
-                    System.Globalization.CultureInfo.CurrentCulture) : n.AsString());
-                WriteValue(n);
+                TextValue textValue = new TextValue(value.ToString(), System.Globalization.CultureInfo.CurrentCulture);
+                SetValue((Parameter is INumericParameter) ? ((INumericParameter)Parameter).Format(textValue, this.NumberFormat.ToString(),
+                    System.Globalization.CultureInfo.CurrentCulture) : textValue.AsString());
+                WriteValue(textValue);
             }
             catch (Exception ex)
             {
