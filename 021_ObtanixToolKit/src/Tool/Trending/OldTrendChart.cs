@@ -744,13 +744,13 @@ namespace Obtanix.ToolKit.Tool.Trending
             // other type rejects the whole item.
             if( de.Data.GetDataPresent( typeof( ToolKitToolboxItem ) ) )
             {
-                ToolKitToolboxItem mc = de.Data.GetData( typeof( ToolKitToolboxItem ) ) as ToolKitToolboxItem;
-                if( mc == null || mc.ParameterDescriptors == null )
+                ToolKitToolboxItem toolboxItem = de.Data.GetData( typeof( ToolKitToolboxItem ) ) as ToolKitToolboxItem;
+                if( toolboxItem == null || toolboxItem.ParameterDescriptors == null )
                 {
                     de.Effect = DragDropEffects.None;
                     return;
                 }
-                foreach( KeyValuePair<ToolParameterName, IParameterDescriptor> nameDescrPair in mc.ParameterDescriptors )
+                foreach( KeyValuePair<ToolParameterName, IParameterDescriptor> nameDescrPair in toolboxItem.ParameterDescriptors )
                 {
                     ParameterDescriptor pd = nameDescrPair.Value as ParameterDescriptor;
                     if( pd == null || !( pd.DataTypeDescriptor is INumericDescriptor ) && !( pd.DataTypeDescriptor is BooleanDescriptor ) )
@@ -773,15 +773,15 @@ namespace Obtanix.ToolKit.Tool.Trending
             // These notifications bracket the adds so the designer records them as one component
             // change.
             RaiseComponentChanging( null );
-            ToolKitToolboxItem mc = (ToolKitToolboxItem)de.Data.GetData( typeof( ToolKitToolboxItem ) );
-            foreach( KeyValuePair<ToolParameterName, IParameterDescriptor> nameDescrPair in mc.ParameterDescriptors )
+            ToolKitToolboxItem toolboxItem = (ToolKitToolboxItem)de.Data.GetData( typeof( ToolKitToolboxItem ) );
+            foreach( KeyValuePair<ToolParameterName, IParameterDescriptor> nameDescrPair in toolboxItem.ParameterDescriptors )
             {
                 // Only descriptors of exactly this type are added. Subclasses are skipped even
                 // though drag-enter accepted them.
                 if( nameDescrPair.Value != null && nameDescrPair.Value.GetType() == typeof( ParameterDescriptor ) )
                 {
                     ((ITrendChart)Control).Add( nameDescrPair.Key, (ParameterDescriptor)nameDescrPair.Value,
-                        GetLocalizedEnumeration( mc.DescriptorProvider, nameDescrPair ) );
+                        GetLocalizedEnumeration( toolboxItem.DescriptorProvider, nameDescrPair ) );
                 }
             }
             RaiseComponentChanged( null, null, null );
