@@ -478,7 +478,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
             set
             {
                 // Zero is accepted. Only negative counts throw.
-                AssertIsGridNegative(value);
+                AssertIsGridNotNegative(value);
 
                 _gridAxisPaint.MajorGrid = value;
                 // Only the major grid goes to the chart view as well. The minor grid is drawn by
@@ -512,7 +512,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
 
             set
             {
-                AssertIsGridNegative(value);
+                AssertIsGridNotNegative(value);
 
                 // The chart view is not invalidated here, because the minor grid is painted only
                 // on this control.
@@ -825,7 +825,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
         /// </summary>
         /// <param name="grid">The grid.</param>
         /// <exception cref="System.ArgumentException">The minor grid cannot be negative.</exception>
-        private static void AssertIsGridNegative(int grid)
+        private static void AssertIsGridNotNegative(int grid)
         {
             if (grid < 0)
             {
