@@ -530,9 +530,7 @@ namespace Obtanix.ToolKit.Tool
             // For min 0 and max 100, 0 gives -45 degrees, 50 gives 90 degrees and 100 gives 225
             // degrees, in radians. If max equals min, the range is zero and the angle is not
             // finite.
-            double angle = ((value - _minValue) / range) * (ArcSweepAngle * Math.PI / 180) - (Math.PI / 4); //ArcSweepAngle*Pi/180 (in radians) - 45 degrees (in radians) 
-
-            return angle;
+            return ((value - _minValue) / range) * (ArcSweepAngle * Math.PI / 180) - (Math.PI / 4); //ArcSweepAngle*Pi/180 (in radians) - 45 degrees (in radians) 
         }
 
         private double AngleInDegrees(float value)

@@ -78,9 +78,7 @@ namespace Obtanix.ToolKit.Tool.Structure
             // Each field descriptor is deep-copied, while the name is reused by the copy.
             var controls = _controlDescriptors.Select(cd => cd.DeepCopy()).ToList();
 
-            var copy = new StructureControlDescriptor(_name, controls.ToArray());
-
-            return copy;
+            return new StructureControlDescriptor(_name, controls.ToArray());
         }
 
         public void DeserializationFinished()
