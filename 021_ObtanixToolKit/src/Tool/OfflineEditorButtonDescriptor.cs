@@ -481,11 +481,11 @@ namespace Obtanix.ToolKit.Tool
             _bindings.Add(offlineEditorButton, new BindingCollection(this, offlineEditorButton, "ButtonText", "EditorTitle", "Location", "Size", "TextColor", "ButtonColor", "FontSize", "Image", "DeviceName", "Pages", "ExecuteLockIOAndReset", "ExecuteSaveValues"));
         }
 
-        private void RemoveBindings(OfflineEditorButton navigationButton)
+        private void RemoveBindings(OfflineEditorButton offlineEditorButton)
         {
-            navigationButton.Disposed -= OfflineEditorButton_Disposed;
-            _bindings[navigationButton].Dispose();
-            _bindings.Remove(navigationButton);
+            offlineEditorButton.Disposed -= OfflineEditorButton_Disposed;
+            _bindings[offlineEditorButton].Dispose();
+            _bindings.Remove(offlineEditorButton);
         }
 
         void OfflineEditorButton_Disposed(object sender, EventArgs e)

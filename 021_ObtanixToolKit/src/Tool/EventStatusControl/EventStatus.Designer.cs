@@ -429,7 +429,7 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
 
         private string[] ExtractStrings(IStructure eventData)
         {
-            string[] _columnStrings = new string[_listView.Columns.Count];
+            string[] columnStrings = new string[_listView.Columns.Count];
 
             // Column number within the list view, which holds only visible columns
             int columnNumber = 0;
@@ -437,10 +437,10 @@ namespace Obtanix.ToolKit.Tool.EventStatusControl
             {
                 TextValue attribute = column.ExtractValue(_parameter, eventData);
                 // If null (because the parameter data is invalid), the string is empty.
-                _columnStrings[columnNumber] = attribute != null ? attribute.AsString() : string.Empty;
+                columnStrings[columnNumber] = attribute != null ? attribute.AsString() : string.Empty;
                 columnNumber++;
             }
-            return _columnStrings;
+            return columnStrings;
         }
 
         private void AssociateEventWithUI(ListViewItem item, IStructure eventData)
