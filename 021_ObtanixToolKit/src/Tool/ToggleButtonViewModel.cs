@@ -124,8 +124,8 @@ namespace Obtanix.ToolKit.Tool
 
         private SerializableImage GetImage()
         {
-            var value = ValueIsTrue ? _descriptor.TrueImage : _descriptor.FalseImage;
-            return value == null ? null : new SerializableImage(value);
+            var image = ValueIsTrue ? _descriptor.TrueImage : _descriptor.FalseImage;
+            return image == null ? null : new SerializableImage(image);
         }
 
         /// <summary>

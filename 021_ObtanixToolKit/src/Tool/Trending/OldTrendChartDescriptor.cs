@@ -110,7 +110,7 @@ namespace Obtanix.ToolKit.Tool.Trending
             }
         }
 
-        private void DeserializationFinished(DocumentSerializationContext obj)
+        private void DeserializationFinished(DocumentSerializationContext context)
         {
             foreach (Plot plot in Plots)
                 _dataLog.Add(plot.ParameterValueLog);

@@ -757,7 +757,7 @@ namespace Obtanix.ToolKit.Tool.Trending
             return !float.IsNaN(point.Y) && !float.IsInfinity(point.Y);
         }
 
-        private void ParameterValueLogStateChanged(ParameterValueLog.ParameterValueLogState obj)
+        private void ParameterValueLogStateChanged(ParameterValueLog.ParameterValueLogState state)
         {
             // State reads through to the log, so a log state change is reported as a change of
             // this property.

@@ -139,7 +139,7 @@ namespace Obtanix.ToolKit.Tool.Trending
         /// Runs once after an old-format document has loaded; each child plot's value log is added
         /// to the fresh DataLog so the chart logs the same parameters it plots.
         /// </summary>
-        void DeserializationFinished(DocumentSerializationContext obj)
+        void DeserializationFinished(DocumentSerializationContext context)
         {
             foreach(Plot plot in Plots)
             {
