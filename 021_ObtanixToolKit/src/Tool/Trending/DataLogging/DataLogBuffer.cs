@@ -350,8 +350,8 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
                     continue;
                 }
 
-                int myCurrentIndex = startIndexes[name];
-                ParameterValueSample sampleToSample = obj.Value[myCurrentIndex];
+                int currentIndex = startIndexes[name];
+                ParameterValueSample sampleToSample = obj.Value[currentIndex];
 
                 // We found a newer sample, update our pointer
                 if (sampleToSampleTimeNewest > sampleToSample.Time)
