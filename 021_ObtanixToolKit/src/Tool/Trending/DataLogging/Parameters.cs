@@ -63,8 +63,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
             while (recoveryReader.BaseStream.Position < recoveryReader.BaseStream.Length)
             {
                 IFormatter deserializer = new BinaryFormatter();
-                object read = deserializer.Deserialize(recoveryReader.BaseStream);
-                _parameterNames.Add((ToolParameterName)read);
+                _parameterNames.Add((ToolParameterName)deserializer.Deserialize(recoveryReader.BaseStream));
             }
         }
 
