@@ -488,12 +488,12 @@ namespace Obtanix.ToolKit.Tool {
             // the Units setter accepts the new text, then set again so later edits to the default
             // text throw. Empty or null specification units leave the current units in place and
             // mark them as freely editable.
-            var isNotNullOrEmpty = !String.IsNullOrEmpty(paramDescriptor.Units);  // Dimensionless or enumeration units are null or empty string.
-            if (isNotNullOrEmpty) {
+            var isUnitsSetBySid = !String.IsNullOrEmpty(paramDescriptor.Units);  // Dimensionless or enumeration units are null or empty string.
+            if (isUnitsSetBySid) {
                 _isUnitsSetBySid = false;
                 Units = new LocalizedString(paramDescriptor.Units);
             }
-            _isUnitsSetBySid = isNotNullOrEmpty;
+            _isUnitsSetBySid = isUnitsSetBySid;
             // The specification can only force read-only on; clearing read-only in the
             // specification leaves the row as it is.
             if (paramDescriptor.IsReadOnly) {
