@@ -74,9 +74,9 @@ namespace Obtanix.ToolKit.Tool.BarChart
 		        // between the two lists.
 		        AddChild(threshold.DeepCopy());
 		    }
-		    foreach (var threshold in descriptor.ReferenceLines)
+		    foreach (var referenceLine in descriptor.ReferenceLines)
 		    {
-		        AddChild(threshold.DeepCopy());
+		        AddChild(referenceLine.DeepCopy());
 		    }
 		}
 
