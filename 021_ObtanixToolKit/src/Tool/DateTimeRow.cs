@@ -608,16 +608,16 @@ namespace Obtanix.ToolKit.Tool
             // Tells the hosting service the allowed write range while the drop-down is open and
             // clears it when the drop-down closes. Nothing happens when no parent provides the
             // service or no parameter is bound.
-            var selectionService = (IWriteConstraintChangeService)GetService(typeof(IWriteConstraintChangeService));
-            if (selectionService != null && _parameter != null)
+            var writeConstraintChangeService = (IWriteConstraintChangeService)GetService(typeof(IWriteConstraintChangeService));
+            if (writeConstraintChangeService != null && _parameter != null)
             {
                 if (_dateTimePicker.IsDropDownOpen)
                 {
-                    selectionService.WriteConstraintChanged(_parameter.GetWriteConstraintString(DateFormat + " " + TimeFormat, System.Globalization.CultureInfo.CurrentCulture));
+                    writeConstraintChangeService.WriteConstraintChanged(_parameter.GetWriteConstraintString(DateFormat + " " + TimeFormat, System.Globalization.CultureInfo.CurrentCulture));
                 }
                 else
                 {
-                    selectionService.WriteConstraintChanged("");
+                    writeConstraintChangeService.WriteConstraintChanged("");
                 }
             }
         }

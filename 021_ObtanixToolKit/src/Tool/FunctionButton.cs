@@ -573,9 +573,9 @@ namespace Obtanix.ToolKit.Tool
             _button.Enabled = false;
             if(_functionDescriptor.RequiresConfirmation)
             {
-                string primaryButtonText = LocalizedFunctionConfirmationMessage.Get(_confirmationMessage, _functionDescriptor).ToString();
+                string confirmationText = LocalizedFunctionConfirmationMessage.Get(_confirmationMessage, _functionDescriptor).ToString();
                 if (MessageBox.Show(ParentForm,
-                                    primaryButtonText,
+                                    confirmationText,
                                     _buttonText.ToString(),
                                     MessageBoxButtons.YesNo,
                                     MessageBoxIcon.Warning,

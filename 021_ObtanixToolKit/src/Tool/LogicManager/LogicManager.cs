@@ -694,12 +694,12 @@ namespace Obtanix.ToolKit.Tool.LogicManager
             _delayOffLabel.Enabled = isStaticState;
             _delayOffUnitsLabel.Enabled = isStaticState;
 
-            var icon = status == ParameterStatus.ReadAccessDenied ||
+            var showIcon = status == ParameterStatus.ReadAccessDenied ||
                        status == ParameterStatus.Error ||
                        status == ParameterStatus.ParseOrDataError;
 
-            _iconLabel.Visible = icon;
-            if (!icon)
+            _iconLabel.Visible = showIcon;
+            if (!showIcon)
             {
                 // Hidden icons still get the Normal image so a stale error image is not shown when
                 // they appear again.
@@ -711,17 +711,17 @@ namespace Obtanix.ToolKit.Tool.LogicManager
             }
             _toolTip.SetToolTip(_iconLabel, ParameterStatusTextImageMap.GetText(status));
 
-            var buttonIcon = icon || status == ParameterStatus.WriteAccessDenied;
-            _editButtonIconLabel.Visible = buttonIcon;
+            var showButtonIcon = showIcon || status == ParameterStatus.WriteAccessDenied;
+            _editButtonIconLabel.Visible = showButtonIcon;
             _editButtonIconLabel.ImageIndex = ParameterStatusTextImageMap.GetImageIndex(status);
             // Reads _parameter.IsValued, so it relies on every caller having a bound parameter;
             // ParametersAvailable's error path and ParametersUnavailable clear it just before
             // calling.
-            _editButton.Enabled = !buttonIcon && status != ParameterStatus.Unavailable && _parameter.IsValued;
+            _editButton.Enabled = !showButtonIcon && status != ParameterStatus.Unavailable && _parameter.IsValued;
             _toolTip.SetToolTip(_editButtonIconLabel, ParameterStatusTextImageMap.GetText(status));
 
             // Tooltips show only while some status icon is visible.
-            _toolTip.Active = (icon | buttonIcon);
+            _toolTip.Active = (showIcon | showButtonIcon);
         }
 
         #endregion Parameter Interaction
