@@ -1,4 +1,4 @@
-// Added: the wizard panel where the user chooses whether missing settings get their default values (AddDefaultValuesViewModel).
+// The wizard panel where the user chooses whether missing settings get their default values (AddDefaultValuesViewModel).
 using System.Windows;
 using System.Windows.Controls;
 using Obtanix.ToolKit.Settings;

@@ -1,4 +1,4 @@
-// Added: the wizard panel for a SidNotFoundViewModel: names the missing SID and lets the user browse for the file.
+// The wizard panel for a SidNotFoundViewModel: names the missing SID and lets the user browse for the file.
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,4 +1,4 @@
-// Added: the wizard panel listing the devices found (DeviceSelector.DeviceViewModels); a double click commits the choice.
+// The wizard panel listing the devices found (DeviceSelector.DeviceViewModels); a double click commits the choice.
 using System.Windows.Controls;
 using System.Windows.Input;
 

@@ -1,4 +1,4 @@
-// Added: the wizard panel that shows a MessageViewModel's image, text and optional button.
+// The wizard panel that shows a MessageViewModel's image, text and optional button.
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,4 +1,4 @@
-// Added: the wizard panel where the user chooses to preserve the device settings (PreserveSettingsViewModel).
+// The wizard panel where the user chooses to preserve the device settings (PreserveSettingsViewModel).
 using System.Windows.Controls;
 
 namespace Obtanix.ToolKit.Wizard

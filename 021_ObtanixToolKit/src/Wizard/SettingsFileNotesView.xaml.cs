@@ -1,4 +1,4 @@
-// Added: the wizard panel where the user edits the notes saved with a settings file (SettingsFileNotesViewModel).
+// The wizard panel where the user edits the notes saved with a settings file (SettingsFileNotesViewModel).
 using System.Windows.Controls;
 
 namespace Obtanix.ToolKit.Wizard

@@ -1,4 +1,4 @@
-// Added: the wizard panel that shows a ProgressViewModel's messages and progress bar.
+// The wizard panel that shows a ProgressViewModel's messages and progress bar.
 using System.Windows.Controls;
 
 namespace Obtanix.ToolKit.Wizard
