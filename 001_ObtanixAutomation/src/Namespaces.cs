@@ -1,4 +1,4 @@
-// Added: namespaces that the Automation files import and take nothing from.
+// Stand-in: empty namespaces that the Automation files import and take nothing from.
 namespace Obtanix.Application { }
 namespace Obtanix.Parameters { }
 namespace Obtanix.Utility.Progress { }

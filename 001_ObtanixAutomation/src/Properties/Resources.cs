@@ -1,4 +1,4 @@
-// Added: the resources the Automation files read (the .resx is missing); ToolKit.ico is a blank placeholder.
+// Stand-in for the generated resources the Automation files read; ToolKit.ico is a blank placeholder.
 namespace Obtanix.Automation.Properties
 {
     internal static class Resources
