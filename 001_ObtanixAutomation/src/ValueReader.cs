@@ -301,7 +301,7 @@ namespace Obtanix.Automation
                     IConvertible[] outputArray = new IConvertible[table.OutputArray.Size];
                     // The sized array made just above is replaced by the conversion result, so the
                     // length comes from the converted output, not from table.OutputArray.Size.
-                    outputArray = (IConvertible[])((ICompoundDataTypeDescriptor)table.Descriptor.OutputArrayDescriptor.DataTypeDescriptor).
+                    outputArray = ((ICompoundDataTypeDescriptor)table.Descriptor.OutputArrayDescriptor.DataTypeDescriptor).
                         ConvertToPrimitive(table.OutputArray.TextValue);
                     
                     // The timestamp is the time of this call, unlike the basic and array paths,
