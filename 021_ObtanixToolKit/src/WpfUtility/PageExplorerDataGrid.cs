@@ -9,7 +9,7 @@ namespace Obtanix.ToolKit.WpfUtility
 
         internal override bool IsDropTargetValid()
         {
-            return(base.IsDropTargetValid() && _dragOverRow.GetIndex() > 0);
+            return(base.IsDropTargetValid() && _dragOverRow.GetIndex() > _homePageIndex);
         }
 
         internal override bool IsDragSourceValid()
