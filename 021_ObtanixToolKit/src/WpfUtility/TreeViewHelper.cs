@@ -134,7 +134,7 @@ namespace Obtanix.ToolKit.WpfUtility
       new Dictionary<DependencyObject,
         TreeViewSelectedItemBehavior>();
 
-    public static object GetSelectedItem(DependencyObject obj) { return (object)obj.GetValue(SelectedItemProperty); }
+    public static object GetSelectedItem(DependencyObject obj) { return obj.GetValue(SelectedItemProperty); }
     public static void SetSelectedItem(DependencyObject obj, object value) { obj.SetValue(SelectedItemProperty, value); }
     /// <summary>
     /// The default is a fresh object, so a first binding to null still counts as a change and
