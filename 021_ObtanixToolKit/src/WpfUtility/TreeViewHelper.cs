@@ -116,11 +116,11 @@ namespace Obtanix.ToolKit.WpfUtility
         };
       }
 
-      internal void ChangeSelectedItem(object p)
+      internal void ChangeSelectedItem(object dataItem)
       {
         // ContainerFromItem finds only containers generated directly by this view; items it cannot
         // find leave the selection unchanged.
-        TreeViewItem item = _view.ItemContainerGenerator.ContainerFromItem(p) as TreeViewItem;
+        TreeViewItem item = _view.ItemContainerGenerator.ContainerFromItem(dataItem) as TreeViewItem;
         if (item == null) return;
         item.IsSelected = true;
       }
@@ -149,8 +149,8 @@ namespace Obtanix.ToolKit.WpfUtility
       if (!(obj is TreeView)) return;
       if (!_behaviors.ContainsKey(obj))
         _behaviors.Add(obj, new TreeViewSelectedItemBehavior(obj as TreeView));
-      TreeViewSelectedItemBehavior view = _behaviors[obj];
-      view.ChangeSelectedItem(e.NewValue);
+      TreeViewSelectedItemBehavior behavior = _behaviors[obj];
+      behavior.ChangeSelectedItem(e.NewValue);
     }
     #endregion
   }
