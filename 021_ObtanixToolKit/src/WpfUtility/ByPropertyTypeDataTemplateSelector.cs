@@ -29,13 +29,13 @@ namespace Obtanix.ToolKit.WpfUtility
                 return null;
             }
 
-            PropertyInfo o = item.GetType().GetProperty(PropertyName);
-            if (o == null)
+            PropertyInfo property = item.GetType().GetProperty(PropertyName);
+            if (property == null)
             {
                 TraceError("The specified property can't be found");
                 return null;
             }
-            object value = o.GetValue(item, null);
+            object value = property.GetValue(item, null);
             if (value == null)
             {
                 return null;

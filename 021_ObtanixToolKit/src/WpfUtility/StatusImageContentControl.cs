@@ -37,11 +37,11 @@ namespace Obtanix.ToolKit.WpfUtility
     static void SetProperImage(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
       StatusImageContentControl control = d as StatusImageContentControl;
-      object im = e.NewValue;
+      object newImage = e.NewValue;
 
       // A null or non-StatusImage value falls back to the enum's default value.
-      switch (im is StatusImage
-        ? (StatusImage)im
+      switch (newImage is StatusImage
+        ? (StatusImage)newImage
         : default(StatusImage))
       {
         case StatusImage.Error:
