@@ -34,8 +34,8 @@ namespace Obtanix.ToolKit.Settings
             // the window as accepted; the command's outcome is not checked before closing.
             if (((System.Windows.Controls.ListViewItem)sender).Content != null)
             {
-                var val = true;
-                Obtanix.ToolKit.WpfUtility.Commands.CommandExecutionManager.TryExecuteCommand(DataContext, null, true, "SelectEditor", "CanSelectEditor", out val);
+                var executed = true;
+                Obtanix.ToolKit.WpfUtility.Commands.CommandExecutionManager.TryExecuteCommand(DataContext, null, true, "SelectEditor", "CanSelectEditor", out executed);
                 DialogResult = true;
             }
         }
