@@ -165,9 +165,9 @@ namespace Obtanix.ToolKit.WpfUtility.ColorPicker
             BindingOperations.SetBinding(dialog, ColorPickerDialog.CurrentColorProperty, currentColorBinding);
             WindowCustomizer.SetCanMaximize(dialog, false);
             WindowCustomizer.SetCanMinimize(dialog, false);
-            var ds = dialog.ShowDialog();
+            var dialogResult = dialog.ShowDialog();
             // ShowDialog returns bool?, and both null and false count as cancelled.
-            if (ds != null && ds == true)
+            if (dialogResult != null && dialogResult == true)
             {
                 // The flag is cleared before committing, so Dispose does not record this colour a
                 // second time.
