@@ -263,11 +263,11 @@ namespace Obtanix.ToolKit.WpfUtility.ColorPicker
                 recentColors.RemoveAt(RecentColorCount);
             }
 
-            var rcarray = new string[this.RecentColors.Count];
-            recentColors.CopyTo(rcarray, 0);
+            var recentColorArray = new string[this.RecentColors.Count];
+            recentColors.CopyTo(recentColorArray, 0);
             // The stored setting is updated first, and then the bound collection is replaced with
             // the new one.
-            ApplicationProperties.Singleton.RecentColors = rcarray;
+            ApplicationProperties.Singleton.RecentColors = recentColorArray;
             this.RecentColors = recentColors;
         }
 
