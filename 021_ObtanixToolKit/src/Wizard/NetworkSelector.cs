@@ -57,7 +57,7 @@ namespace Obtanix.ToolKit.Wizard
                 foreach (INetwork network in _networks)
                 {
                     network.StatusChanged -= NetworkStatusChanged;
-                    ((IDisposable)network).Dispose();
+                    network.Dispose();
                 }
                 _networks = null;
             }
