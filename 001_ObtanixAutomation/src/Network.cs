@@ -59,7 +59,7 @@ namespace Obtanix.Automation
             {
                 foreach (INetwork network in _networks)
                 {
-                    ((IDisposable)network).Dispose();
+                    network.Dispose();
                 }
             }
         }
