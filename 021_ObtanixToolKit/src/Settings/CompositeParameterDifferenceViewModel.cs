@@ -64,13 +64,13 @@ namespace Obtanix.ToolKit.Settings
       private ParameterViewModel(IArrayParameter arrayParam, String fileName, IParameterDocument parameterDocument)
       {
         _parameterFactory = new Array1DFactory();
-        Initialize(((IBasicOrArrayParameter)arrayParam).Descriptor, fileName, parameterDocument);
+        Initialize(arrayParam.Descriptor, fileName, parameterDocument);
       }
 
       private ParameterViewModel(IBasicParameter basicParam, String fileName, IParameterDocument parameterDocument)
       {
         _parameterFactory = new BasicParameterFactory();
-        Initialize(((IBasicOrArrayParameter)basicParam).Descriptor, fileName, parameterDocument);
+        Initialize(basicParam.Descriptor, fileName, parameterDocument);
       }
 
       private ParameterViewModel(Obtanix.DataAccess.LogicManagerParameter logicManagerParam, String fileName, IParameterDocument parameterDocument)
