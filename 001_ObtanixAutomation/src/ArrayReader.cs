@@ -64,9 +64,9 @@ namespace Obtanix.Automation
 
         protected override void AddSetting(ValueStore valueStore, IDictionary parameters, ParameterName paramName)
         {
-            // The cast through the array interface is needed to reach the Descriptor on the shared
-            // interface.
-            valueStore.AddSetting(((IBasicOrArrayParameter)(IArrayParameter)parameters[paramName]).Descriptor, null);
+            // The stored entry is an object, so it is cast to the array interface to reach its
+            // Descriptor.
+            valueStore.AddSetting(((IArrayParameter)parameters[paramName]).Descriptor, null);
         }
     }
 }
