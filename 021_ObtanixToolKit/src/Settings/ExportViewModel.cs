@@ -296,8 +296,7 @@ namespace Obtanix.ToolKit.Settings
 
             if (!viewModel.ShowDialog().Approved)
             {
-                IEditorFactory nullEditorFactory = new NullEditorFactory();
-                return nullEditorFactory;
+                return new NullEditorFactory();
             }
 
             return viewModel.SelectedEditorFactory;
