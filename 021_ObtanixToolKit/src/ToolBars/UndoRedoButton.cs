@@ -170,8 +170,7 @@ namespace Obtanix.ToolKit.ToolBars {
         private bool IsMouseOverItem(Visual item, Point p) {
             // The bounds are in the item's own coordinates, which is why callers pass the position
             // relative to that item.
-            var hitTestResult = VisualTreeHelper.GetDescendantBounds(item).Contains(p);
-            return hitTestResult;
+            return VisualTreeHelper.GetDescendantBounds(item).Contains(p);
         }
 
         /// <summary>
