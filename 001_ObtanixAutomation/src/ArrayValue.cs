@@ -26,8 +26,7 @@ namespace Obtanix.Automation
             if (_values == null || _values.Length == 0) { return string.Empty; }
 
             StringBuilder sb = new StringBuilder();
-            IConvertible[] values = _values;
-            foreach (IConvertible value in values)
+            foreach (IConvertible value in _values)
             {
                 // A null element shows as an empty slot, so {1, null, 3} gives "1, , 3".
                 if (value == null) { sb.Append(", "); continue; }
