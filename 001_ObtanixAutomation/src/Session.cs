@@ -327,16 +327,16 @@ namespace Obtanix.Automation {
         /// <summary>
         /// Pads the reader's results with error values so the caller always gets at least
         /// expectedCount entries, one per requested name. Each filler value is built by reflection,
-        /// so T2 must have a constructor taking (DateTime, string status, null). Results beyond
+        /// so TValue must have a constructor taking (DateTime, string status, null). Results beyond
         /// expectedCount are kept rather than trimmed.
         /// </summary>
-        private T2[] ReadValues<T1, T2>(T1 values, int expectedCount) where T1 : ICollection where T2 : IValue {
-            List<T2> list = new List<T2>();
+        private TValue[] ReadValues<TCollection, TValue>(TCollection values, int expectedCount) where TCollection : ICollection where TValue : IValue {
+            List<TValue> list = new List<TValue>();
             int valueCount = 0;
             if (values != null) {
-                // The cast yields null if the collection does not implement IEnumerable<T2>, and
+                // The cast yields null if the collection does not implement IEnumerable<TValue>, and
                 // the List constructor then throws.
-                list = new List<T2>(values as IEnumerable<T2>);
+                list = new List<TValue>(values as IEnumerable<TValue>);
                 valueCount = list.Count;
             }
 
@@ -344,7 +344,7 @@ namespace Obtanix.Automation {
                 for (int i=valueCount; i<expectedCount; i++) {
                     // ErrorStatus explains why the entry is missing: a cancel, the stored
                     // exception's message, or a generic failure.
-                    T2 value = (T2)Activator.CreateInstance(typeof(T2), System.DateTime.Now, this.ErrorStatus, null);
+                    TValue value = (TValue)Activator.CreateInstance(typeof(TValue), System.DateTime.Now, this.ErrorStatus, null);
                     list.Add(value);
                 }
             }
