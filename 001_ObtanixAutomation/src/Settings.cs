@@ -211,11 +211,11 @@ namespace Obtanix.Automation
                 throw new Exception(error);
             }
 
-            List<AddressValuePair> props = new List<AddressValuePair>();
+            List<AddressValuePair> addressValuePairs = new List<AddressValuePair>();
             // The SID states whether the device is most significant byte first; the encoder takes
             // the opposite flag, so MSB-first gives false for little endian.
-            AddSettings(props, !_sidDocument.IsMostSignificantByteFirst);
-            return props.GetEnumerator();
+            AddSettings(addressValuePairs, !_sidDocument.IsMostSignificantByteFirst);
+            return addressValuePairs.GetEnumerator();
         }
 
         #endregion
