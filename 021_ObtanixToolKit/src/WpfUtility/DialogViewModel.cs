@@ -34,9 +34,9 @@ namespace Obtanix.ToolKit.WpfUtility
         public DialogViewModel(Window view, System.Windows.Forms.IWin32Window owner)
             : this(view)
         {
-            WindowInteropHelper win = new WindowInteropHelper(view);
+            WindowInteropHelper helper = new WindowInteropHelper(view);
             // set the owner so minimize,maximize work as expected
-            win.Owner = owner.Handle;
+            helper.Owner = owner.Handle;
             // center the dialog on the parent.
             int parentLeft = (owner as System.Windows.Forms.Control).Left;
             int parentWidth = (owner as System.Windows.Forms.Control).Width;

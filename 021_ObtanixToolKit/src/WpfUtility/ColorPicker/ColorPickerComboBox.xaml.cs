@@ -79,15 +79,15 @@ namespace Obtanix.ToolKit.WpfUtility.ColorPicker
         /// <returns></returns>
         public CustomPopupPlacement[] PlacePopup(Size popupSize, Size targetSize, Point offset)
         {
-            CustomPopupPlacement[] ttplaces = new CustomPopupPlacement[1];
+            CustomPopupPlacement[] placements = new CustomPopupPlacement[1];
 
             // Aligns the popup's right edge with the target's right edge, just below it. Example:
             // target 120×22, popup 200×150 gives point (-80, 22).
-            ttplaces[0].Point = new Point(targetSize.Width - popupSize.Width, targetSize.Height);
+            placements[0].Point = new Point(targetSize.Width - popupSize.Width, targetSize.Height);
 
             // If the popup would go off screen, WPF adjusts it along the horizontal axis first.
-            ttplaces[0].PrimaryAxis = PopupPrimaryAxis.Horizontal;
-            return ttplaces;
+            placements[0].PrimaryAxis = PopupPrimaryAxis.Horizontal;
+            return placements;
         }
     }
 }
