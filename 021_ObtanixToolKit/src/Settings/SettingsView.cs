@@ -300,13 +300,13 @@ namespace Obtanix.ToolKit.Settings
             foreach( Node child in node.Children )
                 UpdateDeviceNames( child, deviceName );
 
-            IDeviceAssociate des = node as IDeviceAssociate;
+            IDeviceAssociate deviceAssociate = node as IDeviceAssociate;
 
             // Nodes that carry no device association are passed through without change.
-            if( des == null )
+            if( deviceAssociate == null )
                 return;
 
-            des.DeviceName = deviceName;
+            deviceAssociate.DeviceName = deviceName;
         }
 
         #endregion Private Methods
