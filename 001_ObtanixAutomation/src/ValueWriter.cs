@@ -163,11 +163,11 @@ namespace Obtanix.Automation
             if (result == WriteSettingResult.Failure)
             {
                 errorMsg = "Failure writing " + parameterName.DisplayName;
-                IParameter p = (IParameter)_parameters[parameterName];
+                IParameter parameter = (IParameter)_parameters[parameterName];
                 
                 IParameter derivedParameter;
                 // A failed base parameter is reported under its derived parameter's name.
-                if (p != null && IsBaseParameter(p, out derivedParameter, _parameters))
+                if (parameter != null && IsBaseParameter(parameter, out derivedParameter, _parameters))
                 {
                     refinedParameterName = derivedParameter.Name.EscapedName;
                 }
