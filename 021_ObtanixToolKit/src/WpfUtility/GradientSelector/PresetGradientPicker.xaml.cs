@@ -121,34 +121,34 @@ namespace Obtanix.ToolKit.WpfUtility.GradientSelector {
         }
         private void SelectLinearGradientBrush(Grid grid, Brush brush) {
             var gridBrush = ((Shape)grid.Children[0]).Fill as LinearGradientBrush;
-            var b = brush as LinearGradientBrush;
-            if (!gridBrush.EndPoint.Equals(b.EndPoint)) {
+            var linearBrush = brush as LinearGradientBrush;
+            if (!gridBrush.EndPoint.Equals(linearBrush.EndPoint)) {
                 return;
             }
-            if (!gridBrush.StartPoint.Equals(b.StartPoint)) {
+            if (!gridBrush.StartPoint.Equals(linearBrush.StartPoint)) {
                 return;
             }
-            if (!this.AreGradientStopsEqual(gridBrush.GradientStops, b.GradientStops)) {
+            if (!this.AreGradientStopsEqual(gridBrush.GradientStops, linearBrush.GradientStops)) {
                 return;
             }
             this.SelectListBoxItem(grid);
         }
         private void SelectRadialGradientBrush(Grid grid, Brush brush) {
             var gridBrush = ((Shape)grid.Children[0]).Fill as RadialGradientBrush;
-            var b = brush as RadialGradientBrush;
-            if (!gridBrush.Center.Equals(b.Center)) {
+            var radialBrush = brush as RadialGradientBrush;
+            if (!gridBrush.Center.Equals(radialBrush.Center)) {
                 return;
             }
-            if (!gridBrush.GradientOrigin.Equals(b.GradientOrigin)) {
+            if (!gridBrush.GradientOrigin.Equals(radialBrush.GradientOrigin)) {
                 return;
             }
-            if (!gridBrush.RadiusX.Equals(b.RadiusX)) {
+            if (!gridBrush.RadiusX.Equals(radialBrush.RadiusX)) {
                 return;
             }
-            if (!gridBrush.RadiusY.Equals(b.RadiusY)) {
+            if (!gridBrush.RadiusY.Equals(radialBrush.RadiusY)) {
                 return;
             }
-            if (!this.AreGradientStopsEqual(gridBrush.GradientStops, b.GradientStops)) {
+            if (!this.AreGradientStopsEqual(gridBrush.GradientStops, radialBrush.GradientStops)) {
                 return;
             }
             this.SelectListBoxItem(grid);
