@@ -87,7 +87,7 @@ namespace Obtanix.ToolKit.Tool
             if (_localAddRemove)
                 return;
 
-            ((INotifyPropertyChanged)controlDescriptor).PropertyChanged -= ChildPropertyChanged;
+            controlDescriptor.PropertyChanged -= ChildPropertyChanged;
 
             FrameworkElement removeControl = null;
             // find FrameworkElement that corresponds to removed control 
@@ -122,7 +122,7 @@ namespace Obtanix.ToolKit.Tool
             if (_localAddRemove)
                 return;
 
-            ((INotifyPropertyChanged)controlDescriptor).PropertyChanged += ChildPropertyChanged;
+            controlDescriptor.PropertyChanged += ChildPropertyChanged;
 
             // Requires a view model to be set, since its registry and polling provider are read
             // here.

@@ -30,7 +30,7 @@ namespace Obtanix.ToolKit.Tool
             // outlives the base teardown.
             base.Dispose();
             this._roundGaugePanel.Unregister(this._registry);
-            ((Component)this._roundGaugePanel).Dispose();
+            this._roundGaugePanel.Dispose();
         }
     }
 }

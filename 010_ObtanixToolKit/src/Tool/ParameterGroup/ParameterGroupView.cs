@@ -242,7 +242,7 @@ namespace Obtanix.ToolKit.Tool.ParameterGroup
             foreach (FrameworkElement row in _rowsGrid.Children)
             {
                 // Rows are matched by reference, Tag against the descriptor.
-                if (row.Tag == (object)controlDescriptor)
+                if (row.Tag == controlDescriptor)
                 {
                     removedElement = row;
                     break;
