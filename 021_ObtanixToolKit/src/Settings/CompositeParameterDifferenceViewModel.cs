@@ -40,13 +40,13 @@ namespace Obtanix.ToolKit.Settings
       internal static ParameterViewModel Build(IParameter parameter, SettingsFile file, String fileName)
       {
         if (parameter is IBasicParameter)
-          return new ParameterViewModel((IBasicParameter)parameter, fileName, (IParameterDocument)file);
+          return new ParameterViewModel((IBasicParameter)parameter, fileName, file);
         if (parameter is IArrayParameter)
-          return new ParameterViewModel((IArrayParameter)parameter, fileName, (IParameterDocument)file);
+          return new ParameterViewModel((IArrayParameter)parameter, fileName, file);
         if (parameter is LookupTableParameter)
-          return new ParameterViewModel((LookupTableParameter)parameter, fileName, (IParameterDocument)file);
+          return new ParameterViewModel((LookupTableParameter)parameter, fileName, file);
         if (parameter is Obtanix.DataAccess.LogicManagerParameter)
-          return new ParameterViewModel((Obtanix.DataAccess.LogicManagerParameter)parameter, fileName, (IParameterDocument)file);
+          return new ParameterViewModel((Obtanix.DataAccess.LogicManagerParameter)parameter, fileName, file);
 
         throw new Exception("Unsupported parameter type.");
       }
