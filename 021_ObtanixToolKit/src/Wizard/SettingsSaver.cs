@@ -281,9 +281,7 @@ namespace Obtanix.ToolKit.Wizard
 		{
 			_wizardUI.NextButtonEnabled = false;
 			_nextAction = null;
-			// The cast needs the wizard UI to implement ISynchronizeInvoke, as a Windows Forms
-			// Form does.
-			_saveSettingsProcedure.ContinueSaveWithNotes(_settingsFileNotesViewModel.SettingsFileNotesText, (ISynchronizeInvoke)_wizardUI);
+			_saveSettingsProcedure.ContinueSaveWithNotes(_settingsFileNotesViewModel.SettingsFileNotesText, _wizardUI);
 		}
 
 		private void SaveSettingsFinished()
