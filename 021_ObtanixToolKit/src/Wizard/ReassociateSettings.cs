@@ -22,8 +22,7 @@ namespace Obtanix.ToolKit.Wizard
     public class ReassociateSettings : IDisposable, ISettingsEditor
     {
         /// <summary>
-        /// Declared but not used; the two columns of _stateTable play these roles, Next at index 0
-        /// and Cancel at index 1.
+        /// The column index into _stateTable: Next at index 0 and Cancel at index 1.
         /// </summary>
         private enum Event
         {
@@ -435,12 +434,12 @@ namespace Obtanix.ToolKit.Wizard
 
         private void _nextButton_Click(object sender, EventArgs e)
         {
-            DispatchEvent(_stateTable[(int)_currentState, 0]);
+            DispatchEvent(_stateTable[(int)_currentState, (int)Event.UserClickedNext]);
         }
 
         private void _cancelButton_Click(object sender, EventArgs e)
         {
-            DispatchEvent(_stateTable[(int)_currentState, 1]);
+            DispatchEvent(_stateTable[(int)_currentState, (int)Event.UserCancelled]);
         }
 
         private void _fileSelectionViewModel_FileNameChanged()
