@@ -109,7 +109,7 @@ namespace Obtanix.Sid
             ParameterName parameterName = new ParameterName(_baseParameterName);
 
             var dataTypeDescriptor = new BitFieldBooleanDescriptor(_isSigned, parameterName, position);
-            // SW-61450: Write-only bit fields are supported and should not have any value assigned, even in the NVM case.
+            // Write-only bit fields are supported and should not have any value assigned, even in the NVM case.
             TextValue initialValue = _access == AccessType.WriteOnly ? null : new TextValue(dataTypeDescriptor.ExtractFieldValue(_baseInitialValue), _baseInitialValue.CultureInfo);
             
             ParameterDescriptor newParameterDescriptor = new ParameterDescriptor(name, new CommunicationProperties(0, null, null), null, _access, isHidden: false,

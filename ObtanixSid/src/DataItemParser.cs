@@ -86,7 +86,7 @@ namespace Obtanix.Sid
                     ((BitFieldsDescriptor) _dataTypeDescriptor).CreateParameterDescriptors(_namePrefix + _name, _access, _isHidden, _initialValue, _readSecurityLevel, _writeSecurityLevel, _nonVolatileGroupNumber, _bitFieldParameterDescriptors);
                 }
 
-                // SW-64233: Make a String read-only if it is declared with a max length of 0, i.e. "ReadOnly", regardless of the access attribute value.
+                // Make a String read-only if it is declared with a max length of 0, i.e. "ReadOnly", regardless of the access attribute value.
                 if (_dataTypeDescriptor is StringDescriptor && !((StringDescriptor) _dataTypeDescriptor).HasWriteCapacity)
                 {
                     _access = AccessType.ReadOnly;
