@@ -248,8 +248,7 @@ namespace Obtanix.Automation {
                 throw e;
             }
 
-            // If creating the reader threw, valueReader is still null when this line runs.
-            return this.ReadValues<ICollection, Value>(valueReader == null ? null : valueReader.Values, parameterNames.Length);
+            return this.ReadValues<Value>(valueReader, parameterNames.Length);
         }
 
         /// <summary>
@@ -284,7 +283,7 @@ namespace Obtanix.Automation {
                 throw e;
             }
 
-            return this.ReadValues<ICollection, ArrayValue>(arrayReader == null ? null : arrayReader.Values, parameterNames.Length);
+            return this.ReadValues<ArrayValue>(arrayReader, parameterNames.Length);
         }
 
         public LookupTableValue[] ReadLookupTables(string[] parameterNames) {
@@ -321,16 +320,17 @@ namespace Obtanix.Automation {
                 this.LogException(e);
                 throw e;
             }
-            return this.ReadValues<ICollection, LookupTableValue>(tableReader == null ? null : tableReader.Values, parameterNames.Length);
+            return this.ReadValues<LookupTableValue>(tableReader, parameterNames.Length);
         }
 
         /// <summary>
         /// Pads the reader's results with error values so the caller always gets at least
         /// expectedCount entries, one per requested name. Each filler value is built by reflection,
         /// so TValue must have a constructor taking (DateTime, string status, null). Results beyond
-        /// expectedCount are kept rather than trimmed.
+        /// expectedCount are kept rather than trimmed. The reader is still null when creating it threw.
         /// </summary>
-        private TValue[] ReadValues<TCollection, TValue>(TCollection values, int expectedCount) where TCollection : ICollection where TValue : IValue {
+        private TValue[] ReadValues<TValue>(ValueReader reader, int expectedCount) where TValue : IValue {
+            ICollection values = reader == null ? null : reader.Values;
             List<TValue> list = new List<TValue>();
             int valueCount = 0;
             if (values != null) {
