@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool;
 
@@ -10,7 +9,6 @@ namespace Obtanix.ToolKit
         private INetworkProvider _networkProvider;
         private INetwork _network;
         private IParameterPollingGroup _pollingGroup;   // polling group for this document
-        private readonly List<Device> _devices = new List<Device>();
 
         public OnlinePageView()
         {
@@ -87,9 +85,11 @@ namespace Obtanix.ToolKit
         private void NetworkChanged(INetwork network)
         {
             if (_network != null)
+            {
                 _network.DeviceCreated -= DeviceCreated;
-            foreach (Device device in _devices.ToArray())
-                DeviceDisposed(device);
+                foreach (Device device in _network.Devices)
+                    DeviceDisposed(device);
+            }
 
             _network = network;
             if (_pollingGroup != null)
@@ -111,7 +111,6 @@ namespace Obtanix.ToolKit
 
         private void DeviceCreated(Device device)
         {
-            _devices.Add(device);
             device.Disposed += DeviceDisposed;
             device.ParameterDocumentUnavailable += ParameterDocumentUnavailable;
             device.ParameterDocumentAvailable += ParameterDocumentAvailable;
@@ -119,7 +118,6 @@ namespace Obtanix.ToolKit
 
         private void DeviceDisposed(Device device)
         {
-            _devices.Remove(device);
             device.Disposed -= DeviceDisposed;
             device.ParameterDocumentUnavailable -= ParameterDocumentUnavailable;
             device.ParameterDocumentAvailable -= ParameterDocumentAvailable;

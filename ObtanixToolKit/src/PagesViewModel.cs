@@ -34,7 +34,6 @@ namespace Obtanix.ToolKit
         IParameterPollingGroup _pollingGroup;
         INetwork _network;
         INetworkProvider _networkProvider;
-        readonly List<Device> _devices = new List<Device>();
         PageCollection _homePageOnlyPageCollection;
 
         event Action _pageAvailabilityChanged;
@@ -566,7 +565,6 @@ namespace Obtanix.ToolKit
 
         private void DeviceCreated(Device device)
         {
-            _devices.Add(device);
             device.Disposed += DeviceDisposed;
             device.ParameterDocumentUnavailable += ParameterDocumentUnavailable;
             device.ParameterDocumentAvailable += ParameterDocumentAvailable;
@@ -574,7 +572,6 @@ namespace Obtanix.ToolKit
 
         private void DeviceDisposed(Device device)
         {
-            _devices.Remove(device);
             device.Disposed -= DeviceDisposed;
             device.ParameterDocumentUnavailable -= ParameterDocumentUnavailable;
             device.ParameterDocumentAvailable -= ParameterDocumentAvailable;
@@ -950,8 +947,11 @@ namespace Obtanix.ToolKit
 
         void NetworkChanged(INetwork network)
         {
-            if (_network != null) _network.DeviceCreated -= DeviceCreated;
-            foreach (Device device in _devices.ToArray()) DeviceDisposed(device);
+            if (_network != null)
+            {
+                _network.DeviceCreated -= DeviceCreated;
+                foreach (Device device in _network.Devices) DeviceDisposed(device);
+            }
             _network = network;
             // The group was created from the old network, so it is dropped. The next available
             // document creates one from the new network.
