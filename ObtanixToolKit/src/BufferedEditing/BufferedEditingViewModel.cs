@@ -43,12 +43,7 @@ namespace Obtanix.ToolKit.BufferedEditing
 			if (null != _network)
 			{
 				foreach (Device device in _network.Devices)
-				{
-					device.Disposed -= DeviceDisposed;
-					device.ParameterDocumentAvailable -= ParameterDocumentAvailable;
-					device.ParameterDocumentUnavailable -= ParameterDocumentUnavailable;
-					device.SecurityLevelChanged -= DeviceSecurityLevelChanged;
-				}
+					UnsubscribeFrom(device);
 			}
 
 			foreach (ParameterDocument valueStore in _valueStores.Values)
@@ -396,11 +391,16 @@ namespace Obtanix.ToolKit.BufferedEditing
 
 		private void DeviceDisposed(Device device)
 		{
+			UnsubscribeFrom(device);
+			SignalDeviceAvailabilityChanged();
+		}
+
+		private void UnsubscribeFrom(Device device)
+		{
 			device.Disposed -= DeviceDisposed;
 			device.ParameterDocumentAvailable -= ParameterDocumentAvailable;
 			device.ParameterDocumentUnavailable -= ParameterDocumentUnavailable;
 			device.SecurityLevelChanged -= DeviceSecurityLevelChanged;
-			SignalDeviceAvailabilityChanged();
 		}
 
 		private void DeviceSecurityLevelChanged(Device device)
