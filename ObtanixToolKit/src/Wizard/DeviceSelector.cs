@@ -107,11 +107,7 @@ namespace Obtanix.ToolKit.Wizard
 
             // DeviceViewModels is an observable collection bound to the device selection view, so
             // each model is disposed before the collection is emptied.
-            foreach (DeviceViewModel deviceViewModel in DeviceViewModels)
-            {
-                deviceViewModel.Dispose();
-            }
-            DeviceViewModels.Clear();
+            ClearDeviceViewModels();
             _deviceSelectionViewWpfElementHost = null;
 
             if (_networkSelectionPanelController != null)
@@ -349,13 +345,18 @@ namespace Obtanix.ToolKit.Wizard
             }
         }
 
-        private void InitializeDeviceSelectionView(ISession[] sessions, Action deviceSelected, Action deviceDoubleClicked)
+        private void ClearDeviceViewModels()
         {
             foreach (DeviceViewModel deviceViewModel in DeviceViewModels)
             {
                 deviceViewModel.Dispose();
             }
             DeviceViewModels.Clear();
+        }
+
+        private void InitializeDeviceSelectionView(ISession[] sessions, Action deviceSelected, Action deviceDoubleClicked)
+        {
+            ClearDeviceViewModels();
 
             foreach (var session in sessions)
             {
