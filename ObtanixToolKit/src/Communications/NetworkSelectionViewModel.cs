@@ -171,13 +171,6 @@ namespace Obtanix.ToolKit.Communications
         #region Private:
         private void Networks_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.OldItems != null)
-            {
-                foreach (INetwork network in e.OldItems)
-                {
-                    network.StatusChanged -= Network_NetworkStatusChanged;
-                }
-            }
             // NetworkCollection raises only Reset, which carries no items, so every network is
             // attached again; removing first keeps one handler per network.
             foreach (INetwork network in Networks)
