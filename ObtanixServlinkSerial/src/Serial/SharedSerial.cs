@@ -127,13 +127,10 @@ namespace Obtanix.Servlink.Serial
 
         public void OpenSession(string portName, int[] baudRates)
         {
-            // Captured before the try block so the catch can clear it if opening fails. Observer
-            // events need it to reach the client.
-            _callback = OperationContext.Current.GetCallbackChannel<ISharedSerialCallback>();
-
             try
             {
                 CloseSession(); // Any existing session is closed prior to opening a new one.
+                // Captured after CloseSession, which clears it; observer events need it to reach the client.
                 _callback = OperationContext.Current.GetCallbackChannel<ISharedSerialCallback>();
 
                 // Server-side coding conventions:
@@ -178,8 +175,6 @@ namespace Obtanix.Servlink.Serial
 
         public void OpenTelephoneSession(string lineName, string telephoneNumber)
         {
-            _callback = OperationContext.Current.GetCallbackChannel<ISharedSerialCallback>();
-
             try
             {
                 // Same sequence as OpenSession, but the shared table is keyed by lineName.
