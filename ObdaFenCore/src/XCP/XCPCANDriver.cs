@@ -2963,12 +2963,7 @@ namespace ObdaFen.Core.XCP
         /// </summary>
         public void Dispose()
         {
-            mOnDemandLogTimer.Stop();
-            var disposableTimer = mOnDemandLogTimer as IDisposable;
-            if (disposableTimer != null)
-            {
-                disposableTimer.Dispose();
-            }
+            mOnDemandLogTimer.Dispose();
             StopDAQWorker();
             StopCommandsWorker();
             Disconnect(500, null);
