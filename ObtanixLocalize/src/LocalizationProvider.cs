@@ -111,14 +111,12 @@ namespace Obtanix.Localize
 
             if (_currentCulture == null || _currentCulture.Equals(_defaultLocale))
             {
-                _resourceSet = null;
                 return;
             }
 
             string resourceFilePath = ResourceFilePath(_currentCulture);
             if (!File.Exists(resourceFilePath))
             {
-                _resourceSet = null;
                 return;
             }
 
