@@ -396,23 +396,15 @@ namespace ObdaFen.Common.IO
         /// </summary>
         protected void WriteArrayName(Stream stream)
         {
-            if (!string.IsNullOrEmpty(Name))
-            {
-                var characters = System.Text.Encoding.UTF8.GetBytes(GetWritableArrayName());
-                UInt32 nameLength = (UInt32)characters.Length;
-                if (nameLength % 8 != 0) nameLength += 8 - (nameLength % 8);
-                byte[] nameLengthData = new byte[nameLength];
-                System.Buffer.BlockCopy(characters, 0, nameLengthData, 0, characters.Length);
+            var characters = System.Text.Encoding.UTF8.GetBytes(GetWritableArrayName());
+            UInt32 nameLength = (UInt32)characters.Length;
+            if (nameLength % 8 != 0) nameLength += 8 - (nameLength % 8);
+            byte[] nameLengthData = new byte[nameLength];
+            System.Buffer.BlockCopy(characters, 0, nameLengthData, 0, characters.Length);
 
-                stream.Write(GetMatFileDataTypeBytes(MatFileDataTypes.miInt8), 0, 4);
-                stream.Write(BitConverter.GetBytes((UInt32)characters.Length), 0, 4);
-                stream.Write(nameLengthData, 0, nameLengthData.Length);
-            }
-            else
-            {
-                stream.Write(GetMatFileDataTypeBytes(MatFileDataTypes.miInt8), 0, 4);
-                stream.Write(BitConverter.GetBytes((UInt32)0), 0, 4);
-            }
+            stream.Write(GetMatFileDataTypeBytes(MatFileDataTypes.miInt8), 0, 4);
+            stream.Write(BitConverter.GetBytes((UInt32)characters.Length), 0, 4);
+            stream.Write(nameLengthData, 0, nameLengthData.Length);
         }
 
         /// <summary>
@@ -422,17 +414,9 @@ namespace ObdaFen.Common.IO
         {
             int nameBytes, nameLength;
 
-            if (string.IsNullOrEmpty(Name))
-            {
-                nameLength = 8; // tag only, with a length of zero
-                nameBytes = 0;
-            }
-            else
-            {
-                nameLength = 8;
-                nameBytes = System.Text.Encoding.UTF8.GetByteCount(GetWritableArrayName());
-                if (nameBytes % 8 != 0) nameBytes += 8 - nameBytes % 8;
-            }
+            nameLength = 8;
+            nameBytes = System.Text.Encoding.UTF8.GetByteCount(GetWritableArrayName());
+            if (nameBytes % 8 != 0) nameBytes += 8 - nameBytes % 8;
 
             // Retrieve length of allocated data segment.
             int numberOfBytes;

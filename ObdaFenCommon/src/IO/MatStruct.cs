@@ -127,33 +127,25 @@ namespace ObdaFen.Common.IO
         /// </summary>
         private void WriteArrayName(Stream stream)
         {
-            if (!String.IsNullOrEmpty(this.Name))
+            byte[] name = Encoding.UTF8.GetBytes(this.Name ?? string.Empty);
+
+            // this is the new number of bytes, that is always a multiple of 8
+            uint newSize = (uint)name.Length;
+
+            if (newSize % 8 != 0)
             {
-                byte[] name = Encoding.UTF8.GetBytes(this.Name);
-
-                // this is the new number of bytes, that is always a multiple of 8
-                uint newSize = (uint)name.Length;
-
-                if (newSize % 8 != 0)
-                {
-                    newSize += 8 - newSize % 8;
-                }
-
-                byte[] newArray = new byte[newSize];
-
-                // copy the old bytes into the new array;
-                // the remaining bytes in the new array are zero-bytes (that works, too)
-                Buffer.BlockCopy(name, 0, newArray, 0, name.Length);
-
-                stream.Write(GetMatFileDataTypeBytes(MatFileDataTypes.miInt8), 0, 4);
-                stream.Write(BitConverter.GetBytes((UInt32)name.Length), 0, 4);
-                stream.Write(newArray, 0, newArray.Length);
+                newSize += 8 - newSize % 8;
             }
-            else
-            {
-                stream.Write(GetMatFileDataTypeBytes(MatFileDataTypes.miInt8), 0, 4);
-                stream.Write(BitConverter.GetBytes((UInt32)0), 0, 4);
-            }
+
+            byte[] newArray = new byte[newSize];
+
+            // copy the old bytes into the new array;
+            // the remaining bytes in the new array are zero-bytes (that works, too)
+            Buffer.BlockCopy(name, 0, newArray, 0, name.Length);
+
+            stream.Write(GetMatFileDataTypeBytes(MatFileDataTypes.miInt8), 0, 4);
+            stream.Write(BitConverter.GetBytes((UInt32)name.Length), 0, 4);
+            stream.Write(newArray, 0, newArray.Length);
         }
 
         /// <summary>
@@ -164,20 +156,12 @@ namespace ObdaFen.Common.IO
             int nameDataSectionSize;
             int nameBytesSize;
 
-            if (String.IsNullOrEmpty(this.Name))
-            {
-                nameBytesSize = 8; // tag only, with a length of zero
-                nameDataSectionSize = 0;
-            }
-            else
-            {
-                nameBytesSize = 8; // 4 bytes + 4 bytes
-                nameDataSectionSize = Encoding.UTF8.GetByteCount(this.Name);
+            nameBytesSize = 8; // 4 bytes + 4 bytes
+            nameDataSectionSize = Encoding.UTF8.GetByteCount(this.Name ?? string.Empty);
 
-                if (nameDataSectionSize % 8 != 0)
-                {
-                    nameDataSectionSize += 8 - (nameDataSectionSize % 8);
-                }
+            if (nameDataSectionSize % 8 != 0)
+            {
+                nameDataSectionSize += 8 - (nameDataSectionSize % 8);
             }
 
             int dataBytes = 0;
