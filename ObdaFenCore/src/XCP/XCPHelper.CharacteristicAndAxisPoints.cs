@@ -495,7 +495,7 @@ namespace ObdaFen.Core.XCP
                 {
                     // Process raw value                    
 
-                    string[] values = SplitDelimitersIgnoreBetweenQuotes(XCPHelper.RemoveBeginTagAndKeywordFromBeginning(ASAP2_KEYWORDS.AXIS_PTS, rawValue.ToString()), XCPHelper.WHITESPACE_DELIMITERS.Concat(XCPHelper.NEWLINE_AND_TAB_DELIMITERS).ToArray(), StringSplitOptions.RemoveEmptyEntries);
+                    string[] values = SplitDelimitersIgnoreBetweenQuotes(XCPHelper.RemoveBeginTagAndKeywordFromBeginning(ASAP2_KEYWORDS.AXIS_PTS, rawValue.ToString()), WHITESPACE_AND_NEWLINE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
                    
                     // Due to annotations I'd also possible to pass multi lines. Which is why we may also split by new line
                     // e.g. /begin AXIS_PTS Drall_Maske "Drallmaske" 0xfffb137c Drall_ST "" 0 conv.char. 0.05 0.9 0

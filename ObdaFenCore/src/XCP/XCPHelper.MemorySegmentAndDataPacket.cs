@@ -16,6 +16,7 @@ namespace ObdaFen.Core.XCP {
         private static string[] WHITESPACE_DELIMITERS = new string[] { " ", "\t", "\r\n" };
         private static string[] NEWLINE_DELIMITERS = new string[] { "\r\n", "\n", "\r", Environment.NewLine };
         private static string[] NEWLINE_AND_TAB_DELIMITERS = new string[] { "\r\n", "\n", "\r", "\t", Environment.NewLine };
+        private static readonly string[] WHITESPACE_AND_NEWLINE_DELIMITERS = WHITESPACE_DELIMITERS.Concat(NEWLINE_AND_TAB_DELIMITERS).ToArray();
 
         #region ParseMemorySegment
 

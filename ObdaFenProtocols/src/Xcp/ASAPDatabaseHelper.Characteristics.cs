@@ -483,7 +483,7 @@ namespace ObdaFen.Protocols.Xcp
                 if (IsEndASAP2Keyword(ref value, ASAP2_KEYWORDS.AXIS_PTS) || (GetASAP2Keyword(ref value, out ASAP2_KEYWORDS keyword) && keyword != ASAP2_KEYWORDS.AXIS_PTS))
                 {
                     // Check if value contains 10 tokens
-                    string[] tokens = SplitDelimitersIgnoreBetweenQuotes(RemoveBeginTagAndKeywordFromBeginning(ASAP2_KEYWORDS.AXIS_PTS, sb.ToString()), ASAPDatabaseHelper.WHITESPACE_DELIMITERS.Concat(ASAPDatabaseHelper.NEWLINE_AND_TAB_DELIMITERS).ToArray(), StringSplitOptions.RemoveEmptyEntries);
+                    string[] tokens = SplitDelimitersIgnoreBetweenQuotes(RemoveBeginTagAndKeywordFromBeginning(ASAP2_KEYWORDS.AXIS_PTS, sb.ToString()), WHITESPACE_AND_NEWLINE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
                     // The header is split with the same quote-aware whitespace split used for
                     // CHARACTERISTIC, and on line breaks as well, so quoted text stays one token and a
                     // field may stand on its own line. Ten fields are required, in this order:

@@ -1,6 +1,7 @@
 // The part of ASAPDatabaseHelper that sets up its splitters and reads MEMORY_SEGMENT blocks.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Threading;
 
@@ -9,12 +10,14 @@ namespace ObdaFen.Protocols.Xcp
     internal abstract partial class ASAPDatabaseHelper
     {
         private static readonly string[] NEWLINE_AND_TAB_DELIMITERS = new string[] { "\r\n", "\n", "\r", "\t", Environment.NewLine };
+        private static readonly string[] WHITESPACE_AND_NEWLINE_DELIMITERS;
 
         static ASAPDatabaseHelper()
         {
             mStringSplitterHelper = new StringBuilder();
             mStringSplitterHelperList = new List<string>();
             WHITESPACE_DELIMITERS = new string[] { " ", "\t", "\r\n" };
+            WHITESPACE_AND_NEWLINE_DELIMITERS = WHITESPACE_DELIMITERS.Concat(NEWLINE_AND_TAB_DELIMITERS).ToArray();
             NEWLINE_DELIMITERS = new string[] { "\r\n", "\n", "\r", Environment.NewLine };
         }
 
