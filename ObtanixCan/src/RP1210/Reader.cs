@@ -138,7 +138,6 @@ namespace Obtanix.Can.RP1210
                 // Buffer layout as read below: byte 4 is the extended flag, then a big-endian
                 // identifier of 4 or 2 bytes, then the data.
                 byte[] message = new byte[17];
-                byte[] data = new byte[8];
                 int status = 0;
                 if (!_canChannel.IsDisposed && !IsDisposed)
                 {
@@ -179,8 +178,9 @@ namespace Obtanix.Can.RP1210
                         id = BitConverter.ToInt16(can11BitTemp, 0);
                     }
                     // The data is what the read returned past the identifier, at most eight bytes.
-                    Array.Resize(ref data, Math.Max(0, Math.Min(data.Length, status - 5 - (isExtended ? 4 : 2))));
-                    Array.Copy(message, 5 + (isExtended ? 4 : 2), data, 0, data.Length);
+                    int dataOffset = 5 + (isExtended ? 4 : 2);
+                    byte[] data = new byte[Math.Max(0, Math.Min(8, status - dataOffset))];
+                    Array.Copy(message, dataOffset, data, 0, data.Length);
 
                     _receiveFrames.Add(new ReceivedFrameInfo(new CanIdentifier(isExtended, (UInt32)id), data, DateTime.Now));
                 }
