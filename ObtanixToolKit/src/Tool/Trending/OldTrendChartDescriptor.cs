@@ -47,10 +47,8 @@ namespace Obtanix.ToolKit.Tool.Trending
         {
             // A new chart starts with one red plot for the given parameter, labelled with the
             // application's default identifier.
-            AddChild(new Plot(new SerializableColor(Color.Red), new ParameterValueLog(toolParameterName, ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName), new LocalizedString(parameterDescriptor.Units), parameterDescriptor, LocalizedEnumeration.NullLocalizedEnumeration)));
             _dataLog = new DataLog();
-            foreach (Plot plot in Plots)
-                _dataLog.Add(plot.ParameterValueLog);
+            AddChild(new Plot(new SerializableColor(Color.Red), _dataLog.AddParameterValueLog(toolParameterName, parameterDescriptor, LocalizedEnumeration.NullLocalizedEnumeration)));
         }
 
         protected OldTrendChartDescriptor(SerializationInfo info, StreamingContext context) : base(info, context)
