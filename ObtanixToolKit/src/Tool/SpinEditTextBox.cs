@@ -13,9 +13,6 @@ namespace Obtanix.ToolKit.Tool
         #region Member Fields...
         private const int BUTTON_WIDTH = 20;
 
-        private int _originalWidth;
-        private int _originalLeft;
-
         private ShowButtons _showButtons;
 
         private bool _buttonsEnabled = true;
@@ -74,9 +71,6 @@ namespace Obtanix.ToolKit.Tool
             InitializeComponent();
             InitializeProperties();
             InitializeButtons();
-
-            _originalWidth = Width;
-            _originalLeft = Left;
         }
 
 		protected SpinEditTextBox(SerializationInfo info, StreamingContext context)
@@ -268,16 +262,16 @@ namespace Obtanix.ToolKit.Tool
 			get { return this._showButtons; }
 			set 
 			{ 
-				this._originalWidth = this.Width - (this._fastButtonsVisible ? BUTTON_WIDTH : 0) - (this._slowButtonsVisible ? BUTTON_WIDTH : 0);
-				this._originalLeft = this.Left;
+				int originalWidth = this.Width - (this._fastButtonsVisible ? BUTTON_WIDTH : 0) - (this._slowButtonsVisible ? BUTTON_WIDTH : 0);
+				int originalLeft = this.Left;
 				this._fastButtonsVisible = false;
 				this._slowButtonsVisible = false;
 				this._showButtons = value;
 				
-				this.Width = this._originalWidth;
-				this.Left = this._originalLeft;
+				this.Width = originalWidth;
+				this.Left = originalLeft;
 				
-				this._textBox.Width = this._originalWidth;
+				this._textBox.Width = originalWidth;
 				this._textBox.Left = 0;
 
 				if (this._showButtons.Equals(ShowButtons.Both))
