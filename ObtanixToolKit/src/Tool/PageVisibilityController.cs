@@ -134,13 +134,13 @@ namespace Obtanix.ToolKit.Tool
 
             if (!_parameter.IsReadRestricted)
             {
-                // Any earlier handler and group entry are removed first, so repeated security
-                // changes leave only one of each.
+                // Any earlier handler is removed first, so repeated security changes leave only one.
+                // A group takes a user once, so only an entry in a different earlier group is removed.
                 _parameter.ValueUpdated -= ValueUpdated;
                 _parameter.ValueUpdated += ValueUpdated;
                 if (_pagesVisibilityConfiguration.UpdateContinuously)
                 {
-                    if (_pollingGroup != null)
+                    if (_pollingGroup != null && _pollingGroup != pollingGroup)
                     {
                         _pollingGroup.Remove(_parameter, this);
                     }
