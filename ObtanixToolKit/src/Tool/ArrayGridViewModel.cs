@@ -508,17 +508,10 @@ namespace Obtanix.ToolKit.Tool
                 return;
             }
 
-            if (valueTable != null)
-            {
-                // The pasted table must exactly match the selection's shape. A larger or smaller
-                // block is rejected, not clipped.
-                if (!CheckImportedTableSize(valueTable))
-                    return;
-            }
-            else
-            {
+            // Nothing is pasted without a table. The pasted table must exactly match the selection's
+            // shape: a larger or smaller block is rejected, not clipped.
+            if (valueTable == null || !CheckImportedTableSize(valueTable))
                 return;
-            }
             
             // Every value is validated before any is written, so one bad cell stops the whole
             // paste.
