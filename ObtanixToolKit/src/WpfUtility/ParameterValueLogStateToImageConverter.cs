@@ -1,10 +1,5 @@
 namespace Obtanix.ToolKit.WpfUtility
 {
-    using System;
-    using System.Windows;
-    using System.Windows.Interop;
-    using System.Windows.Media.Imaging;
-
     using Obtanix.ToolKit.ImageRepresentations;
     using Obtanix.ToolKit.Tool.Trending.DataLogging;
 
