@@ -62,6 +62,27 @@ namespace ObdaFenCommon.Tests
         }
 
         [Fact]
+        public void ClearingTheDlcColumnLeavesBufferedRowsWithoutOne()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            File.WriteAllText(path, "0.10 5 2 01 02\n0.20 6 2 03 04\n");
+            try
+            {
+                using (var reader = new CANMessageTextReader(path, ' '))
+                {
+                    Assert.True(reader.Start());
+                    reader.IdentifierColumn = 1;
+                    reader.DlcColumn = null;
+                    Assert.All(reader, row => Assert.False(row.DlcColumn >= 0 && row.DlcColumn < row.Columns));
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void EncryptionRoundTrip()
         {
             var secret = Encryption.Encrypt("engine serial 4711", "pass");

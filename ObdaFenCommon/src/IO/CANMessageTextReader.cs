@@ -110,7 +110,7 @@ namespace ObdaFen.Common.IO
                 mDlcColumn = value;
                 foreach (CANMessageTextRow row in mBuffer)
                 {
-                    row.DlcColumn = (value.HasValue ? value.Value : IdentifierColumn);
+                    row.DlcColumn = (value.HasValue ? value.Value : -1);
                 }
 
                 UpdateProperty("DlcColumn");
