@@ -100,7 +100,9 @@ namespace ObdaFen.Common.IO {
             isExtended = true;
             return true;
           }
-          if(GetIdentifier(out Int32 identifier)) {
+          // Parsed here without GetIdentifier's 30-bit mask, which would clear the flag bit.
+          if(InterpretAsHex ? mColumns[IdentifierColumn].Trim().TryParseIntegerAsHex(out Int32 identifier)
+                            : mColumns[IdentifierColumn].Trim().TryParseInteger(out identifier)) {
             isExtended = (identifier & 0x80000000L) != 0L;
             return true;
           }
