@@ -81,7 +81,7 @@ namespace Obtanix.Sid
                         }
                     case "Servlink":
                         {
-                            ParseServlinkSecurity(securityProtocolNode, schemaVersion);
+                            ParseServlinkSecurity(securityProtocolNode, schemaVersion, nullTerminateMaxLengthStrings);
                             break;
                         }
                     case "XCP":
@@ -213,7 +213,7 @@ namespace Obtanix.Sid
             return new SecurityLevelDescriptor(number, name);
         }
 
-        private void ParseServlinkSecurity(XmlNode servlinkSecurityNode, int schemaVersion)
+        private void ParseServlinkSecurity(XmlNode servlinkSecurityNode, int schemaVersion, bool nullTerminateMaxLengthStrings)
         {
             // The first Accounts, DataAccess or Password child decides the type and ends parsing,
             // so CommandSecurityLevels must come before it to be read.
@@ -227,9 +227,7 @@ namespace Obtanix.Sid
                 
                 if (servlinkSecurityChildNode.Name.Equals("DataAccess"))
                 {
-                    // This path always null-terminates max-length strings, unlike the
-                    // Authentication path, which uses the caller's setting.
-                    ServlinkDASecurityDescriptor = new ServlinkDASecurityDescriptor(schemaVersion, servlinkSecurityChildNode, true);
+                    ServlinkDASecurityDescriptor = new ServlinkDASecurityDescriptor(schemaVersion, servlinkSecurityChildNode, nullTerminateMaxLengthStrings);
                     ServlinkAuthenticationType = AuthenticationTypes.DataAccess;
                     return;
                 }

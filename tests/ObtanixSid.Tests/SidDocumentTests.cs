@@ -206,6 +206,20 @@ namespace Obtanix.Sid.Tests
         }
 
         [Test]
+        public void AServlinkDataAccessPasswordFollowsTheFileTermination()
+        {
+            var sid = new SidDocument(AsStream(Sid("<SecurityProtocols><Servlink><DataAccess>" +
+                    "<PasswordDataItem Name=\"Pw\" Handle=\"30\" Access=\"ReadWrite\"><String MaximumSize=\"4\" Encoding=\"ASCII\"/></PasswordDataItem>" +
+                    "<LevelDataItem Name=\"Lv\" Handle=\"31\" Access=\"ReadWrite\"><Integer Size=\"8\" IsSigned=\"false\"/></LevelDataItem>" +
+                    "<RandomDataItem Name=\"Rn\" Handle=\"32\" Access=\"ReadOnly\"><Integer Size=\"32\" IsSigned=\"false\"/></RandomDataItem>" +
+                    "</DataAccess></Servlink></SecurityProtocols>")
+                .Replace("ApplicationDescription=", "NullTerminateMaxLengthStrings=\"false\" ApplicationDescription=")));
+            var password = (StringDescriptor)sid.SecurityDescriptor.ServlinkDASecurityDescriptor.PasswordDescriptor.DataTypeDescriptor;
+
+            Assert.AreEqual(4, password.ByteCount);
+        }
+
+        [Test]
         public void ARawWgTimeValueCountsMilliseconds()
         {
             var wgTime = new WgTimeDescriptor(WgTimeDescriptor.WgTimeType.TimeSpan);
