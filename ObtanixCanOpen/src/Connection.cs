@@ -26,9 +26,9 @@ namespace Obtanix.CanOpen
         {
             _synchronizingObject = synchronizingObject;
             _channel = channel;
-            _channel.MessageReceived += MessageReceived;
-
             _defaultSdo = new Sdo(remoteNodeId, _channel, timeout);
+
+            _channel.MessageReceived += MessageReceived;
 
             // Retries run at half the timeout: a 1000 ms timeout gives a 500 ms retry period.
             _retryTimer = CreateRetryTimer((int) timeout.TotalMilliseconds/2);
