@@ -35,7 +35,7 @@ namespace Obtanix.Localize
         }
 
         public LocalizedFunctionConfirmationMessage(LocalizedFunctionConfirmationMessage confirmationMessage)
-            : this(confirmationMessage._descriptor)
+            : this(confirmationMessage, confirmationMessage.LocalizationIndex)
         {
         }
 

@@ -111,6 +111,17 @@ namespace ObtanixLocalize.Tests
         }
 
         [Fact]
+        public void CopiedConfirmationMessageIsStillTranslated()
+        {
+            LoadGermanAddIn(new[] { "Engine.Stop:Stopped" });
+            var message = new LocalizedFunctionConfirmationMessage(new FunctionDescriptor("Engine.Stop", null, 1, null, null, "Stopped"));
+            var indexed = new LocalizedFunctionConfirmationMessage(message, LocalizationProvider.GetLocalizationIndex(message.Name.AsArray, message.DefaultText));
+
+            LocalizationProvider.CurrentCulture = German;
+            Assert.Equal("Gestoppt", new LocalizedFunctionConfirmationMessage(indexed).ToString());
+        }
+
+        [Fact]
         public void CultureChangeIsRaisedOnceAndNotForTheSameCulture()
         {
             var raised = new List<string>();

@@ -530,7 +530,7 @@ namespace Obtanix.ToolKit.Tool
 			ButtonText = new LocalizedString(ButtonText.DefaultText);
 			if (_confirmationMessage != null)
 			{
-				ConfirmationMessage = new LocalizedFunctionConfirmationMessage(_confirmationMessage);
+				ConfirmationMessage = new LocalizedFunctionConfirmationMessage(_confirmationMessage, null);
 			}
 		}
 
