@@ -131,6 +131,16 @@ namespace ObtanixObjectFile.Tests
         }
 
         [Fact]
+        public void Pic2UnsignedShortLongIsReportedAsUnsigned()
+        {
+            const int T_USLONG = 18;
+            var coff = new Coff(true).Symbol("total", 0x20, Data, T_USLONG, C_EXT);
+            var calls = Parse(coff.Build(4672, 0x20, new Image(false).U8(0, 0, 0x80), new Image(false)));
+
+            Assert.Equal(new[] { "item total @20 UnsignedInteger24 = " }, calls);
+        }
+
+        [Fact]
         public void ASidIsBuiltFromACoffFile()
         {
             Assert.Equal(0x100u, ElfParserTests.BuildSid(TICoff1File(out _), "count").XcpAddress);

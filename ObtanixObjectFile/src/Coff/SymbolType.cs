@@ -96,7 +96,6 @@ namespace Obtanix.ObjectFile.Coff
                     case T_LONG:
                     case T_ENUM:
                     case T_SLONG:
-                    case T_USLONG:
                         return DataTypeEncodings.SignedInteger;
                     case T_FLOAT:
                     case T_DOUBLE:
@@ -105,6 +104,7 @@ namespace Obtanix.ObjectFile.Coff
                     case T_USHORT:
                     case T_UINT:
                     case T_ULONG:
+                    case T_USLONG:
                         return DataTypeEncodings.UnsignedInteger;
                     default:
                         return DataTypeEncodings.Invalid;
