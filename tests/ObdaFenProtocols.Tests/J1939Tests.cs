@@ -31,6 +31,19 @@ namespace ObdaFenProtocols.Tests
             Assert.Equal(ISO15765IdentifierAddressMode.NotDefined, new ISO15765Identifier(0x19DA10F1).AddressMode);
         }
 
+        [Fact]
+        public void LastValueStaysOnTheLastLoggedSampleWhileViewOnly()
+        {
+            var signal = new J1939Signal(new J1939Message("EEC1", new J1939Identifier(0x0CF00400)), "Speed", 190, 4, 1, 16, 0, 8031.875);
+            signal.IsEnabled = true;
+            signal.Add(0, 1.0);
+            signal.ViewOnly = true;
+            signal.Add(10, 2.0);
+
+            Assert.Equal(1.0, signal.LastValue);
+            Assert.Equal(2.0, signal.RecentValue);
+        }
+
         [Theory]
         [InlineData("0x21", true)]
         [InlineData("255", true)]

@@ -250,7 +250,7 @@ namespace ObdaFen.Protocols.J1939
         /// <summary>
         /// Returns the most recently logged value.
         /// </summary>
-        public double LastValue => mValues.Count > 0 ? mLiveValue.Value : double.NaN;
+        public double LastValue => mValues.Count > 0 ? mValues[mValues.Count - 1].Value : double.NaN;
 
 
         /// <summary>
