@@ -234,6 +234,32 @@ CM_RPM
             Assert.Equal(0x4200, device.AxisPoints["TorqueAxis"].ECUAddress);
         }
 
+        private sealed class DaqItem : IXCPDaqItem
+        {
+            public int PID { get; set; }
+            public int ODT { get; set; }
+            public int ODTEntry { get; set; }
+            public int StartByte { get; set; }
+            public int NumberOfDataElements { get; set; }
+            public DynamicDAQList DaqList { get; set; }
+        }
+
+        [Fact]
+        public void MeasurementThatFitsNoFreeRunIsReportedAsAFailedChange()
+        {
+            var channels = new List<EventChannel> { new EventChannel("10ms", "10ms", 0, EVENT_CHANNEL_DIRECTION.DAQ, 1, 10, 6, 0) };
+            var list = new DynamicDAQList(new DAQList(0, DAQ_LIST_TYPE.DAQ, 1, 4, 0), channels);
+            var failures = new List<DAQListChangeFailure>();
+            list.ListChangeFailure += (sender, e) => failures.Add(e.Failure);
+
+            list.Add(new DaqItem { NumberOfDataElements = 2 });
+            list.Add(new DaqItem { NumberOfDataElements = 2 });
+            list.Add(new DaqItem { NumberOfDataElements = 2 });
+
+            Assert.Equal(2, list.Count);
+            Assert.Equal(DAQListChangeFailure.NoAvailableODTEntry, Assert.Single(failures));
+        }
+
         [Fact]
         public void CoefficientsConvertRawToPhysical()
         {

@@ -286,11 +286,15 @@ namespace ObdaFen.Protocols.Xcp
         /// <param name="daqItem">Measurement to add.</param>
         public void Add(IXCPDaqItem daqItem)
         {
-            // When no slot fits, the item is dropped without an exception and without raising any
-            // event.
+            // When no slot fits, the item is not added and ListChangeFailure tells why.
             if (CanAllocate(daqItem))
             {
                 base.Add(daqItem);
+            }
+            else if (ListChangeFailure != null)
+            {
+                ListChangeFailure(this, new XCPDAQListChangeFailureEventArgs(daqItem.NumberOfDataElements < MaxODTEntries
+                    ? DAQListChangeFailure.NoAvailableODTEntry : DAQListChangeFailure.ElementTooLarge, daqItem as IXCPVariable));
             }
         }
 
