@@ -256,14 +256,12 @@ namespace Obtanix.Settings
             if (indexArrayValues.Count != pDescriptor.IndexCount)
                 throw new System.Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: " +
                 "The index array value length for {0} is incorrect", pDescriptor.Name));
-            int i = 0;
-            // Dictionary order is used to pair each entry with IndexArrays by position for the
-            // size check, while the values are written by key. If the enumeration order differs
-            // from the index order, a size check can fail.
+            // Each entry is checked against the index array of its own name, then written by key;
+            // a name the table lacks is refused by IndexArray.
             foreach (KeyValuePair<string, IEnumerable<IConvertible>> pair in indexArrayValues)
             {
-                IArrayParameter tableIndex = pParameter.IndexArrays[i++];
-                if (pair.Value.Count() != tableIndex.Size)
+                IArrayParameter tableIndex = Array.Find(pParameter.IndexArrays, index => index.Descriptor.Name.ToString() == pair.Key);
+                if (tableIndex != null && pair.Value.Count() != tableIndex.Size)
                     throw new System.Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: " +
                     "The index array value length for {0} is incorrect", tableIndex.Name));
 

@@ -198,6 +198,42 @@ namespace ObtanixSettings.Tests
             Assert.Contains("Speed is now EngineSpeed", messages.Text.ToString());
         }
 
+        private sealed class MapConversionLibrary : ISettingsConversionLibrary2
+        {
+            public string Specification { get { return "SpecB"; } }
+            public bool CanConvertFrom(string sourceSpecification) { return true; }
+
+            public void Convert(string sourceSpecification, ISettingsAccess2 settings, IUserMessages userMessages)
+            {
+                // The index arrays come in another order than the table's (Rows, then Cols).
+                settings.AddTargetLookupTableSetting("Map", new IConvertible[] { "1", "2", "3", "4", "5", "6" }, new Dictionary<string, IEnumerable<IConvertible>>
+                {
+                    { "Cols", new IConvertible[] { "10", "20", "30" } },
+                    { "Rows", new IConvertible[] { "5", "6" } }
+                });
+            }
+        }
+
+        [Fact]
+        public void ConversionLibraryWritesEachIndexArrayOfATableByName()
+        {
+            string array = "<DataItem Name=\"{0}\" Handle=\"{1}\" Access=\"ReadWrite\"><Array Size=\"{2}\"><Integer Size=\"8\" IsSigned=\"false\"/></Array>" +
+                "<InitialValue>{3}</InitialValue></DataItem>";
+            SidDocument target = Sids.Build("SpecB", SpecA + string.Format(array, "Rows", 4, 2, "1 2") + string.Format(array, "Cols", 5, 3, "1 2 3") +
+                string.Format(array, "Map", 6, 6, "0 0 0 0 0 0") + "<LookupTable OutputArray=\"Map\"><Index Name=\"Rows\" Input=\"Speed\"/><Index Name=\"Cols\" Input=\"Gain\"/></LookupTable>");
+            SettingsFile result = null;
+            string failure = null;
+            var done = new ManualResetEvent(false);
+
+            new SettingsConversion2(target, SavedFile(Sids.Build("SpecA", SpecA), "Speed", "120"), null, null, new InlineSynchronizer(), new MapConversionLibrary())
+                .Convert("converted.wset", new Messages(), r => { result = r; done.Set(); }, reason => { failure = reason; done.Set(); });
+
+            Assert.True(done.WaitOne(10000));
+            Assert.Null(failure);
+            Assert.Equal("5 6", result.GetArrayParameter(new ParameterName("Rows")).TextValue.ToString());
+            Assert.Equal("10 20 30", result.GetArrayParameter(new ParameterName("Cols")).TextValue.ToString());
+        }
+
         [Fact]
         public void LoadOfAFileForAnotherSidIsRefusedUnderStrictConversion()
         {
