@@ -75,11 +75,12 @@ namespace Obtanix.Automation
         /// </summary>
         private static void AddParameter(IBasicParameter parameter, IParameterDocument parameterDocument, TextValue value, IDictionary<ParameterName, Object> parameters, ValueStore valueStore, IDictionary<string, string> errorMsgs)
         {
+            bool baseAdded = false;
             if (parameter.IsDerived) 
             {
                 try
                 {
-                    AddBaseParameter(parameterDocument, parameter.Descriptor, value, parameters, valueStore);
+                    baseAdded = AddBaseParameter(parameterDocument, parameter.Descriptor, value, parameters, valueStore);
                 }
                 catch (Exception)
                 {
@@ -92,22 +93,22 @@ namespace Obtanix.Automation
             parameters.Add(parameter.Name, parameter);
             if (!AddSetting(parameter.Descriptor, value, valueStore, errorMsgs))
             {
-                RemoveParameter(parameter, parameterDocument, parameters, valueStore);
+                RemoveParameter(parameter, parameterDocument, parameters, valueStore, baseAdded);
             }
         }
         /// <summary>
         /// The base value is obtained by running the derived parameter's expression backwards; a
-        /// missing expression or base name adds nothing.
+        /// missing expression or base name adds nothing. Returns whether the base was added here.
         /// </summary>
-        private static void AddBaseParameter(IParameterDocument paramDoc, ParameterDescriptor derivedParamDesc, TextValue derivedValue, IDictionary<ParameterName, Object> parameters, ValueStore valueStore)
+        private static bool AddBaseParameter(IParameterDocument paramDoc, ParameterDescriptor derivedParamDesc, TextValue derivedValue, IDictionary<ParameterName, Object> parameters, ValueStore valueStore)
         {
             ExpressionDescriptor expDesc = derivedParamDesc.ExpressionDescriptor;
-            if (expDesc == null) { return; }
+            if (expDesc == null) { return false; }
             
             ParameterName baseParamName = expDesc.ParameterName;
             // When the base is already present, an earlier write or its own direct write keeps its
             // value and is not overwritten.
-            if (baseParamName == null || parameters.ContainsKey(baseParamName)) { return; }
+            if (baseParamName == null || parameters.ContainsKey(baseParamName)) { return false; }
             
             IBasicParameter baseParam = paramDoc.Parameter(baseParamName);
             parameters.Add(baseParamName, baseParam);
@@ -119,12 +120,13 @@ namespace Obtanix.Automation
                 baseParam.Descriptor.DataTypeDescriptor
                 );
             valueStore.AddSetting(baseParam.Descriptor, baseValue, null);
-
+            return true;
         }
 
-        private static void RemoveParameter(IBasicParameter parameter, IParameterDocument parameterDocument, IDictionary<ParameterName, Object> parameters, ValueStore valueStore)
+        private static void RemoveParameter(IBasicParameter parameter, IParameterDocument parameterDocument, IDictionary<ParameterName, Object> parameters, ValueStore valueStore, bool baseAdded)
         {
-            if (parameter.IsDerived) 
+            // A base written directly or for an earlier derived parameter keeps its write.
+            if (baseAdded) 
             { 
                 RemoveBaseParameter(parameterDocument, parameter.Descriptor, parameters, valueStore); 
             }

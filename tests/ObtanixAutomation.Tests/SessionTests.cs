@@ -92,6 +92,16 @@ namespace ObtanixAutomation.Tests
         }
 
         [Fact]
+        public void ABaseValueWrittenBesideARefusedComputedValueIsStillWritten()
+        {
+            using (Session session = _network.CreateXcpTcpSession("127.0.0.1", _device.Port, _sidFolder))
+            {
+                Assert.Equal(new[] { string.Empty, "Value abc is not valid for setting SpeedHalf." }, session.WriteValues(new[] { "Speed", "SpeedHalf" }, new[] { "100", "abc" }));
+                Assert.Equal(100, BitConverter.ToInt16(_device.Slave.Memory, 256));
+            }
+        }
+
+        [Fact]
         public void ASessionReadsAndWritesArraysAndLookupTables()
         {
             new byte[] { 1, 2, 3 }.CopyTo(_device.Slave.Memory, 272);
