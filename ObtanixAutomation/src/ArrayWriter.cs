@@ -97,8 +97,8 @@ namespace Obtanix.Automation
         }
 
         /// <summary>
-        /// The array parameters go in the third slot of DeviceSettings, while the saver receives
-        /// them in its first list.
+        /// The array parameters go in the array slot of both DeviceSettings and its saver (the
+        /// saver's second list).
         /// </summary>
         protected override DeviceSettings GetDeviceSettings(IDictionary parameters, IParameterDocument parameterDocument, IApplicationProtocolFactory applicationProtocolFactory)
         {
@@ -110,8 +110,8 @@ namespace Obtanix.Automation
                 empty,
                 empty,
                 parameterDocument.SidDocument,
-                new SettingsSaver(parameters.Values,
-                    new System.Collections.ArrayList(),
+                new SettingsSaver(new System.Collections.ArrayList(),
+                    parameters.Values,
                     new System.Collections.ArrayList(),
                     new System.Collections.ArrayList(),
                     new System.Collections.ArrayList(),
