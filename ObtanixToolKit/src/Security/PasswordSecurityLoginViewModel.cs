@@ -52,12 +52,11 @@ namespace Obtanix.ToolKit.Security
             {
                 return _loginOperation.Level;
             }
-            // Signalling before the assignment means CanLogin is evaluated with the previous level
-            // while the state still changes to EnteringCredentials.
+            // The level is stored before signalling, so CanLogin is evaluated with the new level.
             set
             {
-                SignalCredentialsChanging();
                 _loginOperation.Level = value;
+                SignalCredentialsChanging();
             }
         }
         /// <summary>
