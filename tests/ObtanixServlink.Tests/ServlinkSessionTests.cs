@@ -98,6 +98,25 @@ namespace Obtanix.Servlink.Tests
         }
 
         [Fact]
+        public void AGroupReadAnsweredBeforeItsSendReturnsLeavesNothingPending()
+        {
+            var device = new MessageDevice(new AnswerAtOnceContext());
+            device.Replies[40] = request => new byte[] { 0, 0, 0x01, 0x2C };
+            _session = new Session(false, device);
+            var descriptor = new ParameterDescriptor("Speed", new CommunicationProperties(servlinkHandle: 5), null, AccessType.ReadWrite, false,
+                new IntegerDescriptor(16, true), null, null, null);
+            var factory = new ApplicationProtocolFactory();
+            bool updated = false;
+            IUpdateGroup group = factory.CreateUpdateGroup(_session, UpdateGroup.DefaultPriority, g => updated = true);
+            group.Add(factory.ParameterBuilder.Parameter(descriptor, _session, null), this);
+
+            group.UpdateParameters();
+            updated = false;
+            group.UpdateParameters();
+            Assert.True(updated);
+        }
+
+        [Fact]
         public void ProgrammingRequestsCarryTheirAddressesAndReportLockout()
         {
             _device.Replies[68] = request => new byte[] { 0 };
@@ -260,6 +279,11 @@ namespace Obtanix.Servlink.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        private sealed class AnswerAtOnceContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => d(state);
         }
 
         private sealed class SidProvider : ISidDocumentProvider

@@ -171,8 +171,8 @@ namespace Obtanix.Servlink.Parameter
             // The request is tracked before sending, so a reply that arrives during Send can still
             // find and remove it.
             _pendingMultipleValueReads.Add(readMultipleValuesRequest);
-            _session.Connection.Send(readMultipleValuesRequest, this.Priority);
             _pendingUpdates.Add(readMultipleValuesRequest);
+            _session.Connection.Send(readMultipleValuesRequest, this.Priority);
         }
 
         private void ReadMultiReplyReceived(Request.Request request)
