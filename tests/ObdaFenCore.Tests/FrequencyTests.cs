@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using ObdaFen.Core.Analysis.Frequency;
+using ObdaFen.Core.Utility;
 using Xunit;
 
 namespace ObdaFen.Core.Tests
@@ -45,6 +46,23 @@ namespace ObdaFen.Core.Tests
         {
             Assert.Throws<ArgumentNullException>(() => FourierTransform.Transform(new double[0], 64, FourierAlgorithm.DFT));
             Assert.Throws<ArgumentOutOfRangeException>(() => FourierTransform.Transform(new double[] { 1, 2 }, 0, FourierAlgorithm.DFT));
+        }
+
+        [Fact]
+        public void ASaturatedSampleBufferKeepsItsFirstValuesAndSignalsFullOnce()
+        {
+            var buffer = new DualBuffer<int>(2, DualBufferOverflowAction.SATURATE);
+            int fullEvents = 0;
+            buffer.BufferFullEvent += size => fullEvents++;
+            buffer.AddValue(1);
+            buffer.AddValue(2);
+            buffer.AddValue(3);
+
+            int[] values;
+            int start, end;
+            Assert.True(buffer.RequestValues(out values, out start, out end));
+            Assert.Equal(new[] { 1, 2 }, values.Skip(start).Take(end - start + 1));
+            Assert.Equal(1, fullEvents);
         }
     }
 }

@@ -63,9 +63,9 @@ namespace ObdaFen.Core.Utility
                     BufferFullEvent(mBufferCapacity);
                 }
             }
-            else
+            else if (mOverflowAction == DualBufferOverflowAction.CIRCULAR)
             {
-                // Non-CLEAR modes wrap: on a full buffer the event fires, writing restarts at slot
+                // CIRCULAR mode wraps: on a full buffer the event fires, writing restarts at slot
                 // 0 and the rolled-over flag marks the oldest data as starting at mEndPointer.
                 if (mIsBuffer1Active)
                 {
