@@ -171,6 +171,16 @@ namespace ObdaFen.Core.Tests
             Assert.Equal(new byte[] { 0xB8, 0x0B }, raw);
         }
 
+        [Fact]
+        public void StatusReplyReadsTheClearDaqRequestFromItsOwnBit()
+        {
+            XCPStatusResponseData status;
+            XCP_ERROR_CODES error;
+            Assert.Equal(XCPResult.SUCCESS, XCPOnCANHelper.ValidateStatusResponse(new byte[] { 0xFF, 0x08, 0x00, 0x00, 0x00, 0x00 }, out status, out error));
+            Assert.True(status.ClearDAQRequest);
+            Assert.False(status.StoreDAQRequest);
+        }
+
         private static byte[] Exchange(ConcurrentNetConnection connection, XCPTcpIpMessage command)
         {
             XCPTcpIpMessage response = null;

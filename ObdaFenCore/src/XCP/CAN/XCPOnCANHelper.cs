@@ -730,7 +730,7 @@ namespace ObdaFen.Core.XCP.CAN
                 {
                     data = new XCPStatusResponseData((response[1] & 0x01) > 0,
                                                         (response[1] & 0x04) > 0,
-                                                        (response[1] & 0x04) > 0,
+                                                        (response[1] & 0x08) > 0,
                                                         (response[1] & 0x40) > 0,
                                                         (response[1] & 0x80) > 0,
                                                         (response[2] & 0x01) > 0,
