@@ -64,5 +64,18 @@ namespace ObdaFen.Core.Tests
             Assert.Equal(new[] { 1, 2 }, values.Skip(start).Take(end - start + 1));
             Assert.Equal(1, fullEvents);
         }
+
+        [Fact]
+        public void ACircularSampleBufferFilledTwiceHandsBackItsWholeArray()
+        {
+            var buffer = new DualBuffer<int>(2, DualBufferOverflowAction.CIRCULAR);
+            foreach (int value in new[] { 1, 2, 3, 4 })
+                buffer.AddValue(value);
+
+            int[] values;
+            int start, end;
+            Assert.True(buffer.RequestValues(out values, out start, out end));
+            Assert.Equal(new[] { 3, 4 }, new[] { values[start], values[end] });
+        }
     }
 }

@@ -155,9 +155,9 @@ namespace ObdaFen.Core.Utility
                         {
                             // After a rollover the oldest sample is at the write position; with
                             // capacity 8 and index 3 the data runs from 3, wraps past 7, and ends
-                            // at 2.
-                            startPointer = index;
-                            endPointer = Math.Max(0, startPointer - 1);
+                            // at 2. A full array (index 8) runs from 0 to 7.
+                            startPointer = index % mBufferCapacity;
+                            endPointer = (startPointer + mBufferCapacity - 1) % mBufferCapacity;
                         }
                         else
                         {
@@ -180,8 +180,8 @@ namespace ObdaFen.Core.Utility
                         values = mBuffer2;
                         if (mBuffer2HasRolledOver)
                         {
-                            startPointer = index;
-                            endPointer = Math.Max(0, startPointer - 1);
+                            startPointer = index % mBufferCapacity;
+                            endPointer = (startPointer + mBufferCapacity - 1) % mBufferCapacity;
                         }
                         else
                         {
