@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using Obtanix.DataAccess;
+using Obtanix.Utility;
 
 namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 {
@@ -20,6 +21,12 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         private long _endOfMappingsPosition;
 
         private List<ToolParameterName> _parameterNames = new List<ToolParameterName>();
+
+        /// <summary>
+        /// Lets the parameter names (and their device names, a settings view's among them) be read back, and no other type.
+        /// </summary>
+        private static readonly SerializationBinder _binder = new KnownTypesSerializationBinder(typeof(Parameters).Assembly,
+            typeof(ToolParameterName).Assembly, typeof(Sid.Descriptors.ParameterName).Assembly, typeof(Localize.LocalizedString).Assembly);
 
         /// <summary>
         /// Stream to write recovery information to
@@ -45,7 +52,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 
             while (reader.BaseStream.Position < _endOfMappingsPosition)
             {
-                IFormatter deserializer = new BinaryFormatter();
+                IFormatter deserializer = new BinaryFormatter { Binder = _binder };
                 object read = deserializer.Deserialize(reader.BaseStream);
                 _parameterNames.Add((ToolParameterName)read);
             }
@@ -62,7 +69,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         {
             while (recoveryReader.BaseStream.Position < recoveryReader.BaseStream.Length)
             {
-                IFormatter deserializer = new BinaryFormatter();
+                IFormatter deserializer = new BinaryFormatter { Binder = _binder };
                 _parameterNames.Add((ToolParameterName)deserializer.Deserialize(recoveryReader.BaseStream));
             }
         }
