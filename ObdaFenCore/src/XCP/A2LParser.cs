@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
+using ObdaFen.Common.DiagService;
+using ObdaFen.Common.IO;
 
 namespace ObdaFen.Core.XCP
 {
@@ -371,7 +373,7 @@ namespace ObdaFen.Core.XCP
 
             using (Stream reader = File.Open(path, FileMode.Open))
             {
-                BinaryFormatter bf = new BinaryFormatter();
+                BinaryFormatter bf = new BinaryFormatter { Binder = new KnownTypesSerializationBinder(typeof(ASAPDatabase).Assembly, typeof(IfDataMeasurement).Assembly) };
                 if (path.Contains("\\"))
                 {
                     UpdateProgress(0, string.Format("Deserializing database from ...{0}", path.Remove(0, path.LastIndexOf("\\"))), ref worker);
@@ -411,7 +413,7 @@ namespace ObdaFen.Core.XCP
 
                 using (Stream reader = File.Open(path, FileMode.Open))
                 {
-                    BinaryFormatter bf = new BinaryFormatter();
+                    BinaryFormatter bf = new BinaryFormatter { Binder = new KnownTypesSerializationBinder(typeof(ASAPDatabase).Assembly, typeof(IfDataMeasurement).Assembly) };
                     database = (ASAPDatabase)bf.Deserialize(reader);
 
                     string error;

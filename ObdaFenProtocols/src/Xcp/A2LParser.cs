@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Runtime.Serialization.Formatters.Binary;
+using ObdaFen.Common.IO;
 
 namespace ObdaFen.Protocols.Xcp
 {
@@ -435,7 +436,7 @@ namespace ObdaFen.Protocols.Xcp
         {
             using (System.IO.Stream stream = System.IO.File.Open(this.FileName, System.IO.FileMode.Open))
             {
-                var bf = new BinaryFormatter();
+                var bf = new BinaryFormatter { Binder = new KnownTypesSerializationBinder(typeof(ASAPDatabase).Assembly) };
 
                 if (progress != null)
                 {
