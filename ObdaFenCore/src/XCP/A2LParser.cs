@@ -12,6 +12,12 @@ namespace ObdaFen.Core.XCP
     public abstract class A2LParser
     {
         public static string ErrorDetails;
+
+        /// <summary>
+        /// Lets a serialized database be read back as the types it holds, and no other type.
+        /// </summary>
+        private static readonly KnownTypesSerializationBinder DatabaseBinder =
+            new KnownTypesSerializationBinder(typeof(ASAPDatabase).Assembly, typeof(IfDataMeasurement).Assembly);
         public static void Parse(string filename, out ASAPDatabase database, ref BackgroundWorker worker)
         {
             ErrorDetails = "Detailed Error Information N/A";
@@ -373,7 +379,7 @@ namespace ObdaFen.Core.XCP
 
             using (Stream reader = File.Open(path, FileMode.Open))
             {
-                BinaryFormatter bf = new BinaryFormatter { Binder = new KnownTypesSerializationBinder(typeof(ASAPDatabase).Assembly, typeof(IfDataMeasurement).Assembly) };
+                BinaryFormatter bf = new BinaryFormatter { Binder = DatabaseBinder };
                 if (path.Contains("\\"))
                 {
                     UpdateProgress(0, string.Format("Deserializing database from ...{0}", path.Remove(0, path.LastIndexOf("\\"))), ref worker);
@@ -413,7 +419,7 @@ namespace ObdaFen.Core.XCP
 
                 using (Stream reader = File.Open(path, FileMode.Open))
                 {
-                    BinaryFormatter bf = new BinaryFormatter { Binder = new KnownTypesSerializationBinder(typeof(ASAPDatabase).Assembly, typeof(IfDataMeasurement).Assembly) };
+                    BinaryFormatter bf = new BinaryFormatter { Binder = DatabaseBinder };
                     database = (ASAPDatabase)bf.Deserialize(reader);
 
                     string error;
