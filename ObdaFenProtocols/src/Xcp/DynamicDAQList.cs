@@ -293,7 +293,7 @@ namespace ObdaFen.Protocols.Xcp
             }
             else if (ListChangeFailure != null)
             {
-                ListChangeFailure(this, new XCPDAQListChangeFailureEventArgs(daqItem.NumberOfDataElements < MaxODTEntries
+                ListChangeFailure(this, new XCPDAQListChangeFailureEventArgs(daqItem.NumberOfDataElements < mBuffer.GetUpperBound(1) + 1
                     ? DAQListChangeFailure.NoAvailableODTEntry : DAQListChangeFailure.ElementTooLarge, daqItem as IXCPVariable));
             }
         }
