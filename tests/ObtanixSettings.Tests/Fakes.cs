@@ -197,7 +197,7 @@ namespace ObtanixSettings.Tests
         public string DeviceNetworkId { get { return "1"; } }
         public ApplicationIdentifier ApplicationId { get { return SidDocument.Identifier; } }
         public ISidDocument SidDocument { get; set; }
-        public ISecurity Security { get { return null; } }
+        public ISecurity Security { get; set; }
         public void CreateSecurity() { }
         public ISynchronizeInvoke SynchronizingObject { get { return new InlineSynchronizer(); } }
         public string CommunicationStatistics { get { return string.Empty; } }
