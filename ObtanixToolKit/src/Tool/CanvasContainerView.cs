@@ -35,7 +35,6 @@ namespace Obtanix.ToolKit.Tool
             _userInteraction = userInteraction;
 
             AllowDrop = true;
-            Clipboard.Clear();
 
             DataContextChanged += OnDataContextChanged;
         }
