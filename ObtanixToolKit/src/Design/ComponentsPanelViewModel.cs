@@ -85,9 +85,12 @@ namespace Obtanix.ToolKit.Design
                 _view = value;
                 AddDeviceListeners();
 
-                // The new view must be non-null with at least one device. Otherwise Devices is
-                // empty and indexing it throws ArgumentOutOfRangeException.
-                SelectedDevice = Devices[0];
+                // The first device is selected; a null view or one without devices keeps the
+                // current selection, as when the last device is removed.
+                if (Devices.Count > 0)
+                {
+                    SelectedDevice = Devices[0];
+                }
                 SignalPropertyChanged(() => Devices);
             }
         }
