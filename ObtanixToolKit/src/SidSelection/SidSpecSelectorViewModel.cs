@@ -59,7 +59,9 @@ namespace Obtanix.ToolKit.SidSelection {
         /// <summary>
         /// Determines the current selection of the SID in the list
         /// </summary>
-        public SidFileProperties CurrentSelection { get; private set; }
+        public SidFileProperties CurrentSelection {
+            get { return this._sidSpecSelectorPropertiesViewModel.CurrentSelection; }
+        }
 
         /// <summary>
         /// A message to the user to help them determine what this dialog is for.
@@ -83,7 +85,7 @@ namespace Obtanix.ToolKit.SidSelection {
         /// </summary>
         /// <param name="isSidSelected"></param>
         private void CurrentSelectionChange(bool isSidSelected) {
-            // Only notifies; the CurrentSelection property of this class is never assigned.
+            // Only notifies; CurrentSelection reads the properties model's selection.
             this.SignalPropertyChanged(() => this.CurrentSelection);
         }
 
