@@ -174,14 +174,14 @@ namespace ObtanixSettings.Tests
     }
 
     /// <summary>
-    /// A connected session without lock I/O, saving values or reset.
+    /// A connected session without lock I/O, saving values or reset; a test drops and connects it.
     /// </summary>
     internal sealed class FakeSession : ISession
     {
         public FakeSession(ISidDocument sid) { SidDocument = sid; IsConnected = true; }
 
-        public event SessionConnectedDelegate Connected { add { } remove { } }
-        public event Action<ISession> Reconnecting { add { } remove { } }
+        public event SessionConnectedDelegate Connected;
+        public event Action<ISession> Reconnecting;
         public event Action<ISession> SidRequested { add { } remove { } }
         public event Action<ISession> IdentifyingDevice { add { } remove { } }
         public event Action<ISession> Disposed { add { } remove { } }
@@ -214,5 +214,7 @@ namespace ObtanixSettings.Tests
         public bool IsSymbolTableSupported { get { return false; } }
         public bool IsSidAvailable { get { return true; } }
         public void Dispose() { }
+        public void Drop() { IsConnected = false; if (Reconnecting != null) Reconnecting(this); }
+        public void Connect(bool reconnected) { IsConnected = true; if (Connected != null) Connected(this, reconnected); }
     }
 }

@@ -115,15 +115,44 @@ namespace Obtanix.ToolKit.Tests
             Assert.Same(device.ParameterDocument, finished);
         }
 
+        [Fact]
+        public void ADeviceChosenWhileItsSessionReconnectsIsBuiltOnceTheSessionIsBack()
+        {
+            var engine = new ObtanixSettings.Tests.Device(Sids.Build("Engine", Sids.Integer("Speed", 1, 20)));
+            var network = new Bench(engine, false);
+            bool reconnecting = false;
+            IParameterDocument finished = null;
+            var builder = new DeviceBuilder(network, true, (n, session, document) => finished = document, reason => { }, null, new InlineSynchronizer());
+            builder.DeviceReconnecting += n => reconnecting = true;
+            builder.RequestToSelectDevice += n => { engine.Session.Drop(); builder.ContinueWithDevice(new DeviceBinding(engine.Session, null)); };
+
+            builder.Build();
+            engine.Session.Connect(false);
+            Assert.True(reconnecting);
+            Assert.Null(finished);
+
+            engine.Session.Connect(true);
+            Assert.NotNull(finished);
+            Assert.Same(engine.Session, finished.Session);
+        }
+
         /// <summary>
-        /// A network holding the fake device's session; its documents are built on the fake device.
+        /// A network holding the fake device's session, from the start or once it connects; its
+        /// documents are built on the fake device.
         /// </summary>
         private sealed class Bench : NetworkBase
         {
-            public Bench(ObtanixSettings.Tests.Device device) : base(new InlineSynchronizer(), new ParameterDocumentBuilder(device, null), null) { AddSession(device.Session); }
+            private readonly ObtanixSettings.Tests.Device _device;
+
+            public Bench(ObtanixSettings.Tests.Device device, bool connected = true) : base(new InlineSynchronizer(), new ParameterDocumentBuilder(device, null), null)
+            {
+                _device = device;
+                if (connected) AddSession(device.Session);
+            }
+
             public override INetworkProperties Properties { get { return null; } }
             public override IApplicationProtocolFactory ApplicationProtocolFactory { get { return null; } }
-            public override void Connect(bool interfaceDescriptionRequired, Action<string> connectFailed) { }
+            public override void Connect(bool interfaceDescriptionRequired, Action<string> connectFailed) { AddSession(_device.Session); }
             public override IParameterPollingGroup CreatePollingGroup() { return null; }
         }
 

@@ -448,15 +448,15 @@ namespace Obtanix.ToolKit.Wizard
             // SelectDevice calls after selection, are ignored.
             if (_currentState == State.WaitForDeviceSelectResponse)
             {
-                _currentState = State.SelectionFinished;
-
-                // A disconnected session only raises DeviceReconnecting; the state is already
-                // SelectionFinished, so the later SessionConnected will not select again.
+                // A disconnected session only raises DeviceReconnecting; the state stays
+                // WaitForDeviceSelectResponse, so the later SessionConnected selects it again.
                 if (binding.Session.IsConnected == false)
                 {
                     SignalDeviceReconnecting();
                     return;
                 }
+
+                _currentState = State.SelectionFinished;
 
                 if (_provideParameters)
                 {
