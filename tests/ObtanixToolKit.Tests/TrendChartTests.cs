@@ -121,5 +121,30 @@ namespace Obtanix.ToolKit.Tests
             Assert.NotEmpty(times);
             Assert.Equal(times.Count, times.Distinct().Count());
         }
+
+        [Fact]
+        public void ASessionWhoseParametersReturnAfterAReconnectLogsItsNextDropOnce()
+        {
+            var device = new ObtanixSettings.Tests.Device(Sids.Build("Engine", Sids.Integer("Temp", 1, 20)));
+            var network = new Bench(device);
+            var registry = new ParameterDocumentUserRegistry();
+            var dataLog = new DataLog();
+            dataLog.Activate(registry, network);
+            network.Connect(false, null);
+            registry.ParametersAvailable(device.Document);
+            device.Session.Drop();
+            device.Session.Connect(true);
+            registry.ParametersAvailable(device.Document);
+
+            DateTime begin = DateTime.Now.AddMinutes(-1);
+            dataLog.LoggingEnabled = true;
+            device.Session.Drop();
+            dataLog.LoggingEnabled = false;
+
+            var events = new List<DataLogBuffer.Event>();
+            dataLog.IterateEvents(begin, TimeSpan.FromMinutes(2), instance => events.Add(instance.Event));
+            // Start, the drop and Stop.
+            Assert.Equal(3, events.Count);
+        }
     }
 }

@@ -722,10 +722,10 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         public void ParametersAvailable(IParameterDocument paramDocument, IParameterPollingGroup pollingGroup)
         {
             ISession session = paramDocument.Session;
-            session.Disposed += SessionDisposed; 
-            session.Reconnecting +=SessionReconnecting;
             if (!_activeSessions.Contains(session))
             {
+                session.Disposed += SessionDisposed; 
+                session.Reconnecting +=SessionReconnecting;
                 _activeSessions.Add(session); 
                 NotifyConnectedToDeviceChanged();
             }
