@@ -1555,8 +1555,9 @@ namespace Obtanix.ToolKit
     }
 
     /// <summary>
-    /// GoToDisconnectedState and the unsubscribes use Network, so Network is cleared last. The
-    /// save-values view model is kept here and is only released in _network_Disposed.
+    /// GoToDisconnectedState and the unsubscribes use Network, so Network is cleared, and
+    /// NetworkChanged raised, last. The save-values view model is kept here and is only released
+    /// in _network_Disposed.
     /// </summary>
     private void _network_Disconnected(INetwork network)
     {
@@ -1565,6 +1566,7 @@ namespace Obtanix.ToolKit
       Network.Disposed -= _network_Disposed;
       Network.Disconnected -= _network_Disconnected;
       Network = null;
+      NotifyNetworkChanged();
     }
 
     private void GoToDisconnectedState()
