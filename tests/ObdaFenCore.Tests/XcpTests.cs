@@ -155,6 +155,9 @@ namespace ObdaFen.Core.Tests
         {
             var database = ParseEngine();
             Assert.True(database != null, A2LParser.ErrorDetails);
+            // The project's HEADER block gives the version and the project number.
+            Assert.Equal("BG5.0815", database.ProjectVersion);
+            Assert.Equal("M4711Z1", database.ProjectNumber);
             var device = database.ASAPDevices["Engine"];
             Assert.Equal(0x1000, device.Measurements["EngineSpeed"].ECUAddress);
             Assert.Equal(5555, device.XCPOnTcpIp.Port);

@@ -600,16 +600,12 @@ namespace ObdaFen.Core.XCP
                     break;
                 }
 
-                // Header lines are skipped here up to the header end line, so they do not count as
-                // project elements.
+                // The header is parsed here, while the reader is at its lines, up to the header end
+                // line, so none of its lines count as project elements.
                 if (GetASAP2Keyword(ref line, out keyword) && keyword == ASAP2_KEYWORDS.HEADER)
                 {
-                    while (!IsEndASAP2Keyword(ref line, ASAP2_KEYWORDS.HEADER))
-                    {
-                        CheckCancellation(ref worker);
-                        line = reader.ReadLine();
-                        ClearComments(ref line);
-                    }
+                    ParseHeader(line, ref reader, ref database, ref worker);
+                    line = null;
                 }
 
                 ClearComments(ref line);
@@ -676,7 +672,7 @@ namespace ObdaFen.Core.XCP
                 }
                 else if (IsASAP2Keyword(ref value, ASAP2_KEYWORDS.PROJECT_NO) && values != null && values.Length == 2)
                 {
-                    database.ProjectVersion = values[1].Trim();
+                    database.ProjectNumber = values[1].Trim();
                 }
                 value = reader.ReadLine();
             }
