@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
+using System.Runtime.Serialization;
 using canlibCLSNET;
 using ObdaFen.Core.CAN;
 using ObdaFen.Core.J1939;
+using ObdaFen.Core.Messages;
 using Xunit;
 
 namespace ObdaFen.Core.Tests
@@ -50,6 +52,20 @@ namespace ObdaFen.Core.Tests
             statistics.Reset();
             Assert.Equal(0, statistics.BusLoad);
             Assert.False(statistics.BusOff);
+        }
+
+        [Fact]
+        public void ASavedStopAtEndSimulationMessageStillStopsAtItsEnd()
+        {
+            var message = new MotoSimSimulationCANMessage(0x100, "Speed", 10, new[] { 1.0, 2.0 }) { SimulationMode = SimulationMode.StopAtEnd };
+            // Saved and read back the way a formatter does it (a BinaryFormatter itself needs WPF's
+            // PresentationCore, which Mono lacks, for the message's Point3D method).
+            var info = new SerializationInfo(typeof(MotoSimSimulationCANMessage), new FormatterConverter());
+            message.GetObjectData(info, new StreamingContext());
+            var restored = new MotoSimSimulationCANMessage(info, new StreamingContext());
+
+            Assert.Equal(new[] { 1.0, 2.0, 2.0 }, new[] { restored.GetNextValueOrDefault(), restored.GetNextValueOrDefault(), restored.GetNextValueOrDefault() });
+            Assert.False(restored.IsEnabled);
         }
     }
 }

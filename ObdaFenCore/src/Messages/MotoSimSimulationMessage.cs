@@ -97,6 +97,14 @@ namespace ObdaFen.Core.Messages
             // Replaces the list created by the field initializer with the deserialized instance.
             mValues = (List<double>)info.GetValue("Values", typeof(List<double>));
             mValueDescription = (Interfaces.ValueDescription)info.GetValue("ValueDescription", typeof(Interfaces.ValueDescription));
+            try
+            {
+                mSimulationMode = (SimulationMode)info.GetValue("SimulationMode", typeof(SimulationMode));
+            }
+            catch (System.Runtime.Serialization.SerializationException)
+            {
+                // Saved without a mode: it stays Restart.
+            }
         }
 
         #endregion constructor
@@ -452,6 +460,7 @@ namespace ObdaFen.Core.Messages
             info.AddValue("IsEnabled", this.IsEnabled);
             info.AddValue("Values", this.mValues);
             info.AddValue("ValueDescription", this.ValueDescription);
+            info.AddValue("SimulationMode", this.SimulationMode);
         }
 
         public int CompareTo(MotoSimSimulationMessage other)
