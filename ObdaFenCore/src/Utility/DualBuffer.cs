@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Windows;
 
 namespace ObdaFen.Core.Utility
@@ -36,6 +37,7 @@ namespace ObdaFen.Core.Utility
             mBuffer2HasRolledOver = false;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddValue(T value)
         {
             // In SATURATE mode, writes stop once the active array is full; values added after that
@@ -106,6 +108,7 @@ namespace ObdaFen.Core.Utility
         /// Returns the array that was being filled plus inclusive start and end indices, then makes
         /// the other array active with its write position at 0.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool RequestValues(out T[] values, out int startPointer, out int endPointer)
         {
             // In SATURATE mode an empty buffer is not swapped and falls through to the final branch,
@@ -247,6 +250,7 @@ namespace ObdaFen.Core.Utility
             mInterval = interval;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddValue(double x, double y)
         {
             if (mIsBuffer1Active)
@@ -281,6 +285,7 @@ namespace ObdaFen.Core.Utility
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddYValue(double y)
         {
             if (mIsBuffer1Active)
@@ -317,6 +322,7 @@ namespace ObdaFen.Core.Utility
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddXValue(double x)
         {
             if (mIsBuffer1Active)
@@ -355,6 +361,7 @@ namespace ObdaFen.Core.Utility
         /// Hands over the active list itself and replaces it with a new one, so the caller owns the
         /// returned list; true only if it holds points.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool RequestValues(out List<Point> points)
         {
             if (mIsBuffer1Active)
