@@ -77,5 +77,17 @@ namespace ObdaFen.Core.Tests
             Assert.True(buffer.RequestValues(out values, out start, out end));
             Assert.Equal(new[] { 3, 4 }, new[] { values[start], values[end] });
         }
+
+        [Fact]
+        public void ACircularSampleBufferHandsBackASingleValue()
+        {
+            var buffer = new DualBuffer<int>(4, DualBufferOverflowAction.CIRCULAR);
+            buffer.AddValue(7);
+
+            int[] values;
+            int start, end;
+            Assert.True(buffer.RequestValues(out values, out start, out end));
+            Assert.Equal(new[] { 7 }, values.Skip(start).Take(end - start + 1));
+        }
     }
 }

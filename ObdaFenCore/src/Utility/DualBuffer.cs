@@ -168,9 +168,8 @@ namespace ObdaFen.Core.Utility
                             endPointer = Math.Max(0, index - 1);
                         }
                         mBuffer1HasRolledOver = false;
-                        // A single sample gives start 0 and end 0, so this returns false even
-                        // though one value was written.
-                        return (endPointer - startPointer) != 0;
+                        // True when a value was written; a single sample gives start 0 and end 0.
+                        return index > 0;
                     }
                 }
                 else
@@ -192,7 +191,7 @@ namespace ObdaFen.Core.Utility
                             endPointer = Math.Max(0, index - 1);
                         }
                         mBuffer2HasRolledOver = false;
-                        return (endPointer - startPointer) != 0;
+                        return index > 0;
                     }
                 }
             }
