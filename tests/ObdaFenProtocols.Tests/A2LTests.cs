@@ -234,6 +234,23 @@ CM_RPM
             Assert.Equal(0x4200, device.AxisPoints["TorqueAxis"].ECUAddress);
         }
 
+        [Fact]
+        public void ProjectHeaderIsRead()
+        {
+            string path = Path.Combine(mFolder, "test.a2l");
+            File.WriteAllText(path, A2L.Replace("  /begin MODULE ECU", @"  /begin HEADER ""header""
+    VERSION ""V1.2""
+    PROJECT_NO P4711
+  /end HEADER
+  /begin MODULE ECU"));
+
+            ASAPDatabase database = new A2LParser(path, false).Load(null, CancellationToken.None).Result;
+
+            Assert.Equal("TestProject", database.ProjectName);
+            Assert.Equal("V1.2", database.ProjectVersion);
+            Assert.Equal("P4711", database.ProjectNumber);
+        }
+
         private sealed class DaqItem : IXCPDaqItem
         {
             public int PID { get; set; }

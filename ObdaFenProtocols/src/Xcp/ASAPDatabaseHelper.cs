@@ -552,13 +552,10 @@ namespace ObdaFen.Protocols.Xcp
 
                 if (GetASAP2Keyword(ref prev, out asapkeyword) && asapkeyword == ASAP2_KEYWORDS.HEADER)
                 {
-                    // Everything up to the "/end HEADER" line is skipped here.
-                    while (!IsEndASAP2Keyword(ref prev, ASAP2_KEYWORDS.HEADER))
-                    {
-                        CheckCancellation(cancellationToken);
-                        prev = reader.ReadLine();
-                        ClearComments(ref prev);
-                    }
+                    // The header is parsed here, up to its "/end HEADER" line, and none of its
+                    // lines is kept as a project element.
+                    ParseHeader(prev, ref reader, ref database, cancellationToken);
+                    prev = string.Empty;
                 }
 
                 ClearComments(ref prev);
@@ -621,7 +618,7 @@ namespace ObdaFen.Protocols.Xcp
                 if (IsASAP2Keyword(ref value, ASAP2_KEYWORDS.VERSION) && prvs != null && prvs.Length == 2)
                     database.ProjectVersion = prvs[1].Trim().Replace("\"", String.Empty);
                 else if (IsASAP2Keyword(ref value, ASAP2_KEYWORDS.PROJECT_NO) && prvs != null && prvs.Length == 2)
-                    database.ProjectVersion = prvs[1].Trim();
+                    database.ProjectNumber = prvs[1].Trim();
                 value = reader.ReadLine();
             } while (!reader.EndOfStream);
             // Reaching the end of the stream without the end line throws.
