@@ -251,6 +251,42 @@ CM_RPM
             Assert.Equal("P4711", database.ProjectNumber);
         }
 
+        [Fact]
+        public void XcpPlusBlockWithADecimalVersionIsRead()
+        {
+            ASAPDevice device = Load(A2L.Replace("  /end MODULE", @"    /begin IF_DATA XCPplus 258
+      /begin PROTOCOL_LAYER
+        0x0100
+        2000
+        2000
+        2000
+        2000
+        2000
+        2000
+        2000
+        8
+        8
+        BYTE_ORDER_MSB_LAST
+        ADDRESS_GRANULARITY_BYTE
+      /end PROTOCOL_LAYER
+      /begin DAQ
+        DYNAMIC
+        0
+        1
+        0
+        OPTIMISATION_TYPE_DEFAULT
+        ADDRESS_EXTENSION_FREE
+        IDENTIFICATION_FIELD_TYPE_ABSOLUTE
+        GRANULARITY_ODT_ENTRY_SIZE_DAQ_BYTE
+        4
+        NO_OVERLOAD_INDICATION
+      /end DAQ
+    /end IF_DATA
+  /end MODULE"));
+
+            Assert.NotNull(device.XCPCommon);
+        }
+
         private sealed class DaqItem : IXCPDaqItem
         {
             public int PID { get; set; }

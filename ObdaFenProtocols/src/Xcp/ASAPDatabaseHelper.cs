@@ -28,7 +28,7 @@ namespace ObdaFen.Protocols.Xcp
 
         private const string A2L_INCLUDE_TAG = "/include";
 
-        private const string IF_DATA_XCPPLUS_REGEX = @"^\/begin\s+IF_DATA\s+XCPplus\s+\b(0x\d+)|\d+\b\s*$";
+        private const string IF_DATA_XCPPLUS_REGEX = @"^\/begin\s+IF_DATA\s+XCPplus\s+\b(0x[0-9A-Fa-f]+|\d+)\b\s*$";
 
         /// <summary>
         /// Group 1 is the text from the first quote up to a quote that ends the line.
@@ -452,9 +452,9 @@ namespace ObdaFen.Protocols.Xcp
         {
             if (Regex.IsMatch(value, IF_DATA_XCPPLUS_REGEX))
             {
-                // Regex.Split also returns captured groups. When the first branch matches, the
-                // only non-blank piece is the captured "0x..." text. For example, "/begin IF_DATA
-                // XCPplus 0x0102" yields "0x0102", which parses to 258.
+                // Regex.Split also returns captured groups, so the only non-blank piece is the
+                // captured hex or decimal version. For example, "/begin IF_DATA XCPplus 0x0102"
+                // yields "0x0102", which parses to 258.
                 string[] vals = Regex.Split(value, IF_DATA_XCPPLUS_REGEX).Where(x => !String.IsNullOrWhiteSpace(x)).ToArray();
                 if (vals != null && vals.Length == 1 && TryParseIntHexDec(vals[0], out version))
                 {
