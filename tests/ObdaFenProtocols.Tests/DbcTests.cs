@@ -86,5 +86,31 @@ BA_DEF_DEF_ ""GenMsgOffset"" -5;
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void LoadsAttributesWithNegativeAndDecimalValues()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, "engine.dbc");
+            File.WriteAllText(path, DBC + @"BA_DEF_ BO_ ""GenMsgOffset"" INT -100 100;
+BA_ ""GenMsgOffset"" BO_ 2364540158 -5;
+BA_ ""GenSigStartValue"" SG_ 2364540158 EngineSpeed 0.5;
+");
+            var database = new DbcDatabase();
+            try
+            {
+                database.LoadFile(path);
+
+                Assert.Equal(-5, database["EEC1"].GetAttribute("GenMsgOffset").ValueAsInt);
+                Assert.Equal(0.5, database["EEC1"]["EngineSpeed"].GetAttribute("GenSigStartValue").Value);
+                Assert.Single(database.LoadedFiles);
+            }
+            finally
+            {
+                database.Clear();
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }

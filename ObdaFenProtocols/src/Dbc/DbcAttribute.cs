@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Text.RegularExpressions;
@@ -13,7 +14,7 @@ namespace ObdaFen.Protocols.Dbc
         /// <summary>
         /// Regular expression for extracting the attribute name and data from a string in format: BA_ "name" value;
         /// </summary>
-        public const string BA_REGEX_FORMAT_NONE_INT = @"BA_[\s]+""(.*)""[\s]+([0-9]+);";
+        public const string BA_REGEX_FORMAT_NONE_INT = @"BA_[\s]+""(.*)""[\s]+(-?[0-9]+(?:\.[0-9]+)?);";
         /// <summary>
         /// Regular expression for extracting the attribute name and data from a string in format: BA_ "name" "value";
         /// </summary>
@@ -21,7 +22,7 @@ namespace ObdaFen.Protocols.Dbc
         /// <summary>
         /// Regular expression for extracting the attribute name, node name, and value from a string in format: BA_ "name" BU_ node value;
         /// </summary>
-        public const string BA_REGEX_FORMAT_NODE_INT = @"BA_[\s]+""(.*)""[\s]+BU_[\s]+(.*)[\s]+([0-9]+);";
+        public const string BA_REGEX_FORMAT_NODE_INT = @"BA_[\s]+""(.*)""[\s]+BU_[\s]+(.*)[\s]+(-?[0-9]+(?:\.[0-9]+)?);";
         /// <summary>
         /// Regular expression for extracting the attribute name, node name, and value from a string in format: BA_ "name" BU_ node "value";
         /// </summary>
@@ -33,11 +34,11 @@ namespace ObdaFen.Protocols.Dbc
         /// <summary>
         /// Regular expression for extracting the attribute name, message id, signal name, node name, and value from a string in format: BA_ "name" BO_ id value;
         /// </summary>
-        public const string BA_REGEX_FORMAT_MESSAGE_INT_OR_ENUM = @"BA_[\s]+""(.*)""[\s]+BO_[\s]+([0-9]+)[\s]+([0-9]+);";
+        public const string BA_REGEX_FORMAT_MESSAGE_INT_OR_ENUM = @"BA_[\s]+""(.*)""[\s]+BO_[\s]+([0-9]+)[\s]+(-?[0-9]+(?:\.[0-9]+)?);";
         /// <summary>
         /// Regular expression for extracting the attribute name, message id, signal name, node name, and value from a string in format: BA_ "name" SG_ id signal node value;
         /// </summary>
-        public const string BA_REGEX_FORMAT_SIGNAL_INT_OR_ENUM = @"BA_[\s]+""(.*)""[\s]+SG_[\s]+([0-9]+)[\s]+(.+)[\s]+([0-9]+);";
+        public const string BA_REGEX_FORMAT_SIGNAL_INT_OR_ENUM = @"BA_[\s]+""(.*)""[\s]+SG_[\s]+([0-9]+)[\s]+(.+)[\s]+(-?[0-9]+(?:\.[0-9]+)?);";
         /// <summary>
         /// Regular expression for extracting the attribute name, message id, signal name, node name, and value from a string in format: BA_ "name" SG_ id signal node value;
         /// </summary>
@@ -114,8 +115,8 @@ namespace ObdaFen.Protocols.Dbc
                     name = contents[1];
                     // Attempt to find the definition reference
                     definition = database.AttributeDefinitions.FirstOrDefault(def => def.Name == name && def.AttributionAssociation == AttributeAssociation.None);
-                    // The pattern allows digits only, so the value is never negative.
-                    int value = int.Parse(contents[2]);
+                    // A value with a fraction is kept as a double, as for a BA_DEF_DEF_ default.
+                    object value = contents[2].Contains(".") ? (object)double.Parse(contents[2], CultureInfo.InvariantCulture) : int.Parse(contents[2]);
                     // Create attribute
                     attribute = new DbcAttribute(name, definition, value, AttributeAssociation.None);
                 }
@@ -146,7 +147,7 @@ namespace ObdaFen.Protocols.Dbc
                     // Attempt to acquire definition reference
                     definition = database.AttributeDefinitions.FirstOrDefault(def => def.Name == name && def.AttributionAssociation == AttributeAssociation.Node);
                     // Get value
-                    int value = int.Parse(contents[2]);
+                    object value = contents[2].Contains(".") ? (object)double.Parse(contents[2], CultureInfo.InvariantCulture) : int.Parse(contents[2]);
                     // Create attribute
                     attribute = new DbcAttribute(name, definition, value, AttributeAssociation.Node, node);
                     // Attach attribute to node...
@@ -198,7 +199,7 @@ namespace ObdaFen.Protocols.Dbc
                     // Get message id. Remove Exended CAN bit...
                     int identifier = (int)(UInt64.Parse(contents[1]) & 0x3FFFFFFF);
                     // Get value
-                    int value = int.Parse(contents[2]);
+                    object value = contents[2].Contains(".") ? (object)double.Parse(contents[2], CultureInfo.InvariantCulture) : int.Parse(contents[2]);
                     // Query message
                     database.Query(identifier, out message);
                     // Acquire the defintion reference
@@ -220,7 +221,7 @@ namespace ObdaFen.Protocols.Dbc
                     int identifier = (int)(UInt64.Parse(contents[1]) & 0x3FFFFFFF);
                     // Order is name, message id, signal name, value: BA_ "X" SG_ 1024 Speed 3;
                     // gives ["X", "1024", "Speed", "3"]. No node name is captured.
-                    int attributeValue = int.Parse(contents[3]);
+                    object attributeValue = contents[3].Contains(".") ? (object)double.Parse(contents[3], CultureInfo.InvariantCulture) : int.Parse(contents[3]);
                     // Query the message
                     database.Query(identifier, out message);
                     // Acquire the defintion reference
