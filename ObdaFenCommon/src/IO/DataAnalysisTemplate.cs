@@ -2,6 +2,7 @@ using ObdaFen.Common.Extensions;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Windows.Media;
@@ -53,14 +54,14 @@ namespace ObdaFen.Common.IO
                     // always sees a value, so a saved template never round-trips a null for these.
                     writer.WriteAttributeString("LineWeight", (item.LineWeight ?? 1).ToString());
                     writer.WriteAttributeString("Interpolate", (item.Interpolate ?? 0).ToString());
-                    // Numbers are written with the current culture's ToString and read back with
-                    // double.TryParse under the current culture, so both sides must run with the
-                    // same culture. For example, 0.5 written as "0,5" parses to 5 under a culture
-                    // that groups with commas.
-                    writer.WriteAttributeString("Gain", (item.Gain ?? 1.0).ToString());
-                    writer.WriteAttributeString("Offset", (item.Offset ?? 0.0).ToString());
-                    writer.WriteAttributeString("SampleFrequency", (item.SampleFrequency ?? 1.0).ToString());
-                    writer.WriteAttributeString("Opacity", (item.Opacity ?? 1.0).ToString());
+                    // Numbers are written with the invariant culture, so a template reads back the
+                    // same under any culture. The reader takes the invariant form first and then
+                    // the current culture's, so a file written before under a comma-decimal
+                    // culture still reads under that culture.
+                    writer.WriteAttributeString("Gain", (item.Gain ?? 1.0).ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("Offset", (item.Offset ?? 0.0).ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("SampleFrequency", (item.SampleFrequency ?? 1.0).ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("Opacity", (item.Opacity ?? 1.0).ToString(CultureInfo.InvariantCulture));
                     writer.WriteAttributeString("SeriesColor", (item.SeriesColor ?? Colors.White).ToString());
                     // An item without an axis or group is written as an empty attribute, and the
                     // reader keeps that empty string rather than turning it back into null.
@@ -173,11 +174,11 @@ namespace ObdaFen.Common.IO
                         writer.WriteAttributeString("IsDefined", axisOptions.GrowBy.IsDefined.ToString());
                         if (axisOptions.GrowBy.Min != null)
                         {
-                            writer.WriteAttributeString("Min", axisOptions.GrowBy.Min.Value.ToString());
+                            writer.WriteAttributeString("Min", axisOptions.GrowBy.Min.Value.ToString(CultureInfo.InvariantCulture));
                         }
                         if (axisOptions.GrowBy.Max != null)
                         {
-                            writer.WriteAttributeString("Max", axisOptions.GrowBy.Max.Value.ToString());
+                            writer.WriteAttributeString("Max", axisOptions.GrowBy.Max.Value.ToString(CultureInfo.InvariantCulture));
                         }
                         writer.WriteEndElement();
                     }
@@ -189,11 +190,11 @@ namespace ObdaFen.Common.IO
                         writer.WriteAttributeString("IsDefined", axisOptions.VisibleRange.IsDefined.ToString());
                         if (axisOptions.VisibleRange.Min != null)
                         {
-                            writer.WriteAttributeString("Min", axisOptions.VisibleRange.Min.Value.ToString());
+                            writer.WriteAttributeString("Min", axisOptions.VisibleRange.Min.Value.ToString(CultureInfo.InvariantCulture));
                         }
                         if (axisOptions.VisibleRange.Max != null)
                         {
-                            writer.WriteAttributeString("Max", axisOptions.VisibleRange.Max.Value.ToString());
+                            writer.WriteAttributeString("Max", axisOptions.VisibleRange.Max.Value.ToString(CultureInfo.InvariantCulture));
                         }
                         writer.WriteEndElement();
                     }
@@ -402,7 +403,7 @@ namespace ObdaFen.Common.IO
 
                     double doubleVal;
                     double? gain;
-                    if (item.HasAttribute("Gain") && double.TryParse(item.GetAttribute("Gain"), out doubleVal))
+                    if (item.HasAttribute("Gain") && (double.TryParse(item.GetAttribute("Gain"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(item.GetAttribute("Gain"), out doubleVal)))
                     {
                         gain = doubleVal;
                     }
@@ -412,7 +413,7 @@ namespace ObdaFen.Common.IO
                     }
 
                     double? offset;
-                    if (item.HasAttribute("Offset") && double.TryParse(item.GetAttribute("Offset"), out doubleVal))
+                    if (item.HasAttribute("Offset") && (double.TryParse(item.GetAttribute("Offset"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(item.GetAttribute("Offset"), out doubleVal)))
                     {
                         offset = doubleVal;
                     }
@@ -422,7 +423,7 @@ namespace ObdaFen.Common.IO
                     }
 
                     double? sampleFrequency;
-                    if (item.HasAttribute("SampleFrequency") && double.TryParse(item.GetAttribute("SampleFrequency"), out doubleVal))
+                    if (item.HasAttribute("SampleFrequency") && (double.TryParse(item.GetAttribute("SampleFrequency"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(item.GetAttribute("SampleFrequency"), out doubleVal)))
                     {
                         sampleFrequency = doubleVal;
                     }
@@ -432,7 +433,7 @@ namespace ObdaFen.Common.IO
                     }
 
                     double? opacity;
-                    if (item.HasAttribute("Opacity") && double.TryParse(item.GetAttribute("Opacity"), out doubleVal))
+                    if (item.HasAttribute("Opacity") && (double.TryParse(item.GetAttribute("Opacity"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(item.GetAttribute("Opacity"), out doubleVal)))
                     {
                         opacity = doubleVal;
                     }
@@ -621,11 +622,11 @@ namespace ObdaFen.Common.IO
                                         {
                                             growBy.IsDefined = boolVal;
                                         }
-                                        if (axisRangeNode.HasAttribute("Min") && double.TryParse(axisRangeNode.GetAttribute("Min"), out doubleVal))
+                                        if (axisRangeNode.HasAttribute("Min") && (double.TryParse(axisRangeNode.GetAttribute("Min"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(axisRangeNode.GetAttribute("Min"), out doubleVal)))
                                         {
                                             growBy.Min = doubleVal;
                                         }
-                                        if (axisRangeNode.HasAttribute("Max") && double.TryParse(axisRangeNode.GetAttribute("Max"), out doubleVal))
+                                        if (axisRangeNode.HasAttribute("Max") && (double.TryParse(axisRangeNode.GetAttribute("Max"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(axisRangeNode.GetAttribute("Max"), out doubleVal)))
                                         {
                                             growBy.Max = doubleVal;
                                         }
@@ -638,11 +639,11 @@ namespace ObdaFen.Common.IO
                                         {
                                             visibleRange.IsDefined = boolVal;
                                         }
-                                        if (axisRangeNode.HasAttribute("Min") && double.TryParse(axisRangeNode.GetAttribute("Min"), out doubleVal))
+                                        if (axisRangeNode.HasAttribute("Min") && (double.TryParse(axisRangeNode.GetAttribute("Min"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(axisRangeNode.GetAttribute("Min"), out doubleVal)))
                                         {
                                             visibleRange.Min = doubleVal;
                                         }
-                                        if (axisRangeNode.HasAttribute("Max") && double.TryParse(axisRangeNode.GetAttribute("Max"), out doubleVal))
+                                        if (axisRangeNode.HasAttribute("Max") && (double.TryParse(axisRangeNode.GetAttribute("Max"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(axisRangeNode.GetAttribute("Max"), out doubleVal)))
                                         {
                                             visibleRange.Max = doubleVal;
                                         }
