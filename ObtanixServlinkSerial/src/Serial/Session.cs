@@ -82,9 +82,9 @@ namespace Obtanix.Servlink.Serial
 
 		public void Reconnect()
 		{
-			// Only a connected session reconnects, so repeated failure reports during a reconnect
-			// are ignored.
-			if (_status != SessionStatus.Connected) {
+			// Only a connected session, or one whose last reconnect could not start, reconnects, so
+			// repeated failure reports during a reconnect are ignored.
+			if (_status != SessionStatus.Connected && _status != SessionStatus.Disconnected) {
 				return;
 			}
 			// Unhooking before Dispose stops the old connection from triggering another reconnect.
@@ -96,6 +96,8 @@ namespace Obtanix.Servlink.Serial
 			}
 			catch (Exception e)
 			{
+				// Nothing is connecting now, so the next Reconnect starts again.
+				_status = SessionStatus.Disconnected;
 				_statusDispatcher.IndicateDiagnosticEvent(DiagnosticEventEnum.Debugging, "Servlink: " + e);
 			}
 		}

@@ -1,12 +1,14 @@
 namespace Obtanix.Servlink.Serial
 {
     /// <summary>
-    /// Connecting is the state in which SharedSerial rejects message exchanges.
+    /// Connecting and Disconnected are the states in which SharedSerial rejects message exchanges;
+    /// Disconnected follows a reconnect that could not start.
     /// </summary>
     internal enum SessionStatus
     {
         Connecting,
         Connected,
+        Disconnected,
         Disposed
     }
 }
