@@ -90,7 +90,8 @@ namespace Obtanix.Automation
                     return;
                 }
             }
-            parameters.Add(parameter.Name, parameter);
+            // A base a computed value earlier in the call already added keeps that value.
+            parameters[parameter.Name] = parameter;
             if (!AddSetting(parameter.Descriptor, value, valueStore, errorMsgs))
             {
                 RemoveParameter(parameter, parameterDocument, parameters, valueStore, baseAdded);

@@ -102,6 +102,16 @@ namespace ObtanixAutomation.Tests
         }
 
         [Fact]
+        public void AComputedValueAndThenItsBaseValueAreWrittenInOneCall()
+        {
+            using (Session session = _network.CreateXcpTcpSession("127.0.0.1", _device.Port, _sidFolder))
+            {
+                Assert.Equal(new[] { string.Empty, string.Empty }, session.WriteValues(new[] { "SpeedHalf", "Speed" }, new[] { "50", "100" }));
+                Assert.Equal(100, BitConverter.ToInt16(_device.Slave.Memory, 256));
+            }
+        }
+
+        [Fact]
         public void ASessionReadsAndWritesArraysAndLookupTables()
         {
             new byte[] { 1, 2, 3 }.CopyTo(_device.Slave.Memory, 272);
