@@ -141,6 +141,22 @@ namespace ObtanixObjectFile.Tests
         }
 
         [Fact]
+        public void Pic2ShortLongArraysKeepAllThreeBytes()
+        {
+            const int T_SLONG = 17, T_USLONG = 18;
+            var coff = new Coff(true)
+                .Symbol("offsets", 0x20, Data, T_SLONG | 3 << 5, C_EXT, Dimension(2))
+                .Symbol("totals", 0x26, Data, T_USLONG | 3 << 5, C_EXT, Dimension(1));
+            var calls = Parse(coff.Build(4672, 0x20, new Image(false).U8(0x45, 0x23, 0x01, 0xFE, 0xFF, 0xFF, 0, 0, 0x80), new Image(false)));
+
+            Assert.Equal(new[]
+            {
+                "array offsets @20 SignedInteger24 [2] = 74565,-2",
+                "array totals @26 UnsignedInteger24 [1] = 8388608"
+            }, calls);
+        }
+
+        [Fact]
         public void ASidIsBuiltFromACoffFile()
         {
             Assert.Equal(0x100u, ElfParserTests.BuildSid(TICoff1File(out _), "count").XcpAddress);

@@ -28,12 +28,12 @@ namespace Obtanix.ObjectFile.Coff
             return (Int16)(((b1 << 8) | b0));
         }
 		
-        public System.Int16 ReadInteger24()
+        public System.Int32 ReadInteger24()
         {
             int b0 = File.ReadByte();
             int b1 = File.ReadByte();
             int b2 = File.ReadByte();
-            return (Int16)(((b2 << 16) | b1 << 8 | b0));
+            return ((b2 << 24) | b1 << 16 | b0 << 8) >> 8;
         }
 		
         public System.Int32 ReadInteger32()
@@ -57,12 +57,12 @@ namespace Obtanix.ObjectFile.Coff
             return (Int16)((b1 << 8) | b0);
         }
 		
-        public short ReadUnsignedInteger24()
+        public int ReadUnsignedInteger24()
         {
             int b0 = File.ReadByte();
             int b1 = File.ReadByte();
             int b2 = File.ReadByte();
-            return (Int16)((b2 << 16) | b1 << 8 | b0);
+            return (b2 << 16) | b1 << 8 | b0;
         }
 		
         public int ReadUnsignedInteger32()

@@ -166,8 +166,9 @@ namespace Obtanix.ObjectFile.Coff.Pic
                 case T_UINT:
                     return Convert.ToString(stream.ReadInteger16());
                 case T_SLONG:
-                case T_USLONG:
                     return Convert.ToString(stream.ReadInteger24());
+                case T_USLONG:
+                    return Convert.ToString(stream.ReadUnsignedInteger24());
                 case T_LONG:
                 case T_ULONG:
                     return Convert.ToString(stream.ReadInteger32());
