@@ -460,10 +460,14 @@ namespace Obtanix.Sid.Descriptors
 			structureNode.SetAttribute("Name", Name.LastSubName);
 			structureNode.SetAttribute("Structure", DataType.Name.EscapedName);
 
-			// Write the AccessType but not Hidden because we want to preserve the modern IsHidden.
+			// Write the AccessType and the modern Hidden attribute, which the parser prefers to a hidden Access value.
 			if (_access != AccessType.Unspecified)
 			{
 				structureNode.SetAttribute("Access", _access.ToString());
+			}
+			if (IsHidden)
+			{
+				structureNode.SetAttribute("Hidden", XmlConvert.ToString(IsHidden));
 			}
 
 			Communication.InsertIntoSid(document, structureNode);
