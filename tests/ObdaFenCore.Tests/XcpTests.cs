@@ -175,6 +175,16 @@ namespace ObdaFen.Core.Tests
         }
 
         [Fact]
+        public void XcpPlusTagReadsDecimalAndHexVersions()
+        {
+            int version;
+            Assert.True(XCPHelper.MatchesIfDataXCPplusTag("/begin IF_DATA XCPplus 258", out version));
+            Assert.Equal(258, version);
+            Assert.True(XCPHelper.MatchesIfDataXCPplusTag("/begin IF_DATA XCPplus 0x01AB", out version));
+            Assert.Equal(0x1AB, version);
+        }
+
+        [Fact]
         public void StatusReplyReadsTheClearDaqRequestFromItsOwnBit()
         {
             XCPStatusResponseData status;

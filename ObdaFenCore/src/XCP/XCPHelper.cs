@@ -48,7 +48,7 @@ namespace ObdaFen.Core.XCP
         /// </summary>
         private const String DEFAULT_VALUE_REGEX = "^\\s*DEFAULT_VALUE\\s+\"(.*)\"$";
 
-        private const String IF_DATA_XCPPLUS_REGEX = "^\\/begin\\s+IF_DATA\\s+XCPplus\\s+\\b(0x\\d+)|\\d+\\b\\s*$";
+        private const String IF_DATA_XCPPLUS_REGEX = "^\\/begin\\s+IF_DATA\\s+XCPplus\\s+\\b(0x[0-9A-Fa-f]+|\\d+)\\b\\s*$";
 
         #endregion Private Const Fields
 
