@@ -403,7 +403,7 @@ namespace ObdaFen.Common.IO
 
                     double doubleVal;
                     double? gain;
-                    if (item.HasAttribute("Gain") && (double.TryParse(item.GetAttribute("Gain"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(item.GetAttribute("Gain"), out doubleVal)))
+                    if (item.HasAttribute("Gain") && TryParseDouble(item.GetAttribute("Gain"), out doubleVal))
                     {
                         gain = doubleVal;
                     }
@@ -413,7 +413,7 @@ namespace ObdaFen.Common.IO
                     }
 
                     double? offset;
-                    if (item.HasAttribute("Offset") && (double.TryParse(item.GetAttribute("Offset"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(item.GetAttribute("Offset"), out doubleVal)))
+                    if (item.HasAttribute("Offset") && TryParseDouble(item.GetAttribute("Offset"), out doubleVal))
                     {
                         offset = doubleVal;
                     }
@@ -423,7 +423,7 @@ namespace ObdaFen.Common.IO
                     }
 
                     double? sampleFrequency;
-                    if (item.HasAttribute("SampleFrequency") && (double.TryParse(item.GetAttribute("SampleFrequency"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(item.GetAttribute("SampleFrequency"), out doubleVal)))
+                    if (item.HasAttribute("SampleFrequency") && TryParseDouble(item.GetAttribute("SampleFrequency"), out doubleVal))
                     {
                         sampleFrequency = doubleVal;
                     }
@@ -433,7 +433,7 @@ namespace ObdaFen.Common.IO
                     }
 
                     double? opacity;
-                    if (item.HasAttribute("Opacity") && (double.TryParse(item.GetAttribute("Opacity"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(item.GetAttribute("Opacity"), out doubleVal)))
+                    if (item.HasAttribute("Opacity") && TryParseDouble(item.GetAttribute("Opacity"), out doubleVal))
                     {
                         opacity = doubleVal;
                     }
@@ -622,11 +622,11 @@ namespace ObdaFen.Common.IO
                                         {
                                             growBy.IsDefined = boolVal;
                                         }
-                                        if (axisRangeNode.HasAttribute("Min") && (double.TryParse(axisRangeNode.GetAttribute("Min"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(axisRangeNode.GetAttribute("Min"), out doubleVal)))
+                                        if (axisRangeNode.HasAttribute("Min") && TryParseDouble(axisRangeNode.GetAttribute("Min"), out doubleVal))
                                         {
                                             growBy.Min = doubleVal;
                                         }
-                                        if (axisRangeNode.HasAttribute("Max") && (double.TryParse(axisRangeNode.GetAttribute("Max"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(axisRangeNode.GetAttribute("Max"), out doubleVal)))
+                                        if (axisRangeNode.HasAttribute("Max") && TryParseDouble(axisRangeNode.GetAttribute("Max"), out doubleVal))
                                         {
                                             growBy.Max = doubleVal;
                                         }
@@ -639,11 +639,11 @@ namespace ObdaFen.Common.IO
                                         {
                                             visibleRange.IsDefined = boolVal;
                                         }
-                                        if (axisRangeNode.HasAttribute("Min") && (double.TryParse(axisRangeNode.GetAttribute("Min"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(axisRangeNode.GetAttribute("Min"), out doubleVal)))
+                                        if (axisRangeNode.HasAttribute("Min") && TryParseDouble(axisRangeNode.GetAttribute("Min"), out doubleVal))
                                         {
                                             visibleRange.Min = doubleVal;
                                         }
-                                        if (axisRangeNode.HasAttribute("Max") && (double.TryParse(axisRangeNode.GetAttribute("Max"), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal) || double.TryParse(axisRangeNode.GetAttribute("Max"), out doubleVal)))
+                                        if (axisRangeNode.HasAttribute("Max") && TryParseDouble(axisRangeNode.GetAttribute("Max"), out doubleVal))
                                         {
                                             visibleRange.Max = doubleVal;
                                         }
@@ -663,6 +663,15 @@ namespace ObdaFen.Common.IO
                 Configuration = config
             };
             return template;
+        }
+
+        /// <summary>
+        /// Reads a number in the invariant form the writer uses, or else in the current culture's,
+        /// as templates saved before were written.
+        /// </summary>
+        private static bool TryParseDouble(string text, out double value)
+        {
+            return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || double.TryParse(text, out value);
         }
 
         private int mVersion;
