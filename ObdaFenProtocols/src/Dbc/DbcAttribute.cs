@@ -115,8 +115,7 @@ namespace ObdaFen.Protocols.Dbc
                     name = contents[1];
                     // Attempt to find the definition reference
                     definition = database.AttributeDefinitions.FirstOrDefault(def => def.Name == name && def.AttributionAssociation == AttributeAssociation.None);
-                    // A value with a fraction is kept as a double, as for a BA_DEF_DEF_ default.
-                    object value = contents[2].Contains(".") ? (object)double.Parse(contents[2], CultureInfo.InvariantCulture) : int.Parse(contents[2]);
+                    object value = ParseValue(contents[2]);
                     // Create attribute
                     attribute = new DbcAttribute(name, definition, value, AttributeAssociation.None);
                 }
@@ -147,7 +146,7 @@ namespace ObdaFen.Protocols.Dbc
                     // Attempt to acquire definition reference
                     definition = database.AttributeDefinitions.FirstOrDefault(def => def.Name == name && def.AttributionAssociation == AttributeAssociation.Node);
                     // Get value
-                    object value = contents[2].Contains(".") ? (object)double.Parse(contents[2], CultureInfo.InvariantCulture) : int.Parse(contents[2]);
+                    object value = ParseValue(contents[2]);
                     // Create attribute
                     attribute = new DbcAttribute(name, definition, value, AttributeAssociation.Node, node);
                     // Attach attribute to node...
@@ -199,7 +198,7 @@ namespace ObdaFen.Protocols.Dbc
                     // Get message id. Remove Exended CAN bit...
                     int identifier = (int)(UInt64.Parse(contents[1]) & 0x3FFFFFFF);
                     // Get value
-                    object value = contents[2].Contains(".") ? (object)double.Parse(contents[2], CultureInfo.InvariantCulture) : int.Parse(contents[2]);
+                    object value = ParseValue(contents[2]);
                     // Query message
                     database.Query(identifier, out message);
                     // Acquire the defintion reference
@@ -221,7 +220,7 @@ namespace ObdaFen.Protocols.Dbc
                     int identifier = (int)(UInt64.Parse(contents[1]) & 0x3FFFFFFF);
                     // Order is name, message id, signal name, value: BA_ "X" SG_ 1024 Speed 3;
                     // gives ["X", "1024", "Speed", "3"]. No node name is captured.
-                    object attributeValue = contents[3].Contains(".") ? (object)double.Parse(contents[3], CultureInfo.InvariantCulture) : int.Parse(contents[3]);
+                    object attributeValue = ParseValue(contents[3]);
                     // Query the message
                     database.Query(identifier, out message);
                     // Acquire the defintion reference
@@ -290,6 +289,14 @@ namespace ObdaFen.Protocols.Dbc
             // Every branch that reaches this point has assigned attribute. The other branches
             // return null or throw.
             return attribute;
+        }
+
+        /// <summary>
+        /// A value with a fraction is kept as a double, as for a BA_DEF_DEF_ default; any other is an int.
+        /// </summary>
+        private static object ParseValue(string text)
+        {
+            return text.Contains(".") ? (object)double.Parse(text, CultureInfo.InvariantCulture) : int.Parse(text);
         }
 
         /// <summary>
