@@ -638,11 +638,7 @@ namespace ObdaFen.Core.XCP
                 for (Int32 i = 0; i < lines.Count; i++)
                 {
                     item = lines[i];
-                    if (IsBeginASAP2Keyword(ref item, ASAP2_KEYWORDS.HEADER))
-                    {
-                        ParseHeader(item, ref reader, ref database, ref worker);
-                    }
-                    else if (item.Contains(A2L_INCLUDE_TAG))
+                    if (item.Contains(A2L_INCLUDE_TAG))
                     {
                         // Include lines are stored with the tag removed and the rest trimmed, as
                         // the referenced name.

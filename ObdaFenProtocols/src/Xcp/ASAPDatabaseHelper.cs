@@ -590,11 +590,7 @@ namespace ObdaFen.Protocols.Xcp
                 for (int i = 0; i < values.Count; i++)
                 {
                     projectvalue = values[i];
-                    if (IsBeginASAP2Keyword(ref projectvalue, ASAP2_KEYWORDS.HEADER))
-                    {
-                        ParseHeader(projectvalue, ref reader, ref database, cancellationToken);
-                    }
-                    else if (projectvalue.Contains(A2L_INCLUDE_TAG))
+                    if (projectvalue.Contains(A2L_INCLUDE_TAG))
                     {
                         // "/include" is dropped and the rest of the line is stored as the
                         // reference.
