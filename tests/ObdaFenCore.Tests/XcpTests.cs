@@ -220,6 +220,7 @@ namespace ObdaFen.Core.Tests
                 Assert.True(connect.DAQListsAvailable);
                 Assert.Equal(BYTE_ORDER.MSB_LAST, connect.ByteOrder);
                 Assert.Equal(8, connect.MaxCTO);
+                Assert.Equal(8, connect.MaxDTO);  // an Intel-order slave sends it low byte first
 
                 // Upload and download are built as XCPTcpIpDriver builds them for this Intel-order device.
                 XCPUploadResponseData upload;

@@ -610,7 +610,7 @@ namespace ObdaFen.Core.XCP.CAN
                 if (IsSuccess(response) && response.Length == 8)
                 {
                     // Each flag is one bit of byte 1 or byte 2. Bit 0 of byte 2 selects the byte
-                    // order.
+                    // order, which MAX_DTO in bytes 4 and 5 follows.
                     data = new XCPConnectionResponseData((response[1] & 0x01) > 0,
                                                         (response[1] & 0x04) > 0,
                                                         (response[1] & 0x08) > 0,
@@ -620,7 +620,7 @@ namespace ObdaFen.Core.XCP.CAN
                                                         (ADDRESS_GRANULARITY)((response[2] & 0x06) >> 1),
                                                         (response[2] & 0x80) > 0,
                                                         response[3],
-                                                        (response[4] << 8) + response[5],
+                                                        (response[2] & 0x01) > 0 ? (response[4] << 8) + response[5] : (response[5] << 8) + response[4],
                                                         response[6],
                                                         response[7]);
                     error = XCP_ERROR_CODES.ERR_GENERIC;
