@@ -202,6 +202,9 @@ namespace ObdaFen.Core.J1939
       catch (Exception ex)
       {
         System.Diagnostics.Trace.TraceError(ex.Message);
+        // Reception has ended, so the channel goes off bus and IsConnected says so.
+        if (mCANConnection.IsConnected == true)
+          mCANConnection.CloseConnection();
       }
       finally
       {

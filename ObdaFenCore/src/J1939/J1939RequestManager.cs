@@ -403,8 +403,11 @@ namespace ObdaFen.Core.J1939
             }
             catch (Exception ex)
             {
-                // Any exception ends the loop; only the message is traced.
+                // Any exception ends the loop. The message is traced and the channel taken off
+                // bus, so IsConnected no longer reports a connection that receives nothing.
                 Trace.TraceError(ex.Message);
+                if (mCANConnection.IsConnected)
+                    mCANConnection.CloseConnection();
             }
             finally
             {
