@@ -104,6 +104,23 @@ namespace ObdaFenProtocols.Tests
         }
 
         [Fact]
+        public void PointDecimalsAreReadOnAMachineWhoseCultureUsesACommaAsSeparator()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Measurement speed = Load(A2L.Replace("UWORD CM_RPM 1 100 0 8000", "UWORD CM_RPM 1 0.5 -0.5 7999.5")).Measurements["EngineSpeed"];
+
+                Assert.Equal(new[] { 0.5f, -0.5f, 7999.5f }, new[] { speed.Accuracy, speed.LowerLimit, speed.UpperLimit });
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void ConvertsRawValuesWithTheComputationMethods()
         {
             ASAPDevice device = Load(A2L);

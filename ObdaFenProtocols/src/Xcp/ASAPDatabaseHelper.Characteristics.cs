@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Globalization;
 using ObdaFen.Core.XCP;
 
 namespace ObdaFen.Protocols.Xcp
@@ -103,7 +104,7 @@ namespace ObdaFen.Protocols.Xcp
                     // ------------------
                     // Max. Difference
                     // ------------------
-                    if (!float.TryParse(tokens[5].Trim(), out float maxDifference)) // Try parse float
+                    if (!float.TryParse(tokens[5].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out float maxDifference)) // Try parse float
                     {
                         // Try parse long
                         if (!TryParseLongHexDec(tokens[5].Trim(), out long maxDifferenceLong))
@@ -131,7 +132,7 @@ namespace ObdaFen.Protocols.Xcp
                     // -----------
                     // Lower Limit
                     // -----------
-                    if (!float.TryParse(tokens[7].Trim(), out float lowerLimit)) // Try parse float
+                    if (!float.TryParse(tokens[7].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out float lowerLimit)) // Try parse float
                     {
                         // Try parse long
                         if (!TryParseLongHexDec(tokens[7].Trim(), out long lowerLimitLong))
@@ -148,7 +149,7 @@ namespace ObdaFen.Protocols.Xcp
                     // -----------
                     // Upper Limit
                     // -----------
-                    if (!float.TryParse(tokens[8].Trim(), out float upperLimit)) // Try parse float
+                    if (!float.TryParse(tokens[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out float upperLimit)) // Try parse float
                     {
                         // Try parse long
                         if (!TryParseLongHexDec(tokens[8].Trim(), out long upperLimitLong))
@@ -302,7 +303,7 @@ namespace ObdaFen.Protocols.Xcp
                             // There is no long fallback, and exactly two values must follow the
                             // keyword.
                             if (tokens == null || tokens.Length != 3 ||
-                                !float.TryParse(tokens[1], out float lowerLimit) || !float.TryParse(tokens[2], out float upperLimit))
+                                !float.TryParse(tokens[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float lowerLimit) || !float.TryParse(tokens[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float upperLimit))
                             {
                                 throw new XCPException("Invalid EXTENDED_LIMITS in CHARACTERISTIC: " + c.Name, ASAP2_KEYWORDS.EXTENDED_LIMITS, "ParseCharacteristic");
                             }
@@ -531,7 +532,7 @@ namespace ObdaFen.Protocols.Xcp
                     // ------------------
                     // Max. Difference
                     // ------------------
-                    if (!float.TryParse(tokens[5].Trim(), out float maxDifference)) // Try parse float
+                    if (!float.TryParse(tokens[5].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out float maxDifference)) // Try parse float
                     {
                         // Try parse long
                         if (!TryParseLongHexDec(tokens[5].Trim(), out long maxDifferenceLong))
@@ -565,7 +566,7 @@ namespace ObdaFen.Protocols.Xcp
                     // -----------
                     // Lower Limit
                     // -----------
-                    if (!float.TryParse(tokens[8].Trim(), out float lowerLimit)) // Try parse float
+                    if (!float.TryParse(tokens[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out float lowerLimit)) // Try parse float
                     {
                         // Try parse long
                         if (!TryParseLongHexDec(tokens[8].Trim(), out long lowerLimitLong))
@@ -580,7 +581,7 @@ namespace ObdaFen.Protocols.Xcp
                     // -----------
                     // Upper Limit
                     // -----------
-                    if (!float.TryParse(tokens[9].Trim(), out float upperLimit)) // Try parse float
+                    if (!float.TryParse(tokens[9].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out float upperLimit)) // Try parse float
                     {
                         // Try parse long
                         if (!TryParseLongHexDec(tokens[9].Trim(), out long upperLimitLong))
@@ -704,7 +705,7 @@ namespace ObdaFen.Protocols.Xcp
                         {
                             string[] tokens = value.Split(ASAPDatabaseHelper.WHITESPACE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
                             if (tokens == null || tokens.Length != 3 ||
-                                !float.TryParse(tokens[1], out float lowerLimit) || !float.TryParse(tokens[2], out float upperLimit))
+                                !float.TryParse(tokens[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float lowerLimit) || !float.TryParse(tokens[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float upperLimit))
                             {
                                 throw new XCPException("Invalid EXTENDED_LIMITS in AXIS_PTS: " + c.Name, ASAP2_KEYWORDS.EXTENDED_LIMITS, "ParseAxisPoints");
                             }

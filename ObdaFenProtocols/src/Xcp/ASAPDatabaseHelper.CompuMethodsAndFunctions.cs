@@ -247,7 +247,7 @@ namespace ObdaFen.Protocols.Xcp
                         throw new XCPException("Invalid compute table invals!", ASAP2_KEYWORDS.COMPU_TAB, "ParseCompuTab");
                     for (int i = 0; i < inV.Length; i++)
                     {
-                        if (!float.TryParse(inV[i].Trim(), out num))
+                        if (!float.TryParse(inV[i].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out num))
                             throw new XCPException("Invalid compute table invals!", ASAP2_KEYWORDS.COMPU_TAB, "ParseCompuTab");
                         invals.Add(num);
                     }
@@ -258,7 +258,7 @@ namespace ObdaFen.Protocols.Xcp
                         throw new XCPException("Invalid compute table outvals!", ASAP2_KEYWORDS.COMPU_TAB, "ParseCompuTab");
                     for (int i = 0; i < outV.Length; i++)
                     {
-                        if (!float.TryParse(outV[i].Trim(), out num))
+                        if (!float.TryParse(outV[i].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out num))
                             throw new XCPException("Invalid compute table outvals!", ASAP2_KEYWORDS.COMPU_TAB, "ParseCompuTab");
                         outvals.Add(num);
                     }
@@ -410,7 +410,7 @@ namespace ObdaFen.Protocols.Xcp
                         // text inside the quotes; a pair such as 1 "ON" gives "1 " and "ON". Text
                         // that is empty or holds a quote fails the length-2 check and throws.
                         string[] nv = pv[i].Split(delim, StringSplitOptions.RemoveEmptyEntries);
-                        if (nv == null || nv.Length != 2 || !float.TryParse(nv[0].Trim(), out num) || nv[1] == null)
+                        if (nv == null || nv.Length != 2 || !float.TryParse(nv[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out num) || nv[1] == null)
                             throw new XCPException("Invalid compute verbal table number value pairs!", ASAP2_KEYWORDS.COMPU_VTAB, "ParseCompuVTab");
                         values.Add(new KeyValuePair<float, string>(num, nv[1].Replace("\"", string.Empty).Trim()));
                     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
+using System.Globalization;
 using ObdaFen.Core.XCP;
 
 namespace ObdaFen.Protocols.Xcp
@@ -84,10 +85,10 @@ namespace ObdaFen.Protocols.Xcp
                     if (!ASAPDatabaseHelper.TryParseIntHexDec(args[3].Trim(), out axispoints))
                         throw new XCPException("Invalid axis description max axis points!", ASAP2_KEYWORDS.AXIS_DESCR, "ParseAxisDescription");
 
-                    if (!float.TryParse(args[4].Trim(), out llimit))
+                    if (!float.TryParse(args[4].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out llimit))
                         throw new XCPException("Invalid axis description lower limit!", ASAP2_KEYWORDS.AXIS_DESCR, "ParseAxisDescription");
 
-                    if (!float.TryParse(args[5].Trim(), out ulimit))
+                    if (!float.TryParse(args[5].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out ulimit))
                         throw new XCPException("Invalid axis description upper limit!", ASAP2_KEYWORDS.AXIS_DESCR, "ParseAxisDescription");
 
                     axisdesc = new AxisDescription(attribute, inputqty, conversion, axispoints, llimit, ulimit);
@@ -144,7 +145,7 @@ namespace ObdaFen.Protocols.Xcp
                         args = value.Split(WHITESPACE_DELIMITERS, StringSplitOptions.RemoveEmptyEntries);
 
                         float max_grad;
-                        if (args == null || args.Length != 2 || !float.TryParse(args[1], out max_grad))
+                        if (args == null || args.Length != 2 || !float.TryParse(args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out max_grad))
                             throw new XCPException("Invalid MAX_GRAD in AXIS_DESCRIPTION", ASAP2_KEYWORDS.MAX_GRAD, "ParseAxisDescription");
 
                         axisdesc.MaxGradient = max_grad;
@@ -173,7 +174,7 @@ namespace ObdaFen.Protocols.Xcp
                         float ll, ul;
                         // The keyword must be followed by exactly two floats, the lower and then
                         // the upper extended limit.
-                        if (args == null || args.Length != 3 || !float.TryParse(args[1], out ll) || !float.TryParse(args[2], out ul))
+                        if (args == null || args.Length != 3 || !float.TryParse(args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out ll) || !float.TryParse(args[2], NumberStyles.Float, CultureInfo.InvariantCulture, out ul))
                             throw new XCPException("Invalid EXTENDED_LIMITS in AXIS_DESCRIPTION", ASAP2_KEYWORDS.EXTENDED_LIMITS, "ParseAxisDescription");
 
                         axisdesc.ExtendedLimits = new ExtendedLimits(ll, ul);
@@ -775,7 +776,7 @@ namespace ObdaFen.Protocols.Xcp
                     for (int i = 0; i < args.Length; i++)
                     {
                         // Any token that does not parse as a float rejects the whole list.
-                        if (!float.TryParse(args[i].Trim(), out pt))
+                        if (!float.TryParse(args[i].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out pt))
                             throw new XCPException("Invalid axis point value in FIX_AXIS_PAR_LIST", ASAP2_KEYWORDS.FIX_AXIS_PAR_LIST, "ParseFixAxisParList");
 
                         pts.Add(pt);

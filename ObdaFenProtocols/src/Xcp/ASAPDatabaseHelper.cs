@@ -734,9 +734,9 @@ namespace ObdaFen.Protocols.Xcp
                         throw new XCPException("Invalid measurement resolution!", ASAP2_KEYWORDS.MEASUREMENT, "ParseMeasurement");
                     }
                     float accuracy;
-                    // Accuracy and both limits try float first in the current culture, then fall
+                    // Accuracy and both limits try float first in the invariant culture, then fall
                     // back to a hex or decimal long, so "0x10" gives 16.0.
-                    if (!float.TryParse(vals[5].Trim(), out accuracy))
+                    if (!float.TryParse(vals[5].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out accuracy))
                     {
                         long templong;
                         if (!TryParseLongHexDec(vals[5].Trim(), out templong))
@@ -749,7 +749,7 @@ namespace ObdaFen.Protocols.Xcp
                         }
                     }
                     float lowlimit;
-                    if (!float.TryParse(vals[6].Trim(), out lowlimit))
+                    if (!float.TryParse(vals[6].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out lowlimit))
                     {
                         long templong;
                         if (!TryParseLongHexDec(vals[6].Trim(), out templong))
@@ -762,7 +762,7 @@ namespace ObdaFen.Protocols.Xcp
                         }
                     }
                     float uplimit;
-                    if (!float.TryParse(vals[7].Trim(), out uplimit))
+                    if (!float.TryParse(vals[7].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out uplimit))
                     {
                         long templong;
                         if (!TryParseLongHexDec(vals[7].Trim(), out templong))
