@@ -25,18 +25,30 @@ BA_DEF_DEF_ ""SPN"" 0;
 BA_ ""SPN"" SG_ 2364540158 EngineSpeed 190;
 ";
 
-        [Fact]
-        public void LoadsMessagesSignalsCommentsAndAttributes()
+        private static void LoadFile(string text, Action<DbcDatabase> check)
         {
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             string path = Path.Combine(folder, "engine.dbc");
-            File.WriteAllText(path, DBC);
+            File.WriteAllText(path, text);
             var database = new DbcDatabase();
             try
             {
                 database.LoadFile(path);
+                check(database);
+            }
+            finally
+            {
+                database.Clear();
+                Directory.Delete(folder, true);
+            }
+        }
 
+        [Fact]
+        public void LoadsMessagesSignalsCommentsAndAttributes()
+        {
+            LoadFile(DBC, database =>
+            {
                 DbcMessage message = database["EEC1"];
                 DbcSignal speed = message["EngineSpeed"];
                 Assert.Equal(0x0CF004FE, message.Identifier);
@@ -53,64 +65,35 @@ BA_ ""SPN"" SG_ 2364540158 EngineSpeed 190;
                 Assert.NotNull(message["TorqueMode"].Comment);
                 Assert.Equal(message["TorqueMode"].Comment, j1939.GetSignalByNameOrDefault("TorqueMode").Comment);
                 Assert.Equal("rpm", j1939.GetSignalByNameOrDefault("EngineSpeed").Units);
-            }
-            finally
-            {
-                database.Clear();
-                Directory.Delete(folder, true);
-            }
+            });
         }
 
         [Fact]
         public void LoadsDefinitionsWithNegativeValues()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, "engine.dbc");
-            File.WriteAllText(path, DBC + @"BA_DEF_ BO_ ""GenMsgOffset"" INT -100 100;
+            LoadFile(DBC + @"BA_DEF_ BO_ ""GenMsgOffset"" INT -100 100;
 BA_DEF_DEF_ ""GenMsgOffset"" -5;
-");
-            var database = new DbcDatabase();
-            try
+", database =>
             {
-                database.LoadFile(path);
-
                 DbcAttributeDefinition offset = database.AttributeDefinitions.Single(d => d.Name == "GenMsgOffset");
                 Assert.Equal(new[] { -100, 100 }, (int[])offset.Value);
                 Assert.Equal(-5, offset.DefaultValue);
                 Assert.Equal(190, database["EEC1"]["EngineSpeed"].GetAttribute("SPN").ValueAsInt);
-            }
-            finally
-            {
-                database.Clear();
-                Directory.Delete(folder, true);
-            }
+            });
         }
 
         [Fact]
         public void LoadsAttributesWithNegativeAndDecimalValues()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, "engine.dbc");
-            File.WriteAllText(path, DBC + @"BA_DEF_ BO_ ""GenMsgOffset"" INT -100 100;
+            LoadFile(DBC + @"BA_DEF_ BO_ ""GenMsgOffset"" INT -100 100;
 BA_ ""GenMsgOffset"" BO_ 2364540158 -5;
 BA_ ""GenSigStartValue"" SG_ 2364540158 EngineSpeed 0.5;
-");
-            var database = new DbcDatabase();
-            try
+", database =>
             {
-                database.LoadFile(path);
-
                 Assert.Equal(-5, database["EEC1"].GetAttribute("GenMsgOffset").ValueAsInt);
                 Assert.Equal(0.5, database["EEC1"]["EngineSpeed"].GetAttribute("GenSigStartValue").Value);
                 Assert.Single(database.LoadedFiles);
-            }
-            finally
-            {
-                database.Clear();
-                Directory.Delete(folder, true);
-            }
+            });
         }
     }
 }
